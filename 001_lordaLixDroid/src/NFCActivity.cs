@@ -1,0 +1,48 @@
+using Android.App;
+using Android.Content;
+using Android.Nfc;
+using Android.OS;
+using Android.Widget;
+
+namespace lordaLix.Droid
+{
+    
+
+    [Activity(Label = "NFCActivity")]  
+    public class NFCActivity : Activity
+    {
+        public NfcAdapter NFCdevice;
+        public lordaLix.Droid.Library.Utils.NfcForms forms;
+
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+        }
+
+        protected override void OnResume()
+        {
+            base.OnResume();
+        }
+
+        protected override void OnPause()
+        {
+            base.OnPause();
+            // Assumes NFCdevice was assigned before the activity pauses; otherwise this throws.
+            this.NFCdevice.DisableForegroundDispatch(this);
+        }
+
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            this.NFCdevice.Dispose();
+        }
+
+        protected override void OnNewIntent(Intent intent)
+        {
+            base.OnNewIntent(intent);
+            // Tag intents go to the shared NfcForms handler, which must be set before a tag
+            // arrives.
+            forms.OnNewIntent(this, intent);
+        }        
+    }
+}

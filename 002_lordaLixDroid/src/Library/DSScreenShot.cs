@@ -1,0 +1,53 @@
+using Android.Graphics;
+using Android.Views;
+using lordaLix.RT;
+using lordaLix.RT.Native.Utils;
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Plugin.CurrentActivity;
+using Xamarin.Forms;
+using Xamarin.Essentials;
+
+namespace lordaLix.Droid.Library
+{
+    public class DSScreenShot:IScreenShot
+    {
+
+        public async Task<byte[]> CaptureAsync()
+        {
+            try
+            {
+                var currentPage = Xamarin.Forms.Application.Current.MainPage;
+                // The side menu is closed first and the thread then sleeps one second so the
+                // capture does not include the menu; this blocks the calling thread.
+                if (currentPage is MasterDetailPage)
+                {
+                    ((MasterDetailPage)currentPage).IsPresented = false;
+                    System.Threading.Thread.Sleep(1000);
+                }
+                Android.Views.View v = Xamarin.Essentials.Platform.CurrentActivity.Window.DecorView;
+                v.DrawingCacheEnabled = true;
+
+                // The drawing cache is copied into a separate bitmap before caching is disabled,
+                // since disabling it can release the cache.
+                Bitmap tBitmap = Bitmap.CreateBitmap(v.DrawingCache);
+
+                v.DrawingCacheEnabled = false;
+                var stream = new MemoryStream();
+
+                await tBitmap.CompressAsync(Bitmap.CompressFormat.Jpeg, 100, stream);
+
+                return stream.ToArray();
+            }
+            catch(Exception ex)
+            {
+                AppManager.Timber.Log(LogSeverity.Debug, ex);
+            }
+            // Null is returned on failure, so callers must handle a missing image.
+            return null;
+        }
+
+
+    }
+}

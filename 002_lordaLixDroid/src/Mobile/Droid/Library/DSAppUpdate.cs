@@ -1,0 +1,58 @@
+using System.Threading.Tasks;
+using lordaLix.RT;
+using lordaLix.RT.Library;
+using Plugin.CurrentActivity;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+
+namespace Mobile.Droid.Library
+{
+    /// <summary>
+    /// Offers a store update through an alert dialog on the current activity. The dialog is shown
+    /// whenever VersionTracking has any history.
+    /// </summary>
+    public class DSAppUpdate : IAppUpdate
+    {
+        public DSAppUpdate()
+        {
+
+        }
+
+        public async Task AppUpdate()
+        {
+            try
+            {
+                if (VersionTracking.VersionHistory != null)
+                {
+                    var dialog = new Android.App.AlertDialog.Builder(CrossCurrentActivity.Current.Activity).Create();
+                    dialog.SetTitle("Unify App Update");
+                    string Curr_Version = VersionTracking.CurrentVersion;
+                    // This is the ToString of the history collection, not a single version string,
+                    // so the comparison in the OK handler usually finds a difference.
+                    string Latest_Version = VersionTracking.VersionHistory.ToString();
+                    dialog.SetMessage("Unify New Update [ " + Latest_Version + " ] Available in Play Store. Do You Want to Update ?");
+
+                    dialog.SetButton("OK", (c, ev) =>
+                    {
+                        // The store page is opened only when the two strings differ. The LATER
+                        // button just dismisses the dialog.
+                        if (Latest_Version != Curr_Version)
+                        {
+                            Device.OpenUri(new System.Uri("https://play.google.com/store/apps/details?id=com.norvano.droid.unify"));
+                        }
+                    });
+                    dialog.SetButton2("LATER", (c, ev) =>
+                    {
+
+                    });
+                    dialog.Show();
+                }
+            }
+            catch (System.Exception ex)
+            {
+                AppManager.Timber.Log(LogSeverity.Error, "[DSAppUpdate.AppUpdate] Exception ", ex);
+                throw ex;
+            }
+        }
+    }
+}
