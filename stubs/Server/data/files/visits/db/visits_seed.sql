@@ -1,0 +1,1 @@
+CREATE TABLE IF NOT EXISTS visit_seed (id INTEGER, place TEXT);
