@@ -42,6 +42,7 @@ namespace lordaLix.Forms.Library
         public static string Save = "\ue621";
         public static string Print = "\ue622";
         public static string Back = "\ue623";
+        public static string Share = "\ue624";
         public static string Delete = "\ue611";
         public static string Cloud = "\ue62a";
         public static string Web = "\ue62b";

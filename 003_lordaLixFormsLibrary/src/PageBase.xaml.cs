@@ -45,6 +45,21 @@ namespace lordaLix.Forms.Library
             InitializeComponent();           
         }
 
+        /// <summary>
+        /// A subclass whose XAML sets Content gets it put inside popuplayout, which stays the page's
+        /// Content, so ShowBusy/PreProcess popups show on every page.
+        /// </summary>
+        protected override void OnPropertyChanged(string propertyName = null)
+        {
+            base.OnPropertyChanged(propertyName);
+            if (propertyName == ContentProperty.PropertyName && popuplayout != null && Content != popuplayout)
+            {
+                View content = Content;
+                Content = popuplayout;
+                popuplayout.Content = content;
+            }
+        }
+
         protected override void OnAppearing()
         {
             try

@@ -318,7 +318,7 @@ namespace lordaLix.RT
         /// </summary>
         public static ITaskDetails GetTaskObject()
         {
-            return (ITaskDetails)Me;
+            return Me as ITaskDetails;
         }
 
         public static BPCDetails Default_BpcDetails { get; set; }
@@ -407,7 +407,7 @@ namespace lordaLix.RT
         /// </summary>
         public static IDataCache GetCacheManager()
         {
-            return (IDataCache)Me;
+            return Me as IDataCache;
         }
         private static AppManager Me = null;
         private static string sRequestId = System.String.Empty;

@@ -6,6 +6,8 @@ namespace lordaLix.RT
     public enum BackButtonConfig
     {
         WEB = 0,
-        NATIVE = 1
+        NATIVE = 1,
+        ENABLE = 2,
+        LOGOUT_APPLICATION = 3
     }
 }

@@ -8,7 +8,8 @@ namespace lordaLix.RT
     /// </summary>
     public enum LogSeverity
     {
-        WARN, DEBUG, ERROR, SUCCESS, INFO
+        WARN, DEBUG, ERROR, SUCCESS, INFO,
+        Warn = WARN, Warning = WARN, Debug = DEBUG, debug = DEBUG, Trace = DEBUG, TRACE = DEBUG, Verbose = DEBUG, Error = ERROR, error = ERROR, Critical = ERROR, Success = SUCCESS, Info = INFO
     }
 
     /// <summary>

@@ -84,7 +84,7 @@ namespace lordaLix.RT
         /// expired login or a URL off the allow-list, is only logged and gives an empty string.
         /// Activity, Task, Exec_Mode and Debug are not used here.
         /// </summary>
-        public static async Task<string> Execute(string Component, string Activity, string Ilbo, string Task, string Service, string Request, int Exec_Mode, bool Debug)
+        public static async Task<string> Execute(string Component, string Activity, string Ilbo, string Task, string Service, string Request, int Exec_Mode = 0, bool Debug = false)
         {
             string sResponse = string.Empty;
             Context ctx = null;

@@ -57,7 +57,7 @@ namespace lordaLix.RT
             }
         }
 
-        public void CreateToken(string Token, int Seq)
+        public void CreateToken(string Token, int Seq = 0)
         {
             try
             {
@@ -95,7 +95,7 @@ namespace lordaLix.RT
         /// <summary>
         /// Datatype and Seq are ignored. Every value is stored as a string property.
         /// </summary>
-        public void Add(string Key, string Value, string Datatype, int Seq)
+        public void Add(string Key, string Value, string Datatype = null, int Seq = 0)
         {
             try
             {
@@ -120,7 +120,7 @@ namespace lordaLix.RT
             }
         }
 
-        public void CreateTokenArray(string Token, int Seq)
+        public void CreateTokenArray(string Token, int Seq = 0)
         {
             try
             {
@@ -349,7 +349,7 @@ namespace lordaLix.RT
         /// array when IsMulti is true. An array gives its first item when IsMulti is false, and an
         /// empty array then throws. Returns whether the token exists.
         /// </summary>
-        public bool SetTokenPointer(string Token, bool IsMulti)
+        public bool SetTokenPointer(string Token, bool IsMulti = false)
         {
             bool bIsTokenExists = false;
             try

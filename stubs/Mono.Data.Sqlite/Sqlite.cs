@@ -36,6 +36,9 @@ namespace Mono.Data.Sqlite
     public class SqliteConnection : DbConnection
     {
         internal readonly Ms.SqliteConnection Inner;
+        // Mono.Data.Sqlite runs a command inside the connection's open transaction without the
+        // caller setting Command.Transaction; Microsoft.Data.Sqlite requires it, so it is kept here.
+        internal SqliteTransaction Current;
 
         public SqliteConnection() : this("")
         {
@@ -71,7 +74,8 @@ namespace Mono.Data.Sqlite
 
         protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
         {
-            return new SqliteTransaction(this, Inner.BeginTransaction(isolationLevel));
+            Current = new SqliteTransaction(this, Inner.BeginTransaction(isolationLevel));
+            return Current;
         }
 
         protected override DbCommand CreateDbCommand() => CreateCommand();
@@ -97,8 +101,14 @@ namespace Mono.Data.Sqlite
 
         public override IsolationLevel IsolationLevel => Inner.IsolationLevel;
         protected override DbConnection DbConnection => connection;
-        public override void Commit() => Inner.Commit();
-        public override void Rollback() => Inner.Rollback();
+        public override void Commit() { Inner.Commit(); Done(); }
+        public override void Rollback() { Inner.Rollback(); Done(); }
+
+        void Done()
+        {
+            if (connection.Current == this)
+                connection.Current = null;
+        }
 
         protected override void Dispose(bool disposing)
         {
@@ -164,14 +174,38 @@ namespace Mono.Data.Sqlite
         protected override DbParameter CreateDbParameter() => inner.CreateParameter();
         public override void Prepare() => inner.Prepare();
 
+        /// <summary>
+        /// Mono.Data.Sqlite behaviour kept for the callers: the connection's open transaction is
+        /// used, a null value binds as NULL, and a name added twice binds its last value.
+        /// </summary>
+        void BeforeExecute()
+        {
+            if (transaction == null && connection?.Current != null)
+                inner.Transaction = connection.Current.Inner;
+            var seen = new System.Collections.Generic.HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            for (int i = inner.Parameters.Count - 1; i >= 0; i--)
+            {
+                var p = inner.Parameters[i];
+                if (!seen.Add(p.ParameterName.TrimStart('@', '$', ':')))
+                {
+                    inner.Parameters.RemoveAt(i);
+                    continue;
+                }
+                if (p.Value == null)
+                    p.Value = DBNull.Value;
+            }
+        }
+
         public override int ExecuteNonQuery()
         {
+            BeforeExecute();
             try { return inner.ExecuteNonQuery(); }
             catch (Exception ex) { throw SqliteException.Wrap(ex); }
         }
 
         public override object ExecuteScalar()
         {
+            BeforeExecute();
             try { return inner.ExecuteScalar(); }
             catch (Exception ex) { throw SqliteException.Wrap(ex); }
         }
@@ -180,6 +214,7 @@ namespace Mono.Data.Sqlite
 
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
         {
+            BeforeExecute();
             try { return new SqliteDataReader(inner.ExecuteReader(behavior)); }
             catch (Exception ex) { throw SqliteException.Wrap(ex); }
         }
@@ -205,7 +240,10 @@ namespace Mono.Data.Sqlite
         public override object this[string name] => inner[name];
         public override int Depth => inner.Depth;
         public override int FieldCount => inner.FieldCount;
-        public override bool HasRows => inner.HasRows;
+        // As in Mono.Data.Sqlite, HasRows turns false once Read has passed the last row (the
+        // callers loop "do { while (Read()) ... } while (HasRows)").
+        bool finished;
+        public override bool HasRows => !finished && inner.HasRows;
         public override bool IsClosed => inner.IsClosed;
         public override int RecordsAffected => inner.RecordsAffected;
 
@@ -233,7 +271,13 @@ namespace Mono.Data.Sqlite
         public override bool IsDBNull(int ordinal) => inner.IsDBNull(ordinal);
         public override DataTable GetSchemaTable() => inner.GetSchemaTable();
         public override bool NextResult() => inner.NextResult();
-        public override bool Read() => inner.Read();
+        public override bool Read()
+        {
+            bool row = inner.Read();
+            if (!row)
+                finished = true;
+            return row;
+        }
         public override void Close() => inner.Close();
 
         protected override void Dispose(bool disposing)

@@ -1,6 +1,4 @@
 using lordaLix.RT.Library;
-using lordaLix.RT.Library.Helpers;
-using lordaLix.RT.Library.Model;
 using Xamarin.Forms;
 
 namespace lordaLix.Forms.Library.CustomControls

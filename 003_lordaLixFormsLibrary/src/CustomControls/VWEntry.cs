@@ -1,6 +1,4 @@
 using lordaLix.RT.Library;
-using lordaLix.RT.Library.Helpers;
-using lordaLix.RT.Library.Model;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;

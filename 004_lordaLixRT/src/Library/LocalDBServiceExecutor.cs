@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using TimberFramework = lordaLix.RT;
 
 namespace lordaLix.RT.Library
 {

@@ -407,7 +407,7 @@ namespace lordaLix.RT.Library
                     // local query runs.
                     if (string.IsNullOrEmpty(inputs))
                         inputs = "{}";
-                    detailsJson = await LocalDBServiceExecutor.ExecuteOnDBAsync(inputs, new Models.Metadata() { Task = Task, Component = Component, Task_Type = AppConstants.STANDARD_TASK, Service = Service }, AdditionalInputs, true);
+                    detailsJson = await LocalDBServiceExecutor.ExecuteOnDBAsync(inputs, new Metadata() { Task = Task, Component = Component, Task_Type = AppConstants.STANDARD_TASK, Service = Service }, AdditionalInputs, true);
                 }
                 catch (Exception ex)
                 {
@@ -523,7 +523,7 @@ namespace lordaLix.RT.Library
             try
             {
                 AppManager.Timber.Log(LogSeverity.INFO, "SyncHelper.ExecuteStandardUploadTask Task " + Task + " [service=" + Service + ",Task=" + Task + "] Starts");
-                string detailsJson = await LocalDBServiceExecutor.ExecuteOnDBAsync(inputs, new Models.Metadata() { Task = Task, Task_Type = AppConstants.STANDARD_TASK, Service = Service, Component = Component }, AdditionalInputs, true);
+                string detailsJson = await LocalDBServiceExecutor.ExecuteOnDBAsync(inputs, new Metadata() { Task = Task, Task_Type = AppConstants.STANDARD_TASK, Service = Service, Component = Component }, AdditionalInputs, true);
                 if ((!string.IsNullOrEmpty(Component)) && (!string.IsNullOrEmpty(Service)))
                 {
                     JObject detailsJObject = JObject.Parse(detailsJson);

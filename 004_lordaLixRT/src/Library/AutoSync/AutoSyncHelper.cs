@@ -61,7 +61,7 @@ namespace lordaLix.RT.Library.AutoSync
                 // exception ends the method through the catch below.
                 if (!string.IsNullOrEmpty (TerminalActions [TaskName].geolocationtask))
                 {
-                    LocationManager locationManager = (LocationManager)Android.App.Application.Context.GetSystemService(Context.LocationService);
+                    LocationManager locationManager = (LocationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.LocationService);
                     Boolean IsGPSEnable = locationManager.IsProviderEnabled(LocationManager.GpsProvider);
                     AppManager.Timber.Log (LogSeverity.DEBUG, "[AutoSync.GeoInfo_SysTask] GeoInfo_SysTask IsGPSEnable = " + IsGPSEnable);
 
@@ -707,7 +707,7 @@ namespace lordaLix.RT.Library.AutoSync
                             AppManager.Timber.Log(LogSeverity.DEBUG, "[AutoSyncHelper.Sync] Before Executing Upload Service Component " + Status.component + " Service " + Status.service + " GUID " + Status.tdlld_guid) ;
                             try
                             {
-                                string result = await SVCHelper.ExecuteService(new UIContext()
+                                await SVCHelper.ExecuteService(new UIContext()
                                 {
                                     Component = Status.component
                                 }, 0, false, Status.request_json);
