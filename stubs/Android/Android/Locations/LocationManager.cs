@@ -1,17 +1,58 @@
-// Stand-in for Mono.Android: Android.Locations (the device's location providers).
+// Stand-in for Mono.Android: Android.Locations (the device's location providers and fixes).
 using System;
+using System.Collections.Generic;
+using Android.OS;
 
 namespace Android.Locations
 {
+    public enum Availability
+    {
+        Available = 2,
+        OutOfService = 0,
+        TemporarilyUnavailable = 1,
+    }
+
+    public interface ILocationListener
+    {
+        void OnLocationChanged(Location location);
+        void OnProviderDisabled(string provider);
+        void OnProviderEnabled(string provider);
+        void OnStatusChanged(string provider, [Android.Runtime.GeneratedEnum] Availability status, Bundle extras);
+    }
+
+    public class Criteria : Java.Lang.Object
+    {
+    }
+
     public class LocationManager : Java.Lang.Object
     {
         public const string GpsProvider = "gps";
         public const string NetworkProvider = "network";
+        public const string PassiveProvider = "passive";
+        public const string ProvidersChangedAction = "android.location.PROVIDERS_CHANGED";
+
+        readonly List<ILocationListener> listeners = new List<ILocationListener>();
+
+        /// <summary>The listeners registered for updates (the host delivers fixes to them).</summary>
+        public IReadOnlyList<ILocationListener> Listeners => listeners;
 
         /// <summary>The stand-in device's GPS is on unless LORDALIX_GPS is set to "off".</summary>
-        public bool IsProviderEnabled(string provider)
+        public virtual bool IsProviderEnabled(string provider)
         {
-            return !string.Equals(Environment.GetEnvironmentVariable("LORDALIX_GPS"), "off", StringComparison.OrdinalIgnoreCase);
+            return !string.Equals(System.Environment.GetEnvironmentVariable("LORDALIX_GPS"), "off", StringComparison.OrdinalIgnoreCase);
+        }
+
+        public virtual void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener)
+        {
+            lock (listeners)
+                if (!listeners.Contains(listener))
+                    listeners.Add(listener);
+        }
+
+        public virtual void RemoveUpdates(ILocationListener listener)
+        {
+            lock (listeners)
+                listeners.Remove(listener);
         }
     }
 
@@ -25,5 +66,11 @@ namespace Android.Locations
         public string Provider { get; set; }
         public double Latitude { get; set; }
         public double Longitude { get; set; }
+        public double Altitude { get; set; }
+        public float Accuracy { get; set; }
+        public float Speed { get; set; }
+        public float Bearing { get; set; }
+        public long Time { get; set; }
+        public bool IsFromMockProvider { get; set; }
     }
 }

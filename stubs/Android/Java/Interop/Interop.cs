@@ -1,0 +1,20 @@
+// Stand-in for Mono.Android: Java.Interop.ExportAttribute (exports a method to Java under a name).
+using System;
+
+namespace Java.Interop
+{
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Constructor)]
+    public sealed class ExportAttribute : Attribute
+    {
+        public ExportAttribute()
+        {
+        }
+
+        public ExportAttribute(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+    }
+}

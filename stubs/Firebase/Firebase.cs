@@ -1,0 +1,71 @@
+// Stand-in for Xamarin.Firebase.Common (Firebase.FirebaseApp) and Xamarin.Firebase.Messaging (Firebase.Messaging).
+using System;
+using System.Collections.Generic;
+using Android.Content;
+
+namespace Firebase
+{
+    public class FirebaseApp : Java.Lang.Object
+    {
+        static FirebaseApp instance;
+
+        FirebaseApp(Context context)
+        {
+            ApplicationContext = context;
+        }
+
+        public Context ApplicationContext { get; }
+
+        /// <summary>Initialises the default app once; later calls return it.</summary>
+        public static FirebaseApp InitializeApp(Context context) => instance ??= new FirebaseApp(context);
+
+        public static FirebaseApp Instance => instance ?? throw new Java.Lang.IllegalStateException("Default FirebaseApp is not initialized in this process. Make sure to call FirebaseApp.initializeApp(Context) first.");
+    }
+}
+
+namespace Firebase.Messaging
+{
+    /// <summary>Cloud messaging: the instance's registration token (made once per process run by the stand-in).</summary>
+    public class FirebaseMessaging : Java.Lang.Object
+    {
+        static readonly FirebaseMessaging instance = new FirebaseMessaging();
+        string token;
+
+        public static FirebaseMessaging Instance => instance;
+
+        public bool AutoInitEnabled { get; set; } = true;
+
+        public virtual Android.Gms.Tasks.Task GetToken()
+        {
+            var source = new Android.Gms.Tasks.TaskCompletionSource();
+            token ??= Guid.NewGuid().ToString("N");
+            source.SetResult(new Java.Lang.String(token));
+            return source.Task;
+        }
+    }
+
+    public class FirebaseMessagingService : Android.App.Service
+    {
+        public override Android.OS.IBinder OnBind(Intent intent) => null;
+
+        public virtual void OnMessageReceived(RemoteMessage message)
+        {
+        }
+
+        public virtual void OnNewToken(string token)
+        {
+        }
+    }
+
+    public class RemoteMessage : Java.Lang.Object
+    {
+        public RemoteMessage(IDictionary<string, string> data)
+        {
+            Data = data;
+        }
+
+        public IDictionary<string, string> Data { get; }
+        public string MessageId { get; set; }
+        public string From { get; set; }
+    }
+}

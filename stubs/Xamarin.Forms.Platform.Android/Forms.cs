@@ -1,0 +1,62 @@
+// Stand-in for Xamarin.Forms.Platform.Android: Xamarin.Forms.Forms (Init), ExportRendererAttribute, FormsAppCompatActivity.
+using System;
+using Android.Content;
+using Android.OS;
+
+namespace Xamarin.Forms
+{
+    /// <summary>Starts Xamarin.Forms on Android. The stand-in records the activity context; the headless set-up comes later.</summary>
+    public static class Forms
+    {
+        [Obsolete("Context is obsolete as of version 2.5. Please use a local context instead.")]
+        public static Context Context { get; private set; }
+
+        public static bool IsInitialized { get; private set; }
+
+        /// <summary>Raised once Init has run (the host sets up Xamarin.Forms here).</summary>
+        public static event EventHandler<Context> Initialized;
+
+        public static void Init(Context activity, Bundle bundle)
+        {
+#pragma warning disable CS0618
+            Context = activity;
+#pragma warning restore CS0618
+            IsInitialized = true;
+            Initialized?.Invoke(null, activity);
+        }
+    }
+
+    /// <summary>Names the renderer that draws a Xamarin.Forms element on Android.</summary>
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class ExportRendererAttribute : HandlerAttribute
+    {
+        public ExportRendererAttribute(Type handler, Type target)
+            : base(handler, target)
+        {
+        }
+
+        public ExportRendererAttribute(Type handler, Type target, Type[] supportedVisuals)
+            : base(handler, target, supportedVisuals)
+        {
+        }
+    }
+}
+
+namespace Xamarin.Forms.Platform.Android
+{
+    /// <summary>The activity that hosts a Xamarin.Forms application.</summary>
+    public class FormsAppCompatActivity : AndroidX.AppCompat.App.AppCompatActivity
+    {
+        Xamarin.Forms.Application application;
+
+        /// <summary>Raised when LoadApplication is called (the host shows the application's main page).</summary>
+        public static event EventHandler<Xamarin.Forms.Application> ApplicationLoaded;
+
+        protected void LoadApplication(Xamarin.Forms.Application application)
+        {
+            this.application = application ?? throw new ArgumentNullException(nameof(application));
+            Xamarin.Forms.Application.Current = application;
+            ApplicationLoaded?.Invoke(this, application);
+        }
+    }
+}
