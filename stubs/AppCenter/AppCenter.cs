@@ -1,0 +1,29 @@
+// Stand-in for Microsoft.AppCenter: AppCenter.Start remembers which services were started; there is no
+// App Center service here, so nothing is sent.
+using System;
+using System.Collections.Generic;
+
+namespace Microsoft.AppCenter
+{
+    public static class AppCenter
+    {
+        static readonly HashSet<Type> started = new HashSet<Type>();
+
+        public static void Start(string appSecret, params Type[] services)
+        {
+            lock (started)
+            {
+                foreach (Type service in services ?? Array.Empty<Type>())
+                    started.Add(service);
+            }
+        }
+
+        internal static bool IsStarted(Type service)
+        {
+            lock (started)
+            {
+                return started.Contains(service);
+            }
+        }
+    }
+}
