@@ -62,7 +62,7 @@ namespace lordaLix.Droid.Library
                     // decrypted and run as one command.
                     using (StreamReader sr = new StreamReader(Android.App.Application.Context.Assets.Open("System.txt")))
                     {
-                        new SqliteCommand(CryptoHelper.Sym_Decryption(sr.ReadToEnd(), StringToByteArray("YOUR_SCHEMA_KEY_HEX"), StringToByteArray("YOUR_SCHEMA_IV_HEX")), localConnection).ExecuteNonQuery();
+                        new SqliteCommand(CryptoHelper.Sym_Decryption(sr.ReadToEnd(), StringToByteArray("42BA1BD12DBE2555385C6EDECD8DDCCE75294F6152964AE8E6DAE8139056668F"), StringToByteArray("96DB742A46B508456A70D1DAAFAB187B")), localConnection).ExecuteNonQuery();
                     }
                 }
                 else
