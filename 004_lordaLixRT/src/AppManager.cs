@@ -164,6 +164,9 @@ namespace lordaLix.RT
         public static bool NFCFlag { get; set; } = false;
         public bool IsReportPageActive { get; set; } = false;
         public bool IsReportPageError { get; set; } = false;
+        public bool IsBiometricsEnabled { get; set; } = false;
+        public bool IsSyncRequired { get; set; } = false;
+        public static IFaceIDHelper FaceIDHelper { get; set; }
 
         private bool IsDebugRecordEnabled { get; set; }
 

@@ -21,7 +21,7 @@ namespace lordaLix.RT
         void Log(Exception ex);
         void Log(string msg);
         void Log(string tag, string msg);
-        void Log(LogSeverity severity, string msg);
+        void Log(LogSeverity Severity, string Message);
         void Log(LogSeverity severity, Exception ex);
         void Log(LogSeverity severity, string msg, string tag = null);
         void Log(LogSeverity severity, string msg, Exception ex);

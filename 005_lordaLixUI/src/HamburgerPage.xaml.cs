@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using lordaLix.Forms.Library;
 using lordaLix.Forms.Library.CustomControls;
 using Android.Webkit;
-using lordaLix.Forms.Library.Helpers;
 using lordaLix.RT;
 using lordaLix.RT.Library;
 using lordaLix.UI.Utils;
@@ -61,6 +60,7 @@ namespace lordaLix.UI
 
                 TapGestureRecognizer debugTapGestureRecognition = new TapGestureRecognizer();
                 debugTapGestureRecognition.Tapped += DebugIconTapGestureReconizer_Tapped;
+                DebugIcon.GestureRecognizers.Add(debugTapGestureRecognition);
 
                 TapGestureRecognizer slLogOutTapGestureRecognition = new TapGestureRecognizer();
                 slLogOut.GestureRecognizers.Add(slLogOutTapGestureRecognition);
@@ -69,6 +69,7 @@ namespace lordaLix.UI
 
                 TapGestureRecognizer DebugRecordImgTapGestureRecognition = new TapGestureRecognizer();
                 DebugRecordImgTapGestureRecognition.Tapped += DebugRecordImgTapGestureRecognizer_Tapped;
+                DebugRecordImg.GestureRecognizers.Add(DebugRecordImgTapGestureRecognition);
 
                 activityList.ItemTapped += activityList_ItemTapped;
                 FavouritesItemList.ItemTapped += FavouritesItemList_ItemTapped;
@@ -447,7 +448,7 @@ namespace lordaLix.UI
                         if (Network.HasConnectivity())
                         {
                             ObjRolesLst = await SecurityHelper.GetUserDefaults();
-                            ObjDetails = await SecurityHelper.GetBPCDetails("lordaLix");
+                            ObjDetails = await SecurityHelper.GetBPCDetails("lordaLix", 0);
                             await SecurityHelper.UpdateLastLogin();
                         }
                         else

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using lordaLix.RT.Library.Models;
-using Plugin.Geofence;
 
 #if ANDROID
 using Android.OS;

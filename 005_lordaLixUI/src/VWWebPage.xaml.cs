@@ -1,7 +1,6 @@
 using lordaLix.RT;
 using lordaLix.RT.Library;
 using lordaLix.RT.Library.Models;
-using Plugin.Geofence;
 using System;
 using System.IO;
 using System.Linq;
@@ -45,6 +44,15 @@ namespace lordaLix.UI
         }
 
  
+        /// <summary>
+        /// The page's view model (its BindingContext, VWWebPage_VM); the Android head reads it on a
+        /// back press.
+        /// </summary>
+        public object GetPageModel()
+        {
+            return ObjVWWebPage_VM;
+        }
+
         /// <summary>
         /// Returns from the report view to the main browser and clears the report error flag first.
         /// </summary>

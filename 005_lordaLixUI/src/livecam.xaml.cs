@@ -1,11 +1,8 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using MELLETOR.Model.Base;
-using MELLETOR.Helper;
 using lordaLix.Forms.Library;
 using lordaLix.Forms.Library.CustomControls;
-using Plugin.Geofence;
 using static lordaLix.Forms.Library.CustomControls.VWCameraScanView;
 
 namespace lordaLix.UI

@@ -38,7 +38,7 @@ namespace lordaLix.UI.AnywherePlugins
             try
             {
                 LocationManager locationmanager;
-                locationmanager = (LocationManager)Android.App.Application.Context.GetSystemService(Context.LocationService);
+                locationmanager = (LocationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.LocationService);
 
                 // Either way GPS is switched on first if it is off; without permission the
                 // permission is also requested and the user is sent to the settings screen.

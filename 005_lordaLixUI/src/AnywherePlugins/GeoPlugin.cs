@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
+using PermissionStatus = Xamarin.Essentials.PermissionStatus;
 using Xamarin.Forms;
 
 namespace lordaLix.UI.AnywherePlugins

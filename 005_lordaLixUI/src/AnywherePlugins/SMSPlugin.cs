@@ -30,7 +30,7 @@ namespace lordaLix.UI.AnywherePlugins
                             //Get Task Name Details --- = TaskName Property Component.
                             String[] task = requestData.meta.Task.Split('~');
                             var taskname = (task.Length > 1) ? task[1] : AppConstants.SYS_SMS_FETCH;
-                            await LocalDBServiceExecutor.ExecuteOnDBAsync(ObjSms_VM, taskname, component: requestData.meta.Component);
+                            await LocalDBServiceExecutor.ExecuteOnDBAsync(ObjSms_VM, taskname, Component: requestData.meta.Component);
                         }
                         else if (!String.IsNullOrEmpty(requestData.data))
                         {

@@ -8,7 +8,7 @@ using Xamarin.Forms;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using ImagePlugin;
+using static lordaLix.UI.AnywherePlugins.ImagePlugin;
 using lordaLix.RT;
 using lordaLix.RT.Library;
 using lordaLix.RT.Native.Utils;

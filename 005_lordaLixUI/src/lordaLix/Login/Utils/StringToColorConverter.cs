@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 
 using lordaLix.RT;
-using lordaLix.RT.AppManager;
+using static lordaLix.RT.AppManager;
 
 using Xamarin.Forms;
 
