@@ -7,7 +7,7 @@ using lordaLix.UI;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ExportRenderer(typeof(RDLPDFWebView), typeof(AndroidRDLPDFWebViewRenderer))]
+[assembly: ExportRenderer(typeof(RDLPDFWebView), typeof(lordaLix.Droid.AndroidRDLPDFWebViewRenderer))]
 namespace lordaLix.Droid
 {
     public class AndroidRDLPDFWebViewRenderer : WebViewRenderer

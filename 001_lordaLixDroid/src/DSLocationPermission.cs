@@ -9,6 +9,7 @@ using Android.Locations;
 using Android.Content;
 using Android.App;
 using AndroidX.Core.App;
+using PermissionStatus = lordaLix.RT.PermissionStatus;
 
 namespace lordaLix.Droid
 {
@@ -29,7 +30,7 @@ namespace lordaLix.Droid
         
             // Either "always" or "when in use" counts as granted here; the always check runs first
             // so the second check is skipped when it already passes.
-            bool isGranted = await Permissions.CheckStatusAsync<Permissions.LocationAlways>() == PermissionStatus.Granted;
+            bool isGranted = await Permissions.CheckStatusAsync<Permissions.LocationAlways>() == Xamarin.Essentials.PermissionStatus.Granted;
             if (!isGranted)
             {
                 isGranted = await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>() == Xamarin.Essentials.PermissionStatus.Granted;
@@ -90,17 +91,17 @@ namespace lordaLix.Droid
 
         public async Task<PermissionStatus> RequestLocationWhenInUsePermission()
         {
-            return await Permissions.RequestAsync<Permissions.LocationWhenInUse>();
+            return (PermissionStatus)await Permissions.RequestAsync<Permissions.LocationWhenInUse>();
         }
 
         public async Task<PermissionStatus> CheckLocationWhenInUsePermission()
         {
-            return await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>();
+            return (PermissionStatus)await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>();
         }
 
         public async Task<PermissionStatus> CheckLocationAlwaysPermission()
         {
-            return await Permissions.CheckStatusAsync<Permissions.LocationAlways>();
+            return (PermissionStatus)await Permissions.CheckStatusAsync<Permissions.LocationAlways>();
         }
         public bool OpenSettingsUI(int requestCode)
         {

@@ -703,7 +703,7 @@ namespace lordaLix.Droid
                             if (isFaceIDSucceeded)
                             {
                                 AppManager.Timber.Log(LogSeverity.Info, "[MainActivity.OnBackPress] FaceID Authentication Success ");
-                                (((Xamarin.Forms.Application.Current.MainPage as MasterDetailPage).Detail as VWWebPage).GetPageModel() as WebPageVM).SyncBackGroundData(Constants.API_OPERATION_SYNC_DATA_COMPLETE_WITH_UPLOADS);
+                                (((Xamarin.Forms.Application.Current.MainPage as MasterDetailPage).Detail as VWWebPage).GetPageModel() as VWWebPage_VM).SyncBackGroundData(Constants.API_OPERATION_SYNC_DATA_COMPLETE_WITH_UPLOADS);
                             }
                         }
                         else if (AppManager.GetAppManager().IsReportPageError)
@@ -711,8 +711,8 @@ namespace lordaLix.Droid
 
                             /////report page error- back press so refresh webpage/////
                             AppManager.GetAppManager().IsReportPageError = false;
-                            ((((Xamarin.Forms.Application.Current.MainPage as MasterDetailPage)
-                                .Detail) as VWWebPage)?.ResetBrowsers());
+                            (((Xamarin.Forms.Application.Current.MainPage as MasterDetailPage)
+                                .Detail) as VWWebPage)?.ResetBrowsers();
 
                         }
                         else if (AppManager.GetAppManager().GetBackButtonConfig() == BackButtonConfig.ENABLE)
@@ -721,7 +721,7 @@ namespace lordaLix.Droid
                             RT.Library.PluginResult result = new RT.Library.PluginResult("BACKBUTTONCLICK", RT.Library.PluginResult.Status.INTERNALERROR);
                             // The callback id must match the name the web template listens for.
                             result.CallbackId = "BACKBUTTONCLICK";
-                            (((Xamarin.Forms.Application.Current.MainPage as MasterDetailPage).Detail as VWWebPage).ExecuteScript(result.ToString()));
+                            ((Xamarin.Forms.Application.Current.MainPage as MasterDetailPage).Detail as VWWebPage).ExecuteScript(result.ToString());
                         }
 
                         else

@@ -9,6 +9,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using static Android.Icu.Text.CaseMap;
 using lordaLix.RT;
+using PermissionStatus = Xamarin.Essentials.PermissionStatus;
 namespace lordaLix.Droid.Library
 {
     /// <summary>

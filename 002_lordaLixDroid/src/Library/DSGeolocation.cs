@@ -14,6 +14,7 @@ using System.Threading.Tasks;
 using lordaLix.RT.Native.Utils;
 using Android.Gms.Location;
 using Android.Gms.Common.Apis;
+using PermissionStatus = Xamarin.Essentials.PermissionStatus;
 
 namespace lordaLix.Droid.Library
 {

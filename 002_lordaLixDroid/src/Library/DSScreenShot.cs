@@ -48,6 +48,27 @@ namespace lordaLix.Droid.Library
             return null;
         }
 
+        /// <summary>
+        /// The camera the scanner view has open: "Front" for a face scan, "Back" for a barcode
+        /// scan, and an empty string while no camera source is open.
+        /// </summary>
+        public Task<string> GetCameraType()
+        {
+            string cameraType = string.Empty;
+            try
+            {
+                if (AppManager.IsCameraSource)
+                {
+                    cameraType = lordaLix.Forms.Library.CustomControls.VWCameraScanView.Typeofscan == "Face" ? "Front" : "Back";
+                }
+            }
+            catch (Exception ex)
+            {
+                AppManager.Timber.Log(LogSeverity.Debug, ex);
+            }
+            return Task.FromResult(cameraType);
+        }
+
 
     }
 }

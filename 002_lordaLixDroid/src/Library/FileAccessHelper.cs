@@ -41,6 +41,29 @@ namespace lordaLix.Droid.Library
         }
 
         /// <summary>
+        /// Returns the path of Databases/filename.ext under internal storage for an export file,
+        /// creating the folder when absent; the file itself is written by the exporter.
+        /// </summary>
+        public static string GetCSVFilePath(string filename, string ext)
+        {
+            try
+            {
+                DSStoragePath path = new DSStoragePath();
+                string folderPath = Path.Combine(path.InternalStorage, "Databases");
+
+                if (!Directory.Exists(folderPath))
+                {
+                    Directory.CreateDirectory(folderPath);
+                }
+                return Path.Combine(folderPath, filename + "." + ext);
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+
+        /// <summary>
         /// Closes both streams after copying, so the caller must not use them afterwards.
         /// </summary>
         private static void CopyDatabaseIfNotExists(Stream readStream, Stream writeStream)

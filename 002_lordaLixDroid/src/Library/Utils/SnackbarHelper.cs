@@ -22,6 +22,14 @@ namespace lordaLix.Droid.Library.Utils
 
         }
 
+        /// <summary>
+        /// Shows the message for the snackbar's long length.
+        /// </summary>
+        public static void Show(LogSeverity messageType, string message)
+        {
+            Show(messageType, message, Snackbar.LengthLong);
+        }
+
         public static void Show(LogSeverity messageType, string message, int duration)
         {
             try

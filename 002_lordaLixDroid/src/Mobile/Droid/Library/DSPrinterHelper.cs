@@ -156,6 +156,26 @@ namespace Mobile.Droid.Library
             }
         }
 
+        /// <summary>
+        /// Shows the report server's error page (HTML) as the message of an alert on the current
+        /// activity.
+        /// </summary>
+        public void ShowReportErrorAlert(string htmlContent)
+        {
+            try
+            {
+                var alert = new Android.App.AlertDialog.Builder(Platform.CurrentActivity);
+                alert.SetTitle("Report");
+                alert.SetMessage(Html.FromHtml(htmlContent ?? string.Empty).ToString());
+                alert.SetPositiveButton("Ok", delegate (object senderAlert, DialogClickEventArgs args) { });
+                alert.Show();
+            }
+            catch (Exception ex)
+            {
+                AppManager.Timber.Log(LogSeverity.Error, "[DSPrinterHelper.ShowReportErrorAlert] Exception ", ex);
+            }
+        }
+
         public static void Share(string filePath)
         {
             try
