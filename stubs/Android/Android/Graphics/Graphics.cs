@@ -270,6 +270,12 @@ namespace Android.Graphics
             Rotation += degrees;
             return true;
         }
+
+        public virtual bool PreRotate(float degrees)
+        {
+            Rotation += degrees;
+            return true;
+        }
     }
 
     /// <summary>A canvas that draws onto a bitmap; the stand-in has no rasteriser, so drawing leaves the pixels as they are.</summary>
