@@ -30,6 +30,7 @@ using Android.Webkit;
 using lordaLix.Droid.Library;
 using System.IdentityModel.Tokens.Jwt;
 
+[assembly: Xamarin.Forms.Dependency(typeof(lordaLix.Droid.DSActivityHelper))]
 namespace lordaLix.Droid
 {
     /// <summary>

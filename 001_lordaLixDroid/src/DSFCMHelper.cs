@@ -14,6 +14,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(lordaLix.Droid.DSFCMHelper))]
 namespace lordaLix.Droid
 {
     public class DSFCMHelper : IFCMHelper

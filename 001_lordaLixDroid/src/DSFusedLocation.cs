@@ -8,6 +8,7 @@ using lordaLix.RT.Native.Utils;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(lordaLix.Droid.DSFusedLocation))]
 namespace lordaLix.Droid
 {
     /// <summary>

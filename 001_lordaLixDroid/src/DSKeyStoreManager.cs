@@ -11,6 +11,7 @@ using lordaLix.RT.Native.Utils;
 using Xamarin.Essentials;
 using Android.Content.PM;
 
+[assembly: Xamarin.Forms.Dependency(typeof(lordaLix.Droid.DSKeyStoreManager))]
 namespace lordaLix.Droid
 {
     /// <summary>

@@ -11,6 +11,7 @@ using Android.App;
 using AndroidX.Core.App;
 using PermissionStatus = lordaLix.RT.PermissionStatus;
 
+[assembly: Xamarin.Forms.Dependency(typeof(lordaLix.Droid.DSLocationPermission))]
 namespace lordaLix.Droid
 {
     /// <summary>

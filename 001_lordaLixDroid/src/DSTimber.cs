@@ -7,6 +7,7 @@ using lordaLix.Droid.Library.Utils;
 using lordaLix.RT.Native.Distribution;
 using Android.Util;
 
+[assembly: Xamarin.Forms.Dependency(typeof(lordaLix.Droid.DSTimber))]
 namespace lordaLix.Droid
 {
     /// <summary>

@@ -28,6 +28,7 @@ using Android.Gms.Extensions;
 using System.IO;
 using Firebase.Messaging;
 
+[assembly: Xamarin.Forms.Dependency(typeof(lordaLix.Droid.FCMFirebaseMessagingService))]
 namespace lordaLix.Droid
 {
 	[Service(Exported = true)]

@@ -12,6 +12,7 @@ using Android.Graphics;
 using System.IO;
 using IOPath = System.IO.Path;
 
+[assembly: Xamarin.Forms.Dependency(typeof(lordaLix.Droid.DSReportHelper))]
 namespace lordaLix.Droid
 {
     /// <summary>

@@ -5,7 +5,7 @@ using Android.OS;
 
 namespace Xamarin.Forms
 {
-    /// <summary>Starts Xamarin.Forms on Android. The stand-in records the activity context; the headless set-up comes later.</summary>
+    /// <summary>Starts Xamarin.Forms on Android: sets up the headless platform (Platform.Init) for the activity.</summary>
     public static class Forms
     {
         [Obsolete("Context is obsolete as of version 2.5. Please use a local context instead.")]
@@ -13,7 +13,7 @@ namespace Xamarin.Forms
 
         public static bool IsInitialized { get; private set; }
 
-        /// <summary>Raised once Init has run (the host sets up Xamarin.Forms here).</summary>
+        /// <summary>Raised once Init has run.</summary>
         public static event EventHandler<Context> Initialized;
 
         public static void Init(Context activity, Bundle bundle)
@@ -21,6 +21,7 @@ namespace Xamarin.Forms
 #pragma warning disable CS0618
             Context = activity;
 #pragma warning restore CS0618
+            Xamarin.Forms.Platform.Android.Platform.Init(activity);
             IsInitialized = true;
             Initialized?.Invoke(null, activity);
         }
@@ -33,12 +34,20 @@ namespace Xamarin.Forms
         public ExportRendererAttribute(Type handler, Type target)
             : base(handler, target)
         {
+            ElementType = handler;
+            RendererType = target;
         }
 
         public ExportRendererAttribute(Type handler, Type target, Type[] supportedVisuals)
             : base(handler, target, supportedVisuals)
         {
+            ElementType = handler;
+            RendererType = target;
         }
+
+        // As in Xamarin.Forms, "handler" names the element type and "target" its renderer.
+        internal Type ElementType { get; }
+        internal Type RendererType { get; }
     }
 }
 
@@ -55,8 +64,16 @@ namespace Xamarin.Forms.Platform.Android
         protected void LoadApplication(Xamarin.Forms.Application application)
         {
             this.application = application ?? throw new ArgumentNullException(nameof(application));
-            Xamarin.Forms.Application.Current = application;
+            Platform.Start(application);
             ApplicationLoaded?.Invoke(this, application);
+        }
+
+        /// <summary>The back key goes to the page in front first; unhandled, the activity handles it (finishes).</summary>
+        public override void OnBackPressed()
+        {
+            if (application != null && Platform.SendBackButtonPressed(application))
+                return;
+            base.OnBackPressed();
         }
     }
 }

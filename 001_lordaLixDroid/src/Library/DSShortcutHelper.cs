@@ -6,6 +6,7 @@ using Android.Content.PM;
 using Android.Graphics;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(lordaLix.Droid.Library.DSShortcutHelper))]
 namespace lordaLix.Droid.Library
 {
     public class DSShortcutHelper : RT.IShortcutHelper

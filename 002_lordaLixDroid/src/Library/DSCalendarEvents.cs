@@ -4,6 +4,7 @@ using lordaLix.RT.Native.Utils;
 using System;
 using App = Android.App.Application;
 
+[assembly: Xamarin.Forms.Dependency(typeof(lordaLix.Droid.Library.DSCalendarEvents))]
 namespace lordaLix.Droid.Library
 {
     /// <summary>

@@ -8,6 +8,7 @@ using lordaLix.RT.Native.Utils;
 using System;
 using System.IO;
 
+[assembly: Xamarin.Forms.Dependency(typeof(lordaLix.Droid.Library.DSDeviceDetails))]
 namespace lordaLix.Droid.Library
 {
     /// <summary>

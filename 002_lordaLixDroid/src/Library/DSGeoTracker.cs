@@ -10,6 +10,7 @@ using Xamarin.Forms;
 using static Android.Icu.Text.CaseMap;
 using lordaLix.RT;
 using PermissionStatus = Xamarin.Essentials.PermissionStatus;
+[assembly: Xamarin.Forms.Dependency(typeof(lordaLix.Droid.Library.DSGeoTracker))]
 namespace lordaLix.Droid.Library
 {
     /// <summary>

@@ -16,6 +16,7 @@ using Android.Gms.Location;
 using Android.Gms.Common.Apis;
 using PermissionStatus = Xamarin.Essentials.PermissionStatus;
 
+[assembly: Xamarin.Forms.Dependency(typeof(lordaLix.Droid.Library.DSGeolocation))]
 namespace lordaLix.Droid.Library
 {
     /// <summary>

@@ -7,6 +7,7 @@ using System;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(lordaLix.Droid.Library.DSKeygaurdManager))]
 namespace lordaLix.Droid.Library
 {
     /// <summary>

@@ -14,6 +14,7 @@ using lordaLix.RT.Library.AutoSync;
 using lordaLix.RT.Library;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(lordaLix.Droid.Library.DSNetworkConnection))]
 namespace lordaLix.Droid.Library
 {
     /// <summary>
@@ -35,6 +36,7 @@ namespace lordaLix.Droid.Library
         {
             // Requires RegisterNetworkChanges to have run first; receiver is static and is only
             // created there, so constructing earlier throws.
+            RegisterNetworkChanges();
             receiver.ConnectionChanged = OnConnectivityChanged;
         }
 

@@ -2,6 +2,7 @@ using Android.App;
 using Android.Content;
 using lordaLix.RT.Native.Utils;
 
+[assembly: Xamarin.Forms.Dependency(typeof(lordaLix.Droid.Library.DSPhoneCall))]
 namespace lordaLix.Droid.Library
 {
     public class DSPhoneCall:Java.Lang.Object,IPhoneCall

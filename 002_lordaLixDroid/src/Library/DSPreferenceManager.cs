@@ -3,6 +3,7 @@ using lordaLix.RT;
 using System;
 using System.Text;
 
+[assembly: Xamarin.Forms.Dependency(typeof(lordaLix.Droid.Library.DSPreferenceManager))]
 namespace lordaLix.Droid.Library
 {
     /// <summary>

@@ -9,6 +9,7 @@ using Plugin.CurrentActivity;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(lordaLix.Droid.Library.DSScreenShot))]
 namespace lordaLix.Droid.Library
 {
     public class DSScreenShot:IScreenShot

@@ -7,6 +7,7 @@ using lordaLix.RT.Native.Utils;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(lordaLix.Droid.Library.DependencyServices.DSAppandDeviceInfo))]
 namespace lordaLix.Droid.Library.DependencyServices
 {
     public class DSAppandDeviceInfo : IAppDeviceInfo

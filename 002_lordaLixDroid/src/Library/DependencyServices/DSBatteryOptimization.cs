@@ -9,6 +9,7 @@ using lordaLix.RT;
 using lordaLix.RT.Native.Utils;
 using Android.App;
 
+[assembly: Xamarin.Forms.Dependency(typeof(lordaLix.Droid.Library.DependencyServices.DSBatteryOptimization))]
 namespace lordaLix.Droid.Library.DependencyServices
 {
     /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using lordaLix.RT;
 
+[assembly: Xamarin.Forms.Dependency(typeof(lordaLix.Droid.Library.DependencyServices.DSClearcache))]
 namespace lordaLix.Droid.Library.DependencyServices
 {
     public class DSClearcache : IClearcache

@@ -5,6 +5,7 @@ using Android.OS;
 
 using lordaLix.RT;
 
+[assembly: Xamarin.Forms.Dependency(typeof(lordaLix.Droid.Library.DependencyServices.DSStoragePath))]
 namespace lordaLix.Droid.Library.DependencyServices
 {
     public class DSStoragePath : IStoragePath

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using lordaLix.RT;
 
 
+[assembly: Xamarin.Forms.Dependency(typeof(lordaLix.Droid.Library.DependencyServices.DSZipHelper))]
 namespace lordaLix.Droid.Library.DependencyServices
 {
     public class DSZipHelper : IZip

@@ -31,10 +31,14 @@ namespace Android.Util
     /// <summary>Android's log: written to standard error as "priority/tag: message".</summary>
     public static class Log
     {
+        /// <summary>Each line written (the host keeps them).</summary>
+        public static event Action<string> Written;
+
         static int Write(char priority, string tag, string msg)
         {
             string line = priority + "/" + tag + ": " + msg;
             Console.Error.WriteLine(line);
+            Written?.Invoke(line);
             return line.Length;
         }
 

@@ -5,6 +5,7 @@ using Plugin.CurrentActivity;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Mobile.Droid.Library.DSAppUpdate))]
 namespace Mobile.Droid.Library
 {
     /// <summary>

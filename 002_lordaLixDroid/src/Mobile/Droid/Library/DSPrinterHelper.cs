@@ -19,6 +19,7 @@ using lordaLix.RT.Library;
 using IOException = System.IO.IOException;
 using Java.IO;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Mobile.Droid.Library.DSPrinterHelper))]
 namespace Mobile.Droid.Library
 {
     /// <summary>

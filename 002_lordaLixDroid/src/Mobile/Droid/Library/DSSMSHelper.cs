@@ -13,6 +13,7 @@ using lordaLix.RT;
 using Plugin.CurrentActivity;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Mobile.Droid.Library.DSSMSHelper))]
 namespace Mobile.Droid.Library
 {
     /// <summary>

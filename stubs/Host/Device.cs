@@ -1,0 +1,202 @@
+// The host's device: the app's base context (files, directories, assets, shared preferences under one app-data
+// folder; system services; activity and service starts handed to the instrumentation) and the package manager.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using System.Xml.Linq;
+using Android.Content;
+using Android.Content.PM;
+using Android.Content.Res;
+
+namespace lordaLix.Host
+{
+    /// <summary>The app's base context on the host: everything lives under the app-data folder DataDir.</summary>
+    public sealed class DeviceContext : Context
+    {
+        readonly Dictionary<string, Java.Lang.Object> services = new Dictionary<string, Java.Lang.Object>();
+        readonly Dictionary<string, FileSharedPreferences> prefs = new Dictionary<string, FileSharedPreferences>();
+        readonly AssetManager assets;
+        readonly PackageManager packageManager;
+        readonly string packageName;
+
+        public DeviceContext(string dataDir, DeviceInstrumentation instrumentation)
+        {
+            DataDir = Path.GetFullPath(dataDir);
+            Instrumentation = instrumentation;
+            Directory.CreateDirectory(DataDir);
+            assets = new AssetManager(Path.Combine(AppContext.BaseDirectory, "Assets"));
+            string manifest = Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml");
+            XElement root = File.Exists(manifest) ? XDocument.Load(manifest).Root : null;
+            XNamespace android = "http://schemas.android.com/apk/res/android";
+            packageName = (string)root?.Attribute("package") ?? "lordaLix";
+            packageManager = new DevicePackageManager(packageName, (string)root?.Attribute(android + "versionName") ?? "1.0");
+            Android.OS.Environment.ExternalStorageDirectory = new Java.IO.File(Dir("sdcard"));
+        }
+
+        public string DataDir { get; }
+        public DeviceInstrumentation Instrumentation { get; }
+        public Android.App.Application Application { get; internal set; }
+        public List<(BroadcastReceiver Receiver, IntentFilter Filter)> Receivers { get; } = new List<(BroadcastReceiver, IntentFilter)>();
+
+        string Dir(params string[] parts)
+        {
+            string dir = Path.Combine(new[] { DataDir }.Concat(parts).ToArray());
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        public override Context ApplicationContext => (Context)Application ?? this;
+        public override AssetManager Assets => assets;
+        public override PackageManager PackageManager => packageManager;
+        public override string PackageName => packageName;
+        public override ApplicationInfo ApplicationInfo => new ApplicationInfo { DataDir = DataDir, SourceDir = AppContext.BaseDirectory };
+        public override Java.IO.File FilesDir => new Java.IO.File(Dir("files"));
+        public override Java.IO.File GetDir(string name, FileCreationMode mode) => new Java.IO.File(Dir("app_" + (name ?? "null")));
+        public override Java.IO.File GetExternalFilesDir(string type)
+            => new Java.IO.File(type == null ? Dir("sdcard", "Android", "data", packageName, "files") : Dir("sdcard", "Android", "data", packageName, "files", type));
+
+        public override ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode)
+        {
+            lock (prefs)
+            {
+                if (!prefs.TryGetValue(name, out var store))
+                    prefs[name] = store = new FileSharedPreferences(Path.Combine(Dir("shared_prefs"), name + ".json"));
+                return store;
+            }
+        }
+
+        public override Permission CheckSelfPermission(string permission) => Permission.Granted;
+
+        public override Resources Resources { get; } = new DeviceResources(new Configuration());
+
+        /// <summary>A context like this one whose resources have the given configuration.</summary>
+        public override Context CreateConfigurationContext(Configuration overrideConfiguration) => new ConfigurationContext(this, overrideConfiguration);
+
+        sealed class ConfigurationContext : ContextWrapper
+        {
+            readonly Resources resources;
+
+            public ConfigurationContext(Context @base, Configuration configuration)
+                : base(@base)
+            {
+                resources = new DeviceResources(new Configuration(configuration));
+            }
+
+            public override Resources Resources => resources;
+        }
+
+        sealed class DeviceResources : Resources
+        {
+            public DeviceResources(Configuration configuration)
+            {
+                Configuration = configuration;
+            }
+
+            public override Configuration Configuration { get; }
+        }
+
+        public override Java.Lang.Object GetSystemService(string name)
+        {
+            lock (services)
+            {
+                if (services.TryGetValue(name ?? string.Empty, out var service))
+                    return service;
+                switch (name)
+                {
+                    case ConnectivityService: service = new Android.Net.ConnectivityManager(); break;
+                    case NotificationService: service = new Android.App.NotificationManager(); break;
+                    case KeyguardService: service = new Android.App.KeyguardManager(); break;
+                    case RestrictionsService: service = new RestrictionsManager(); break;
+                    case WifiService: service = new Android.Net.Wifi.WifiManager(); break;
+                    default: service = base.GetSystemService(name); break;
+                }
+                if (service != null)
+                    services[name] = service;
+                return service;
+            }
+        }
+
+        public override void StartActivity(Intent intent) => Instrumentation.ExecStartActivity(this, intent, -1);
+
+        public override ComponentName StartService(Intent service) => Instrumentation.StartService(this, service);
+
+        public override Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
+        {
+            lock (Receivers)
+                Receivers.Add((receiver, filter));
+            return null;
+        }
+
+        public override void UnregisterReceiver(BroadcastReceiver receiver)
+        {
+            lock (Receivers)
+                Receivers.RemoveAll(r => r.Receiver == receiver);
+        }
+
+        /// <summary>Delivers the broadcast on the main thread to each registered receiver whose filter has its action.</summary>
+        public override void SendBroadcast(Intent intent)
+        {
+            List<BroadcastReceiver> targets;
+            lock (Receivers)
+                targets = Receivers.Where(r => r.Filter?.HasAction(intent.Action) ?? false).Select(r => r.Receiver).ToList();
+            foreach (var receiver in targets)
+                Instrumentation.Post(() => receiver.OnReceive(ApplicationContext, intent));
+        }
+    }
+
+    /// <summary>Shared preferences kept in a JSON file (strings, booleans, ints and longs keep their type).</summary>
+    public sealed class FileSharedPreferences : MemorySharedPreferences
+    {
+        readonly string path;
+
+        public FileSharedPreferences(string path)
+        {
+            this.path = path;
+            if (!File.Exists(path))
+                return;
+            foreach (var item in JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(path)))
+            {
+                string[] typed = item.Value.GetString().Split(':', 2);
+                values[item.Key] = typed[0] switch
+                {
+                    "b" => bool.Parse(typed[1]),
+                    "i" => int.Parse(typed[1]),
+                    "l" => long.Parse(typed[1]),
+                    _ => (object)typed[1],
+                };
+            }
+        }
+
+        protected override void OnChanged()
+        {
+            Dictionary<string, string> copy;
+            lock (values)
+                copy = values.ToDictionary(v => v.Key, v => (v.Value is bool ? "b:" : v.Value is int ? "i:" : v.Value is long ? "l:" : "s:") + v.Value);
+            File.WriteAllText(path, JsonSerializer.Serialize(copy));
+        }
+    }
+
+    /// <summary>Knows the one installed package (this app, from its manifest).</summary>
+    sealed class DevicePackageManager : PackageManager
+    {
+        readonly string packageName;
+        readonly string versionName;
+
+        public DevicePackageManager(string packageName, string versionName)
+        {
+            this.packageName = packageName;
+            this.versionName = versionName;
+        }
+
+        public override PackageInfo GetPackageInfo(string name, PackageInfoFlags flags)
+        {
+            if (name != packageName)
+                throw new NameNotFoundException(name);
+            return new PackageInfo { PackageName = packageName, VersionName = versionName, Signatures = new Signature[0] };
+        }
+
+        public override ResolveInfo ResolveActivity(Intent intent, PackageInfoFlags flags) => null;
+    }
+}

@@ -1,0 +1,447 @@
+// The host's core: the device's screen and touch. Start lays out the app-data folder and starts the activity marked
+// MainLauncher as Android would; Execute runs one command (tap, type, pick, toggle, answer, back, script, screen) and
+// returns the screen as text: the page in front (title, each visible view with its x:Name, text and state; list rows
+// numbered), the dialogs waiting for an answer, and the toasts, snackbars, notifications and intents since the last screen.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using Android.App;
+using Android.Content;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using XPlatform = Xamarin.Forms.Platform.Android.Platform;
+
+namespace lordaLix.Host
+{
+    public sealed class Phone
+    {
+        sealed class Item
+        {
+            public string Name;
+            public string Text;
+            public Element Element;
+            public ListView List;
+            public int Row;
+            public Cell Cell;
+        }
+
+        readonly MainLoop loop = new MainLoop();
+        readonly List<string> events = new List<string>();
+        readonly List<AlertDialog> dialogs = new List<AlertDialog>();
+        List<Item> items = new List<Item>();
+        DeviceInstrumentation instrumentation;
+
+        /// <summary>Everything the app logged through Android's log and unhandled failures, in order.</summary>
+        public List<string> Log { get; } = new List<string>();
+
+        public DeviceContext Device { get; private set; }
+        public Activity TopActivity => instrumentation?.Top;
+
+        /// <summary>Lays out the app-data folder, then starts the MainLauncher activity (from the given assembly) and waits
+        /// until the start has settled. Returns the first screen.</summary>
+        public string Start(string dataDir, Assembly app = null)
+        {
+            // The app's temp folder is its cache folder, as on Android (Xamarin.Android points TMPDIR there): the app
+            // empties Path.GetTempPath() when it clears its cache, so it must never be the machine's temp folder.
+            string cache = Path.Combine(Path.GetFullPath(dataDir), "cache");
+            Directory.CreateDirectory(cache);
+            Environment.SetEnvironmentVariable("TMPDIR", cache);
+            if (Path.GetFullPath(Path.GetTempPath()).TrimEnd('/') != cache)
+                throw new InvalidOperationException("The temp folder could not be pointed at the app's cache folder: " + Path.GetTempPath());
+            SynchronizationContext.SetSynchronizationContext(loop);
+            loop.Failed += ex => Fail("E/host: unhandled " + ex);
+            Android.Util.Log.Written += line => Record(line);
+            XPlatform.RendererFailed += (s, ex) => Fail("E/renderer: " + s.GetType().Name + ": " + ex);
+            Android.Widget.Toast.Shown += (s, e) => Event("toast: " + ((Android.Widget.Toast)s).Text);
+            Google.Android.Material.Snackbar.BaseTransientBottomBar.Shown += (s, e) => Event("snackbar: " + (s as Google.Android.Material.Snackbar.Snackbar)?.Text);
+            NotificationManager.Posted += (s, n) => Event("notification " + n.Id + ": " + n.Notification.Title + " - " + n.Notification.Text);
+            Dialog.Shown += (s, e) => { if (s is AlertDialog a) lock (dialogs) dialogs.Add(a); else Event("dialog: " + ((Dialog)s).Title); };
+            Dialog.Dismissed += (s, e) => { lock (dialogs) dialogs.Remove(s as AlertDialog); };
+
+            // The device's global settings as a phone ships them: date and time set automatically.
+            Android.Provider.Settings.Global.Values.TryAdd(Android.Provider.Settings.Global.AutoTime, "1");
+            instrumentation = new DeviceInstrumentation(loop);
+            instrumentation.ExternalIntent += i => Event("intent: " + i?.Action + " " + i?.Data + " " + i?.Type);
+            Instrumentation.Current = instrumentation;
+            Device = new DeviceContext(dataDir, instrumentation);
+            instrumentation.Device = Device;
+            Xamarin.Essentials.FileSystem.AppDataDirectory = Device.FilesDir.AbsolutePath;
+            var application = new Android.App.Application();
+            instrumentation.Attach(application, Device);
+            Device.Application = application;
+            Android.App.Application.Context = application;
+            instrumentation.CallApplicationOnCreate(application);
+
+            app ??= AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == "lordaLix.Droid") ?? Assembly.Load("lordaLix.Droid");
+            Type launcher = app.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+            var intent = new Intent(Intent.ActionMain);
+            intent.AddCategory(Intent.CategoryLauncher);
+            intent.SetClass(application, launcher);
+            intent.AddFlags(ActivityFlags.NewTask);
+            application.StartActivity(intent);
+            loop.Settle(1000, 60000);
+            return Screen();
+        }
+
+        void Record(string line)
+        {
+            lock (Log)
+                Log.Add(line);
+        }
+
+        void Fail(string line)
+        {
+            Console.Error.WriteLine(line);
+            Record(line);
+        }
+
+        void Event(string line)
+        {
+            lock (events)
+                events.Add(line);
+        }
+
+        /// <summary>Runs one command line and returns the screen after it has settled (or the reason it could not run).</summary>
+        public string Execute(string line)
+        {
+            string[] parts = (line ?? string.Empty).Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0)
+                return string.Empty;
+            string verb = parts[0].ToLowerInvariant();
+            string rest = parts.Length > 1 ? parts[1].Trim() : string.Empty;
+            string error = null;
+            Screen(false);
+            try
+            {
+                switch (verb)
+                {
+                    case "screen": break;
+                    case "tap": error = Tap(rest); break;
+                    case "type": error = Type(rest); break;
+                    case "pick": error = Pick(rest); break;
+                    case "toggle": error = Toggle(rest); break;
+                    case "answer": error = Answer(rest); break;
+                    case "back": error = Back(); break;
+                    case "script": error = Script(rest); break;
+                    default: error = "unknown command: " + verb + " (tap, type, pick, toggle, answer, back, script, screen, quit)"; break;
+                }
+            }
+            catch (Exception ex)
+            {
+                Fail("E/host: " + line + ": " + ex);
+                error = ex.GetType().Name + ": " + ex.Message;
+            }
+            loop.Settle();
+            return (error != null ? "! " + error + "\n" : string.Empty) + Screen();
+        }
+
+        Item Find(string token)
+        {
+            Item found = items.FirstOrDefault(i => i.Name != null && string.Equals(i.Name, token, StringComparison.OrdinalIgnoreCase));
+            found ??= items.FirstOrDefault(i => i.Text != null && string.Equals(i.Text, token, StringComparison.OrdinalIgnoreCase));
+            return found;
+        }
+
+        string Tap(string token)
+        {
+            int colon = token.IndexOf(':');
+            if (colon > 0 && int.TryParse(token.Substring(0, colon), out int row))
+            {
+                Item r = items.FirstOrDefault(i => i.Cell != null && i.Row == row);
+                MenuItem action = r?.Cell.ContextActions.FirstOrDefault(m => string.Equals(m.Text, token.Substring(colon + 1).Trim(), StringComparison.OrdinalIgnoreCase));
+                if (action == null)
+                    return "no row action " + token;
+                ((IMenuItemController)action).Activate();
+                return null;
+            }
+            Item item = Find(token);
+            if (item == null)
+                return "nothing named or showing " + token;
+            switch (item.Element)
+            {
+                case Button b: ((IButtonController)b).SendClicked(); return null;
+                case ImageButton ib: ((IButtonController)ib).SendClicked(); return null;
+                case MenuItem m: ((IMenuItemController)m).Activate(); return null;
+                case Switch s: s.IsToggled = !s.IsToggled; return null;
+                case CheckBox c: c.IsChecked = !c.IsChecked; return null;
+            }
+            if (item.Cell != null)
+                return Pick(item.Row.ToString());
+            for (Element e = item.Element; e != null && !(e is Page); e = e.Parent)
+            {
+                var tap = (e as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+                if (tap != null)
+                {
+                    tap.SendTapped((View)e);
+                    return null;
+                }
+            }
+            return token + " does not respond to a tap";
+        }
+
+        string Type(string rest)
+        {
+            string[] p = rest.Split(' ', 2);
+            Item item = Find(p[0]);
+            string text = p.Length > 1 ? p[1] : string.Empty;
+            switch (item?.Element)
+            {
+                case InputView input: input.Text = text; return null;
+                default: return "no entry named " + p[0];
+            }
+        }
+
+        string Pick(string rest)
+        {
+            string[] p = rest.Split(' ', 2);
+            Item named = Find(p[0]);
+            if (named?.Element is Picker picker && p.Length > 1)
+            {
+                int index = picker.Items.IndexOf(picker.Items.FirstOrDefault(i => string.Equals(i, p[1], StringComparison.OrdinalIgnoreCase)));
+                if (index < 0)
+                    return "no item " + p[1] + " in " + p[0];
+                picker.SelectedIndex = index;
+                return null;
+            }
+            ListView list = named?.Element as ListView;
+            string rowText = list != null ? (p.Length > 1 ? p[1] : "1") : rest;
+            Item row = int.TryParse(rowText, out int n)
+                ? items.FirstOrDefault(i => i.Cell != null && i.Row == n && (list == null || i.List == list))
+                : items.FirstOrDefault(i => i.Cell != null && i.Text != null && string.Equals(i.Text, rowText, StringComparison.OrdinalIgnoreCase));
+            if (row == null)
+                return "no row " + rest;
+            row.List.NotifyRowTapped(row.Row - 1, row.Cell);
+            return null;
+        }
+
+        string Toggle(string token)
+        {
+            switch (Find(token)?.Element)
+            {
+                case Switch s: s.IsToggled = !s.IsToggled; return null;
+                case CheckBox c: c.IsChecked = !c.IsChecked; return null;
+                default: return "no switch named " + token;
+            }
+        }
+
+        string Answer(string text)
+        {
+            Xamarin.Forms.Platform.Android.PendingDialog pending;
+            lock (XPlatform.PendingDialogs)
+                pending = XPlatform.PendingDialogs.FirstOrDefault();
+            if (pending != null)
+                return pending.Answer(text) ? null : "no button " + text + " (" + string.Join(", ", pending.Buttons) + ")";
+            AlertDialog dialog;
+            lock (dialogs)
+                dialog = dialogs.FirstOrDefault();
+            if (dialog == null)
+                return "no dialog is waiting";
+            var button = dialog.Buttons.FirstOrDefault(b => string.Equals(b.Value, text, StringComparison.OrdinalIgnoreCase));
+            if (button.Value == null)
+                return "no button " + text + " (" + string.Join(", ", dialog.Buttons.Select(b => b.Value)) + ")";
+            dialog.Click(button.Key);
+            return null;
+        }
+
+        string Back()
+        {
+            Activity top = instrumentation.Top;
+            if (top == null)
+                return "no activity is showing";
+            top.OnBackPressed();
+            return null;
+        }
+
+        /// <summary>Plays a page script message to the web view on the screen (its OnMessageReceived, as the JS bridge does).</summary>
+        string Script(string json)
+        {
+            foreach (Item item in items)
+            {
+                MethodInfo receive = item.Element?.GetType().GetMethod("OnMessageReceived", new[] { typeof(string) });
+                if (receive != null)
+                {
+                    receive.Invoke(item.Element, new object[] { json });
+                    return null;
+                }
+            }
+            return "no web view on the screen";
+        }
+
+        /// <summary>The screen as text. With consume false only the view list is refreshed (nothing returned).</summary>
+        public string Screen(bool consume = true)
+        {
+            var sb = new StringBuilder();
+            var found = new List<Item>();
+            Page page = Current();
+            if (page == null)
+                sb.AppendLine(instrumentation?.Top == null ? "(no activity; the app is closed)" : "(" + instrumentation.Top.GetType().Name + ": no Forms page)");
+            else
+            {
+                sb.AppendLine("== " + (string.IsNullOrEmpty(page.Title) ? "" : page.Title + " ") + "[" + page.GetType().Name + "] ==");
+                Names names = new Names(page);
+                foreach (var t in page.ToolbarItems)
+                    Add(sb, found, 1, new Item { Element = t, Text = t.Text }, "toolbar " + Q(t.Text));
+                Walk(sb, found, names, page, 1);
+            }
+            items = found;
+            if (!consume)
+                return null;
+            lock (XPlatform.PendingDialogs)
+                foreach (var d in XPlatform.PendingDialogs)
+                    sb.AppendLine("<" + d.Kind + "> " + Q(d.Title) + (d.Message != null ? " " + Q(d.Message) : "") + "  answer: " + string.Join(" | ", d.Buttons));
+            lock (dialogs)
+                foreach (var d in dialogs)
+                    sb.AppendLine("<dialog> " + Q(d.Title) + " " + Q(d.Message) + "  answer: " + string.Join(" | ", d.Buttons.Select(b => b.Value)));
+            lock (events)
+            {
+                foreach (string e in events)
+                    sb.AppendLine("(" + e + ")");
+                events.Clear();
+            }
+            return sb.ToString();
+        }
+
+        Page Current()
+        {
+            Page page = Xamarin.Forms.Platform.Android.Platform.Top(Xamarin.Forms.Application.Current);
+            while (true)
+            {
+                switch (page)
+                {
+#pragma warning disable CS0618
+                    case MasterDetailPage md: page = md.IsPresented ? md.Master : md.Detail; continue;
+#pragma warning restore CS0618
+                    case FlyoutPage f: page = f.IsPresented ? f.Flyout : f.Detail; continue;
+                    case NavigationPage n: page = n.CurrentPage; continue;
+                    case TabbedPage t: page = t.CurrentPage; continue;
+                }
+                return page;
+            }
+        }
+
+        static string Q(string s) => s == null ? "\"\"" : "\"" + s.Replace("\n", "\\n") + "\"";
+
+        static void Add(StringBuilder sb, List<Item> found, int depth, Item item, string description)
+        {
+            found.Add(item);
+            sb.Append(' ', depth * 2).AppendLine(description);
+        }
+
+        void Walk(StringBuilder sb, List<Item> found, Names names, Element element, int depth, ListView list = null, int row = 0, Cell cell = null)
+        {
+            var children = element is ViewCell vc ? new Element[] { vc.View }.Where(c => c != null) : ((IElementController)element).LogicalChildren;
+            foreach (Element child in children.ToList())
+            {
+                if (child is VisualElement ve && !ve.IsVisible)
+                    continue;
+                if (child is VisualElement v)
+                    XPlatform.Enable(v);
+                string name = names.Of(child) ?? (child as VisualElement)?.AutomationId;
+                string label = name != null ? "[" + name + "] " : "";
+                var item = new Item { Name = name, Element = child, List = list, Row = row, Cell = cell };
+                switch (child)
+                {
+                    case Label l:
+                        item.Text = Icon(l.Text);
+                        Add(sb, found, depth, item, label + "label " + Q(item.Text) + Tappable(l));
+                        break;
+                    case Entry en:
+                        item.Text = en.Text;
+                        Add(sb, found, depth, item, label + "entry " + Q(en.Text) + (string.IsNullOrEmpty(en.Placeholder) ? "" : " placeholder " + Q(en.Placeholder)) + (en.IsEnabled ? "" : " disabled"));
+                        break;
+                    case Editor ed:
+                        item.Text = ed.Text;
+                        Add(sb, found, depth, item, label + "editor " + Q(ed.Text));
+                        break;
+                    case Button b:
+                        item.Text = b.Text;
+                        Add(sb, found, depth, item, label + "button " + Q(b.Text) + (b.IsEnabled ? "" : " disabled"));
+                        break;
+                    case Switch s:
+                        Add(sb, found, depth, item, label + "switch " + (s.IsToggled ? "on" : "off"));
+                        break;
+                    case CheckBox c:
+                        Add(sb, found, depth, item, label + "checkbox " + (c.IsChecked ? "checked" : "unchecked"));
+                        break;
+                    case Picker p:
+                        item.Text = p.SelectedItem?.ToString();
+                        Add(sb, found, depth, item, label + "picker " + Q(item.Text) + " of " + string.Join("|", p.Items));
+                        break;
+                    case ActivityIndicator a:
+                        if (a.IsRunning)
+                            Add(sb, found, depth, item, label + "busy");
+                        break;
+                    case ListView lv:
+                        var cells = lv.TemplatedItems.Cast<Cell>().ToList();
+                        Add(sb, found, depth, item, label + "list, " + cells.Count + " rows");
+                        for (int i = 0; i < cells.Count; i++)
+                        {
+                            var rowItem = new Item { Element = cells[i], List = lv, Row = i + 1, Cell = cells[i] };
+                            var rowSb = new StringBuilder();
+                            var rowFound = new List<Item>();
+                            Walk(rowSb, rowFound, new Names(cells[i]), cells[i], 0, lv, i + 1, cells[i]);
+                            rowItem.Text = rowFound.Select(f => f.Text).FirstOrDefault(t => !string.IsNullOrEmpty(t));
+                            string actions = cells[i].ContextActions.Count == 0 ? "" : "  {" + string.Join("|", cells[i].ContextActions.Select(m => m.Text).Distinct()) + "}";
+                            Add(sb, found, depth + 1, rowItem, (i + 1) + ". " + string.Join("  ", rowSb.ToString().Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(x => x.Trim())) + actions);
+                            found.AddRange(rowFound);
+                        }
+                        break;
+                    case WebView w:
+                        Add(sb, found, depth, item, label + "web view " + Q((w.Source as UrlWebViewSource)?.Url ?? (w.Source != null ? "(html)" : null)));
+                        break;
+                    case Page:
+                        break;
+                    default:
+                        if (child is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() && !(child is Layout))
+                            Add(sb, found, depth, item, label + child.GetType().Name + " (tap)");
+                        else if (child is View && !(child is Layout) && ((IElementController)child).LogicalChildren.Count == 0)
+                            Add(sb, found, depth, item, label + child.GetType().Name);
+                        else if (name != null)
+                            found.Add(item);
+                        Walk(sb, found, names, child, depth, list, row, cell);
+                        break;
+                }
+            }
+        }
+
+        static string Tappable(View v) => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any() ? " (tap)" : "";
+
+        static Dictionary<string, string> glyphs;
+
+        /// <summary>An icon-font glyph (private use area) is shown by its name in the app's FontAwesomeHelper.</summary>
+        static string Icon(string text)
+        {
+            if (string.IsNullOrEmpty(text) || text.Length > 2 || text[0] < '\uE000' || text[0] > '\uF8FF')
+                return text;
+            if (glyphs == null)
+            {
+                glyphs = new Dictionary<string, string>();
+                foreach (var type in AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException) { return new Type[0]; } }).Where(t => t.Name == "FontAwesomeHelper"))
+                    foreach (var f in type.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.FieldType == typeof(string)))
+                        glyphs.TryAdd((string)f.GetValue(null) ?? "", f.Name);
+            }
+            return glyphs.TryGetValue(text, out string name) ? "icon:" + name : "icon:U+" + ((int)text[0]).ToString("X4");
+        }
+
+        /// <summary>The x:Name of elements: the fields XAML generates on the page or cell class.</summary>
+        sealed class Names
+        {
+            readonly Dictionary<Element, string> map = new Dictionary<Element, string>();
+
+            public Names(Element owner)
+            {
+                for (System.Type t = owner.GetType(); t != null && t.Assembly != typeof(Element).Assembly; t = t.BaseType)
+                    foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+                        if (typeof(Element).IsAssignableFrom(f.FieldType) && f.GetValue(owner) is Element e && !map.ContainsKey(e))
+                            map[e] = f.Name;
+            }
+
+            public string Of(Element e) => map.TryGetValue(e, out string n) ? n : null;
+        }
+    }
+}
