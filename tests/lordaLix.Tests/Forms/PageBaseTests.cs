@@ -15,7 +15,7 @@ namespace lordaLix.Tests.Forms
         public PageBaseTests()
         {
             FormsTestPlatform.Init();
-            if (AppManager.Timber == null) AppManager.SetTimber(new NullTimber());
+            if (AppManager.Timber == null) AppManager.SetTimber(lordaLix.Tests.RT.TestPlatform.Instance);
         }
 
         /// <summary>
@@ -100,21 +100,6 @@ namespace lordaLix.Tests.Forms
 
             page.DoneClicked(null, EventArgs.Empty);
             Assert.Equal("cancelled", tcs.Task.Result["status"]);
-        }
-
-        class NullTimber : ITimber
-        {
-            public void Log(Exception ex) { }
-            public void Log(string msg) { }
-            public void Log(string tag, string msg) { }
-            public void Log(LogSeverity severity, string msg) { }
-            public void Log(LogSeverity severity, Exception ex) { }
-            public void Log(LogSeverity severity, string msg, string tag = null) { }
-            public void Log(LogSeverity severity, string msg, Exception ex) { }
-            public void LogWithSnackBar(LogSeverity severity, string msg, Exception ex) { }
-            public void LogStringWithSnackBar(String msg) { }
-            public void LogStringWithSnackBar_Success(String msg) { }
-            public void TrackError(Exception Ex, Dictionary<String, String> Dict = null) { }
         }
     }
 }
