@@ -403,7 +403,7 @@ namespace lordaLix.Droid
                     {
                         // The account is saved under the application name as service key, so only
                         // the first stored account is reused and overwritten.
-                        Acc_Store = AccountStore.Create(Android.App.Application.Context, "YOUR_ACCOUNT_STORE_PASSWORD");
+                        Acc_Store = AccountStore.Create(Android.App.Application.Context, "Y29tLnJhbWNvLnZ3LnVuaWZ5");
 
                         account = Acc_Store.FindAccountsForService(Android.App.Application.Context.ApplicationInfo.Name).FirstOrDefault();
                         if (account == null)

@@ -13,8 +13,29 @@ namespace lordaLix.RT
         public string Role { get; set; }
         public int Ouinstance { get; set; }
         public int Language { get; set; }
-        public string Accesstoken { get; set; }
-        public string TokenType { get; set; }
+        /// <summary>
+        /// The signed-in account's token (AppManager.OAuthAccount, which the sign-in and its refresh
+        /// replace); a value set here is used while no account holds one.
+        /// </summary>
+        public string Accesstoken
+        {
+            get { return AccountValue(AppConstants.OAUTH_ACCESS_TOKEN_KEY) ?? accesstoken; }
+            set { accesstoken = value; }
+        }
+        public string TokenType
+        {
+            get { return AccountValue(AppConstants.OAUTH_TOKEN_TYPE_KEY) ?? tokenType; }
+            set { tokenType = value; }
+        }
+        private string accesstoken;
+        private string tokenType;
+
+        private static string AccountValue(string key)
+        {
+            string value = null;
+            AppManager.GetAppManager()?.OAuthAccount?.Properties?.TryGetValue(key, out value);
+            return string.IsNullOrEmpty(value) ? null : value;
+        }
         /// <summary>
         /// The business service that ServiceHelper.ExecuteService calls.
         /// </summary>

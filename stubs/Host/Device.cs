@@ -110,6 +110,7 @@ namespace lordaLix.Host
                     case KeyguardService: service = new Android.App.KeyguardManager(); break;
                     case RestrictionsService: service = new RestrictionsManager(); break;
                     case WifiService: service = new Android.Net.Wifi.WifiManager(); break;
+                    case ShortcutService: service = new Android.Content.PM.ShortcutManager(); break;
                     default: service = base.GetSystemService(name); break;
                 }
                 if (service != null)

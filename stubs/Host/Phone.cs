@@ -128,7 +128,8 @@ namespace lordaLix.Host
                     case "answer": error = Answer(rest); break;
                     case "back": error = Back(); break;
                     case "script": error = Script(rest); break;
-                    default: error = "unknown command: " + verb + " (tap, type, pick, toggle, answer, back, script, screen, quit)"; break;
+                    case "menu": error = Menu(); break;
+                    default: error = "unknown command: " + verb + " (tap, type, pick, toggle, answer, back, script, menu, screen, quit)"; break;
                 }
             }
             catch (Exception ex)
@@ -187,6 +188,13 @@ namespace lordaLix.Host
         string Type(string rest)
         {
             string[] p = rest.Split(' ', 2);
+            MethodInfo answer = instrumentation.Top?.GetType().GetMethod("Answer", new[] { typeof(string), typeof(string) });
+            if (answer != null && !(instrumentation.Top is Xamarin.Forms.Platform.Android.FormsAppCompatActivity))
+            {
+                // A page of the activity in front (the sign-in screen) that waits for the user's answer.
+                answer.Invoke(instrumentation.Top, new object[] { p[0], p.Length > 1 ? p[1] : string.Empty });
+                return null;
+            }
             Item item = Find(p[0]);
             string text = p.Length > 1 ? p[1] : string.Empty;
             switch (item?.Element)
@@ -257,6 +265,23 @@ namespace lordaLix.Host
             return null;
         }
 
+        /// <summary>Opens the side menu of the page in front (the swipe from the screen's edge): the flyout of its
+        /// master-detail page.</summary>
+        string Menu()
+        {
+            for (Element e = Current(); e != null; e = e.Parent)
+            {
+                switch (e)
+                {
+#pragma warning disable CS0618
+                    case MasterDetailPage md: md.IsPresented = true; return null;
+#pragma warning restore CS0618
+                    case FlyoutPage f: f.IsPresented = true; return null;
+                }
+            }
+            return "the page in front has no side menu";
+        }
+
         /// <summary>Plays a page script message to the web view on the screen (its OnMessageReceived, as the JS bridge does).</summary>
         string Script(string json)
         {
@@ -278,10 +303,20 @@ namespace lordaLix.Host
             var sb = new StringBuilder();
             var found = new List<Item>();
             Page page = Current();
-            if (page == null)
-                sb.AppendLine(instrumentation?.Top == null ? "(no activity; the app is closed)" : "(" + instrumentation.Top.GetType().Name + ": no Forms page)");
-            else
+            Activity top = instrumentation?.Top;
+            if (top != null && !(top is Xamarin.Forms.Platform.Android.FormsAppCompatActivity) && top.Title != null)
             {
+                // An activity of its own (not the Forms one), e.g. the sign-in screen: its title, and whether it waits for an answer.
+                sb.AppendLine("== " + top.Title + " [" + top.GetType().Name + "] ==");
+                if (top.GetType().GetMethod("Answer", new[] { typeof(string), typeof(string) }) != null)
+                    sb.AppendLine("  (the page waits for an answer: type <field> <value>, or back)");
+                page = null;
+            }
+            else if (page == null)
+                sb.AppendLine(instrumentation?.Top == null ? "(no activity; the app is closed)" : "(" + instrumentation.Top.GetType().Name + ": no Forms page)");
+            else if (page != null)
+            {
+                XPlatform.Enable(page);
                 sb.AppendLine("== " + (string.IsNullOrEmpty(page.Title) ? "" : page.Title + " ") + "[" + page.GetType().Name + "] ==");
                 Names names = new Names(page);
                 foreach (var t in page.ToolbarItems)
@@ -395,6 +430,11 @@ namespace lordaLix.Host
                         Add(sb, found, depth, item, label + "web view " + Q((w.Source as UrlWebViewSource)?.Url ?? (w.Source != null ? "(html)" : null)));
                         break;
                     case Page:
+                        break;
+                    case View web when web.GetType().GetProperty("Source")?.PropertyType == typeof(string):
+                        // A custom web view (the app's own, with its renderer): the address it is asked to load.
+                        item.Text = (string)web.GetType().GetProperty("Source").GetValue(web);
+                        Add(sb, found, depth, item, label + "web view " + Q(item.Text));
                         break;
                     default:
                         if (child is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() && !(child is Layout))

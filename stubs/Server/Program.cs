@@ -154,7 +154,22 @@ namespace lordaLix.Server
             string user = store.CookieUser(cookieId);
             if (user == null)
             {
-                user = store.DefaultUser;
+                // The sign-in page's answer (login=NAME) signs that user in; a user who signed out is asked again
+                // (the sign-in page) before the configured user is signed in without a question.
+                user = q["login"];
+                if (string.IsNullOrEmpty(user) && store.SignedOut(store.DefaultUser))
+                {
+                    return SignInPage(http);
+                }
+                if (string.IsNullOrEmpty(user))
+                {
+                    user = store.DefaultUser;
+                }
+                if (store.FindUser(user) == null)
+                {
+                    return Results.Redirect(redirect + "#error=access_denied&error_description=" + Uri.EscapeDataString("Unknown user " + user) + "&state=" + Uri.EscapeDataString(state ?? ""));
+                }
+                store.SignedIn(user);
                 cookieId = Guid.NewGuid().ToString("N");
             }
             string scope = q["scope"];
@@ -167,6 +182,19 @@ namespace lordaLix.Server
                 + "&scope=" + Uri.EscapeDataString(scope ?? "")
                 + "&state=" + Uri.EscapeDataString(state ?? "");
             return Results.Redirect(redirect + "#" + fragment);
+        }
+
+        /// <summary>The sign-in page: a form that asks for the user name and sends it back to this address as login=NAME.</summary>
+        static IResult SignInPage(HttpContext http)
+        {
+            var fields = new System.Text.StringBuilder();
+            foreach (var kv in http.Request.Query)
+            {
+                fields.Append("<input type=\"hidden\" name=\"" + System.Net.WebUtility.HtmlEncode(kv.Key) + "\" value=\"" + System.Net.WebUtility.HtmlEncode(kv.Value.ToString()) + "\"/>");
+            }
+            string html = "<html><head><title>Sign in</title></head><body><form method=\"get\" action=\"" + System.Net.WebUtility.HtmlEncode(http.Request.Path.Value) + "\">"
+                + fields + "<label>User name <input type=\"text\" name=\"login\"/></label><button type=\"submit\">Sign in</button></form></body></html>";
+            return Results.Text(html, "text/html");
         }
 
         #endregion
@@ -187,14 +215,18 @@ namespace lordaLix.Server
                 var ous = new JArray(r.Value.Select(id => new JObject { ["id"] = (string)id, ["d"] = Describe(store.Ous, "id", (string)id) }));
                 roles.Add(new JObject { ["n"] = r.Name, ["d"] = Describe(store.Roles, "n", r.Name), ["ous"] = ous });
             }
-            return Json(new JObject
+            var answer = new JObject { ["userid"] = u["name"], ["userdesc"] = u["userdesc"] };
+            // Only the parts the user's record has (a record without defaults or preferences answers without them).
+            if (u["userdef"] != null)
             {
-                ["userid"] = u["name"],
-                ["userdesc"] = u["userdesc"],
-                ["userdef"] = u["userdef"],
-                ["roles"] = roles,
-                ["userpref"] = u["userpref"],
-            });
+                answer["userdef"] = u["userdef"];
+            }
+            answer["roles"] = roles;
+            if (u["userpref"] != null)
+            {
+                answer["userpref"] = u["userpref"];
+            }
+            return Json(answer);
         }
 
         /// <summary>The menu of the role and OU asked for, when the user holds that role in that OU.</summary>

@@ -175,11 +175,31 @@ namespace lordaLix.Server
             }
         }
 
+        /// <summary>Users who signed out: their next sign-in without a live cookie asks for the user name.</summary>
+        readonly HashSet<string> _signedOut = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
+        public bool SignedOut(string user)
+        {
+            lock (_lock)
+            {
+                return _signedOut.Contains(user);
+            }
+        }
+
+        public void SignedIn(string user)
+        {
+            lock (_lock)
+            {
+                _signedOut.Remove(user);
+            }
+        }
+
         /// <summary>Ends the session: its token and its sign-in cookie are no longer accepted.</summary>
         public void End(Session session)
         {
             lock (_lock)
             {
+                _signedOut.Add(session.User);
                 foreach (Session s in _sessions.Values.Where(x => x == session || (session.CookieId != null && x.CookieId == session.CookieId)))
                 {
                     s.Ended = true;

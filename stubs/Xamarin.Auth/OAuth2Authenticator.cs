@@ -1,7 +1,9 @@
 // Stand-in for Xamarin.Auth: WebRedirectAuthenticator and OAuth2Authenticator (the OAuth 2.0 implicit flow).
 // The sign-in requests the authorize URL without following redirects out of the server and stops at the redirect
 // to the app's redirect URL, whose #fragment (access_token, token_type, expires_in, state, ...) becomes the
-// signed-in Account's properties.
+// signed-in Account's properties. The cookies are the web view's (CookieManager): sent with each request, set from
+// each answer, and cleared before a sign-in with ClearCookiesBeforeLogin. A page that answers without a redirect (a sign-in form) stays on the screen
+// (Page) until the user answers it (Submit) or goes back.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -14,7 +16,6 @@ namespace Xamarin.Auth
     public abstract class WebRedirectAuthenticator : Authenticator
     {
         const int MaxRedirects = 10;
-        static CookieContainer cookies = new CookieContainer();
 
         protected WebRedirectAuthenticator(Uri initialUrl, Uri redirectUrl)
         {
@@ -31,20 +32,47 @@ namespace Xamarin.Auth
         /// <summary>Called with the query and fragment of the redirect to RedirectUrl.</summary>
         protected abstract void OnRedirectPageLoaded(Uri url, IDictionary<string, string> query, IDictionary<string, string> fragment);
 
+        /// <summary>The page on the screen that waits for the user (a sign-in form), or null.</summary>
+        public Uri Page { get; private set; }
+
         public override async Task SignInAsync()
         {
             if (ClearCookiesBeforeLogin)
-                cookies = new CookieContainer();
-            using (var handler = new HttpClientHandler { AllowAutoRedirect = false, CookieContainer = cookies })
+                global::Android.Webkit.CookieManager.Instance.RemoveAllCookie();
+            await LoadAsync(await GetInitialUrlAsync().ConfigureAwait(false)).ConfigureAwait(false);
+        }
+
+        /// <summary>Answers the page on the screen: sends its form (the page's own fields and name=value) back to it.</summary>
+        public Task SubmitAsync(string name, string value)
+        {
+            Uri page = Page ?? throw new InvalidOperationException("No sign-in page is waiting for an answer.");
+            Page = null;
+            return LoadAsync(new Uri(page.GetLeftPart(UriPartial.Path) + (string.IsNullOrEmpty(page.Query) ? "?" : page.Query + "&") + Uri.EscapeDataString(name) + "=" + Uri.EscapeDataString(value ?? string.Empty)));
+        }
+
+        async Task LoadAsync(Uri url)
+        {
+            using (var handler = new HttpClientHandler { AllowAutoRedirect = false, UseCookies = false })
             using (var client = new HttpClient(handler))
             {
-                Uri url = await GetInitialUrlAsync().ConfigureAwait(false);
                 for (int i = 0; i <= MaxRedirects; i++)
                 {
-                    using (HttpResponseMessage response = await client.GetAsync(url).ConfigureAwait(false))
+                    var request = new HttpRequestMessage(HttpMethod.Get, url);
+                    string cookie = global::Android.Webkit.CookieManager.Instance.GetCookie(url.AbsoluteUri);
+                    if (!string.IsNullOrEmpty(cookie))
+                        request.Headers.TryAddWithoutValidation("Cookie", cookie);
+                    using (HttpResponseMessage response = await client.SendAsync(request).ConfigureAwait(false))
                     {
+                        if (response.Headers.TryGetValues("Set-Cookie", out var setCookies))
+                            foreach (string c in setCookies)
+                                global::Android.Webkit.CookieManager.Instance.SetCookie(url.AbsoluteUri, c);
                         int status = (int)response.StatusCode;
                         Uri location = response.Headers.Location;
+                        if (status == 200 && location == null && (response.Content.Headers.ContentType?.MediaType ?? "") == "text/html")
+                        {
+                            Page = url;
+                            return;
+                        }
                         if (status < 300 || status >= 400 || location == null)
                         {
                             OnError($"The sign-in page {url} answered {status} {response.ReasonPhrase} without a redirect to {RedirectUrl}.");

@@ -1,5 +1,7 @@
 // Stand-in for Xamarin.Auth: WebAuthenticatorActivity, the sign-in screen. Without a web view it runs the
-// authenticator's sign-in (the authorize request and its redirect) as soon as it is created, then closes.
+// authenticator's sign-in (the authorize request and its redirects) as soon as it is created and closes when the
+// sign-in ends. A sign-in page that waits for the user (a form) keeps the screen open, titled with the page: the
+// user answers it (Answer) or goes back, which cancels the sign-in.
 using System;
 using System.Threading.Tasks;
 using Android.App;
@@ -9,35 +11,53 @@ namespace Xamarin.Auth
 {
     public class WebAuthenticatorActivity : Activity
     {
+        Authenticator authenticator;
+
         /// <summary>The sign-in that this screen runs; the host may wait for it.</summary>
         public Task SignIn { get; private set; } = Task.CompletedTask;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            Authenticator authenticator = Authenticator.Take(Intent?.GetStringExtra(Authenticator.KeyExtra));
+            authenticator = Authenticator.Take(Intent?.GetStringExtra(Authenticator.KeyExtra));
             if (authenticator == null)
             {
                 Finish();
                 return;
             }
-            SignIn = RunAsync(authenticator);
+            Title = authenticator.Title;
+            SignIn = RunAsync(() => authenticator.SignInAsync());
         }
 
-        async Task RunAsync(Authenticator authenticator)
+        /// <summary>The user answers the page on the screen (for the sign-in form: name "login", the user name).</summary>
+        public Task Answer(string name, string value)
+        {
+            if (!(authenticator is WebRedirectAuthenticator web) || web.Page == null)
+                throw new InvalidOperationException("The sign-in screen shows no page that waits for an answer.");
+            return SignIn = RunAsync(() => web.SubmitAsync(name, value));
+        }
+
+        public override void OnBackPressed()
+        {
+            authenticator?.OnCancelled();
+            base.OnBackPressed();
+        }
+
+        async Task RunAsync(Func<Task> step)
         {
             try
             {
-                await authenticator.SignInAsync().ConfigureAwait(false);
+                await step().ConfigureAwait(false);
             }
             catch (Exception ex)
             {
                 authenticator.OnError(ex);
             }
-            finally
-            {
+            Uri page = (authenticator as WebRedirectAuthenticator)?.Page;
+            if (page != null)
+                Title = authenticator.Title + ": " + page.GetLeftPart(UriPartial.Path);
+            else
                 Finish();
-            }
         }
     }
 }

@@ -109,6 +109,9 @@ namespace Android.App
         {
         }
 
+        /// <summary>The title of the activity's window (what its screen shows at the top).</summary>
+        public string Title { get; set; }
+
         public virtual View FindViewById(int id) => Window.DecorView.FindViewById(id);
 
         public T FindViewById<T>(int id) where T : View => FindViewById(id) as T;

@@ -94,13 +94,17 @@ namespace Android.Net
         public int LinkUpstreamBandwidthKbps { get; set; }
     }
 
-    /// <summary>Reports the host's network: connected while any host interface is up (other than loopback).</summary>
+    /// <summary>Reports the host's network: connected while any host interface is up (other than loopback). The setting
+    /// LORDALIX_NETWORK (environment) overrides it: "none" reports the network down, any other value (e.g. "wifi") up.</summary>
     public class ConnectivityManager : Java.Lang.Object
     {
         public const string ConnectivityAction = "android.net.conn.CONNECTIVITY_CHANGE";
 
         static bool HostConnected()
         {
+            string setting = System.Environment.GetEnvironmentVariable("LORDALIX_NETWORK");
+            if (!string.IsNullOrEmpty(setting))
+                return !string.Equals(setting, "none", System.StringComparison.OrdinalIgnoreCase);
             foreach (var ni in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
                 if (ni.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up && ni.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback)
                     return true;

@@ -98,6 +98,8 @@ namespace Android.Views
             public DecorViewGroup(Context context)
                 : base(context)
             {
+                // The content frame (android.R.id.content) that an activity's content and its snackbars go into.
+                AddView(new Android.Widget.FrameLayout(context) { Id = Android.Resource.Id.Content });
             }
         }
     }

@@ -1,0 +1,82 @@
+using System;
+using System.Linq;
+using System.Threading;
+using lordaLix.RT;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace lordaLix.Tests.SignIn
+{
+    /// <summary>
+    /// The rules under the sign-in: the allowed-contexts and menu answers with a mandatory part missing, and a token
+    /// that has expired being refreshed. Each case runs its own server (killed at the end of the case).
+    /// </summary>
+    public class SignInRulesTests : IDisposable
+    {
+        public void Dispose() => SignInPhone.Reset();
+
+        static JObject User(JObject users, string name) => users["users"].OfType<JObject>().First(u => (string)u["name"] == name);
+
+        [Theory]
+        [InlineData("userdef")]
+        [InlineData("userpref")]
+        public void AllowedContexts_MandatoryPartMissing_SignInLeavesTheMenuEmpty(string part)
+        {
+            using (var server = ReplacementServer.With((file, json) => { if (file == "users.json") User(json, "asha").Remove(part); }))
+            {
+                var phone = SignInPhone.Start(SignInPhone.NewDataDir(), out _);
+                SignInPhone.AddServerAndTap(phone, server.BaseUrl);
+
+                string menu = phone.Execute("menu");
+
+                Assert.Contains("[activityList] list, 0 rows", menu);
+                Assert.Contains(phone.Log, l => l.Contains("Invalid Response - User Defaults Not Returned."));
+                Assert.DoesNotContain(server.Requests, r => r.Contains("/vwsecurityapi/me/menu"));
+            }
+        }
+
+        [Theory]
+        [InlineData("VISITLOG", "actid", new[] { "Visit Plan" })]
+        [InlineData("VISITPLAN", "actdesc", new string[0])]
+        public void Menu_ActivityMissingARequiredPart_ParsingStopsAtThatActivity(string activity, string part, string[] shown)
+        {
+            using (var server = ReplacementServer.With((file, json) =>
+            {
+                if (file == "menus.json")
+                    json.SelectTokens("$.menus[*].component[*].activity[*]").OfType<JObject>().First(a => (string)a["actid"] == activity).Remove(part);
+            }))
+            {
+                var phone = SignInPhone.Start(SignInPhone.NewDataDir(), out _);
+                SignInPhone.AddServerAndTap(phone, server.BaseUrl);
+
+                string menu = phone.Execute("menu");
+
+                Assert.Contains("[activityList] list, " + shown.Length + " rows", menu);
+                for (int i = 0; i < shown.Length; i++)
+                    Assert.Contains((i + 1) + ". label \"" + shown[i] + "\"", menu);
+            }
+        }
+
+        [Fact]
+        public void Restart_StoredTokenExpired_IsRefreshedWithTheSignInCookiesAndTheNewTokenIsAccepted()
+        {
+            using (var server = ReplacementServer.With((file, json) => { }, "--token-lifetime", "2"))
+            {
+                string data = SignInPhone.NewDataDir();
+                var phone = SignInPhone.Start(data, out _);
+                SignInPhone.AddServerAndTap(phone, server.BaseUrl);
+                string oldToken = AppManager.KeyStoreManager.Get_AccountInfo("AccessToken");
+                Thread.Sleep(2500);
+                Assert.True(AppManager.IsTokenExpired());
+
+                SignInPhone.Start(data, out string screen);
+
+                string newToken = AppManager.KeyStoreManager.Get_AccountInfo("AccessToken");
+                Assert.Contains("[VWWebPage]", screen);
+                Assert.Equal(2, server.Requests.Count(r => r.Contains("/connect/authorize") && r.EndsWith("-> 302")));
+                Assert.NotEqual(oldToken, newToken);
+                Assert.False(AppManager.IsTokenExpired());
+            }
+        }
+    }
+}

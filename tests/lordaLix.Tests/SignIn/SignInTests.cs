@@ -1,0 +1,124 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using lordaLix.RT;
+using Xunit;
+
+namespace lordaLix.Tests.SignIn
+{
+    /// <summary>
+    /// Jobs 1-3 of the sign-in, run through the host's Phone against the replacement server (one server process for
+    /// the class, killed at its end).
+    /// </summary>
+    public class SignInTests : IClassFixture<ReplacementServer>, IDisposable
+    {
+        readonly ReplacementServer server;
+
+        public SignInTests(ReplacementServer server)
+        {
+            this.server = server;
+        }
+
+        public void Dispose() => SignInPhone.Reset();
+
+        [Fact]
+        public void Online_TapServer_ShowsSenchaPageAndSideMenuOfTheUsersRole()
+        {
+            var phone = SignInPhone.Start(SignInPhone.NewDataDir(), out _);
+
+            string main = SignInPhone.AddServerAndTap(phone, server.BaseUrl);
+            string menu = phone.Execute("menu");
+
+            Assert.Contains("[browser] web view \"" + server.BaseUrl + "/sencha/index.html?debug=False&r_tid=T100#page/VISITS/VISITPLAN/VISITPLAN_UI\"", main);
+            Assert.Contains("[lblDisplayName] label \"Asha Rao\"", menu);
+            Assert.Contains("[lblDescription] label \"Field Agent\"", menu);
+            Assert.Contains("[activityList] list, 3 rows", menu);
+            Assert.Contains("1. label \"Visit Plan\"", menu);
+            Assert.Contains("3. label \"Order Entry\"", menu);
+        }
+
+        [Theory]
+        [InlineData("unreachable", "Connection refused")]
+        [InlineData("not whitelisted", "URL loading failed. Not Whitelisted")]
+        public void Online_ServerNotUsable_StaysOnServerListWithTheAppsMessage(string kind, string message)
+        {
+            ReplacementServer other = null;
+            string baseUrl;
+            if (kind == "unreachable")
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                baseUrl = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+            }
+            else
+            {
+                other = ReplacementServer.With((file, json) =>
+                {
+                    if (file == "discovery.json")
+                        json["Whitelist"] = new Newtonsoft.Json.Linq.JArray("https://sso.elsewhere.example");
+                });
+                baseUrl = other.BaseUrl;
+            }
+            try
+            {
+                var phone = SignInPhone.Start(SignInPhone.NewDataDir(), out _);
+
+                string screen = SignInPhone.AddServerAndTap(phone, baseUrl);
+
+                Assert.Contains("[ServerListPage]", screen);
+                Assert.Contains("(snackbar: " + message, screen);
+                Assert.Null(AppManager.GetAppManager().OAuthAccount);
+            }
+            finally
+            {
+                other?.Dispose();
+            }
+        }
+
+        [Fact]
+        public void Restart_StoredSignInValid_SignsInAgainWithoutTheSignInService()
+        {
+            string data = SignInPhone.NewDataDir();
+            var phone = SignInPhone.Start(data, out _);
+            SignInPhone.AddServerAndTap(phone, server.BaseUrl);
+            int authorizations = server.Requests.Count(r => r.Contains("/connect/authorize"));
+
+            SignInPhone.Start(data, out string screen);
+
+            Assert.Contains("[browser] web view \"" + server.BaseUrl + "/sencha/index.html?debug=False&r_tid=T100#page/VISITS/VISITPLAN/VISITPLAN_UI\"", screen);
+            Assert.Equal(authorizations, server.Requests.Count(r => r.Contains("/connect/authorize")));
+            Assert.False(AppManager.IsTokenExpired());
+        }
+
+        [Fact]
+        public void Offline_LastStoredLogin_OpensMainPageWithItsStoredRole()
+        {
+            string data = SignInPhone.NewDataDir();
+            var phone = SignInPhone.Start(data, out _);
+            SignInPhone.AddServerAndTap(phone, server.BaseUrl);
+            int requests = server.Requests.Count;
+
+            var offline = SignInPhone.Start(data, out string screen, network: false);
+            string menu = offline.Execute("menu");
+
+            Assert.Contains("[VWWebPage]", screen);
+            Assert.Contains("[HamburgerPage]", menu);
+            Assert.Contains("[lblDescription] label \"Field Agent\"", menu);
+            Assert.False(AppManager.IsOnlineLogin);
+            Assert.Equal(requests, server.Requests.Count);
+        }
+
+        [Fact]
+        public void Offline_NoLoginHistory_ShowsTheAppsMessage()
+        {
+            var phone = SignInPhone.Start(SignInPhone.NewDataDir(), out _, network: false);
+
+            string screen = SignInPhone.AddServerAndTap(phone, server.BaseUrl);
+
+            Assert.Contains("<alert> \"Warning!!!\" \"No Login History Exists! Please Login Online.\"", screen);
+            Assert.Contains("[ServerListPage]", screen);
+        }
+    }
+}
