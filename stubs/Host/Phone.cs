@@ -54,6 +54,9 @@ namespace lordaLix.Host
             if (Path.GetFullPath(Path.GetTempPath()).TrimEnd('/') != cache)
                 throw new InvalidOperationException("The temp folder could not be pointed at the app's cache folder: " + Path.GetTempPath());
             SynchronizationContext.SetSynchronizationContext(loop);
+            // A new start is a new process: no alert of an earlier one is still waiting.
+            lock (XPlatform.PendingDialogs)
+                XPlatform.PendingDialogs.Clear();
             loop.Failed += ex => Fail("E/host: unhandled " + ex);
             Android.Util.Log.Written += line => Record(line);
             XPlatform.RendererFailed += (s, ex) => Fail("E/renderer: " + s.GetType().Name + ": " + ex);
