@@ -83,12 +83,25 @@ namespace lordaLix.Server
                 msg["read"] = false;
                 Messages.Add(msg);
             }
-            // Seed files: data/files/<relpath>/<fileId>.
+            // Seed files: data/files/<relpath>/<fileId>; a folder named <name>.zip is served as that zip of its contents.
             string seed = Path.Combine(dataDir, "files");
             if (Directory.Exists(seed))
             {
+                foreach (string z in Directory.GetDirectories(seed, "*.zip", SearchOption.AllDirectories))
+                {
+                    string rel = Path.GetRelativePath(seed, Path.GetDirectoryName(z)).Replace('\\', '/');
+                    using (var ms = new MemoryStream())
+                    {
+                        System.IO.Compression.ZipFile.CreateFromDirectory(z, ms);
+                        PutFile(rel == "." ? "" : rel, Path.GetFileName(z), Path.GetFileName(z), ms.ToArray());
+                    }
+                }
                 foreach (string f in Directory.GetFiles(seed, "*", SearchOption.AllDirectories))
                 {
+                    if (Path.GetDirectoryName(f).Split(Path.DirectorySeparatorChar).Any(d => d.EndsWith(".zip", StringComparison.OrdinalIgnoreCase)))
+                    {
+                        continue;
+                    }
                     string rel = Path.GetRelativePath(seed, Path.GetDirectoryName(f)).Replace('\\', '/');
                     PutFile(rel == "." ? "" : rel, Path.GetFileName(f), Path.GetFileName(f), File.ReadAllBytes(f));
                 }

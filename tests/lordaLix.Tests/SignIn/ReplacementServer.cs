@@ -44,6 +44,12 @@ namespace lordaLix.Tests.SignIn
                     else
                         File.Copy(file, target);
                 }
+                foreach (string file in Directory.GetFiles(Path.Combine(Path.GetDirectoryName(dll), "data", "files"), "*", SearchOption.AllDirectories))
+                {
+                    string target = Path.Combine(data, "files", Path.GetRelativePath(Path.Combine(Path.GetDirectoryName(dll), "data", "files"), file));
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    File.Copy(file, target);
+                }
                 arguments.AddRange(new[] { "--data", data });
             }
             arguments.AddRange(args);

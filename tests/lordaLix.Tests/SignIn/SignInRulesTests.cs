@@ -51,9 +51,11 @@ namespace lordaLix.Tests.SignIn
 
                 string menu = phone.Execute("menu");
 
-                Assert.Contains("[activityList] list, " + shown.Length + " rows", menu);
+                // The offline app's menu (fetched after the online one) follows what was parsed.
+                Assert.Contains("[activityList] list, " + (shown.Length + 1) + " rows", menu);
                 for (int i = 0; i < shown.Length; i++)
                     Assert.Contains((i + 1) + ". label \"" + shown[i] + "\"", menu);
+                Assert.Contains((shown.Length + 1) + ". label \"Visits Offline\"", menu);
             }
         }
 

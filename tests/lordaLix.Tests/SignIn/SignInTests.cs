@@ -33,9 +33,10 @@ namespace lordaLix.Tests.SignIn
             Assert.Contains("[browser] web view \"" + server.BaseUrl + "/sencha/index.html?debug=False&r_tid=T100#page/VISITS/VISITPLAN/VISITPLAN_UI\"", main);
             Assert.Contains("[lblDisplayName] label \"Asha Rao\"", menu);
             Assert.Contains("[lblDescription] label \"Field Agent\"", menu);
-            Assert.Contains("[activityList] list, 3 rows", menu);
+            Assert.Contains("[activityList] list, 4 rows", menu);
             Assert.Contains("1. label \"Visit Plan\"", menu);
             Assert.Contains("3. label \"Order Entry\"", menu);
+            Assert.Contains("4. label \"Visits Offline\"", menu);
         }
 
         [Theory]
@@ -93,7 +94,7 @@ namespace lordaLix.Tests.SignIn
         }
 
         [Fact]
-        public void Offline_LastStoredLogin_OpensMainPageWithItsStoredRole()
+        public void Offline_LastStoredLogin_OpensStoredOfflineMenuAndTheDownloadedOfflinePage()
         {
             string data = SignInPhone.NewDataDir();
             var phone = SignInPhone.Start(data, out _);
@@ -103,9 +104,10 @@ namespace lordaLix.Tests.SignIn
             var offline = SignInPhone.Start(data, out string screen, network: false);
             string menu = offline.Execute("menu");
 
-            Assert.Contains("[VWWebPage]", screen);
-            Assert.Contains("[HamburgerPage]", menu);
+            Assert.Matches("\\[browser\\] web view \"file://.*/VISITS/index\\.html\\?\"", screen);
             Assert.Contains("[lblDescription] label \"Field Agent\"", menu);
+            Assert.Contains("[activityList] list, 1 rows", menu);
+            Assert.Contains("1. label \"Visits Offline\"", menu);
             Assert.False(AppManager.IsOnlineLogin);
             Assert.Equal(requests, server.Requests.Count);
         }
