@@ -5,17 +5,16 @@ using Mono.Data.Sqlite;
 namespace lordaLix.RT.Library.Models
 {
     /// <summary>
-    /// A task stopped by a validation query ("VM") that returned an error_id. FetchDetails looks
-    /// the code's text up in the component database (task_message_meta: task_name, error_code,
-    /// error_description); the text becomes the exception message, or the code itself when no
-    /// text is found.
+    /// A message code returned by a task's query. FetchDetails looks the code's text up in the
+    /// component database (task_message_meta: task_name, error_code, error_description); the text
+    /// becomes the exception message, or the code itself when no text is found.
     /// </summary>
-    public class ValidationException : Exception
+    public abstract class MessageCodeException : Exception
     {
         public string ErrorCode { get; private set; }
         public string ErrorDescription { get; protected set; }
 
-        public ValidationException(string ErrorCode)
+        protected MessageCodeException(string ErrorCode)
         {
             this.ErrorCode = ErrorCode;
         }
@@ -32,27 +31,23 @@ namespace lordaLix.RT.Library.Models
     }
 
     /// <summary>
+    /// A task stopped by a validation query ("VM") that returned an error_id.
+    /// </summary>
+    public class ValidationException : MessageCodeException
+    {
+        public ValidationException(string ErrorCode) : base(ErrorCode)
+        {
+        }
+    }
+
+    /// <summary>
     /// A success message code returned by an "SM" query; it is never thrown, only used to look
     /// up ErrorDescription for the reply's "informations".
     /// </summary>
-    public class SuccessException : Exception
+    public class SuccessException : MessageCodeException
     {
-        public string ErrorCode { get; private set; }
-        public string ErrorDescription { get; private set; }
-
-        public SuccessException(string ErrorCode)
+        public SuccessException(string ErrorCode) : base(ErrorCode)
         {
-            this.ErrorCode = ErrorCode;
-        }
-
-        public override string Message
-        {
-            get { return string.IsNullOrEmpty(ErrorDescription) ? ErrorCode : ErrorDescription; }
-        }
-
-        public async Task FetchDetails(SqliteConnection Connection, string RequestJson, Metadata TaskMetadata)
-        {
-            ErrorDescription = await MessageLookup.Find(Connection, TaskMetadata?.Task, ErrorCode);
         }
     }
 
