@@ -146,6 +146,7 @@ namespace lordaLix.Droid
                 base.OnCreate(bundle);
 
                 Xamarin.Essentials.Platform.Init(this, bundle);
+                CrossCurrentActivity.Current.Init(this, bundle);
                 ZXing.Net.Mobile.Forms.Android.Platform.Init();
                 System.Globalization.HijriCalendar hijriCalendar = new System.Globalization.HijriCalendar();
                 System.Globalization.ThaiBuddhistCalendar thaiBuddhistCalendar = new System.Globalization.ThaiBuddhistCalendar();

@@ -75,6 +75,12 @@ namespace lordaLix.Droid
 
                 var args = new WebNavigatedEventArgs(_lastEvent, new UrlWebViewSource { Url = url }, url, WebNavigationResult.Success);
                 lordaLix.RT.AppManager.Timber.Log(lordaLix.RT.LogSeverity.Error, "VWWebKitNavigationDelegate :: DidFinishNavigation");
+
+                // The page has loaded: the page that holds the browser ends its busy overlay.
+                Element page = WebKitView;
+                while (page != null && !(page is lordaLix.Forms.Library.PageBase))
+                    page = page.Parent;
+                (page as lordaLix.Forms.Library.PageBase)?.HideBusy();
             }
             catch (Exception ex)
             {

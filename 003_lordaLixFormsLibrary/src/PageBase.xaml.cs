@@ -60,6 +60,19 @@ namespace lordaLix.Forms.Library
             }
         }
 
+        /// <summary>
+        /// The page's own handling of that Content change runs last and unparents the view that
+        /// popuplayout now holds; once popuplayout is the page's child again the view is put back in it.
+        /// </summary>
+        protected override void OnChildAdded(Element child)
+        {
+            base.OnChildAdded(child);
+            if (child == popuplayout && popuplayout.Content != null && popuplayout.Content.Parent == null)
+            {
+                popuplayout.Content = popuplayout.Content;
+            }
+        }
+
         protected override void OnAppearing()
         {
             try

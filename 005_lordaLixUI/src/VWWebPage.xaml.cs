@@ -33,8 +33,7 @@ namespace lordaLix.UI
                 tapGestureRecognizer.Tapped += Cancel_Tapped;
                 btnCancel.GestureRecognizers.Add(tapGestureRecognizer);
                 nativeExecution = new NativeExecution(CommandExecuted);
-                // The busy indicator stays up until a page load clears it; LoadSenchaPage() calls
-                // HideBusy, the other load methods do not.
+                // The busy indicator stays up until a page load clears it (VWWebViewClient.OnPageFinished).
                 ShowBusy("");
             }
             catch (Exception ex)

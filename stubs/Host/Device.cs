@@ -111,6 +111,7 @@ namespace lordaLix.Host
                     case RestrictionsService: service = new RestrictionsManager(); break;
                     case WifiService: service = new Android.Net.Wifi.WifiManager(); break;
                     case ShortcutService: service = new Android.Content.PM.ShortcutManager(); break;
+                    case Android.Views.LayoutInflater.LayoutInflaterService: service = new DeviceLayoutInflater(this); break;
                     default: service = base.GetSystemService(name); break;
                 }
                 if (service != null)
@@ -144,6 +145,60 @@ namespace lordaLix.Host
                 targets = Receivers.Where(r => r.Filter?.HasAction(intent.Action) ?? false).Select(r => r.Receiver).ToList();
             foreach (var receiver in targets)
                 Instrumentation.Post(() => receiver.OnReceive(ApplicationContext, intent));
+        }
+    }
+
+    /// <summary>Builds views from the app's own layout files (Resources/layout/NAME.xml beside the host, as the APK carries
+    /// them): the layout's name and each android:id come from the app's Resource class, so FindViewById finds the views.</summary>
+    public sealed class DeviceLayoutInflater : Android.Views.LayoutInflater
+    {
+        static readonly XNamespace android = "http://schemas.android.com/apk/res/android";
+
+        public DeviceLayoutInflater(Context context)
+            : base(context)
+        {
+        }
+
+        public override Android.Views.LayoutInflater CloneInContext(Context newContext) => new DeviceLayoutInflater(newContext);
+
+        public override Android.Views.View Inflate(int resource, Android.Views.ViewGroup root, bool attachToRoot)
+        {
+            // The app's Resource.Layout class names the layout; its sibling Resource.Id gives the view ids.
+            var field = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+                .SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException) { return new Type[0]; } })
+                .Where(t => t.Name == "Layout" && t.DeclaringType?.Name == "Resource")
+                .SelectMany(t => t.GetFields()).FirstOrDefault(f => f.IsLiteral && f.FieldType == typeof(int) && (int)f.GetRawConstantValue() == resource);
+            string path = Path.Combine(AppContext.BaseDirectory, "Resources", "layout", field?.Name + ".xml");
+            if (field == null || !File.Exists(path))
+                throw new Android.Content.Res.Resources.NotFoundException("Resource ID #0x" + resource.ToString("x"));
+            Type ids = field.DeclaringType.DeclaringType.GetNestedType("Id");
+            Android.Views.View view = Build(XDocument.Load(path).Root, ids);
+            if (root != null && attachToRoot)
+            {
+                root.AddView(view);
+                return root;
+            }
+            return view;
+        }
+
+        Android.Views.View Build(XElement element, Type ids)
+        {
+            string name = element.Name.LocalName;
+            Type type = name.Contains('.')
+                ? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetTypes().FirstOrDefault(t => string.Equals(t.FullName, name, StringComparison.OrdinalIgnoreCase))).FirstOrDefault(t => t != null)
+                : new[] { "Android.Widget.", "Android.Webkit.", "Android.Views." }.Select(n => typeof(Android.Views.View).Assembly.GetType(n + name)).FirstOrDefault(t => t != null);
+            if (type == null)
+                throw new Android.Content.Res.Resources.NotFoundException("Binary XML file: Error inflating class " + name);
+            var withAttributes = type.GetConstructor(new[] { typeof(Context), typeof(Android.Util.IAttributeSet) });
+            var view = (Android.Views.View)(withAttributes != null ? withAttributes.Invoke(new object[] { Context, null }) : Activator.CreateInstance(type, Context));
+            string id = (string)element.Attribute(android + "id");
+            if (id != null)
+                view.Id = (int)ids.GetField(id.Substring(id.IndexOf('/') + 1)).GetRawConstantValue();
+            if (view is Android.Widget.TextView text && element.Attribute(android + "text") != null)
+                text.Text = (string)element.Attribute(android + "text");
+            foreach (XElement child in element.Elements())
+                ((Android.Views.ViewGroup)view).AddView(Build(child, ids));
+            return view;
         }
     }
 

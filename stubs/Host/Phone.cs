@@ -62,6 +62,7 @@ namespace lordaLix.Host
             XPlatform.RendererFailed += (s, ex) => Fail("E/renderer: " + s.GetType().Name + ": " + ex);
             Android.Widget.Toast.Shown += (s, e) => Event("toast: " + ((Android.Widget.Toast)s).Text);
             Google.Android.Material.Snackbar.BaseTransientBottomBar.Shown += (s, e) => Event("snackbar: " + (s as Google.Android.Material.Snackbar.Snackbar)?.Text);
+            Android.Webkit.WebView.Evaluated += (s, js) => Event("page script: " + js);
             NotificationManager.Posted += (s, n) => Event("notification " + n.Id + ": " + n.Notification.Title + " - " + n.Notification.Text);
             Dialog.Shown += (s, e) => { if (s is AlertDialog a) lock (dialogs) dialogs.Add(a); else Event("dialog: " + ((Dialog)s).Title); };
             Dialog.Dismissed += (s, e) => { lock (dialogs) dialogs.Remove(s as AlertDialog); };
@@ -131,8 +132,9 @@ namespace lordaLix.Host
                     case "answer": error = Answer(rest); break;
                     case "back": error = Back(); break;
                     case "script": error = Script(rest); break;
+                    case "exec": error = Exec(rest); break;
                     case "menu": error = Menu(); break;
-                    default: error = "unknown command: " + verb + " (tap, type, pick, toggle, answer, back, script, menu, screen, quit)"; break;
+                    default: error = "unknown command: " + verb + " (tap, type, pick, toggle, answer, back, script, exec, menu, screen, quit)"; break;
                 }
             }
             catch (Exception ex)
@@ -298,6 +300,36 @@ namespace lordaLix.Host
                 }
             }
             return "no web view on the screen";
+        }
+
+        /// <summary>Calls the synchronous bridge (exec) of the web view on the screen as the page's script would, on a
+        /// thread of its own while the main thread goes on; shows what it returns.</summary>
+        string Exec(string rest)
+        {
+            string[] p = rest.Split(' ', 4, StringSplitOptions.RemoveEmptyEntries);
+            if (p.Length < 3)
+                return "exec <service> <action> <callbackId> [<args>]";
+            foreach (Item item in items)
+            {
+                object renderer = item.Element is VisualElement ve ? XPlatform.GetRenderer(ve) : null;
+                var web = renderer?.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                    .Select(f => f.GetValue(renderer)).OfType<Android.Webkit.WebView>().FirstOrDefault();
+                foreach (Java.Lang.Object bridge in web?.JavascriptInterfaces.Values ?? Enumerable.Empty<Java.Lang.Object>())
+                {
+                    MethodInfo exec = bridge.GetType().GetMethod("exec");
+                    if (exec == null)
+                        continue;
+                    var call = System.Threading.Tasks.Task.Run(() => (string)exec.Invoke(bridge, new object[] { 0, p[0], p[1], p[2], p.Length > 3 ? p[3] : string.Empty }));
+                    var until = DateTime.UtcNow.AddSeconds(30);
+                    while (!call.Wait(20) && DateTime.UtcNow < until)
+                        loop.Settle(20, 200);
+                    if (!call.IsCompleted)
+                        return "exec did not answer";
+                    Event("exec returned: " + call.Result);
+                    return null;
+                }
+            }
+            return "no web view with a bridge on the screen";
         }
 
         /// <summary>The screen as text. With consume false only the view list is refreshed (nothing returned).</summary>

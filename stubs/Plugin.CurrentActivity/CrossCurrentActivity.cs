@@ -31,7 +31,15 @@ namespace Plugin.CurrentActivity
 
             public Android.Content.Context AppContext => Application.Context;
 
-            public void Init(Activity activity, Bundle bundle) => Activity = activity;
+            /// <summary>From here on the activity in front is followed: each activity that resumes becomes the current one.</summary>
+            public void Init(Activity activity, Bundle bundle)
+            {
+                Activity = activity;
+                Android.App.Activity.Resumed -= OnResumed;
+                Android.App.Activity.Resumed += OnResumed;
+            }
+
+            void OnResumed(object sender, EventArgs e) => Activity = (Activity)sender;
         }
     }
 }

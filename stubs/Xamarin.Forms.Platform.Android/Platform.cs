@@ -119,7 +119,16 @@ namespace Xamarin.Forms.Platform.Android
             application.ModalPushed += (s, e) => { Below(application, e.Modal)?.SendDisappearing(); e.Modal.SendAppearing(); };
             application.ModalPopped += (s, e) => { e.Modal.SendDisappearing(); Top(application)?.SendAppearing(); };
             application.PropertyChanging += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) application.MainPage?.SendDisappearing(); };
-            application.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) application.MainPage?.SendAppearing(); };
+            application.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName != nameof(Application.MainPage) || application.MainPage == null)
+                    return;
+                // A new main page is shown as a whole: each of its elements gets its renderer, and the page itself
+                // (also when another page of it is in front) shows the alerts and sheets raised on it.
+                foreach (Element d in new[] { application.MainPage }.Concat(application.MainPage.Descendants()))
+                    Enable(d);
+                application.MainPage.SendAppearing();
+            };
             application.SendStart();
             application.MainPage?.SendAppearing();
         }

@@ -10,6 +10,7 @@ using lordaLix.Forms.Library.CustomControls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(lordaLix.Forms.Library.CustomControls.VWDateTimePicker), typeof(lordaLix.Droid.Library.VWDateTimePickerRenderer))]
 namespace lordaLix.Droid.Library
 { 
     public class VWDateTimePickerRenderer : ViewRenderer<VWDateTimePicker, LinearLayout> 

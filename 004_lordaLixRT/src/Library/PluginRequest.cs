@@ -5,7 +5,8 @@ namespace lordaLix.RT.Library
 {
     /// <summary>
     /// A request from the web page to native code, as posted by the page:
-    /// {"hdr":{"CallbackId":"...","Plugin":"...","Action":"..."},"meta":{...Metadata...},"data":...}.
+    /// {"hdr":{"CallbackId":"...","Plugin":"...","Action":"..."},"meta":{...Metadata...},"data":...},
+    /// or as the synchronous bridge (exec) sends it: "service/action/callbackId/args", args being data.
     /// Keys are matched without regard to case. data is kept as JSON text (an object or array is
     /// stored as its JSON, a string as the string itself).
     /// </summary>
@@ -20,6 +21,13 @@ namespace lordaLix.RT.Library
             try
             {
                 PluginRequest request = new PluginRequest();
+                if (!json.TrimStart().StartsWith("{"))
+                {
+                    string[] parts = json.Split(new[] { '/' }, 4);
+                    request.hdr = new RequestHeader { Plugin = parts[0], Action = parts.Length > 1 ? parts[1] : null, CallbackId = parts.Length > 2 ? parts[2] : null };
+                    request.data = parts.Length > 3 && parts[3].Length > 0 ? parts[3] : null;
+                    return request;
+                }
                 JObject jRequest = JObject.Parse(json);
 
                 JObject jHdr = jRequest.GetValue("hdr", StringComparison.OrdinalIgnoreCase) as JObject;

@@ -35,9 +35,14 @@ namespace lordaLix.Tests.RT
         }
 
         [Fact]
-        public void Parse_rejects_text_that_is_not_json()
+        public void Parse_reads_the_exec_bridge_form_keeping_slashes_in_the_arguments()
         {
-            Assert.ThrowsAny<System.Exception>(() => PluginRequest.Parse("not json"));
+            PluginRequest request = PluginRequest.Parse("File/DownloadFile/c9/{\"url\":\"http://127.0.0.1/a/b.pdf\"}");
+
+            Assert.Equal("File", request.hdr.Plugin);
+            Assert.Equal("DownloadFile", request.hdr.Action);
+            Assert.Equal("c9", request.hdr.CallbackId);
+            Assert.Equal("{\"url\":\"http://127.0.0.1/a/b.pdf\"}", request.data);
         }
     }
 }

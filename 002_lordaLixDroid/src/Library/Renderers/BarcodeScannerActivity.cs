@@ -17,6 +17,7 @@ using lordaLix.RT;
 using Newtonsoft.Json;
 using Android.Views;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(lordaLix.Forms.Library.CustomControls.VWCameraScanView), typeof(lordaLix.Droid.Library.Renderers.BarcodeScannerActivity))]
 namespace lordaLix.Droid.Library.Renderers
 {
     /// <summary>

@@ -10,6 +10,7 @@ using Mobile.Droid.Library;
 using lordaLix.Droid.Library.Utils;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(lordaLix.Forms.Library.CustomControls.PrintWebView), typeof(lordaLix.Droid.Library.Renderers.PrintWebViewRenderer))]
 namespace lordaLix.Droid.Library.Renderers
 {
     /// <summary>

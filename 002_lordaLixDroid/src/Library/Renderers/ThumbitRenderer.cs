@@ -18,6 +18,7 @@ using Xamarin.Forms.Platform.Android;
 using static lordaLix.RT.AppManager;
 using Path = Android.Graphics.Path;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(lordaLix.Forms.Library.CustomControls.ThumbItView), typeof(lordaLix.Droid.Library.Renderers.ThumbitRenderer))]
 namespace lordaLix.Droid.Library.Renderers
 {
     /// <summary>

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using lordaLix.Forms.Library.CustomControls;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(lordaLix.Forms.Library.CustomControls.VWButton), typeof(lordaLix.Droid.Library.Renderers.VWButtonRenderer))]
 namespace lordaLix.Droid.Library.Renderers
 {
     /// <summary>

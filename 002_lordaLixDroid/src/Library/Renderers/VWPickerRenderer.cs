@@ -10,6 +10,7 @@ using Xamarin.Forms.Platform.Android;
 using ColorExtensions = Xamarin.Forms.Platform.Android.ColorExtensions;
 using PorterDuff = Android.Graphics.PorterDuff;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(lordaLix.Forms.Library.CustomControls.VWPicker), typeof(lordaLix.Droid.Library.Renderers.VWPickerRenderer))]
 namespace lordaLix.Droid.Library.Renderers
 {
     public class VWPickerRenderer : PickerRenderer

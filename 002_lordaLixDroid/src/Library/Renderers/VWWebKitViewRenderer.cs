@@ -15,6 +15,7 @@ using Xamarin.Forms.Platform.Android;
 using static Xamarin.Forms.Application;
 using XWebView = Xamarin.Forms.WebView;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(lordaLix.Forms.Library.CustomControls.VWWebKitView), typeof(lordaLix.Droid.Library.Renderers.VWWebKitViewRenderer))]
 namespace lordaLix.Droid.Library.Renderers
 {
     public class VWWebKitViewRenderer : Xamarin.Forms.Platform.Android.ViewRenderer<VWWebKitView, Android.Widget.LinearLayout>
@@ -169,6 +170,8 @@ namespace lordaLix.Droid.Library.Renderers
         {
             try
             {
+                // A plugin answer is also the return value of a pending synchronous exec call.
+                VWWebViewScriptMessageHandler.ResultTask?.TrySetResult(scriptData);
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     var script = prepareScript(scriptData);

@@ -15,6 +15,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(lordaLix.Forms.Library.CustomControls.VWWKWebview), typeof(lordaLix.Droid.Library.Renderers.WKWebViewRenderer))]
 namespace lordaLix.Droid.Library.Renderers
 {
     public class WKWebViewRenderer : ViewRenderer<VWWKWebview, LinearLayout>

@@ -68,8 +68,12 @@ namespace Android.App
         {
         }
 
+        /// <summary>Raised as each activity resumes (what Application.ActivityLifecycleCallbacks report).</summary>
+        public static event EventHandler Resumed;
+
         protected internal virtual void OnResume()
         {
+            Resumed?.Invoke(this, EventArgs.Empty);
         }
 
         protected internal virtual void OnPause()

@@ -47,13 +47,45 @@ namespace Android.Webkit
         public virtual void AddJavascriptInterface(Java.Lang.Object @object, string name) => javascriptInterfaces[name] = @object;
         public virtual void RemoveJavascriptInterface(string name) => javascriptInterfaces.Remove(name);
 
-        /// <summary>Records the URL and reports the page start and finish to the client, as a load with no content does.</summary>
+        /// <summary>Raised with each script the app runs in a page (the host shows them).</summary>
+        public static event EventHandler<string> Evaluated;
+
+        /// <summary>Records the URL and reports the page start and finish to the client. An http(s) page that the client
+        /// does not intercept is requested from its server (with the app's cookies), as the browser would; there is no
+        /// engine to run what it returns. A javascript: URL is a script.</summary>
         public virtual void LoadUrl(string url)
         {
+            if (url != null && url.StartsWith("javascript:", StringComparison.OrdinalIgnoreCase))
+            {
+                EvaluateJavascript(url.Substring("javascript:".Length), null);
+                return;
+            }
             Url = url;
             Data = null;
             WebViewClient?.OnPageStarted(this, url, null);
+            if (url != null && url.StartsWith("http", StringComparison.OrdinalIgnoreCase) && WebViewClient?.ShouldInterceptRequest(this, url) == null)
+                System.Threading.Tasks.Task.Run(() => Request(url));
             WebViewClient?.OnPageFinished(this, url);
+        }
+
+        static async System.Threading.Tasks.Task Request(string url)
+        {
+            try
+            {
+                using (var client = new System.Net.Http.HttpClient())
+                {
+                    var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, url);
+                    string cookie = CookieManager.Instance.GetCookie(url);
+                    if (cookie != null)
+                        request.Headers.Add("Cookie", cookie);
+                    var response = await client.SendAsync(request);
+                    Android.Util.Log.Info("chromium", "GET " + url + " -> " + (int)response.StatusCode);
+                }
+            }
+            catch (Exception ex)
+            {
+                Android.Util.Log.Warn("chromium", "GET " + url + " failed: " + ex.Message);
+            }
         }
 
         public virtual void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl)
@@ -69,6 +101,7 @@ namespace Android.Webkit
         public virtual void EvaluateJavascript(string script, IValueCallback resultCallback)
         {
             scripts.Add(script);
+            Evaluated?.Invoke(this, script);
             resultCallback?.OnReceiveValue(null);
         }
 
