@@ -53,6 +53,13 @@ namespace lordaLix.Host
             Environment.SetEnvironmentVariable("TMPDIR", cache);
             if (Path.GetFullPath(Path.GetTempPath()).TrimEnd('/') != cache)
                 throw new InvalidOperationException("The temp folder could not be pointed at the app's cache folder: " + Path.GetTempPath());
+            // The app's Personal folder (where it keeps databases of its own) lies in the app-data folder, as on Android;
+            // .NET takes it as $HOME/Documents.
+            string personal = Path.Combine(Path.GetFullPath(dataDir), "Documents");
+            Directory.CreateDirectory(personal);
+            Environment.SetEnvironmentVariable("HOME", Path.GetFullPath(dataDir));
+            if (Environment.GetFolderPath(Environment.SpecialFolder.Personal) != personal)
+                throw new InvalidOperationException("The Personal folder could not be pointed at the app-data folder: " + Environment.GetFolderPath(Environment.SpecialFolder.Personal));
             SynchronizationContext.SetSynchronizationContext(loop);
             // A new start is a new process: no alert of an earlier one is still waiting.
             lock (XPlatform.PendingDialogs)
@@ -70,7 +77,7 @@ namespace lordaLix.Host
             // The device's global settings as a phone ships them: date and time set automatically.
             Android.Provider.Settings.Global.Values.TryAdd(Android.Provider.Settings.Global.AutoTime, "1");
             instrumentation = new DeviceInstrumentation(loop);
-            instrumentation.ExternalIntent += i => Event("intent: " + i?.Action + " " + i?.Data + " " + i?.Type);
+            instrumentation.ExternalIntent += i => Event("intent: " + i?.Action + " " + i?.Data + " " + i?.Type + Chosen(i));
             Instrumentation.Current = instrumentation;
             Device = new DeviceContext(dataDir, instrumentation);
             instrumentation.Device = Device;
@@ -90,6 +97,15 @@ namespace lordaLix.Host
             application.StartActivity(intent);
             loop.Settle(1000, 60000);
             return Screen();
+        }
+
+        /// <summary>What a chooser offers: the action of its target intent and the file it shares.</summary>
+        static string Chosen(Intent chooser)
+        {
+            if (chooser?.GetParcelableExtra(Intent.ExtraIntent) is not Intent target)
+                return string.Empty;
+            return " -> " + target.Action + (target.GetParcelableExtra(Intent.ExtraStream) is Android.Net.Uri stream ? " stream " + stream : "")
+                + (target.GetStringExtra(Intent.ExtraSubject) is string subject ? " subject " + Q(subject) : "");
         }
 
         void Record(string line)
@@ -134,7 +150,8 @@ namespace lordaLix.Host
                     case "script": error = Script(rest); break;
                     case "exec": error = Exec(rest); break;
                     case "menu": error = Menu(); break;
-                    default: error = "unknown command: " + verb + " (tap, type, pick, toggle, answer, back, script, exec, menu, screen, quit)"; break;
+                    case "shortcut": error = Shortcut(rest); break;
+                    default: error = "unknown command: " + verb + " (tap, type, pick, toggle, answer, back, script, exec, menu, shortcut, screen, quit)"; break;
                 }
             }
             catch (Exception ex)
@@ -159,11 +176,18 @@ namespace lordaLix.Host
             if (colon > 0 && int.TryParse(token.Substring(0, colon), out int row))
             {
                 Item r = items.FirstOrDefault(i => i.Cell != null && i.Row == row);
-                MenuItem action = r?.Cell.ContextActions.FirstOrDefault(m => string.Equals(m.Text, token.Substring(colon + 1).Trim(), StringComparison.OrdinalIgnoreCase));
-                if (action == null)
-                    return "no row action " + token;
-                ((IMenuItemController)action).Activate();
-                return null;
+                string name = token.Substring(colon + 1).Trim();
+                MenuItem action = r?.Cell.ContextActions.FirstOrDefault(m => string.Equals(m.Text, name, StringComparison.OrdinalIgnoreCase));
+                if (action != null)
+                {
+                    ((IMenuItemController)action).Activate();
+                    return null;
+                }
+                // A named view inside the row (its own tap recogniser, e.g. a star), not the row itself.
+                Item inRow = r == null ? null : items.FirstOrDefault(i => i.Cell == r.Cell && i != r && string.Equals(i.Name, name, StringComparison.OrdinalIgnoreCase));
+                if (inRow == null)
+                    return "no row action or view " + token;
+                return TapGesture(inRow.Element, token);
             }
             Item item = Find(token);
             if (item == null)
@@ -178,7 +202,13 @@ namespace lordaLix.Host
             }
             if (item.Cell != null)
                 return Pick(item.Row.ToString());
-            for (Element e = item.Element; e != null && !(e is Page); e = e.Parent)
+            return TapGesture(item.Element, token);
+        }
+
+        /// <summary>Taps the view's own tap recogniser, or that of the nearest view around it that has one.</summary>
+        static string TapGesture(Element element, string token)
+        {
+            for (Element e = element; e != null && !(e is Page) && !(e is Cell); e = e.Parent)
             {
                 var tap = (e as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
                 if (tap != null)
@@ -285,6 +315,27 @@ namespace lordaLix.Host
                 }
             }
             return "the page in front has no side menu";
+        }
+
+        /// <summary>The launcher's long press on the app icon: without a number it lists the app's dynamic shortcuts; with
+        /// one it starts that shortcut's intent as the launcher does (a new task).</summary>
+        string Shortcut(string rest)
+        {
+            var shortcuts = ((Android.Content.PM.ShortcutManager)Device.GetSystemService(Context.ShortcutService)).DynamicShortcuts;
+            if (string.IsNullOrEmpty(rest))
+            {
+                for (int i = 0; i < shortcuts.Count; i++)
+                    Event("shortcut " + (i + 1) + ": " + shortcuts[i].ShortLabel + " -> " + shortcuts[i].Intent?.Action + " " + shortcuts[i].Intent?.Data);
+                if (shortcuts.Count == 0)
+                    Event("no shortcuts");
+                return null;
+            }
+            if (!int.TryParse(rest, out int n) || n < 1 || n > shortcuts.Count)
+                return "no shortcut " + rest + " (" + shortcuts.Count + " published)";
+            var intent = new Intent(shortcuts[n - 1].Intent);
+            intent.AddFlags(ActivityFlags.NewTask);
+            Device.StartActivity(intent);
+            return null;
         }
 
         /// <summary>Plays a page script message to the web view on the screen (its OnMessageReceived, as the JS bridge does).</summary>
@@ -460,6 +511,9 @@ namespace lordaLix.Host
                             Add(sb, found, depth + 1, rowItem, (i + 1) + ". " + string.Join("  ", rowSb.ToString().Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(x => x.Trim())) + actions);
                             found.AddRange(rowFound);
                         }
+                        break;
+                    case Image img:
+                        Add(sb, found, depth, item, label + "image " + Q((img.Source as FileImageSource)?.File));
                         break;
                     case WebView w:
                         Add(sb, found, depth, item, label + "web view " + Q((w.Source as UrlWebViewSource)?.Url ?? (w.Source != null ? "(html)" : null)));
