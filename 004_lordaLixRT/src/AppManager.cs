@@ -18,7 +18,7 @@ using System.Threading.Tasks;
 
 namespace lordaLix.RT
 {
-    public class AppManager : IManager, IMessage
+    public class AppManager : IManager, IMessage, ITaskDetails
     {
         public static string UserDesc = string.Empty;
         public static NotificationDetails_VM notifdetails;
@@ -802,6 +802,126 @@ namespace lordaLix.RT
         {
             return IsDebugEnabled;
         }
+
+        #region ITaskDetails
+        /// <summary>
+        /// Stores a service call's request under the current RequestId in the System database's
+        /// task_details (read by DebugPage) and, while recording is on (GetDebugRecordOption), also
+        /// in the recording database GetDBPath("lordaLix.db3") that the Record / Mail Database
+        /// entry mails.
+        /// </summary>
+        public bool InsertTaskRequestData(string sUI, string sTask, string sTaskRequest)
+        {
+            return StoreTaskData("INSERT INTO task_details (request_id, ui, task, request, request_time) VALUES (@request_id, @ui, @task, @request, @request_time)",
+                new Dictionary<string, object> { { "@request_id", RequestId }, { "@ui", sUI ?? string.Empty }, { "@task", sTask }, { "@request", sTaskRequest }, { "@request_time", DateTime.Now.Ticks } });
+        }
+
+        /// <summary>
+        /// Completes the latest stored request of this UI and task with its response. A call made
+        /// outside a UI is kept under the empty UI name, so that DebugPage can list it.
+        /// </summary>
+        public bool InsertTaskResponseData(string sUI, string sTask, string sTaskResponse)
+        {
+            return StoreTaskData("UPDATE task_details SET response = @response, response_time = @response_time WHERE rowid = (SELECT MAX(rowid) FROM task_details WHERE ui = @ui AND task = @task)",
+                new Dictionary<string, object> { { "@ui", sUI ?? string.Empty }, { "@task", sTask }, { "@response", sTaskResponse }, { "@response_time", DateTime.Now.Ticks } });
+        }
+
+        public List<Task_Details> GetTaskData(string ui, string task)
+        {
+            return ReadTaskData("SELECT request_id, ui, task, request, response, request_time, response_time FROM task_details WHERE ui = @ui AND task = @task ORDER BY request_time DESC", ui, task);
+        }
+
+        public List<Task_Details> GetAllUIs()
+        {
+            return ReadTaskData("SELECT DISTINCT ui FROM task_details ORDER BY ui", null, null);
+        }
+
+        public List<Task_Details> GetTasks(string sUI)
+        {
+            return ReadTaskData("SELECT DISTINCT ui, task FROM task_details WHERE ui = @ui ORDER BY task", sUI, null);
+        }
+
+        private bool StoreTaskData(string Query, Dictionary<string, object> Params)
+        {
+            try
+            {
+                if (SystemDBConnection == null)
+                {
+                    return false;
+                }
+                lock (SystemDBConnection)
+                {
+                    RunTaskQuery(SystemDBConnection, Query, Params);
+                }
+                if (GetDebugRecordOption())
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(GetDBPath("lordaLix.db3")));
+                    using (var RecordConnection = new SqliteConnection("Data Source=" + GetDBPath("lordaLix.db3")))
+                    {
+                        RecordConnection.Open();
+                        RunTaskQuery(RecordConnection, "CREATE TABLE IF NOT EXISTS task_details (request_id TEXT, ui TEXT, task TEXT, request TEXT, response TEXT, request_time INTEGER, response_time INTEGER)", null);
+                        RunTaskQuery(RecordConnection, Query, Params);
+                    }
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Timber?.Log(LogSeverity.Error, "[AppManager.StoreTaskData] Exception ", ex);
+                return false;
+            }
+        }
+
+        private static void RunTaskQuery(SqliteConnection Connection, string Query, Dictionary<string, object> Params)
+        {
+            using (var Command = Connection.CreateCommand())
+            {
+                Command.CommandText = Query;
+                foreach (var Param in Params ?? new Dictionary<string, object>())
+                {
+                    Command.Parameters.AddWithValue(Param.Key, Param.Value ?? DBNull.Value);
+                }
+                Command.ExecuteNonQuery();
+            }
+        }
+
+        private List<Task_Details> ReadTaskData(string Query, string ui, string task)
+        {
+            List<Task_Details> TaskList = new List<Task_Details>();
+            lock (SystemDBConnection)
+            {
+                using (var Command = SystemDBConnection.CreateCommand())
+                {
+                    Command.CommandText = Query;
+                    Command.Parameters.AddWithValue("@ui", (object)ui ?? DBNull.Value);
+                    Command.Parameters.AddWithValue("@task", (object)task ?? DBNull.Value);
+                    using (var Reader = Command.ExecuteReader())
+                    {
+                        while (Reader.Read())
+                        {
+                            Task_Details Item = new Task_Details();
+                            for (int i = 0; i < Reader.FieldCount; i++)
+                            {
+                                object Value = Reader.IsDBNull(i) ? null : Reader.GetValue(i);
+                                switch (Reader.GetName(i))
+                                {
+                                    case "request_id": Item.requestId = (string)Value; break;
+                                    case "ui": Item.ui = (string)Value; break;
+                                    case "task": Item.task = (string)Value; break;
+                                    case "request": Item.request = (string)Value; break;
+                                    case "response": Item.response = (string)Value; break;
+                                    case "request_time": Item.requestTime = Convert.ToInt64(Value ?? 0L); break;
+                                    case "response_time": Item.responseTime = Convert.ToInt64(Value ?? 0L); break;
+                                }
+                            }
+                            TaskList.Add(Item);
+                        }
+                    }
+                }
+            }
+            return TaskList;
+        }
+        #endregion
         private static string xCorrelationID = string.Empty;
 
         /// <summary>

@@ -149,8 +149,8 @@ namespace lordaLix.RT
 
                             #region Debug
                             // When debug is on, request and response times are recorded as
-                            // DateTime.Now ticks, in units of 100 ns. The Task_Details object is
-                            // not stored anywhere in this method.
+                            // DateTime.Now ticks, in units of 100 ns. The request and then the
+                            // response are stored through AppManager.GetTaskObject() (task_details).
                             if (ObjAppManager.GetDebugOption())
                             {
                                 ObjAppManager.CreateRequestID();
@@ -160,7 +160,7 @@ namespace lordaLix.RT
                                 objTaskDetails.ui = Ilbo;
                                 objTaskDetails.task = Service;
                                 objTaskDetails.request = Request.ToString();
-
+                                AppManager.GetTaskObject()?.InsertTaskRequestData(objTaskDetails.ui, objTaskDetails.task, objTaskDetails.request);
                             }
                             #endregion
                             sResponse = await HttpHelper.GetJsonResponseAsync(request);
@@ -169,6 +169,7 @@ namespace lordaLix.RT
                             {
                                 objTaskDetails.responseTime = DateTime.Now.Ticks;  //get ticks of DateTime.Now 
                                 objTaskDetails.response = sResponse;
+                                AppManager.GetTaskObject()?.InsertTaskResponseData(objTaskDetails.ui, objTaskDetails.task, objTaskDetails.response);
                             }
                             #endregion
                         }
