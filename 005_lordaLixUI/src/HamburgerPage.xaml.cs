@@ -263,7 +263,7 @@ namespace lordaLix.UI
                         mailvo.body = DependencyService.Get<lordaLix.RT.Native.Utils.IAppDeviceInfo>().AppDeviceInfo();
 
 
-                        String filePath = AppManager.StorageHelper.InternalStorage + "/Library/debug.txt";
+                        String filePath = AppManager.StorageHelper.InternalStorage + "/Library/application.txt";
                         // The path is a concatenation with a fixed suffix, so it is never empty
                         // and this else branch cannot run.
                         if (!string.IsNullOrEmpty(filePath))
@@ -287,9 +287,10 @@ namespace lordaLix.UI
                     else if (stackType.Equals(UploadStack))
                     {
 
-                        // The trace file is read fully into memory and uploaded under the fixed
-                        // name debug.txt. An empty response counts as a failure.
-                        var debugFileContents = FileService.FileToByteArray(AppManager.StorageHelper.InternalStorage + "/Library/debug.txt");
+                        // The trace file (the application log DSTimber writes) is read fully into
+                        // memory and uploaded under the fixed name debug.txt. An empty response
+                        // counts as a failure.
+                        var debugFileContents = FileService.FileToByteArray(AppManager.StorageHelper.InternalStorage + "/Library/application.txt");
                         string UploadResponse = await FileService.UploadFile("debug.txt", ".txt", debugFileContents, "Unify_Traces");
 
                         if (!string.IsNullOrEmpty(UploadResponse))
