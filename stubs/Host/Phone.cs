@@ -64,6 +64,12 @@ namespace lordaLix.Host
             // A new start is a new process: no alert of an earlier one is still waiting.
             lock (XPlatform.PendingDialogs)
                 XPlatform.PendingDialogs.Clear();
+            // ... nor a page of an earlier one subscribed to the app's messages (MessagingCenter).
+            if (typeof(MessagingCenter).GetField("_subscriptions", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(MessagingCenter.Instance) is IDictionary subscriptions)
+                foreach (IList list in subscriptions.Values)
+                    for (int i = list.Count - 1; i >= 0; i--)
+                        if ((list[i].GetType().GetProperty("Subscriber")?.GetValue(list[i]) as WeakReference)?.Target is Element)
+                            list.RemoveAt(i);
             loop.Failed += ex => Fail("E/host: unhandled " + ex);
             Android.Util.Log.Written += line => Record(line);
             XPlatform.RendererFailed += (s, ex) => Fail("E/renderer: " + s.GetType().Name + ": " + ex);
