@@ -16,7 +16,7 @@ namespace lordaLix.UI
             {
                 // Requires AppManager.SelectedServer to be set; its component and service name
                 // identify the target of the init task.
-                await SyncHelper.FetchStandardMeta(new PluginRequest { meta = { Task = RT.AppConstants.SYS_APP_INIT, Task_Type = RT.AppConstants.STANDARD_TASK, Component = RT.AppManager.SelectedServer.component, Service = RT.AppManager.SelectedServer.service_name, Activity = "", Ilbo = "" } }, RT.AppConstants.SYS_APP_INIT);
+                await SyncHelper.FetchStandardMeta(new PluginRequest { data = "{}", meta = { Task = RT.AppConstants.SYS_APP_INIT, Task_Type = RT.AppConstants.STANDARD_TASK, Component = RT.AppManager.SelectedServer.component, Service = RT.AppManager.SelectedServer.service_name, Activity = "", Ilbo = "" } }, RT.AppConstants.SYS_APP_INIT);
             }
             catch (Exception ex)
             {

@@ -83,18 +83,15 @@ namespace lordaLix.Server
                 msg["read"] = false;
                 Messages.Add(msg);
             }
-            // Seed files: data/files/<relpath>/<fileId>; a folder named <name>.zip is served as that zip of its contents.
+            // Seed files: data/files/<relpath>/<fileId>; a folder named <name>.zip is served as that zip of its contents
+            // (with each NAME.db.sql script in it run into the SQLite database NAME.db).
             string seed = Path.Combine(dataDir, "files");
             if (Directory.Exists(seed))
             {
                 foreach (string z in Directory.GetDirectories(seed, "*.zip", SearchOption.AllDirectories))
                 {
                     string rel = Path.GetRelativePath(seed, Path.GetDirectoryName(z)).Replace('\\', '/');
-                    using (var ms = new MemoryStream())
-                    {
-                        System.IO.Compression.ZipFile.CreateFromDirectory(z, ms);
-                        PutFile(rel == "." ? "" : rel, Path.GetFileName(z), Path.GetFileName(z), ms.ToArray());
-                    }
+                    PutFile(rel == "." ? "" : rel, Path.GetFileName(z), Path.GetFileName(z), Zip(z));
                 }
                 foreach (string f in Directory.GetFiles(seed, "*", SearchOption.AllDirectories))
                 {
@@ -105,6 +102,45 @@ namespace lordaLix.Server
                     string rel = Path.GetRelativePath(seed, Path.GetDirectoryName(f)).Replace('\\', '/');
                     PutFile(rel == "." ? "" : rel, Path.GetFileName(f), Path.GetFileName(f), File.ReadAllBytes(f));
                 }
+            }
+        }
+
+        /// <summary>The zip of a seed folder's files; a "NAME.db.sql" script goes in as the SQLite database NAME.db it builds.</summary>
+        static byte[] Zip(string folder)
+        {
+            using (var ms = new MemoryStream())
+            {
+                using (var zip = new System.IO.Compression.ZipArchive(ms, System.IO.Compression.ZipArchiveMode.Create, true))
+                {
+                    foreach (string f in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
+                    {
+                        string entry = Path.GetRelativePath(folder, f).Replace('\\', '/');
+                        if (!entry.EndsWith(".db.sql", StringComparison.OrdinalIgnoreCase))
+                        {
+                            System.IO.Compression.ZipFileExtensions.CreateEntryFromFile(zip, f, entry);
+                            continue;
+                        }
+                        string db = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".db");
+                        try
+                        {
+                            using (var connection = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + db + ";Pooling=False"))
+                            {
+                                connection.Open();
+                                using (var command = connection.CreateCommand())
+                                {
+                                    command.CommandText = File.ReadAllText(f);
+                                    command.ExecuteNonQuery();
+                                }
+                            }
+                            System.IO.Compression.ZipFileExtensions.CreateEntryFromFile(zip, db, entry.Substring(0, entry.Length - ".sql".Length));
+                        }
+                        finally
+                        {
+                            File.Delete(db);
+                        }
+                    }
+                }
+                return ms.ToArray();
             }
         }
 
