@@ -857,6 +857,11 @@ namespace lordaLix.RT.Library.AutoSync
                 // While this flag is set, StartSyncThread starts no new upload pass, so purging
                 // does not overlap with posting.
                 iSConfirmingSync = true;
+                // The action table is loaded on first use, as in TrySync and GeoInfo_SysTask.
+                if (TerminalActions == null)
+                {
+                    TerminalActions = await FetchTerminalActions (new Metadata { Component = component });
+                }
                 // The two fetches fill the same object in order. The first supplies the service
                 // and component, and the second supplies the guid list.
                 await LocalDBServiceExecutor.ExecuteOnDBAsync (SyncConfirm, "STD_CONFIRM_FET", component, null);

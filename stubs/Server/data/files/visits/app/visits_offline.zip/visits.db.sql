@@ -99,11 +99,11 @@ CREATE TABLE visit_fence_log (
 
 INSERT INTO visit (visit_id, plan_id, place, phone, center_lat, center_lng, radius_m) VALUES
 ('V1', 'P1', 'Asha Stores, MG Road', '+919800000001', 12.9750, 77.6060, 200),
-('V2', 'P1', 'Ravi Traders, Indiranagar', '+919800000002', 12.9784, 77.6408, 300);
+('V2', 'P1', 'Ravi Traders, Indiranagar', '+919800000002', 12.9784, 77.6408, 250);
 
 INSERT INTO sync_meta_queryref (id, terminal_action, confirmtaskref, uploadtaskref, purgetaskref, geolocationtask, attachment_ref, attachment_upd) VALUES
 (1, 'SYS_TASK_LOGIN', NULL, NULL, NULL, 'sys_login_geo', NULL, NULL),
-(2, 'VISITTRACK', 'visittrack_cnf', 'visittrack_ul', 'visittrack_pg', NULL, NULL, NULL);
+(2, 'VISITTRACK', NULL, NULL, 'visittrack_pg', NULL, NULL, NULL);
 
 INSERT INTO std_action (trigger_task, component, service_name, task_name) VALUES
 ('SYS_APP_INIT', 'VISITS', 'visit_download', 'visit_dl_init'),
