@@ -1,6 +1,7 @@
 // Stand-in for Xam.Plugin.Geofence: CrossGeofence (namespace Geofence.Plugin) and its implementation. There is
 // no location service behind it: it keeps the regions it is given and calls the listener when monitoring starts
-// or stops, and on a transition only when the host or a test reports one (GeofenceImplementation.ReportTransition).
+// or stops, and on a transition when the host reports the device's location (CrossGeofence.ReportLocation: a fix
+// inside a region it was not inside is an entry, a fix outside a region it was inside is an exit).
 using System;
 using System.Collections.Generic;
 using Geofence.Plugin.Abstractions;
@@ -25,6 +26,15 @@ namespace Geofence.Plugin
                 current.Priority = priority;
                 current.SmallestDisplacement = smallestDisplacement;
             }
+        }
+
+        /// <summary>The device is at (latitude, longitude): each monitored region reports its entry or exit, if any.</summary>
+        public static void ReportLocation(double latitude, double longitude)
+        {
+            GeofenceImplementation service;
+            lock (gate)
+                service = current;
+            service?.ReportLocation(latitude, longitude);
         }
 
         /// <summary>The geofence service; Initialize must have been called first.</summary>
@@ -54,6 +64,34 @@ namespace Geofence.Plugin
             get { lock (regions) return new Dictionary<string, GeofenceCircularRegion>(regions); }
         }
 
+        readonly HashSet<string> inside = new HashSet<string>();
+
+        internal void ReportLocation(double latitude, double longitude)
+        {
+            var changes = new List<(string Id, GeofenceTransition Transition)>();
+            lock (regions)
+            {
+                foreach (GeofenceCircularRegion region in regions.Values)
+                {
+                    bool isInside = Distance(latitude, longitude, region.Latitude, region.Longitude) <= region.Radius;
+                    if (isInside && inside.Add(region.Id))
+                        changes.Add((region.Id, GeofenceTransition.Entered));
+                    else if (!isInside && inside.Remove(region.Id))
+                        changes.Add((region.Id, GeofenceTransition.Exited));
+                }
+            }
+            foreach (var change in changes)
+                ReportTransition(change.Id, change.Transition);
+        }
+
+        /// <summary>The great-circle distance in metres (haversine, mean earth radius).</summary>
+        static double Distance(double lat1, double lon1, double lat2, double lon2)
+        {
+            double r = Math.PI / 180, dLat = (lat2 - lat1) * r, dLon = (lon2 - lon1) * r;
+            double a = Math.Sin(dLat / 2) * Math.Sin(dLat / 2) + Math.Cos(lat1 * r) * Math.Cos(lat2 * r) * Math.Sin(dLon / 2) * Math.Sin(dLon / 2);
+            return 6371000 * 2 * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a));
+        }
+
         public bool IsMonitoring
         {
             get { lock (regions) return regions.Count > 0; }
@@ -74,6 +112,7 @@ namespace Geofence.Plugin
             lock (regions)
             {
                 removed = regions.Remove(regionIdentifier);
+                inside.Remove(regionIdentifier);
                 none = regions.Count == 0;
             }
             if (!removed)
@@ -88,6 +127,7 @@ namespace Geofence.Plugin
             lock (regions)
             {
                 regions.Clear();
+                inside.Clear();
             }
             CrossGeofence.GeofenceListener?.OnMonitoringStopped();
         }

@@ -65,10 +65,12 @@ namespace Android.Gms.Location
         }
     }
 
-    /// <summary>Keeps the registered callbacks and the last fix delivered to them (the host delivers fixes).</summary>
+    /// <summary>Keeps the registered callbacks and the last fix delivered to them: the host's fix (LORDALIX_GPS_FIX) at
+    /// each request's interval (the first at once), and each new fix the host delivers (its "fix" command).</summary>
     public class FusedLocationProviderClient : Java.Lang.Object
     {
         readonly List<LocationCallback> callbacks = new List<LocationCallback>();
+        readonly Dictionary<LocationCallback, System.Threading.Timer> timers = new Dictionary<LocationCallback, System.Threading.Timer>();
 
         public IReadOnlyList<LocationCallback> Callbacks => callbacks;
 
@@ -85,15 +87,34 @@ namespace Android.Gms.Location
         public virtual System.Threading.Tasks.Task RequestLocationUpdatesAsync(LocationRequest request, LocationCallback callback, Looper looper)
         {
             lock (callbacks)
+            {
                 if (!callbacks.Contains(callback))
                     callbacks.Add(callback);
+                var handler = new Handler(Looper.MainLooper);
+                timers.GetValueOrDefault(callback)?.Dispose();
+                timers[callback] = new System.Threading.Timer(_ => handler.Post(() => Tick(callback)), null, 0, System.Math.Max(1000, request?.Interval ?? 0));
+            }
             return System.Threading.Tasks.Task.CompletedTask;
+        }
+
+        void Tick(LocationCallback callback)
+        {
+            Android.Locations.Location fix = Android.Locations.LocationManager.HostFix();
+            lock (callbacks)
+                if (fix == null || !callbacks.Contains(callback))
+                    return;
+            LastLocation = fix;
+            callback.OnLocationResult(new LocationResult(new List<Android.Locations.Location> { fix }));
         }
 
         public virtual System.Threading.Tasks.Task RemoveLocationUpdatesAsync(LocationCallback callback)
         {
             lock (callbacks)
+            {
                 callbacks.Remove(callback);
+                timers.GetValueOrDefault(callback)?.Dispose();
+                timers.Remove(callback);
+            }
             return System.Threading.Tasks.Task.CompletedTask;
         }
 

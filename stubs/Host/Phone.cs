@@ -132,7 +132,10 @@ namespace lordaLix.Host
                     case "back": error = Back(); break;
                     case "script": error = Script(rest); break;
                     case "menu": error = Menu(); break;
-                    default: error = "unknown command: " + verb + " (tap, type, pick, toggle, answer, back, script, menu, screen, quit)"; break;
+                    case "network": error = Network(rest); break;
+                    case "gps": error = Gps(rest); break;
+                    case "fix": error = Fix(rest); break;
+                    default: error = "unknown command: " + verb + " (tap, type, pick, toggle, answer, back, script, menu, network, gps, fix, screen, quit)"; break;
                 }
             }
             catch (Exception ex)
@@ -283,6 +286,43 @@ namespace lordaLix.Host
                 }
             }
             return "the page in front has no side menu";
+        }
+
+        /// <summary>Turns the device's network off or on (the setting LORDALIX_NETWORK) and broadcasts CONNECTIVITY_CHANGE, as Android does.</summary>
+        string Network(string state)
+        {
+            if (state != "off" && state != "on")
+                return "network off|on";
+            Environment.SetEnvironmentVariable("LORDALIX_NETWORK", state == "off" ? "none" : "wifi");
+            Device.SendBroadcast(new Intent(Android.Net.ConnectivityManager.ConnectivityAction));
+            return null;
+        }
+
+        /// <summary>Turns the device's GPS off or on (the setting LORDALIX_GPS) and broadcasts PROVIDERS_CHANGED, as Android does.</summary>
+        string Gps(string state)
+        {
+            if (state != "off" && state != "on")
+                return "gps off|on";
+            Environment.SetEnvironmentVariable("LORDALIX_GPS", state);
+            Device.SendBroadcast(new Intent(Android.Locations.LocationManager.ProvidersChangedAction));
+            return null;
+        }
+
+        /// <summary>A new GPS fix (the setting LORDALIX_GPS_FIX): it reaches the location listeners, the fused provider's
+        /// callbacks and the geofences at once.</summary>
+        string Fix(string rest)
+        {
+            string[] p = rest.Replace(" ", "").Split(',');
+            if (p.Length < 2 || p.Length > 3 || !p.All(v => double.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _)))
+                return "fix <lat>,<lon>[,<accuracy>]";
+            Environment.SetEnvironmentVariable("LORDALIX_GPS_FIX", string.Join(",", p));
+            Android.Locations.Location fix = Android.Locations.LocationManager.HostFix();
+            if (fix == null)
+                return "the GPS is off";
+            ((Android.Locations.LocationManager)Device.GetSystemService(Context.LocationService)).Deliver(fix);
+            Android.Gms.Location.LocationServices.GetFusedLocationProviderClient(Device).Deliver(fix);
+            Geofence.Plugin.CrossGeofence.ReportLocation(fix.Latitude, fix.Longitude);
+            return null;
         }
 
         /// <summary>Plays a page script message to the web view on the screen (its OnMessageReceived, as the JS bridge does).</summary>

@@ -79,7 +79,9 @@ namespace lordaLix.UI.Utils
                 Metadata FenceMeta = new Metadata
                 {
                     Component = AppManager.SelectedServer.component,
-                    Task = entered ? fence.enter_task_name : fence.exit_task_name
+                    Task = entered ? fence.enter_task_name : fence.exit_task_name,
+                    // Not a standard (sync) task: the enter / exit task's writes run.
+                    Task_Type = string.Empty
                 };
                 AppManager.Timber?.Log(LogSeverity.Info, "[LocationFencer.OnFenceTransition] " + fenceId + " : " + FenceMeta.Task);
                 await LocalDBServiceExecutor.ExecuteOnDBAsync(JsonConvert.SerializeObject(AdditionalInputs), FenceMeta, AdditionalInputs, false);

@@ -37,6 +37,11 @@ namespace lordaLix.UI.Utils
                 AppManager.Timber?.Log(LogSeverity.Info, "[LocationTracker.StartLocationTracking] Tracker : " + Task_Info.tracker_id);
                 if (!AppManager.Is_GeoTracker_running)
                 {
+                    // "Location always" is asked for first: updates start only once it is held.
+                    if (!AppManager.IsLocationAlways)
+                    {
+                        await DependencyService.Get<IFusedLocation>().CheckPermission();
+                    }
                     await DependencyService.Get<IFusedLocation>().StartLocationUpdates();
                 }
             }

@@ -42,11 +42,45 @@ namespace Android.Locations
             return !string.Equals(System.Environment.GetEnvironmentVariable("LORDALIX_GPS"), "off", StringComparison.OrdinalIgnoreCase);
         }
 
+        /// <summary>Registers the listener; with the GPS on, the host's fix (LORDALIX_GPS_FIX) reaches it next, as a first update.</summary>
         public virtual void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener)
         {
             lock (listeners)
                 if (!listeners.Contains(listener))
                     listeners.Add(listener);
+            Location fix = HostFix(provider);
+            if (fix != null)
+                new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() => { lock (listeners) if (!listeners.Contains(listener)) return; listener.OnLocationChanged(fix); });
+        }
+
+        /// <summary>Hands a new fix to every registered listener (the host's "fix" command).</summary>
+        public void Deliver(Location location)
+        {
+            ILocationListener[] targets;
+            lock (listeners)
+                targets = listeners.ToArray();
+            foreach (ILocationListener listener in targets)
+                listener.OnLocationChanged(location);
+        }
+
+        /// <summary>The device's fix as the setting LORDALIX_GPS_FIX ("lat,lon[,accuracy]") gives it now, timed now; null without
+        /// one or with the GPS off (LORDALIX_GPS=off).</summary>
+        public static Location HostFix(string provider = GpsProvider)
+        {
+            if (string.Equals(System.Environment.GetEnvironmentVariable("LORDALIX_GPS"), "off", StringComparison.OrdinalIgnoreCase))
+                return null;
+            string[] parts = (System.Environment.GetEnvironmentVariable("LORDALIX_GPS_FIX") ?? string.Empty).Split(',');
+            if (parts.Length < 2)
+                return null;
+            var culture = System.Globalization.CultureInfo.InvariantCulture;
+            return new Location(provider)
+            {
+                Latitude = double.Parse(parts[0].Trim(), culture),
+                Longitude = double.Parse(parts[1].Trim(), culture),
+                Accuracy = parts.Length > 2 ? float.Parse(parts[2].Trim(), culture) : 0,
+                Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
+                IsFromMockProvider = System.Environment.GetEnvironmentVariable("LORDALIX_GPS_MOCK") == "1",
+            };
         }
 
         public virtual void RemoveUpdates(ILocationListener listener)
