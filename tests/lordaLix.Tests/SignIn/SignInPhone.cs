@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using lordaLix.Host;
 
 namespace lordaLix.Tests.SignIn
@@ -21,8 +22,13 @@ namespace lordaLix.Tests.SignIn
             // A phone starts the app in a new process, with the web page's query at its initial value; these phones
             // share this process, where the sign-in before has appended to it.
             lordaLix.UI.App.SenchaQuery_Params = "?";
+            // Nor has it the component databases that an earlier phone opened.
+            lordaLix.RT.Library.AppDBConnectionFactory.RemoveAllConnections();
             var phone = new Phone();
             screen = phone.Start(data, typeof(lordaLix.Droid.SplashActivity).Assembly);
+            // The network service registers its receiver once per process: here it was made for an earlier phone.
+            if (!phone.Device.Receivers.Any(r => r.Filter.HasAction(Android.Net.ConnectivityManager.ConnectivityAction)))
+                lordaLix.Droid.Library.DSNetworkConnection.RegisterNetworkChanges();
             // The app offers a store update on every start; the user postpones it.
             while (screen.Contains("answer: OK | LATER"))
                 screen = phone.Execute("answer LATER");
