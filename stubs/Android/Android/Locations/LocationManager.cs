@@ -49,8 +49,15 @@ namespace Android.Locations
                 if (!listeners.Contains(listener))
                     listeners.Add(listener);
             Location fix = HostFix(provider);
-            if (fix != null)
-                new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() => { lock (listeners) if (!listeners.Contains(listener)) return; listener.OnLocationChanged(fix); });
+            if (fix == null)
+                return;
+            new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() =>
+            {
+                lock (listeners)
+                    if (!listeners.Contains(listener))
+                        return;
+                listener.OnLocationChanged(fix);
+            });
         }
 
         /// <summary>Hands a new fix to every registered listener (the host's "fix" command).</summary>
