@@ -123,9 +123,9 @@ namespace lordaLix.Droid
                 myAccount = AccountStore.Create(Android.App.Application.Context, "Y29tLnJhbWNvLnZ3LnVuaWZ5").FindAccountsForService(Android.App.Application.Context.ApplicationInfo.Name).FirstOrDefault();
                 if (myAccount != null)
                 {
-                    // "Username" is a fixed field on the account; any other name is looked up in
+                    // "Username" (callers also write "UserName") is a fixed field on the account; any other name is looked up in
                     // Properties, and a missing key throws and ends up in the catch below.
-                    return property.Equals("Username",StringComparison.Ordinal) ? myAccount.Username : myAccount.Properties[property];
+                    return property.Equals("Username",StringComparison.OrdinalIgnoreCase) ? myAccount.Username : myAccount.Properties[property];
                 }
                 else
                 {

@@ -76,9 +76,9 @@ namespace lordaLix.RT
 
         #region Other
         /// <summary>
-        /// Request code of the device-credential (pass code) screen.
+        /// Request code of the device-credential (pass code) screen; MainActivity.OnActivityResult answers code 5.
         /// </summary>
-        public const int SYS_INTENT_PASCODE_REQ_CODE = 1001;
+        public const int SYS_INTENT_PASCODE_REQ_CODE = 5;
         /// <summary>
         /// The message a failed print reports.
         /// </summary>
