@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.AppCenter: AppCenter.Start remembers which services were started; there is no
-// App Center service here, so nothing is sent.
+// App Center service here, so nothing is sent. Starting Crashes makes it watch for crashes.
 using System;
 using System.Collections.Generic;
 
@@ -16,6 +16,8 @@ namespace Microsoft.AppCenter
                 foreach (Type service in services ?? Array.Empty<Type>())
                     started.Add(service);
             }
+            if (Array.IndexOf(services ?? Array.Empty<Type>(), typeof(Crashes.Crashes)) >= 0)
+                Crashes.Crashes.Start();
         }
 
         internal static bool IsStarted(Type service)

@@ -44,9 +44,26 @@ namespace Firebase.Messaging
         }
     }
 
+    /// <summary>The app's messaging service. Android starts it with a MESSAGING_EVENT intent for each push that arrives;
+    /// the data keys of the push are the intent's extras, handed to OnMessageReceived as the message's data.</summary>
     public class FirebaseMessagingService : Android.App.Service
     {
+        public const string MessagingEvent = "com.google.firebase.MESSAGING_EVENT";
+
         public override Android.OS.IBinder OnBind(Intent intent) => null;
+
+        public override Android.App.StartCommandResult OnStartCommand(Intent intent, Android.App.StartCommandFlags flags, int startId)
+        {
+            if (intent?.Action == MessagingEvent)
+            {
+                var data = new Dictionary<string, string>();
+                var extras = intent.Extras;
+                foreach (string key in extras?.KeySet() ?? (ICollection<string>)new string[0])
+                    data[key] = extras.GetString(key);
+                OnMessageReceived(new RemoteMessage(data) { MessageId = Guid.NewGuid().ToString("N") });
+            }
+            return Android.App.StartCommandResult.NotSticky;
+        }
 
         public virtual void OnMessageReceived(RemoteMessage message)
         {

@@ -1,5 +1,6 @@
 // The host's device: the app's base context (files, directories, assets, shared preferences under one app-data
-// folder; system services; activity and service starts handed to the instrumentation) and the package manager.
+// folder; system services; activity and service starts handed to the instrumentation), its resources (the app's
+// values by the ids of its Resource class) and the package manager. LORDALIX_PASSCODE=on secures the lock screen.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -89,12 +90,44 @@ namespace lordaLix.Host
 
         sealed class DeviceResources : Resources
         {
+            static Dictionary<int, string> strings;
+
             public DeviceResources(Configuration configuration)
             {
                 Configuration = configuration;
             }
 
             public override Configuration Configuration { get; }
+
+            public override string GetString(int id)
+            {
+                strings ??= Strings();
+                return strings.TryGetValue(id, out string value) ? value : base.GetString(id);
+            }
+
+            /// <summary>The app's strings (Resources/values/*.xml) by the ids its Resource.String class gives their names;
+            /// aapt's escapes (\', \", \n, \t, \\) are undone and surrounding quotes dropped.</summary>
+            static Dictionary<int, string> Strings()
+            {
+                var byName = new Dictionary<string, string>();
+                string dir = Path.Combine(AppContext.BaseDirectory, "Resources", "values");
+                foreach (string file in Directory.Exists(dir) ? Directory.GetFiles(dir, "*.xml") : new string[0])
+                    foreach (XElement e in XDocument.Load(file).Root.Elements("string"))
+                        byName[(string)e.Attribute("name")] = global::System.Text.RegularExpressions.Regex.Replace(e.Value.Trim().Trim('"'), @"\\(.)",
+                            m => m.Groups[1].Value == "n" ? "\n" : m.Groups[1].Value == "t" ? "\t" : m.Groups[1].Value);
+                var ids = new Dictionary<int, string>();
+                Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(a.GetName().Name + ".Resource+String")).FirstOrDefault(t => t != null);
+                foreach (var field in type?.GetFields(global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Static) ?? new global::System.Reflection.FieldInfo[0])
+                    if (field.FieldType == typeof(int) && byName.TryGetValue(field.Name, out string value))
+                        ids[(int)field.GetValue(null)] = value;
+                return ids;
+            }
+        }
+
+        /// <summary>The lock screen, secured by a passcode when LORDALIX_PASSCODE is on.</summary>
+        sealed class DeviceKeyguard : Android.App.KeyguardManager
+        {
+            public override bool IsDeviceSecure => string.Equals(Environment.GetEnvironmentVariable("LORDALIX_PASSCODE"), "on", StringComparison.OrdinalIgnoreCase);
         }
 
         public override Java.Lang.Object GetSystemService(string name)
@@ -107,7 +140,8 @@ namespace lordaLix.Host
                 {
                     case ConnectivityService: service = new Android.Net.ConnectivityManager(); break;
                     case NotificationService: service = new Android.App.NotificationManager(); break;
-                    case KeyguardService: service = new Android.App.KeyguardManager(); break;
+                    case KeyguardService: service = new DeviceKeyguard(); break;
+                    case AlarmService: service = new Android.App.AlarmManager(); break;
                     case RestrictionsService: service = new RestrictionsManager(); break;
                     case WifiService: service = new Android.Net.Wifi.WifiManager(); break;
                     case ShortcutService: service = new Android.Content.PM.ShortcutManager(); break;
@@ -136,9 +170,16 @@ namespace lordaLix.Host
                 Receivers.RemoveAll(r => r.Receiver == receiver);
         }
 
-        /// <summary>Delivers the broadcast on the main thread to each registered receiver whose filter has its action.</summary>
+        /// <summary>Delivers the broadcast on the main thread: an explicit one to a new instance of the receiver class it names
+        /// (as for a receiver of the manifest), any other to each registered receiver whose filter has its action.</summary>
         public override void SendBroadcast(Intent intent)
         {
+            if (intent.ComponentType != null && typeof(BroadcastReceiver).IsAssignableFrom(intent.ComponentType))
+            {
+                var named = (BroadcastReceiver)Activator.CreateInstance(intent.ComponentType);
+                Instrumentation.Post(() => named.OnReceive(ApplicationContext, intent));
+                return;
+            }
             List<BroadcastReceiver> targets;
             lock (Receivers)
                 targets = Receivers.Where(r => r.Filter?.HasAction(intent.Action) ?? false).Select(r => r.Receiver).ToList();

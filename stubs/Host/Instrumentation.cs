@@ -57,6 +57,7 @@ namespace lordaLix.Host
         readonly MainLoop loop;
         readonly List<Record> stack = new List<Record>();
         readonly Dictionary<Type, Service> services = new Dictionary<Type, Service>();
+        (Activity Caller, int RequestCode)? credential;
 
         public DeviceInstrumentation(MainLoop loop)
         {
@@ -86,6 +87,12 @@ namespace lordaLix.Host
             if (type == null || !typeof(Activity).IsAssignableFrom(type))
             {
                 ExternalIntent?.Invoke(intent);
+                if (intent?.Action == KeyguardManager.ActionConfirmDeviceCredential && caller != null && requestCode >= 0)
+                {
+                    // The system's passcode screen waits for the user (AnswerCredential).
+                    credential = (caller, requestCode);
+                    return;
+                }
                 if (caller != null && requestCode >= 0)
                     CallActivityOnActivityResult(caller, requestCode, Result.Canceled, null);
                 return;
@@ -178,6 +185,44 @@ namespace lordaLix.Host
         public override void RequestPermissions(Activity activity, string[] permissions, int requestCode)
             => loop.Post(() => activity.OnRequestPermissionsResult(requestCode, permissions,
                 permissions.Select(p => Android.Content.PM.Permission.Granted).ToArray()));
+
+        /// <summary>The user's answer on the system's passcode screen: Ok (right passcode) or Canceled, to the activity that asked.
+        /// False when that screen is not showing.</summary>
+        public bool AnswerCredential(bool ok)
+        {
+            if (credential == null)
+                return false;
+            var (caller, requestCode) = credential.Value;
+            credential = null;
+            loop.Post(() => CallActivityOnActivityResult(caller, requestCode, ok ? Result.Ok : Result.Canceled, null));
+            return true;
+        }
+
+        /// <summary>The task swiped away from the recent apps: its activities are stopped, each running service is told
+        /// (OnTaskRemoved, with the task's root intent), then the activities are destroyed.</summary>
+        public void RemoveTask()
+        {
+            if (stack.Count == 0)
+                return;
+            Intent root = stack[0].Activity.Intent;
+            MoveTaskToBack(null, true);
+            foreach (Service service in services.Values.Where(s => !s.IsStopped).ToList())
+                service.OnTaskRemoved(root);
+            while (stack.Count > 0)
+            {
+                Activity activity = stack[stack.Count - 1].Activity;
+                stack.RemoveAt(stack.Count - 1);
+                CallActivityOnDestroy(activity);
+            }
+        }
+
+        /// <summary>The process died (a crash): activities and services are gone without their lifecycle.</summary>
+        public void Kill()
+        {
+            stack.Clear();
+            services.Clear();
+            credential = null;
+        }
 
         /// <summary>Creates the service once (OnCreate) and hands it each start (OnStartCommand).</summary>
         public ComponentName StartService(Context who, Intent intent)

@@ -1,5 +1,6 @@
 // The host's core: the device's screen and touch. Start lays out the app-data folder and starts the activity marked
-// MainLauncher as Android would; Execute runs one command (tap, type, pick, toggle, answer, back, script, screen) and
+// MainLauncher as Android would; Execute runs one command (tap, type, pick, toggle, answer, back, script, screen, and the
+// device's events: push, alarms, wait, swipe, crash, passcode) and
 // returns the screen as text: the page in front (title, each visible view with its x:Name, text and state; list rows
 // numbered), the dialogs waiting for an answer, and the toasts, snackbars, notifications and intents since the last screen.
 using System;
@@ -35,12 +36,16 @@ namespace lordaLix.Host
         readonly List<AlertDialog> dialogs = new List<AlertDialog>();
         List<Item> items = new List<Item>();
         DeviceInstrumentation instrumentation;
+        Assembly app;
 
         /// <summary>Everything the app logged through Android's log and unhandled failures, in order.</summary>
         public List<string> Log { get; } = new List<string>();
 
         public DeviceContext Device { get; private set; }
         public Activity TopActivity => instrumentation?.Top;
+
+        /// <summary>True once the app's process has died (crash): the host ends, a new start runs it again.</summary>
+        public bool Stopped { get; private set; }
 
         /// <summary>Lays out the app-data folder, then starts the MainLauncher activity (from the given assembly) and waits
         /// until the start has settled. Returns the first screen.</summary>
@@ -57,7 +62,8 @@ namespace lordaLix.Host
             // A new start is a new process: no alert of an earlier one is still waiting.
             lock (XPlatform.PendingDialogs)
                 XPlatform.PendingDialogs.Clear();
-            loop.Failed += ex => Fail("E/host: unhandled " + ex);
+            // An exception that reaches the main thread unhandled goes to the runtime's listeners (the crash reporter).
+            loop.Failed += ex => { Fail("E/host: unhandled " + ex); Android.Runtime.AndroidEnvironment.RaiseUnhandled(ex); };
             Android.Util.Log.Written += line => Record(line);
             XPlatform.RendererFailed += (s, ex) => Fail("E/renderer: " + s.GetType().Name + ": " + ex);
             Android.Widget.Toast.Shown += (s, e) => Event("toast: " + ((Android.Widget.Toast)s).Text);
@@ -80,7 +86,7 @@ namespace lordaLix.Host
             Android.App.Application.Context = application;
             instrumentation.CallApplicationOnCreate(application);
 
-            app ??= AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == "lordaLix.Droid") ?? Assembly.Load("lordaLix.Droid");
+            app = this.app = app ?? AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == "lordaLix.Droid") ?? Assembly.Load("lordaLix.Droid");
             Type launcher = app.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             var intent = new Intent(Intent.ActionMain);
             intent.AddCategory(Intent.CategoryLauncher);
@@ -132,7 +138,13 @@ namespace lordaLix.Host
                     case "back": error = Back(); break;
                     case "script": error = Script(rest); break;
                     case "menu": error = Menu(); break;
-                    default: error = "unknown command: " + verb + " (tap, type, pick, toggle, answer, back, script, menu, screen, quit)"; break;
+                    case "push": error = Push(rest); break;
+                    case "alarms": error = Alarms(); break;
+                    case "wait": error = int.TryParse(rest, out int seconds) ? Alarms(seconds) : "wait <seconds>"; break;
+                    case "swipe": instrumentation.RemoveTask(); lock (dialogs) dialogs.Clear(); break;
+                    case "crash": error = Crash(); break;
+                    case "passcode": error = instrumentation.AnswerCredential(rest.Equals("ok", StringComparison.OrdinalIgnoreCase)) ? null : "no passcode screen is waiting"; break;
+                    default: error = "unknown command: " + verb + " (tap, type, pick, toggle, answer, back, script, menu, push, alarms, wait, swipe, crash, passcode, screen, quit)"; break;
                 }
             }
             catch (Exception ex)
@@ -153,6 +165,8 @@ namespace lordaLix.Host
 
         string Tap(string token)
         {
+            if (token.StartsWith("notification ", StringComparison.OrdinalIgnoreCase))
+                return TapNotification(token.Substring(13).Trim());
             int colon = token.IndexOf(':');
             if (colon > 0 && int.TryParse(token.Substring(0, colon), out int row))
             {
@@ -285,6 +299,70 @@ namespace lordaLix.Host
             return "the page in front has no side menu";
         }
 
+        /// <summary>A push message arrives: Android starts the app's service that filters Firebase's MESSAGING_EVENT with the
+        /// message's data keys as extras (a value that is not a string is passed as its JSON text).</summary>
+        string Push(string json)
+        {
+            Type service = app.GetTypes().FirstOrDefault(t => typeof(Service).IsAssignableFrom(t)
+                && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains("com.google.firebase.MESSAGING_EVENT")));
+            if (service == null)
+                return "the app has no messaging service";
+            var intent = new Intent("com.google.firebase.MESSAGING_EVENT");
+            intent.SetClass(Device, service);
+            using (var doc = System.Text.Json.JsonDocument.Parse(json))
+                foreach (var p in doc.RootElement.EnumerateObject())
+                    intent.PutExtra(p.Name, p.Value.ValueKind == System.Text.Json.JsonValueKind.String ? p.Value.GetString() : p.Value.GetRawText());
+            Device.StartService(intent);
+            return null;
+        }
+
+        /// <summary>Taps a posted notification: its content intent is sent (and an auto-cancel notification removed).</summary>
+        string TapNotification(string id)
+        {
+            var manager = (NotificationManager)Device.GetSystemService(Context.NotificationService);
+            if (!int.TryParse(id, out int n) || !manager.ActiveNotifications.TryGetValue(n, out Notification notification))
+                return "no notification " + id + " (showing: " + string.Join(", ", manager.ActiveNotifications.Keys) + ")";
+            if (notification.ContentIntent == null)
+                return "notification " + id + " opens nothing";
+            if (notification.AutoCancel)
+                manager.Cancel(n);
+            notification.ContentIntent.Send();
+            return null;
+        }
+
+        /// <summary>Fires the alarms due now, or within the given seconds (the device left waiting that long), through their
+        /// PendingIntent; lists those still waiting.</summary>
+        string Alarms(int seconds = 0)
+        {
+            var alarms = (AlarmManager)Device.GetSystemService(Context.AlarmService);
+            long now = Java.Lang.JavaSystem.CurrentTimeMillis() + seconds * 1000L;
+            foreach (var alarm in alarms.Alarms.Where(a => a.TriggerAtMillis <= now).ToList())
+            {
+                alarms.Alarms.Remove(alarm);
+                Event("alarm fired: " + Describe(alarm.Operation));
+                alarm.Operation.Send();
+            }
+            foreach (var alarm in alarms.Alarms)
+                Event("alarm in " + (alarm.TriggerAtMillis - now) / 1000 + " s: " + Describe(alarm.Operation));
+            return null;
+        }
+
+        static string Describe(PendingIntent operation)
+            => (operation.Intent.ComponentType?.Name ?? operation.Intent.Action) + (operation.Intent.GetStringExtra("title") is string t ? " \"" + t + "\"" : "");
+
+        /// <summary>The app fails as a crash would: an exception thrown on the main thread, then the process is gone.</summary>
+        string Crash()
+        {
+            loop.Post(() => throw new Java.Lang.RuntimeException("crash (host command)"));
+            loop.Settle();
+            instrumentation.Kill();
+            lock (dialogs)
+                dialogs.Clear();
+            Stopped = true;
+            Event("the app crashed and stopped");
+            return null;
+        }
+
         /// <summary>Plays a page script message to the web view on the screen (its OnMessageReceived, as the JS bridge does).</summary>
         string Script(string json)
         {
@@ -305,8 +383,8 @@ namespace lordaLix.Host
         {
             var sb = new StringBuilder();
             var found = new List<Item>();
-            Page page = Current();
             Activity top = instrumentation?.Top;
+            Page page = top == null ? null : Current();
             if (top != null && !(top is Xamarin.Forms.Platform.Android.FormsAppCompatActivity) && top.Title != null)
             {
                 // An activity of its own (not the Forms one), e.g. the sign-in screen: its title, and whether it waits for an answer.

@@ -1,5 +1,5 @@
 // The host program: `lordaLix.Host [--data DIR]` (else LORDALIX_DATA, else ./lordalix-data). Prints the screen after
-// each command read from standard input; ends on "quit" or end of input. The app's own console output and Android's
+// each command read from standard input; ends on "quit", end of input or a crash of the app. The app's own console output and Android's
 // log go to standard error, so standard output carries only the screen.
 using System;
 using System.IO;
@@ -30,6 +30,8 @@ namespace lordaLix.Host
                 screen.WriteLine("> " + line.Trim());
                 screen.Write(phone.Execute(line));
                 screen.Flush();
+                if (phone.Stopped)
+                    return 1;
             }
             return 0;
         }

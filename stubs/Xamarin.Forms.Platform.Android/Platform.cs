@@ -119,7 +119,8 @@ namespace Xamarin.Forms.Platform.Android
             application.ModalPushed += (s, e) => { Below(application, e.Modal)?.SendDisappearing(); e.Modal.SendAppearing(); };
             application.ModalPopped += (s, e) => { e.Modal.SendDisappearing(); Top(application)?.SendAppearing(); };
             application.PropertyChanging += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) application.MainPage?.SendDisappearing(); };
-            application.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) application.MainPage?.SendAppearing(); };
+            // A new main page is shown with its whole tree (a master-detail page renders its master too).
+            application.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage) && application.MainPage != null) { Wire(application.MainPage); application.MainPage.SendAppearing(); } };
             application.SendStart();
             application.MainPage?.SendAppearing();
         }

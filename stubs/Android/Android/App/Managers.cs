@@ -86,7 +86,8 @@ namespace Android.App
         {
             Context = context;
             RequestCode = requestCode;
-            Intent = intent;
+            // The intent as it was when handed over: later changes to the caller's object do not reach it.
+            Intent = new Intent(intent);
             Flags = flags;
             IsBroadcast = broadcast;
         }
@@ -133,12 +134,16 @@ namespace Android.App
 
     public class KeyguardManager : Java.Lang.Object
     {
-        /// <summary>Whether the device has a lock screen secured by PIN, pattern or password (none on the stand-in device).</summary>
+        public const string ActionConfirmDeviceCredential = "android.app.action.CONFIRM_DEVICE_CREDENTIAL";
+
+        /// <summary>Whether the device has a lock screen secured by PIN, pattern or password (the host's device decides).</summary>
         public virtual bool IsDeviceSecure => false;
 
         public virtual bool IsKeyguardSecure => IsDeviceSecure;
 
-        public virtual Intent CreateConfirmDeviceCredentialIntent(string title, string description) => null;
+        /// <summary>The system screen that asks the device's passcode (null when the lock screen is not secured).</summary>
+        public virtual Intent CreateConfirmDeviceCredentialIntent(string title, string description)
+            => IsKeyguardSecure ? new Intent(ActionConfirmDeviceCredential).PutExtra("android.app.extra.TITLE", title).PutExtra("android.app.extra.DESCRIPTION", description) : null;
     }
 
     public class ActivityManager : Java.Lang.Object

@@ -112,3 +112,32 @@ namespace Android.Runtime
         }
     }
 }
+
+namespace Android.Runtime
+{
+    /// <summary>An exception that reached the main thread unhandled; Handled keeps the app running.</summary>
+    public class RaiseThrowableEventArgs : EventArgs
+    {
+        public RaiseThrowableEventArgs(Exception exception)
+        {
+            Exception = exception;
+        }
+
+        public Exception Exception { get; }
+        public bool Handled { get; set; }
+    }
+
+    public static class AndroidEnvironment
+    {
+        /// <summary>Raised for an exception that reaches the main thread unhandled (crash reporters listen here).</summary>
+        public static event EventHandler<RaiseThrowableEventArgs> UnhandledExceptionRaiser;
+
+        /// <summary>The runtime's side: hands the exception to the listeners; true when one handled it.</summary>
+        public static bool RaiseUnhandled(Exception exception)
+        {
+            var args = new RaiseThrowableEventArgs(exception);
+            UnhandledExceptionRaiser?.Invoke(null, args);
+            return args.Handled;
+        }
+    }
+}
