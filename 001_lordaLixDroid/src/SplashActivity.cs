@@ -86,14 +86,14 @@ namespace lordaLix.Droid
                     }
                     catch (Exception ex)
                     {
-                        AppManager.Timber.Log(lordaLix.RT.LogSeverity.Error, "[MainActivity][OnCreate] DeepLinkLaunch Exception", ex.Message);
+                        AppManager.Timber?.Log(lordaLix.RT.LogSeverity.Error, "[MainActivity][OnCreate] DeepLinkLaunch Exception", ex.Message);
                     }
                 }
                 
             }
             catch (Exception ex)
             {
-                AppManager.Timber.Log(lordaLix.RT.LogSeverity.Error, "[MainActivity][OnCreate] Exception" + ex.Message);
+                AppManager.Timber?.Log(lordaLix.RT.LogSeverity.Error, "[MainActivity][OnCreate] Exception" + ex.Message);
             }
                 SetDeviceRotation();
 

@@ -144,7 +144,7 @@ namespace lordaLix.Host
                     case AlarmService: service = new Android.App.AlarmManager(); break;
                     case RestrictionsService: service = new RestrictionsManager(); break;
                     case WifiService: service = new Android.Net.Wifi.WifiManager(); break;
-                    case ShortcutService: service = new Android.Content.PM.ShortcutManager(); break;
+                    case ShortcutService: service = KeptShortcuts(); break;
                     case Android.Views.LayoutInflater.LayoutInflaterService: service = new DeviceLayoutInflater(this); break;
                     default: service = base.GetSystemService(name); break;
                 }
@@ -152,6 +152,21 @@ namespace lordaLix.Host
                     services[name] = service;
                 return service;
             }
+        }
+
+        /// <summary>The app's dynamic shortcuts, which the launcher keeps while the app is not running: shortcuts.txt in the
+        /// app-data folder, one a line (id, label, the intent's action, data and activity class).</summary>
+        ShortcutManager KeptShortcuts()
+        {
+            var manager = new ShortcutManager();
+            string file = Path.Combine(DataDir, "shortcuts.txt");
+            if (File.Exists(file))
+                manager.SetDynamicShortcuts(File.ReadAllLines(file).Select(l => l.Split('\t')).Where(p => p.Length == 5).Select(p =>
+                    new ShortcutInfo.Builder(this, p[0]).SetShortLabel(p[1]).SetLongLabel(p[1])
+                        .SetIntent(new Intent(p[2], Android.Net.Uri.Parse(p[3]), this, p[4].Length == 0 ? null : Type.GetType(p[4]))).Build()).ToList());
+            manager.Changed += (s, e) => File.WriteAllLines(file, manager.DynamicShortcuts.Select(i =>
+                string.Join("\t", i.Id, i.ShortLabel, i.Intent?.Action, i.Intent?.Data, i.Intent?.ComponentType?.AssemblyQualifiedName)));
+            return manager;
         }
 
         public override void StartActivity(Intent intent) => Instrumentation.ExecStartActivity(this, intent, -1);

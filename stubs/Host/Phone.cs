@@ -47,9 +47,9 @@ namespace lordaLix.Host
         /// <summary>True once the app's process has died (crash): the host ends, a new start runs it again.</summary>
         public bool Stopped { get; private set; }
 
-        /// <summary>Lays out the app-data folder, then starts the MainLauncher activity (from the given assembly) and waits
-        /// until the start has settled. Returns the first screen.</summary>
-        public string Start(string dataDir, Assembly app = null)
+        /// <summary>Lays out the app-data folder, then starts the MainLauncher activity (from the given assembly), or the
+        /// kept shortcut of that number, and waits until the start has settled. Returns the first screen.</summary>
+        public string Start(string dataDir, Assembly app = null, int shortcut = 0)
         {
             // The app's temp folder is its cache folder, as on Android (Xamarin.Android points TMPDIR there): the app
             // empties Path.GetTempPath() when it clears its cache, so it must never be the machine's temp folder.
@@ -106,6 +106,15 @@ namespace lordaLix.Host
             intent.AddCategory(Intent.CategoryLauncher);
             intent.SetClass(application, launcher);
             intent.AddFlags(ActivityFlags.NewTask);
+            if (shortcut > 0)
+            {
+                // Started from a shortcut the launcher kept from an earlier run, not from the app's icon.
+                var kept = ((Android.Content.PM.ShortcutManager)Device.GetSystemService(Context.ShortcutService)).DynamicShortcuts;
+                if (shortcut > kept.Count)
+                    throw new ArgumentException("no shortcut " + shortcut + " (" + kept.Count + " kept)");
+                intent = new Intent(kept[shortcut - 1].Intent);
+                intent.AddFlags(ActivityFlags.NewTask);
+            }
             application.StartActivity(intent);
             loop.Settle(1000, 60000);
             return Screen();

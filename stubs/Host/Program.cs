@@ -1,4 +1,4 @@
-// The host program: `lordaLix.Host [--data DIR]` (else LORDALIX_DATA, else ./lordalix-data). Prints the screen after
+// The host program: `lordaLix.Host [--data DIR] [--shortcut N]` (else LORDALIX_DATA, else ./lordalix-data). Prints the screen after
 // each command read from standard input; ends on "quit", end of input or a crash of the app. The app's own console output and Android's
 // log go to standard error, so standard output carries only the screen.
 using System;
@@ -11,15 +11,18 @@ namespace lordaLix.Host
         public static int Main(string[] args)
         {
             string data = Environment.GetEnvironmentVariable("LORDALIX_DATA");
+            int shortcut = 0;
             for (int i = 0; i < args.Length; i++)
                 if (args[i] == "--data" && i + 1 < args.Length)
                     data = args[++i];
+                else if (args[i] == "--shortcut" && i + 1 < args.Length)
+                    shortcut = int.Parse(args[++i]);
             if (string.IsNullOrEmpty(data))
                 data = Path.Combine(Directory.GetCurrentDirectory(), "lordalix-data");
             TextWriter screen = Console.Out;
             Console.SetOut(Console.Error);
             var phone = new Phone();
-            screen.Write(phone.Start(data));
+            screen.Write(phone.Start(data, null, shortcut));
             string line;
             while ((line = Console.In.ReadLine()) != null)
             {

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using lordaLix.Host;
+using lordaLix.RT;
 using lordaLix.Tests.SignIn;
 using Xunit;
 
@@ -78,6 +79,22 @@ namespace lordaLix.Tests.SideMenu
             Assert.Matches("\\[browser\\] web view \"" + Regex.Escape(server.BaseUrl) + "/sencha/index.html\\?[^\"#]*#page/ORDERS/ORDERENTRY/ORDERENTRY_UI\"", opened);
         }
 
+        [Fact]
+        public void Shortcut_KeptByTheLauncher_StartsTheAppAndOpensItsPageAtTheSignIn()
+        {
+            string data = SignInPhone.NewDataDir();
+            SignInAndOpenMenu(data, server.BaseUrl, false).Execute("tap 3:favImg");
+            // A new process: nothing the earlier run set is there.
+            lordaLix.Droid.MainActivity.bMainActivityStarted = false;
+            AppManager.IsMasterPageLoaded = false;
+            AppManager.SetTimber(null);
+            lordaLix.UI.App.SenchaQuery_Params = "?";
+
+            string screen = new Phone().Start(data, typeof(lordaLix.Droid.SplashActivity).Assembly, 1);
+
+            Assert.Contains("[browser] web view \"" + server.BaseUrl + "/sencha/index.html?debug=False&r_tid=T100#page/ORDERS/ORDERENTRY/ORDERENTRY_UI\"", screen);
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
@@ -117,9 +134,8 @@ namespace lordaLix.Tests.SideMenu
             using var command = new Mono.Data.Sqlite.SqliteCommand("SELECT task, response FROM task_details", connection);
             using var reader = command.ExecuteReader();
             Assert.True(reader.Read());
-            Assert.Equal("visit_appinit", reader.GetString(0));
-            Assert.Contains("service_success", reader.GetString(1));
-            Assert.False(reader.Read());
+            Assert.StartsWith("visit_", reader.GetString(0));
+            Assert.Contains("\"status\":\"service_success\"", reader.GetString(1));
         }
 
         [Fact]

@@ -149,13 +149,21 @@ namespace Android.Content.PM
 
         public IList<ShortcutInfo> DynamicShortcuts => dynamicShortcuts.AsReadOnly();
 
+        /// <summary>The set changed (the launcher keeps it while the app is not running).</summary>
+        public event EventHandler Changed;
+
         public bool SetDynamicShortcuts(IList<ShortcutInfo> shortcutInfoList)
         {
             dynamicShortcuts.Clear();
             dynamicShortcuts.AddRange(shortcutInfoList);
+            Changed?.Invoke(this, EventArgs.Empty);
             return true;
         }
 
-        public void RemoveAllDynamicShortcuts() => dynamicShortcuts.Clear();
+        public void RemoveAllDynamicShortcuts()
+        {
+            dynamicShortcuts.Clear();
+            Changed?.Invoke(this, EventArgs.Empty);
+        }
     }
 }
