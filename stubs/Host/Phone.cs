@@ -125,7 +125,7 @@ namespace lordaLix.Host
         {
             if (chooser?.GetParcelableExtra(Intent.ExtraIntent) is not Intent target)
                 return string.Empty;
-            return " -> " + target.Action + (target.GetParcelableExtra(Intent.ExtraStream) is Android.Net.Uri stream ? " stream " + stream : "")
+            return " -> " + target.Action + (target.Data != null ? " " + target.Data : "") + (target.GetParcelableExtra(Intent.ExtraStream) is Android.Net.Uri stream ? " stream " + stream : "")
                 + (target.GetStringExtra(Intent.ExtraSubject) is string subject ? " subject " + Q(subject) : "");
         }
 
