@@ -200,8 +200,8 @@ namespace Android.Gms.Vision
     }
 
     /// <summary>
-    /// A camera feeding a detector. The stand-in device has no camera: Start throws as Android does when the camera
-    /// cannot be opened.
+    /// A camera feeding a detector. The device's camera sees Scene, the picture the host puts before it (blank until then);
+    /// TakePicture hands that picture, as JPEG, to the callback.
     /// </summary>
     public class CameraSource : Java.Lang.Object
     {
@@ -215,7 +215,14 @@ namespace Android.Gms.Vision
         public Android.Gms.Common.Images.Size PreviewSize { get; private set; }
         public bool IsStarted { get; private set; }
 
-        public virtual CameraSource Start() => throw new Java.IO.IOException("Could not find requested camera.");
+        /// <summary>What the device's camera sees (set by the host's scan command).</summary>
+        public static Bitmap Scene { get; set; }
+
+        public virtual CameraSource Start()
+        {
+            IsStarted = true;
+            return this;
+        }
 
         public virtual CameraSource Start(Android.Views.ISurfaceHolder surfaceHolder) => Start();
 
@@ -223,10 +230,17 @@ namespace Android.Gms.Vision
 
         public virtual void Release() => Stop();
 
-        public virtual void TakePicture(IShutterCallback shutter, IPictureCallback jpeg)
+        public virtual void TakePicture(IShutterCallback shutter, IPictureCallback callback)
         {
             if (!IsStarted)
                 throw new Java.Lang.RuntimeException("takePicture failed");
+            shutter?.OnShutter();
+            Bitmap picture = Scene ?? Bitmap.CreateBitmap(PreviewSize?.Width ?? 640, PreviewSize?.Height ?? 480, Bitmap.Config.Argb8888);
+            using (var jpeg = new System.IO.MemoryStream())
+            {
+                picture.Compress(Bitmap.CompressFormat.Jpeg, 95, jpeg);
+                callback?.OnPictureTaken(jpeg.ToArray());
+            }
         }
 
         public interface IShutterCallback
@@ -289,10 +303,56 @@ namespace Android.Gms.Vision.Barcodes
         public string RawValue { get; set; }
     }
 
+    /// <summary>Finds the barcodes in a frame's bitmap with ZXing.Net (turned any way), with Google's format numbers.</summary>
     public class BarcodeDetector : Detector
     {
+        static readonly Dictionary<ZXing.BarcodeFormat, int> Formats = new Dictionary<ZXing.BarcodeFormat, int>
+        {
+            [ZXing.BarcodeFormat.CODE_128] = 1, [ZXing.BarcodeFormat.CODE_39] = 2, [ZXing.BarcodeFormat.CODE_93] = 4,
+            [ZXing.BarcodeFormat.CODABAR] = 8, [ZXing.BarcodeFormat.DATA_MATRIX] = 16, [ZXing.BarcodeFormat.EAN_13] = 32,
+            [ZXing.BarcodeFormat.EAN_8] = 64, [ZXing.BarcodeFormat.ITF] = 128, [ZXing.BarcodeFormat.QR_CODE] = 256,
+            [ZXing.BarcodeFormat.UPC_A] = 512, [ZXing.BarcodeFormat.UPC_E] = 1024, [ZXing.BarcodeFormat.PDF_417] = 2048,
+            [ZXing.BarcodeFormat.AZTEC] = 4096,
+        };
+
+        static readonly Dictionary<ZXing.Client.Result.ParsedResultType, int> ValueFormats = new Dictionary<ZXing.Client.Result.ParsedResultType, int>
+        {
+            [ZXing.Client.Result.ParsedResultType.ADDRESSBOOK] = 1, [ZXing.Client.Result.ParsedResultType.EMAIL_ADDRESS] = 2,
+            [ZXing.Client.Result.ParsedResultType.ISBN] = 3, [ZXing.Client.Result.ParsedResultType.TEL] = 4,
+            [ZXing.Client.Result.ParsedResultType.PRODUCT] = 5, [ZXing.Client.Result.ParsedResultType.SMS] = 6,
+            [ZXing.Client.Result.ParsedResultType.TEXT] = 7, [ZXing.Client.Result.ParsedResultType.URI] = 8,
+            [ZXing.Client.Result.ParsedResultType.WIFI] = 9, [ZXing.Client.Result.ParsedResultType.GEO] = 10,
+            [ZXing.Client.Result.ParsedResultType.CALENDAR] = 11,
+        };
+
         BarcodeDetector()
         {
+        }
+
+        public override bool IsOperational => true;
+
+        public override SparseArray Detect(Frame frame)
+        {
+            Bitmap bitmap = frame.Bitmap;
+            int[] pixels = new int[bitmap.Width * bitmap.Height];
+            bitmap.GetPixels(pixels, 0, bitmap.Width, 0, 0, bitmap.Width, bitmap.Height);
+            byte[] bgra = new byte[pixels.Length * 4];
+            Buffer.BlockCopy(pixels, 0, bgra, 0, bgra.Length);
+            var reader = new ZXing.BarcodeReaderGeneric { AutoRotate = true };
+            reader.Options.TryHarder = true;
+            var found = new SparseArray();
+            foreach (ZXing.Result result in reader.DecodeMultiple(new ZXing.RGBLuminanceSource(bgra, bitmap.Width, bitmap.Height, ZXing.RGBLuminanceSource.BitmapFormat.BGRA32)) ?? new ZXing.Result[0])
+            {
+                var type = ZXing.Client.Result.ResultParser.parseResult(result).Type;
+                found.Put(found.Size(), new Barcode
+                {
+                    Format = Formats.TryGetValue(result.BarcodeFormat, out int format) ? format : 0,
+                    ValueFormat = ValueFormats.TryGetValue(type, out int valueFormat) ? valueFormat : 7,
+                    RawValue = result.Text,
+                    DisplayValue = result.Text,
+                });
+            }
+            return found;
         }
 
         public class Builder : Java.Lang.Object

@@ -112,6 +112,7 @@ namespace lordaLix.Host
                     case WifiService: service = new Android.Net.Wifi.WifiManager(); break;
                     case ShortcutService: service = new Android.Content.PM.ShortcutManager(); break;
                     case Android.Views.LayoutInflater.LayoutInflaterService: service = new DeviceLayoutInflater(this); break;
+                    case Android.App.Activity.WindowService: service = new Android.Views.WindowManager(Resources.DisplayMetrics); break;
                     default: service = base.GetSystemService(name); break;
                 }
                 if (service != null)

@@ -18,7 +18,7 @@ using XPlatform = Xamarin.Forms.Platform.Android.Platform;
 
 namespace lordaLix.Host
 {
-    public sealed class Phone
+    public sealed partial class Phone
     {
         sealed class Item
         {
@@ -134,7 +134,8 @@ namespace lordaLix.Host
                     case "script": error = Script(rest); break;
                     case "exec": error = Exec(rest); break;
                     case "menu": error = Menu(); break;
-                    default: error = "unknown command: " + verb + " (tap, type, pick, toggle, answer, back, script, exec, menu, screen, quit)"; break;
+                    case "scan": error = Scan(rest); break;
+                    default: error = "unknown command: " + verb + " (tap, type, pick, toggle, answer, back, script, exec, menu, scan, screen, quit)"; break;
                 }
             }
             catch (Exception ex)

@@ -1,8 +1,10 @@
-// Stand-in for Mono.Android: Android.Graphics (colours, bitmaps, canvas, paint, paths, geometry, typefaces).
+// Stand-in for Mono.Android: Android.Graphics (colours, bitmaps, canvas, paint, paths, geometry, typefaces). Bitmaps,
+// canvas, paint, paths and matrices do their real work through SkiaSharp (decode, scale, rotate, draw, encode).
 using System;
 using System.Globalization;
 using System.IO;
 using System.Threading.Tasks;
+using SkiaSharp;
 
 namespace Android.Graphics
 {
@@ -82,77 +84,117 @@ namespace Android.Graphics
         public override string ToString() => "#" + argb.ToString("X8");
     }
 
-    /// <summary>A bitmap: its size and, when it was decoded from a file or bytes, the encoded image it came from.</summary>
+    /// <summary>A bitmap: its pixels (a SkiaSharp bitmap), which it can scale, rotate and encode as JPEG or PNG.</summary>
     public sealed class Bitmap : Java.Lang.Object
     {
-        byte[] encoded;
-        CompressFormat encodedFormat;
-
-        Bitmap(int width, int height, Config config)
+        Bitmap(SKBitmap skia, Config config)
         {
-            Width = width;
-            Height = height;
+            Skia = skia;
             GetConfig = config;
         }
 
-        public int Width { get; }
-        public int Height { get; }
+        internal SKBitmap Skia { get; }
+
+        public int Width => Skia.Width;
+        public int Height => Skia.Height;
         public Config GetConfig { get; }
         public bool IsRecycled { get; private set; }
-        public int ByteCount => Width * Height * 4;
+        public int ByteCount => Skia.ByteCount;
 
         public void Recycle() => IsRecycled = true;
 
-        internal static Bitmap FromEncoded(byte[] data, int width, int height, CompressFormat format)
-            => new Bitmap(width, height, Config.Argb8888) { encoded = data, encodedFormat = format };
+        internal static Bitmap Wrap(SKBitmap skia) => new Bitmap(skia, Config.Argb8888);
 
-        public static Bitmap CreateBitmap(int width, int height, Config config)
+        static SKBitmap New(int width, int height)
         {
             if (width <= 0 || height <= 0)
                 throw new Java.Lang.IllegalArgumentException("width and height must be > 0");
-            return new Bitmap(width, height, config);
+            var skia = new SKBitmap(new SKImageInfo(width, height, SKColorType.Bgra8888, SKAlphaType.Premul));
+            skia.Erase(SKColors.Transparent);
+            return skia;
         }
 
-        public static Bitmap CreateBitmap(Bitmap src) => src.Copy();
+        /// <summary>A new bitmap of the given size, all pixels transparent.</summary>
+        public static Bitmap CreateBitmap(int width, int height, Config config) => new Bitmap(New(width, height), config);
 
+        /// <summary>A new bitmap with the given ARGB colours, row after row.</summary>
+        public static Bitmap CreateBitmap(int[] colors, int width, int height, Config config)
+        {
+            SKBitmap skia = New(width, height);
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                    skia.SetPixel(x, y, new SKColor(unchecked((uint)colors[y * width + x])));
+            return new Bitmap(skia, config);
+        }
+
+        public static Bitmap CreateBitmap(Bitmap src) => CreateBitmap(src, 0, 0, src.Width, src.Height, null, false);
+
+        /// <summary>The given part of the source, transformed by the matrix (e.g. turned 90 degrees, which swaps the sides).</summary>
         public static Bitmap CreateBitmap(Bitmap source, int x, int y, int width, int height, Matrix m, bool filter)
         {
-            bool swap = m != null && Math.Abs(m.Rotation % 180) == 90;
-            return x == 0 && y == 0 && width == source.Width && height == source.Height && (m == null || m.Rotation % 360 == 0)
-                ? source.Copy()
-                : new Bitmap(swap ? height : width, swap ? width : height, source.GetConfig);
+            SKMatrix matrix = m?.Skia ?? SKMatrix.Identity;
+            SKRect bounds = matrix.MapRect(new SKRect(0, 0, width, height));
+            SKBitmap skia = New((int)Math.Round(bounds.Width), (int)Math.Round(bounds.Height));
+            using (var canvas = new SKCanvas(skia))
+            using (var image = SKImage.FromBitmap(source.Skia))
+            {
+                canvas.Translate(-bounds.Left, -bounds.Top);
+                canvas.Concat(matrix);
+                canvas.DrawImage(image, new SKRect(x, y, x + width, y + height), new SKRect(0, 0, width, height), Sampling(filter));
+            }
+            return new Bitmap(skia, source.GetConfig);
         }
 
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
-            => dstWidth == src.Width && dstHeight == src.Height ? src.Copy() : new Bitmap(dstWidth, dstHeight, src.GetConfig);
+        {
+            SKBitmap skia = New(dstWidth, dstHeight);
+            using (var canvas = new SKCanvas(skia))
+            using (var image = SKImage.FromBitmap(src.Skia))
+                canvas.DrawImage(image, new SKRect(0, 0, dstWidth, dstHeight), Sampling(filter));
+            return new Bitmap(skia, src.GetConfig);
+        }
 
-        Bitmap Copy() => new Bitmap(Width, Height, GetConfig) { encoded = encoded, encodedFormat = encodedFormat };
+        static SKSamplingOptions Sampling(bool filter) => filter ? new SKSamplingOptions(SKFilterMode.Linear, SKMipmapMode.None) : new SKSamplingOptions(SKFilterMode.Nearest, SKMipmapMode.None);
 
-        /// <summary>
-        /// Writes the bitmap in the given format. The stand-in has no image encoder: it can write only the encoded image a
-        /// bitmap was decoded from (in that image's format) and returns false otherwise.
-        /// </summary>
+        /// <summary>The pixels of the given area as ARGB colours, stride ints a row.</summary>
+        public void GetPixels(int[] pixels, int offset, int stride, int x, int y, int width, int height)
+        {
+            for (int row = 0; row < height; row++)
+                for (int col = 0; col < width; col++)
+                    pixels[offset + row * stride + col] = unchecked((int)(uint)Skia.GetPixel(x + col, y + row));
+        }
+
+        /// <summary>Writes the bitmap to the stream encoded in the given format (quality 0-100 for JPEG).</summary>
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {
-            if (IsRecycled || encoded == null || format != encodedFormat)
-                return false;
-            stream.Write(encoded, 0, encoded.Length);
+            if (IsRecycled)
+                throw new Java.Lang.IllegalStateException("Can't compress a recycled bitmap");
+            using (var image = SKImage.FromBitmap(Skia))
+            using (SKData data = image.Encode(format.Skia, Math.Max(0, Math.Min(100, quality))))
+            {
+                if (data == null)
+                    return false;
+                data.SaveTo(stream);
+            }
             return true;
         }
 
-        public Task<bool> CompressAsync(CompressFormat format, int quality, Stream stream) => Task.FromResult(Compress(format, quality, stream));
+        public Task<bool> CompressAsync(CompressFormat format, int quality, Stream stream) => Task.Run(() => Compress(format, quality, stream));
 
         public sealed class CompressFormat : Java.Lang.Object
         {
             readonly string name;
 
-            CompressFormat(string name)
+            CompressFormat(string name, SKEncodedImageFormat skia)
             {
                 this.name = name;
+                Skia = skia;
             }
 
-            public static CompressFormat Jpeg { get; } = new CompressFormat("JPEG");
-            public static CompressFormat Png { get; } = new CompressFormat("PNG");
+            internal SKEncodedImageFormat Skia { get; }
+
+            public static CompressFormat Jpeg { get; } = new CompressFormat("JPEG", SKEncodedImageFormat.Jpeg);
+            public static CompressFormat Png { get; } = new CompressFormat("PNG", SKEncodedImageFormat.Png);
 
             public override string ToString() => name;
         }
@@ -167,7 +209,7 @@ namespace Android.Graphics
         }
     }
 
-    /// <summary>Reads the size of PNG and JPEG images; the pixels are not decoded.</summary>
+    /// <summary>Decodes images (JPEG, PNG and the other formats SkiaSharp reads); null when the data is not an image.</summary>
     public class BitmapFactory : Java.Lang.Object
     {
         public static Bitmap DecodeByteArray(byte[] data, int offset, int length) => DecodeByteArray(data, offset, length, null);
@@ -197,59 +239,35 @@ namespace Android.Graphics
             }
         }
 
+        /// <summary>With InJustDecodeBounds only the size is read; InSampleSize (rounded down to a power of 2) shrinks each side.</summary>
         static Bitmap Decode(byte[] bytes, Options opts)
         {
-            Bitmap.CompressFormat format;
-            int width, height;
-            if (!ReadSize(bytes, out width, out height, out format))
-                return null;
+            SKImageInfo info;
+            using (var codec = SKCodec.Create(new MemoryStream(bytes)))
+            {
+                if (codec == null)
+                    return null;
+                info = codec.Info;
+            }
             if (opts != null)
             {
-                opts.OutWidth = width;
-                opts.OutHeight = height;
+                opts.OutWidth = info.Width;
+                opts.OutHeight = info.Height;
                 if (opts.InJustDecodeBounds)
                     return null;
-                if (opts.InSampleSize > 1)
-                {
-                    int sample = 1;
-                    while (sample * 2 <= opts.InSampleSize)
-                        sample *= 2;
-                    return Bitmap.CreateScaledBitmap(Bitmap.FromEncoded(bytes, width, height, format), Math.Max(1, width / sample), Math.Max(1, height / sample), true);
-                }
             }
-            return Bitmap.FromEncoded(bytes, width, height, format);
-        }
-
-        static bool ReadSize(byte[] b, out int width, out int height, out Bitmap.CompressFormat format)
-        {
-            width = height = 0;
-            format = null;
-            if (b.Length >= 24 && b[0] == 0x89 && b[1] == (byte)'P' && b[2] == (byte)'N' && b[3] == (byte)'G')
+            SKBitmap skia = SKBitmap.Decode(bytes, new SKImageInfo(info.Width, info.Height, SKColorType.Bgra8888, SKAlphaType.Premul));
+            if (skia == null)
+                return null;
+            Bitmap bitmap = Bitmap.Wrap(skia);
+            if (opts != null && opts.InSampleSize > 1)
             {
-                width = b[16] << 24 | b[17] << 16 | b[18] << 8 | b[19];
-                height = b[20] << 24 | b[21] << 16 | b[22] << 8 | b[23];
-                format = Bitmap.CompressFormat.Png;
-                return width > 0 && height > 0;
+                int sample = 1;
+                while (sample * 2 <= opts.InSampleSize)
+                    sample *= 2;
+                bitmap = Bitmap.CreateScaledBitmap(bitmap, Math.Max(1, info.Width / sample), Math.Max(1, info.Height / sample), true);
             }
-            if (b.Length >= 4 && b[0] == 0xFF && b[1] == 0xD8)
-            {
-                int i = 2;
-                while (i + 9 < b.Length)
-                {
-                    if (b[i] != 0xFF) { i++; continue; }
-                    byte marker = b[i + 1];
-                    int segment = b[i + 2] << 8 | b[i + 3];
-                    if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
-                    {
-                        height = b[i + 5] << 8 | b[i + 6];
-                        width = b[i + 7] << 8 | b[i + 8];
-                        format = Bitmap.CompressFormat.Jpeg;
-                        return width > 0 && height > 0;
-                    }
-                    i += 2 + segment;
-                }
-            }
-            return false;
+            return bitmap;
         }
 
         public class Options : Java.Lang.Object
@@ -263,45 +281,71 @@ namespace Android.Graphics
 
     public class Matrix : Java.Lang.Object
     {
-        internal float Rotation { get; private set; }
+        internal SKMatrix Skia { get; private set; } = SKMatrix.Identity;
 
         public virtual bool PostRotate(float degrees)
         {
-            Rotation += degrees;
+            Skia = Skia.PostConcat(SKMatrix.CreateRotationDegrees(degrees));
             return true;
         }
 
         public virtual bool PreRotate(float degrees)
         {
-            Rotation += degrees;
+            Skia = Skia.PreConcat(SKMatrix.CreateRotationDegrees(degrees));
             return true;
         }
     }
 
-    /// <summary>A canvas that draws onto a bitmap; the stand-in has no rasteriser, so drawing leaves the pixels as they are.</summary>
+    /// <summary>A canvas that draws onto a bitmap (through SkiaSharp); without a bitmap, drawing goes nowhere.</summary>
     public class Canvas : Java.Lang.Object
     {
-        int saves;
+        readonly SKCanvas skia;
 
         public Canvas()
         {
+            skia = new SKNoDrawCanvas(0, 0);
         }
 
         public Canvas(Bitmap bitmap)
         {
             Bitmap = bitmap;
+            skia = new SKCanvas(bitmap.Skia);
         }
 
         public Bitmap Bitmap { get; }
 
-        public virtual int Save() => ++saves;
-        public virtual void Restore() { if (saves > 0) saves--; }
-        public virtual bool ClipPath(Path path) => true;
-        public virtual void DrawColor(Color color) { }
-        public virtual void DrawPath(Path path, Paint paint) { }
-        public virtual void DrawRect(float left, float top, float right, float bottom, Paint paint) { }
-        public virtual void DrawRect(RectF rect, Paint paint) { }
-        public virtual void DrawText(string text, float x, float y, Paint paint) { }
+        public virtual int Save() => skia.Save();
+        public virtual void Restore() => skia.Restore();
+        public virtual bool ClipPath(Path path)
+        {
+            skia.ClipPath(path.Skia, SKClipOperation.Intersect, true);
+            return !skia.LocalClipBounds.IsEmpty;
+        }
+        public virtual void Translate(float dx, float dy) => skia.Translate(dx, dy);
+        public virtual void DrawColor(Color color) => skia.DrawColor(new SKColor(unchecked((uint)color.ToArgb())), SKBlendMode.SrcOver);
+        public virtual void DrawPath(Path path, Paint paint)
+        {
+            using (SKPaint p = paint.ToSkia())
+                skia.DrawPath(path.Skia, p);
+        }
+        public virtual void DrawRect(float left, float top, float right, float bottom, Paint paint)
+        {
+            using (SKPaint p = paint.ToSkia())
+                skia.DrawRect(new SKRect(left, top, right, bottom), p);
+        }
+        public virtual void DrawRect(RectF rect, Paint paint) => DrawRect(rect.Left, rect.Top, rect.Right, rect.Bottom, paint);
+        public virtual void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint)
+        {
+            using (var image = SKImage.FromBitmap(bitmap.Skia))
+            using (SKPaint p = paint?.ToSkia())
+                skia.DrawImage(image, left, top, p);
+        }
+        public virtual void DrawText(string text, float x, float y, Paint paint)
+        {
+            using (var font = new SKFont(SKTypeface.Default, paint.TextSize))
+            using (SKPaint p = paint.ToSkia())
+                skia.DrawText(text, x, y, font, p);
+        }
     }
 
     [Flags]
@@ -329,51 +373,70 @@ namespace Android.Graphics
         public bool Dither { get; set; }
         public float StrokeWidth { get; set; }
         public float TextSize { get; set; } = 12f;
-        public Cap StrokeCap { get; set; }
-        public Join StrokeJoin { get; set; }
-        public Style CurrentStyle { get; private set; }
+        public Cap StrokeCap { get; set; } = Cap.Butt;
+        public Join StrokeJoin { get; set; } = Join.Miter;
+        public Style CurrentStyle { get; private set; } = Style.Fill;
 
         public virtual void SetStyle(Style style) => CurrentStyle = style;
 
+        /// <summary>The same paint for SkiaSharp.</summary>
+        internal SKPaint ToSkia() => new SKPaint
+        {
+            Color = new SKColor(unchecked((uint)Color.ToArgb())),
+            IsAntialias = AntiAlias,
+            StrokeWidth = StrokeWidth,
+            StrokeCap = StrokeCap.Skia,
+            StrokeJoin = StrokeJoin.Skia,
+            Style = CurrentStyle.Skia,
+        };
+
         public sealed class Cap : Java.Lang.Object
         {
-            public static Cap Butt { get; } = new Cap();
-            public static Cap Round { get; } = new Cap();
-            public static Cap Square { get; } = new Cap();
+            Cap(SKStrokeCap skia) => Skia = skia;
+            internal SKStrokeCap Skia { get; }
+            public static Cap Butt { get; } = new Cap(SKStrokeCap.Butt);
+            public static Cap Round { get; } = new Cap(SKStrokeCap.Round);
+            public static Cap Square { get; } = new Cap(SKStrokeCap.Square);
         }
 
         public sealed class Join : Java.Lang.Object
         {
-            public static Join Bevel { get; } = new Join();
-            public static Join Miter { get; } = new Join();
-            public static Join Round { get; } = new Join();
+            Join(SKStrokeJoin skia) => Skia = skia;
+            internal SKStrokeJoin Skia { get; }
+            public static Join Bevel { get; } = new Join(SKStrokeJoin.Bevel);
+            public static Join Miter { get; } = new Join(SKStrokeJoin.Miter);
+            public static Join Round { get; } = new Join(SKStrokeJoin.Round);
         }
 
         public sealed class Style : Java.Lang.Object
         {
-            public static Style Fill { get; } = new Style();
-            public static Style FillAndStroke { get; } = new Style();
-            public static Style Stroke { get; } = new Style();
+            Style(SKPaintStyle skia) => Skia = skia;
+            internal SKPaintStyle Skia { get; }
+            public static Style Fill { get; } = new Style(SKPaintStyle.Fill);
+            public static Style FillAndStroke { get; } = new Style(SKPaintStyle.StrokeAndFill);
+            public static Style Stroke { get; } = new Style(SKPaintStyle.Stroke);
         }
     }
 
-    /// <summary>A path, kept as the list of its drawing operations.</summary>
+    /// <summary>A path (a SkiaSharp path).</summary>
     public class Path : Java.Lang.Object
     {
-        public System.Collections.Generic.List<string> Operations { get; } = new System.Collections.Generic.List<string>();
+        internal SKPath Skia { get; } = new SKPath();
 
-        public virtual void MoveTo(float x, float y) => Operations.Add("M " + x + " " + y);
-        public virtual void LineTo(float x, float y) => Operations.Add("L " + x + " " + y);
-        public virtual void QuadTo(float x1, float y1, float x2, float y2) => Operations.Add("Q " + x1 + " " + y1 + " " + x2 + " " + y2);
-        public virtual void AddRoundRect(RectF rect, float rx, float ry, Direction dir) => Operations.Add("RR " + rect.Left + " " + rect.Top + " " + rect.Right + " " + rect.Bottom + " " + rx + " " + ry);
-        public virtual void Close() => Operations.Add("Z");
-        public virtual void Reset() => Operations.Clear();
-        public bool IsEmpty => Operations.Count == 0;
+        public virtual void MoveTo(float x, float y) => Skia.MoveTo(x, y);
+        public virtual void LineTo(float x, float y) => Skia.LineTo(x, y);
+        public virtual void QuadTo(float x1, float y1, float x2, float y2) => Skia.QuadTo(x1, y1, x2, y2);
+        public virtual void AddRoundRect(RectF rect, float rx, float ry, Direction dir) => Skia.AddRoundRect(new SKRect(rect.Left, rect.Top, rect.Right, rect.Bottom), rx, ry, dir.Skia);
+        public virtual void Close() => Skia.Close();
+        public virtual void Reset() => Skia.Reset();
+        public bool IsEmpty => Skia.IsEmpty;
 
         public sealed class Direction : Java.Lang.Object
         {
-            public static Direction Ccw { get; } = new Direction();
-            public static Direction Cw { get; } = new Direction();
+            Direction(SKPathDirection skia) => Skia = skia;
+            internal SKPathDirection Skia { get; }
+            public static Direction Ccw { get; } = new Direction(SKPathDirection.CounterClockwise);
+            public static Direction Cw { get; } = new Direction(SKPathDirection.Clockwise);
         }
     }
 

@@ -53,7 +53,18 @@ namespace Android.Views
         public int MeasuredHeight { get; private set; }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
         public bool DrawingCacheEnabled { get; set; }
-        public virtual Bitmap DrawingCache => DrawingCacheEnabled ? Bitmap.CreateBitmap(Math.Max(1, Width), Math.Max(1, Height), Bitmap.Config.Argb8888) : null;
+        /// <summary>The view drawn (Draw) into a bitmap of its size, while the drawing cache is enabled.</summary>
+        public virtual Bitmap DrawingCache
+        {
+            get
+            {
+                if (!DrawingCacheEnabled)
+                    return null;
+                Bitmap bitmap = Bitmap.CreateBitmap(Math.Max(1, Width), Math.Max(1, Height), Bitmap.Config.Argb8888);
+                Draw(new Canvas(bitmap));
+                return bitmap;
+            }
+        }
         public virtual SystemUiFlags SystemUiVisibility { get; set; }
 
         public event EventHandler Click;
@@ -128,7 +139,13 @@ namespace Android.Views
         {
         }
 
-        public virtual void Draw(Canvas canvas) => OnDraw(canvas);
+        /// <summary>Draws the background colour, then the view's own content (OnDraw).</summary>
+        public virtual void Draw(Canvas canvas)
+        {
+            if (BackgroundColor.A != 0)
+                canvas.DrawColor(BackgroundColor);
+            OnDraw(canvas);
+        }
 
         protected internal virtual void OnDraw(Canvas canvas)
         {

@@ -100,6 +100,10 @@ namespace Android.Views
             {
                 // The content frame (android.R.id.content) that an activity's content and its snackbars go into.
                 AddView(new Android.Widget.FrameLayout(context) { Id = Android.Resource.Id.Content });
+                // The window fills the screen, on the theme's white window background.
+                SetBackgroundColor(Color.White);
+                Android.Util.DisplayMetrics screen = context?.Resources?.DisplayMetrics ?? new Android.Util.DisplayMetrics();
+                Layout(0, 0, screen.WidthPixels, screen.HeightPixels);
             }
         }
     }
@@ -107,6 +111,17 @@ namespace Android.Views
     public interface IWindowManager
     {
         Display DefaultDisplay { get; }
+    }
+
+    /// <summary>The window service: its display is the screen the given metrics describe.</summary>
+    public class WindowManager : Java.Lang.Object, IWindowManager
+    {
+        public WindowManager(Android.Util.DisplayMetrics metrics)
+        {
+            DefaultDisplay = new Display(metrics);
+        }
+
+        public Display DefaultDisplay { get; }
     }
 
     public class Display : Java.Lang.Object

@@ -1,0 +1,58 @@
+// The host's device inputs that the user gives with a command: a code held before the camera (scan).
+using System;
+using System.Linq;
+using Xamarin.Forms;
+using XPlatform = Xamarin.Forms.Platform.Android.Platform;
+
+namespace lordaLix.Host
+{
+    public sealed partial class Phone
+    {
+        /// <summary>scan &lt;text&gt; [format]: the user holds a code (QR_CODE unless a ZXing format is named) before the
+        /// scanner on the screen. The ZXing scanner page reads it at once; the camera scanner view (livecam) sees it drawn
+        /// and the user presses its shutter, so that its detector finds the code in the picture.</summary>
+        string Scan(string rest)
+        {
+            string text = rest;
+            ZXing.BarcodeFormat format = ZXing.BarcodeFormat.QR_CODE;
+            int space = rest.LastIndexOf(' ');
+            if (space > 0 && Enum.TryParse(rest.Substring(space + 1), true, out ZXing.BarcodeFormat named) && Enum.IsDefined(named))
+            {
+                format = named;
+                text = rest.Substring(0, space);
+            }
+            if (text.Length == 0)
+                return "scan <text> [format]";
+            if (Current() is ZXing.Net.Mobile.Forms.ZXingScannerPage zxing)
+            {
+                zxing.Scanned(new ZXing.Result(text, null, null, format));
+                return null;
+            }
+            var view = items.Select(i => i.Element).OfType<lordaLix.Forms.Library.CustomControls.VWCameraScanView>().FirstOrDefault();
+            if (view == null)
+                return "no scanner on the screen";
+            bool square = format == ZXing.BarcodeFormat.QR_CODE || format == ZXing.BarcodeFormat.DATA_MATRIX || format == ZXing.BarcodeFormat.AZTEC;
+            var writer = new ZXing.BarcodeWriterPixelData { Format = format, Options = { Width = square ? 400 : 600, Height = square ? 400 : 240, Margin = 10 } };
+            ZXing.Rendering.PixelData drawn = writer.Write(text);
+            int[] colors = new int[drawn.Width * drawn.Height];
+            Buffer.BlockCopy(drawn.Pixels, 0, colors, 0, drawn.Pixels.Length);
+            Android.Gms.Vision.CameraSource.Scene = Android.Graphics.Bitmap.CreateBitmap(colors, drawn.Width, drawn.Height, Android.Graphics.Bitmap.Config.Argb8888);
+            var shutter = Native(XPlatform.GetRenderer(view)?.View).OfType<Android.Widget.ImageButton>().FirstOrDefault(b => b.Visibility == Android.Views.ViewStates.Visible);
+            if (shutter == null || !shutter.PerformClick())
+                return "the scanner's shutter does not respond";
+            return null;
+        }
+
+        /// <summary>The native view and all views inside it.</summary>
+        static System.Collections.Generic.IEnumerable<Android.Views.View> Native(Android.Views.View view)
+        {
+            if (view == null)
+                yield break;
+            yield return view;
+            if (view is Android.Views.ViewGroup group)
+                for (int i = 0; i < group.ChildCount; i++)
+                    foreach (var child in Native(group.GetChildAt(i)))
+                        yield return child;
+        }
+    }
+}
