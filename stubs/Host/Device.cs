@@ -69,6 +69,11 @@ namespace lordaLix.Host
 
         public override Permission CheckSelfPermission(string permission) => Permission.Granted;
 
+        /// <summary>The documents the user picked (content Uris of files on the host).</summary>
+        public DocumentResolver Documents { get; } = new DocumentResolver();
+
+        public override ContentResolver ContentResolver => Documents;
+
         public override Resources Resources { get; } = new DeviceResources(new Configuration());
 
         /// <summary>A context like this one whose resources have the given configuration.</summary>
@@ -146,6 +151,64 @@ namespace lordaLix.Host
                 targets = Receivers.Where(r => r.Filter?.HasAction(intent.Action) ?? false).Select(r => r.Receiver).ToList();
             foreach (var receiver in targets)
                 Instrumentation.Post(() => receiver.OnReceive(ApplicationContext, intent));
+        }
+    }
+
+    /// <summary>The documents provider: each picked file gets a content Uri that opens it (name, type and bytes).</summary>
+    public sealed class DocumentResolver : ContentResolver
+    {
+        const string Authority = "com.android.externalstorage.documents";
+        readonly List<string> files = new List<string>();
+
+        /// <summary>The content Uri of the given file, as the document picker hands it to the app.</summary>
+        public Android.Net.Uri Add(string path)
+        {
+            lock (files)
+            {
+                files.Add(Path.GetFullPath(path));
+                return Android.Net.Uri.Parse("content://" + Authority + "/document/" + files.Count);
+            }
+        }
+
+        string File(Android.Net.Uri uri)
+        {
+            lock (files)
+                if (uri?.Scheme == "content" && uri.Authority == Authority && int.TryParse(uri.LastPathSegment, out int n) && n >= 1 && n <= files.Count)
+                    return files[n - 1];
+            throw new Java.IO.FileNotFoundException("No content provider: " + uri);
+        }
+
+        public override Stream OpenInputStream(Android.Net.Uri uri) => System.IO.File.OpenRead(File(uri));
+
+        public override string GetType(Android.Net.Uri url)
+            => Android.Webkit.MimeTypeMap.Singleton.GetMimeTypeFromExtension(Path.GetExtension(File(url)).TrimStart('.')) ?? "application/octet-stream";
+
+        public override Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
+            => new Row(new Dictionary<string, string>
+            {
+                [Android.Provider.MediaStore.MediaColumns.DisplayName] = Path.GetFileName(File(uri)),
+                ["_size"] = new FileInfo(File(uri)).Length.ToString(),
+            });
+
+        public override Android.Net.Uri Insert(Android.Net.Uri url, ContentValues values) => throw new Java.Lang.IllegalArgumentException("Unknown URL " + url);
+
+        /// <summary>A cursor over one row.</summary>
+        sealed class Row : Java.Lang.Object, Android.Database.ICursor
+        {
+            readonly List<KeyValuePair<string, string>> columns;
+
+            public Row(Dictionary<string, string> values)
+            {
+                columns = values.ToList();
+            }
+
+            public void Close()
+            {
+            }
+
+            public int GetColumnIndex(string columnName) => columns.FindIndex(c => c.Key == columnName);
+            public string GetString(int columnIndex) => columns[columnIndex].Value;
+            public bool MoveToFirst() => true;
         }
     }
 

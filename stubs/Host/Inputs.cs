@@ -1,4 +1,5 @@
-// The host's device inputs that the user gives with a command: a code held before the camera (scan).
+// The host's device inputs that the user gives with a command: a code held before the camera (scan), a file picked
+// in the document picker (pickfile).
 using System;
 using System.Linq;
 using Xamarin.Forms;
@@ -40,6 +41,18 @@ namespace lordaLix.Host
             var shutter = Native(XPlatform.GetRenderer(view)?.View).OfType<Android.Widget.ImageButton>().FirstOrDefault(b => b.Visibility == Android.Views.ViewStates.Visible);
             if (shutter == null || !shutter.PerformClick())
                 return "the scanner's shutter does not respond";
+            return null;
+        }
+
+        /// <summary>pickfile &lt;path&gt;: the user picks that file in the document picker that waits (GET_CONTENT); the app gets
+        /// its content Uri, which the content resolver opens.</summary>
+        string PickFile(string path)
+        {
+            if (instrumentation.PendingPick == null)
+                return "no document picker is waiting";
+            if (!System.IO.File.Exists(path))
+                return "no file " + path;
+            instrumentation.AnswerPick(Device.Documents.Add(path));
             return null;
         }
 

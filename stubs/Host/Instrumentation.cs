@@ -80,12 +80,31 @@ namespace lordaLix.Host
             loop.Post(() => Launch(intent, caller, requestCode));
         }
 
+        /// <summary>The document picker (a GET_CONTENT intent started for a result) that waits for the user's pick.</summary>
+        public (Activity Caller, int RequestCode, Intent Intent)? PendingPick { get; private set; }
+
+        /// <summary>The user's answer to the waiting document picker: the picked document's content Uri, or null (backed out).</summary>
+        public bool AnswerPick(Android.Net.Uri picked)
+        {
+            if (PendingPick == null)
+                return false;
+            var pick = PendingPick.Value;
+            PendingPick = null;
+            CallActivityOnActivityResult(pick.Caller, pick.RequestCode, picked != null ? Result.Ok : Result.Canceled, picked != null ? new Intent().SetData(picked) : null);
+            return true;
+        }
+
         void Launch(Intent intent, Activity caller, int requestCode)
         {
             Type type = intent?.ComponentType;
             if (type == null || !typeof(Activity).IsAssignableFrom(type))
             {
                 ExternalIntent?.Invoke(intent);
+                if (caller != null && requestCode >= 0 && intent?.Action == Intent.ActionGetContent)
+                {
+                    PendingPick = (caller, requestCode, intent);
+                    return;
+                }
                 if (caller != null && requestCode >= 0)
                     CallActivityOnActivityResult(caller, requestCode, Result.Canceled, null);
                 return;

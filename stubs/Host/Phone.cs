@@ -135,7 +135,8 @@ namespace lordaLix.Host
                     case "exec": error = Exec(rest); break;
                     case "menu": error = Menu(); break;
                     case "scan": error = Scan(rest); break;
-                    default: error = "unknown command: " + verb + " (tap, type, pick, toggle, answer, back, script, exec, menu, scan, screen, quit)"; break;
+                    case "pickfile": error = PickFile(rest); break;
+                    default: error = "unknown command: " + verb + " (tap, type, pick, toggle, answer, back, script, exec, menu, scan, pickfile, screen, quit)"; break;
                 }
             }
             catch (Exception ex)
@@ -264,6 +265,9 @@ namespace lordaLix.Host
 
         string Back()
         {
+            // The document picker in front: the user backs out of it.
+            if (instrumentation.AnswerPick(null))
+                return null;
             Activity top = instrumentation.Top;
             if (top == null)
                 return "no activity is showing";
