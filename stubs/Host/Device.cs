@@ -118,6 +118,10 @@ namespace lordaLix.Host
                     case ShortcutService: service = new Android.Content.PM.ShortcutManager(); break;
                     case Android.Views.LayoutInflater.LayoutInflaterService: service = new DeviceLayoutInflater(this); break;
                     case Android.App.Activity.WindowService: service = new Android.Views.WindowManager(Resources.DisplayMetrics); break;
+                    // The device is a GSM phone with an NFC adapter and a printer that saves PDF files.
+                    case TelephonyService: service = new Android.Telephony.TelephonyManager(Android.Telephony.PhoneType.Gsm); break;
+                    case NfcService: service = new Android.Nfc.NfcManager(new Android.Nfc.NfcAdapter()); break;
+                    case PrintService: service = new Android.Print.PrintManager(Dir("print")); break;
                     default: service = base.GetSystemService(name); break;
                 }
                 if (service != null)

@@ -1,5 +1,5 @@
 // The host's device inputs that the user gives with a command: a code held before the camera (scan), a file picked
-// in the document picker (pickfile).
+// in the document picker (pickfile), an NFC tag (nfc).
 using System;
 using System.Linq;
 using Xamarin.Forms;
@@ -53,6 +53,29 @@ namespace lordaLix.Host
             if (!System.IO.File.Exists(path))
                 return "no file " + path;
             instrumentation.AnswerPick(Device.Documents.Add(path));
+            return null;
+        }
+
+        /// <summary>nfc &lt;id&gt; &lt;text&gt;: a writable NDEF tag (hex id, one text record) touches the device; the NFC service
+        /// sends its tag intent through the foreground dispatch that the activity in front enabled.</summary>
+        string Nfc(string rest)
+        {
+            string[] p = rest.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            if (p.Length < 2 || p[0].Length % 2 != 0 || !p[0].All(Uri.IsHexDigit))
+                return "nfc <id in hex> <text>";
+            byte[] id = Convert.FromHexString(p[0]);
+            byte[] text = System.Text.Encoding.UTF8.GetBytes(p[1]);
+            byte[] payload = new byte[] { 2, (byte)'e', (byte)'n' }.Concat(text).ToArray();
+            var message = new Android.Nfc.NdefMessage(new[] { new Android.Nfc.NdefRecord(Android.Nfc.NdefRecord.TnfWellKnown, new[] { (byte)'T' }, null, payload) });
+            var tag = new Android.Nfc.Tag(id, new[] { "android.nfc.tech.NfcA", "android.nfc.tech.Ndef" }, message, 137, true);
+            var adapter = ((Android.Nfc.NfcManager)Device.GetSystemService(Android.Content.Context.NfcService)).DefaultAdapter;
+            if (adapter.ForegroundActivity == null || adapter.ForegroundActivity != instrumentation.Top)
+                return "no app in front reads NFC tags";
+            var intent = new Android.Content.Intent(adapter.ForegroundIntent.Intent)
+                .SetAction(Android.Nfc.NfcAdapter.ActionNdefDiscovered)
+                .PutExtra(Android.Nfc.NfcAdapter.ExtraTag, tag)
+                .PutExtra(Android.Nfc.NfcAdapter.ExtraNdefMessages, new Android.OS.IParcelable[] { message });
+            instrumentation.ExecStartActivity(adapter.ForegroundActivity, intent, -1);
             return null;
         }
 

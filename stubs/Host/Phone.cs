@@ -63,12 +63,18 @@ namespace lordaLix.Host
             Android.Widget.Toast.Shown += (s, e) => Event("toast: " + ((Android.Widget.Toast)s).Text);
             Google.Android.Material.Snackbar.BaseTransientBottomBar.Shown += (s, e) => Event("snackbar: " + (s as Google.Android.Material.Snackbar.Snackbar)?.Text);
             Android.Webkit.WebView.Evaluated += (s, js) => Event("page script: " + js);
+            Android.Print.PrintManager.Printed += (job, pdf, pages) => Event("printed: " + job.Info.Label + ", " + pages + " page(s), " + pdf);
             NotificationManager.Posted += (s, n) => Event("notification " + n.Id + ": " + n.Notification.Title + " - " + n.Notification.Text);
             Dialog.Shown += (s, e) => { if (s is AlertDialog a) lock (dialogs) dialogs.Add(a); else Event("dialog: " + ((Dialog)s).Title); };
             Dialog.Dismissed += (s, e) => { lock (dialogs) dialogs.Remove(s as AlertDialog); };
 
             // The device's global settings as a phone ships them: date and time set automatically.
             Android.Provider.Settings.Global.Values.TryAdd(Android.Provider.Settings.Global.AutoTime, "1");
+            // The device's ANDROID_ID: 64 random bits made at its first start, kept with its data.
+            string androidId = Path.Combine(Path.GetFullPath(dataDir), "android_id");
+            if (!File.Exists(androidId))
+                File.WriteAllText(androidId, Convert.ToHexString(System.Security.Cryptography.RandomNumberGenerator.GetBytes(8)).ToLowerInvariant());
+            Android.Provider.Settings.Secure.Values[Android.Provider.Settings.Secure.AndroidId] = File.ReadAllText(androidId);
             instrumentation = new DeviceInstrumentation(loop);
             instrumentation.ExternalIntent += i => Event("intent: " + i?.Action + " " + i?.Data + " " + i?.Type);
             Instrumentation.Current = instrumentation;
@@ -136,7 +142,8 @@ namespace lordaLix.Host
                     case "menu": error = Menu(); break;
                     case "scan": error = Scan(rest); break;
                     case "pickfile": error = PickFile(rest); break;
-                    default: error = "unknown command: " + verb + " (tap, type, pick, toggle, answer, back, script, exec, menu, scan, pickfile, screen, quit)"; break;
+                    case "nfc": error = Nfc(rest); break;
+                    default: error = "unknown command: " + verb + " (tap, type, pick, toggle, answer, back, script, exec, menu, scan, pickfile, nfc, screen, quit)"; break;
                 }
             }
             catch (Exception ex)

@@ -173,6 +173,8 @@ namespace Android.Print
         }
 
         public string LocalId { get; }
+
+        public override string ToString() => "PrinterId{localId=" + LocalId + "}";
     }
 
     public sealed class PrintJobInfo : Java.Lang.Object
@@ -208,18 +210,77 @@ namespace Android.Print
         public void Cancel() => Info.State = PrintJobState.Canceled;
     }
 
-    /// <summary>Keeps the print jobs that were started; there is no printer, so they stay created until the host acts on them.</summary>
+    /// <summary>
+    /// The print service with one printer that saves each job as a PDF file in the spool folder: Print lays the document
+    /// out and writes it through its adapter, then the job is completed (Printed tells the pages the PDF has).
+    /// </summary>
     public class PrintManager : Java.Lang.Object
     {
         readonly List<PrintJob> jobs = new List<PrintJob>();
+        readonly string spool;
+
+        public PrintManager(string spool)
+        {
+            this.spool = spool;
+        }
+
+        /// <summary>A job that the printer completed: the job, its PDF file and its pages.</summary>
+        public static event System.Action<PrintJob, string, int> Printed;
 
         public IList<PrintJob> PrintJobs => jobs.AsReadOnly();
 
         public PrintJob Print(string printJobName, PrintDocumentAdapter documentAdapter, PrintAttributes attributes)
         {
             var job = new PrintJob(new PrintJobInfo(printJobName, attributes), documentAdapter);
+            job.Info.PrinterId = new PrinterId("pdf");
             jobs.Add(job);
+            System.IO.Directory.CreateDirectory(spool);
+            string path = System.IO.Path.Combine(spool, job.Info.Id + ".pdf");
+            documentAdapter.OnStart();
+            documentAdapter.OnLayout(null, attributes, new CancellationSignal(), new Layout(job, () =>
+            {
+                job.Info.State = PrintJobState.Started;
+                documentAdapter.OnWrite(new[] { PageRange.AllPages }, new ParcelFileDescriptor(new Java.IO.FileDescriptor(path)), new CancellationSignal(), new Write(job, () =>
+                {
+                    job.Info.State = PrintJobState.Completed;
+                    documentAdapter.OnFinish();
+                    string pdf = System.IO.File.ReadAllText(path, System.Text.Encoding.Latin1);
+                    Printed?.Invoke(job, path, System.Text.RegularExpressions.Regex.Matches(pdf, @"/Type\s*/Page\b(?!s)").Count);
+                }));
+            }), null);
             return job;
+        }
+
+        sealed class Layout : PrintDocumentAdapter.LayoutResultCallback
+        {
+            readonly PrintJob job;
+            readonly System.Action next;
+
+            public Layout(PrintJob job, System.Action next)
+            {
+                this.job = job;
+                this.next = next;
+            }
+
+            public override void OnLayoutFinished(PrintDocumentInfo info, bool changed) => next();
+            public override void OnLayoutFailed(string error) => job.Info.State = PrintJobState.Failed;
+            public override void OnLayoutCancelled() => job.Info.State = PrintJobState.Canceled;
+        }
+
+        sealed class Write : PrintDocumentAdapter.WriteResultCallback
+        {
+            readonly PrintJob job;
+            readonly System.Action done;
+
+            public Write(PrintJob job, System.Action done)
+            {
+                this.job = job;
+                this.done = done;
+            }
+
+            public override void OnWriteFinished(PageRange[] pages) => done();
+            public override void OnWriteFailed(string error) => job.Info.State = PrintJobState.Failed;
+            public override void OnWriteCancelled() => job.Info.State = PrintJobState.Canceled;
         }
     }
 }

@@ -21,10 +21,17 @@ namespace Android.Telephony
         RadioOff = 2,
     }
 
-    /// <summary>The stand-in device has no radio.</summary>
+    /// <summary>The telephony service: the device's radio (PhoneType None for a device without one).</summary>
     public class TelephonyManager : Java.Lang.Object
     {
-        public virtual PhoneType PhoneType => PhoneType.None;
+        readonly PhoneType phoneType;
+
+        public TelephonyManager(PhoneType phoneType)
+        {
+            this.phoneType = phoneType;
+        }
+
+        public virtual PhoneType PhoneType => phoneType;
     }
 
     /// <summary>Splits messages as SMS does (160 characters a part) and records what it is asked to send.</summary>

@@ -115,7 +115,54 @@ namespace Android.Webkit
         public virtual bool CanGoBack() => false;
         public virtual void GoBack() { }
 
-        public virtual Android.Print.PrintDocumentAdapter CreatePrintDocumentAdapter(string documentName) => null;
+        /// <summary>Prints the loaded page's text (there is no engine to lay out its HTML) as a PDF.</summary>
+        public virtual Android.Print.PrintDocumentAdapter CreatePrintDocumentAdapter(string documentName) => new TextPrintAdapter(documentName, Data ?? Url ?? string.Empty);
+
+        /// <summary>Writes a page's text, without its tags, on A4 pages of a PDF (SkiaSharp's PDF document).</summary>
+        sealed class TextPrintAdapter : Android.Print.PrintDocumentAdapter
+        {
+            const int LinesPerPage = 60;
+            readonly string name;
+            readonly List<string> lines = new List<string>();
+
+            public TextPrintAdapter(string name, string html)
+            {
+                this.name = name;
+                string text = System.Net.WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Replace(html, "<(br|/p|/div|/tr|/h[1-6])[^>]*>", "\n", System.Text.RegularExpressions.RegexOptions.IgnoreCase));
+                text = System.Text.RegularExpressions.Regex.Replace(text, "<[^>]*>", string.Empty);
+                foreach (string line in text.Split('\n'))
+                    for (string rest = line.TrimEnd(); ; rest = rest.Substring(90))
+                    {
+                        lines.Add(rest.Length > 90 ? rest.Substring(0, 90) : rest);
+                        if (rest.Length <= 90)
+                            break;
+                    }
+            }
+
+            int Pages => Math.Max(1, (lines.Count + LinesPerPage - 1) / LinesPerPage);
+
+            public override void OnLayout(Android.Print.PrintAttributes oldAttributes, Android.Print.PrintAttributes newAttributes, Android.OS.CancellationSignal cancellationSignal, LayoutResultCallback callback, Android.OS.Bundle extras)
+                => callback.OnLayoutFinished(new Android.Print.PrintDocumentInfo.Builder(name).SetContentType(Android.Print.PrintContentType.Document).SetPageCount(Pages).Build(), true);
+
+            public override void OnWrite(Android.Print.PageRange[] pages, Android.OS.ParcelFileDescriptor destination, Android.OS.CancellationSignal cancellationSignal, WriteResultCallback callback)
+            {
+                using (var file = System.IO.File.Create(destination.FileDescriptor.Path))
+                using (var pdf = SkiaSharp.SKDocument.CreatePdf(file))
+                using (var font = new SkiaSharp.SKFont(SkiaSharp.SKTypeface.Default, 10))
+                using (var paint = new SkiaSharp.SKPaint { Color = SkiaSharp.SKColors.Black, IsAntialias = true })
+                {
+                    for (int page = 0; page < Pages; page++)
+                    {
+                        SkiaSharp.SKCanvas canvas = pdf.BeginPage(595, 842);
+                        for (int i = 0; i < LinesPerPage && page * LinesPerPage + i < lines.Count; i++)
+                            canvas.DrawText(lines[page * LinesPerPage + i], 40, 50 + i * 12.5f, font, paint);
+                        pdf.EndPage();
+                    }
+                    pdf.Close();
+                }
+                callback.OnWriteFinished(new[] { Android.Print.PageRange.AllPages });
+            }
+        }
 
         sealed class WebViewSettings : WebSettings
         {
