@@ -1,5 +1,6 @@
 // The host's device inputs that the user gives with a command: a code held before the camera (scan), a file picked
-// in the document picker (pickfile), an NFC tag (nfc).
+// in the document picker (pickfile), an NFC tag (nfc), a finger
+// stroke (draw); the buttons of a custom view's native layout are shown and tapped by their id.
 using System;
 using System.Linq;
 using Xamarin.Forms;
@@ -77,6 +78,52 @@ namespace lordaLix.Host
                 .PutExtra(Android.Nfc.NfcAdapter.ExtraNdefMessages, new Android.OS.IParcelable[] { message });
             instrumentation.ExecStartActivity(adapter.ForegroundActivity, intent, -1);
             return null;
+        }
+
+        /// <summary>draw &lt;x,y&gt; &lt;x,y&gt; ...: one finger stroke on the screen (touch down at the first point, moves, up at the
+        /// last), delivered to the topmost native view of the page that takes the touch.</summary>
+        string Draw(string rest)
+        {
+            var points = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split(',')).ToList();
+            if (points.Count == 0 || points.Any(p => p.Length != 2 || !float.TryParse(p[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _) || !float.TryParse(p[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _)))
+                return "draw <x,y> <x,y> ...";
+            Android.Views.MotionEvent Touch(Android.Views.MotionEventActions action, string[] p)
+                => Android.Views.MotionEvent.Obtain(0, 0, action, float.Parse(p[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(p[1], System.Globalization.CultureInfo.InvariantCulture), 0);
+            var views = items.Select(i => i.Element).OfType<VisualElement>().Select(e => XPlatform.GetRenderer(e)?.View)
+                .Where(v => v != null).SelectMany(Native).Reverse().ToList();
+            Android.Views.View target = views.FirstOrDefault(v => v.Visibility == Android.Views.ViewStates.Visible && v.DispatchTouchEvent(Touch(Android.Views.MotionEventActions.Down, points[0])));
+            if (target == null)
+                return "nothing on the screen takes a touch";
+            foreach (var p in points.Skip(1))
+                target.DispatchTouchEvent(Touch(Android.Views.MotionEventActions.Move, p));
+            target.DispatchTouchEvent(Touch(Android.Views.MotionEventActions.Up, points[points.Count - 1]));
+            return null;
+        }
+
+        /// <summary>The buttons of a custom view's native layout, shown by their android:id (tap &lt;id&gt; presses one).</summary>
+        void NativeButtons(System.Text.StringBuilder sb, System.Collections.Generic.List<Item> found, View element, int depth)
+        {
+            foreach (var button in Native(XPlatform.GetRenderer(element)?.View).Where(v => (v is Android.Widget.Button || v is Android.Widget.ImageButton) && v.Visibility == Android.Views.ViewStates.Visible))
+            {
+                string name = IdName(button.Id);
+                string text = Icon((button as Android.Widget.TextView)?.Text);
+                Add(sb, found, depth, new Item { Name = name, Text = text, Native = button }, "[" + name + "] native button" + (string.IsNullOrEmpty(text) ? "" : " " + Q(text)));
+            }
+        }
+
+        /// <summary>The name of a view id in the app's Resource.Id class.</summary>
+        static string IdName(int id)
+            => AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+                .SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException) { return new Type[0]; } })
+                .Where(t => t.Name == "Id" && t.DeclaringType?.Name == "Resource")
+                .SelectMany(t => t.GetFields()).FirstOrDefault(f => f.IsLiteral && f.FieldType == typeof(int) && (int)f.GetRawConstantValue() == id)?.Name ?? ("id" + id);
+
+        /// <summary>What a chooser offers (its target intent) and the file a share carries.</summary>
+        static string Inner(Android.Content.Intent intent)
+        {
+            var target = intent?.GetParcelableExtra(Android.Content.Intent.ExtraIntent) as Android.Content.Intent;
+            var stream = intent?.GetParcelableExtra(Android.Content.Intent.ExtraStream);
+            return (stream != null ? " stream " + stream : "") + (target != null ? " -> " + target.Action + " " + target.Type + Inner(target) : "");
         }
 
         /// <summary>The native view and all views inside it.</summary>

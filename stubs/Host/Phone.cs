@@ -28,6 +28,7 @@ namespace lordaLix.Host
             public ListView List;
             public int Row;
             public Cell Cell;
+            public Android.Views.View Native;
         }
 
         readonly MainLoop loop = new MainLoop();
@@ -76,7 +77,7 @@ namespace lordaLix.Host
                 File.WriteAllText(androidId, Convert.ToHexString(System.Security.Cryptography.RandomNumberGenerator.GetBytes(8)).ToLowerInvariant());
             Android.Provider.Settings.Secure.Values[Android.Provider.Settings.Secure.AndroidId] = File.ReadAllText(androidId);
             instrumentation = new DeviceInstrumentation(loop);
-            instrumentation.ExternalIntent += i => Event("intent: " + i?.Action + " " + i?.Data + " " + i?.Type);
+            instrumentation.ExternalIntent += i => Event("intent: " + i?.Action + " " + i?.Data + " " + i?.Type + Inner(i));
             Instrumentation.Current = instrumentation;
             Device = new DeviceContext(dataDir, instrumentation);
             instrumentation.Device = Device;
@@ -143,7 +144,8 @@ namespace lordaLix.Host
                     case "scan": error = Scan(rest); break;
                     case "pickfile": error = PickFile(rest); break;
                     case "nfc": error = Nfc(rest); break;
-                    default: error = "unknown command: " + verb + " (tap, type, pick, toggle, answer, back, script, exec, menu, scan, pickfile, nfc, screen, quit)"; break;
+                    case "draw": error = Draw(rest); break;
+                    default: error = "unknown command: " + verb + " (tap, type, pick, toggle, answer, back, script, exec, menu, scan, pickfile, nfc, draw, screen, quit)"; break;
                 }
             }
             catch (Exception ex)
@@ -177,6 +179,8 @@ namespace lordaLix.Host
             Item item = Find(token);
             if (item == null)
                 return "nothing named or showing " + token;
+            if (item.Native != null)
+                return item.Native.PerformClick() ? null : token + " does not respond to a tap";
             switch (item.Element)
             {
                 case Button b: ((IButtonController)b).SendClicked(); return null;
@@ -487,7 +491,10 @@ namespace lordaLix.Host
                         if (child is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() && !(child is Layout))
                             Add(sb, found, depth, item, label + child.GetType().Name + " (tap)");
                         else if (child is View && !(child is Layout) && ((IElementController)child).LogicalChildren.Count == 0)
+                        {
                             Add(sb, found, depth, item, label + child.GetType().Name);
+                            NativeButtons(sb, found, (View)child, depth + 1);
+                        }
                         else if (name != null)
                             found.Add(item);
                         Walk(sb, found, names, child, depth, list, row, cell);

@@ -192,6 +192,10 @@ namespace Xamarin.Forms.Platform.Android
                 renderer = (IVisualElementRenderer)(ctor != null ? ctor.Invoke(new object[] { Context }) : Activator.CreateInstance(handler));
                 created.AddOrUpdate(element, renderer);
                 renderer.SetElement(element);
+                // There is no Forms layout here: the renderer's view is laid out over the whole screen.
+                var screen = Context?.Resources?.DisplayMetrics;
+                if (screen != null)
+                    renderer.View?.Layout(0, 0, screen.WidthPixels, screen.HeightPixels);
             }
             catch (Exception ex)
             {

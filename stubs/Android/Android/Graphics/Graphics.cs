@@ -340,7 +340,15 @@ namespace Android.Graphics
             using (SKPaint p = paint?.ToSkia())
                 skia.DrawImage(image, left, top, p);
         }
-        public virtual void DrawText(string text, float x, float y, Paint paint)
+        /// <summary>Draws the bitmap's src part (all of it when null) scaled into dst.</summary>
+        public virtual void DrawBitmap(Bitmap bitmap, Rect src, RectF dst, Paint paint)
+        {
+            using (var image = SKImage.FromBitmap(bitmap.Skia))
+            using (SKPaint p = paint?.ToSkia())
+                skia.DrawImage(image, src == null ? new SKRect(0, 0, bitmap.Width, bitmap.Height) : new SKRect(src.Left, src.Top, src.Right, src.Bottom),
+                    new SKRect(dst.Left, dst.Top, dst.Right, dst.Bottom), new SKSamplingOptions(SKFilterMode.Linear, SKMipmapMode.None), p);
+        }
+                public virtual void DrawText(string text, float x, float y, Paint paint)
         {
             using (var font = new SKFont(SKTypeface.Default, paint.TextSize))
             using (SKPaint p = paint.ToSkia())

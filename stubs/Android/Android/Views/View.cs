@@ -253,6 +253,15 @@ namespace Android.Views
                 children.Add(child);
             else
                 children.Insert(index, child);
+            if (Width > 0 && Height > 0)
+                child.Layout(0, 0, Width, Height);
+        }
+
+        /// <summary>There is no measuring here: each child is laid out over the group's whole area.</summary>
+        protected internal override void OnLayout(bool changed, int left, int top, int right, int bottom)
+        {
+            foreach (View child in children.ToArray())
+                child.Layout(0, 0, right - left, bottom - top);
         }
 
         public virtual void AddView(View child, LayoutParams @params)

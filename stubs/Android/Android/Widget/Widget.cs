@@ -164,6 +164,13 @@ namespace Android.Widget
 
         public virtual void SetImageBitmap(Bitmap bm) => ImageBitmap = bm;
         public virtual void SetImageResource(int resId) => ImageResource = resId;
+
+        /// <summary>Draws its bitmap stretched over the view (scale type fitXY).</summary>
+        protected internal override void OnDraw(Canvas canvas)
+        {
+            if (ImageBitmap != null && !ImageBitmap.IsRecycled)
+                canvas.DrawBitmap(ImageBitmap, null, new RectF(0, 0, Width, Height), null);
+        }
     }
 
     public class ImageButton : ImageView
