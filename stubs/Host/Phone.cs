@@ -19,7 +19,7 @@ using XPlatform = Xamarin.Forms.Platform.Android.Platform;
 
 namespace lordaLix.Host
 {
-    public sealed class Phone
+    public sealed partial class Phone
     {
         sealed class Item
         {
@@ -29,6 +29,7 @@ namespace lordaLix.Host
             public ListView List;
             public int Row;
             public Cell Cell;
+            public Android.Views.View Native;
         }
 
         readonly MainLoop loop = new MainLoop();
@@ -82,14 +83,20 @@ namespace lordaLix.Host
             Android.Widget.Toast.Shown += (s, e) => Event("toast: " + ((Android.Widget.Toast)s).Text);
             Google.Android.Material.Snackbar.BaseTransientBottomBar.Shown += (s, e) => Event("snackbar: " + (s as Google.Android.Material.Snackbar.Snackbar)?.Text);
             Android.Webkit.WebView.Evaluated += (s, js) => Event("page script: " + js);
+            Android.Print.PrintManager.Printed += (job, pdf, pages) => Event("printed: " + job.Info.Label + ", " + pages + " page(s), " + pdf);
             NotificationManager.Posted += (s, n) => Event("notification " + n.Id + ": " + n.Notification.Title + " - " + n.Notification.Text);
             Dialog.Shown += (s, e) => { if (s is AlertDialog a) lock (dialogs) dialogs.Add(a); else Event("dialog: " + ((Dialog)s).Title); };
             Dialog.Dismissed += (s, e) => { lock (dialogs) dialogs.Remove(s as AlertDialog); };
 
             // The device's global settings as a phone ships them: date and time set automatically.
             Android.Provider.Settings.Global.Values.TryAdd(Android.Provider.Settings.Global.AutoTime, "1");
+            // The device's ANDROID_ID: 64 random bits made at its first start, kept with its data.
+            string androidId = Path.Combine(Path.GetFullPath(dataDir), "android_id");
+            if (!File.Exists(androidId))
+                File.WriteAllText(androidId, Convert.ToHexString(System.Security.Cryptography.RandomNumberGenerator.GetBytes(8)).ToLowerInvariant());
+            Android.Provider.Settings.Secure.Values[Android.Provider.Settings.Secure.AndroidId] = File.ReadAllText(androidId);
             instrumentation = new DeviceInstrumentation(loop);
-            instrumentation.ExternalIntent += i => Event("intent: " + i?.Action + " " + i?.Data + " " + i?.Type + Chosen(i));
+            instrumentation.ExternalIntent += i => Event("intent: " + i?.Action + " " + i?.Data + " " + i?.Type + Inner(i));
             Instrumentation.Current = instrumentation;
             Device = new DeviceContext(dataDir, instrumentation);
             instrumentation.Device = Device;
@@ -118,15 +125,6 @@ namespace lordaLix.Host
             application.StartActivity(intent);
             loop.Settle(1000, 60000);
             return Screen();
-        }
-
-        /// <summary>What a chooser offers: the action of its target intent and the file it shares.</summary>
-        static string Chosen(Intent chooser)
-        {
-            if (chooser?.GetParcelableExtra(Intent.ExtraIntent) is not Intent target)
-                return string.Empty;
-            return " -> " + target.Action + (target.Data != null ? " " + target.Data : "") + (target.GetParcelableExtra(Intent.ExtraStream) is Android.Net.Uri stream ? " stream " + stream : "")
-                + (target.GetStringExtra(Intent.ExtraSubject) is string subject ? " subject " + Q(subject) : "");
         }
 
         void Record(string line)
@@ -180,8 +178,12 @@ namespace lordaLix.Host
                     case "swipe": instrumentation.RemoveTask(); lock (dialogs) dialogs.Clear(); break;
                     case "crash": error = Crash(); break;
                     case "passcode": error = instrumentation.AnswerCredential(rest.Equals("ok", StringComparison.OrdinalIgnoreCase)) ? null : "no passcode screen is waiting"; break;
+                    case "scan": error = Scan(rest); break;
+                    case "pickfile": error = PickFile(rest); break;
+                    case "nfc": error = Nfc(rest); break;
+                    case "draw": error = Draw(rest); break;
                     case "shortcut": error = Shortcut(rest); break;
-                    default: error = "unknown command: " + verb + " (tap, type, pick, toggle, answer, back, script, exec, menu, network, gps, fix, push, alarms, wait, swipe, crash, passcode, shortcut, screen, quit)"; break;
+                    default: error = "unknown command: " + verb + " (tap, type, pick, toggle, answer, back, script, exec, menu, network, gps, fix, push, alarms, wait, swipe, crash, passcode, scan, pickfile, nfc, draw, shortcut, screen, quit)"; break;
                 }
             }
             catch (Exception ex)
@@ -224,6 +226,8 @@ namespace lordaLix.Host
             Item item = Find(token);
             if (item == null)
                 return "nothing named or showing " + token;
+            if (item.Native != null)
+                return item.Native.PerformClick() ? null : token + " does not respond to a tap";
             switch (item.Element)
             {
                 case Button b: ((IButtonController)b).SendClicked(); return null;
@@ -325,6 +329,9 @@ namespace lordaLix.Host
 
         string Back()
         {
+            // The document picker in front: the user backs out of it.
+            if (instrumentation.AnswerPick(null))
+                return null;
             Activity top = instrumentation.Top;
             if (top == null)
                 return "no activity is showing";
@@ -662,7 +669,10 @@ namespace lordaLix.Host
                         if (child is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() && !(child is Layout))
                             Add(sb, found, depth, item, label + child.GetType().Name + " (tap)");
                         else if (child is View && !(child is Layout) && ((IElementController)child).LogicalChildren.Count == 0)
+                        {
                             Add(sb, found, depth, item, label + child.GetType().Name);
+                            NativeButtons(sb, found, (View)child, depth + 1);
+                        }
                         else if (name != null)
                             found.Add(item);
                         Walk(sb, found, names, child, depth, list, row, cell);

@@ -145,8 +145,7 @@ namespace lordaLix.Tests.SideMenu
 
             string screen = phone.Execute("tap SettingsStack");
 
-            Assert.Contains("-> android.intent.action.SEND stream ", screen);
-            Assert.Contains("subject \"Unify_Droid_Log_File\"", screen);
+            Assert.Contains("-> android.intent.action.SEND */* stream ", screen);
             Assert.EndsWith("/Library/application.txt", Shared(screen));
             Assert.Contains("[DBG]", File.ReadAllText(Shared(screen)));
         }
