@@ -39,7 +39,7 @@ namespace Xamarin.Auth
         {
             if (ClearCookiesBeforeLogin)
                 global::Android.Webkit.CookieManager.Instance.RemoveAllCookie();
-            await LoadAsync(await GetInitialUrlAsync().ConfigureAwait(false)).ConfigureAwait(false);
+            await LoadAsync(await GetInitialUrlAsync());
         }
 
         /// <summary>Answers the page on the screen: sends its form (the page's own fields and name=value) back to it.</summary>
@@ -61,7 +61,7 @@ namespace Xamarin.Auth
                     string cookie = global::Android.Webkit.CookieManager.Instance.GetCookie(url.AbsoluteUri);
                     if (!string.IsNullOrEmpty(cookie))
                         request.Headers.TryAddWithoutValidation("Cookie", cookie);
-                    using (HttpResponseMessage response = await client.SendAsync(request).ConfigureAwait(false))
+                    using (HttpResponseMessage response = await client.SendAsync(request))
                     {
                         if (response.Headers.TryGetValues("Set-Cookie", out var setCookies))
                             foreach (string c in setCookies)

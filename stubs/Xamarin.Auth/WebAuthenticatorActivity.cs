@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Auth: WebAuthenticatorActivity, the sign-in screen. Without a web view it runs the
 // authenticator's sign-in (the authorize request and its redirects) as soon as it is created and closes when the
-// sign-in ends. A sign-in page that waits for the user (a form) keeps the screen open, titled with the page: the
+// sign-in ends; as the web view's page events do, the sign-in's steps and its Completed event run on the main thread. A sign-in page that waits for the user (a form) keeps the screen open, titled with the page: the
 // user answers it (Answer) or goes back, which cancels the sign-in.
 using System;
 using System.Threading.Tasks;
@@ -47,7 +47,7 @@ namespace Xamarin.Auth
         {
             try
             {
-                await step().ConfigureAwait(false);
+                await step();
             }
             catch (Exception ex)
             {

@@ -125,9 +125,11 @@ namespace Android.Widget
 
     public class EditText : TextView
     {
+        /// <summary>An edit text comes with its theme's background (the underline drawable), which apps tint.</summary>
         public EditText(Context context)
             : base(context)
         {
+            Background = new Android.Graphics.Drawables.GradientDrawable();
         }
 
         public int SelectionStart { get; private set; }
