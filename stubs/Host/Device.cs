@@ -121,8 +121,7 @@ namespace lordaLix.Host
                         byName[(string)e.Attribute("name")] = global::System.Text.RegularExpressions.Regex.Replace(e.Value.Trim().Trim('"'), @"\\(.)",
                             m => m.Groups[1].Value == "n" ? "\n" : m.Groups[1].Value == "t" ? "\t" : m.Groups[1].Value);
                 var ids = new Dictionary<int, string>();
-                Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(a.GetName().Name + ".Resource+String")).FirstOrDefault(t => t != null);
-                foreach (var field in type?.GetFields(global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Static) ?? new global::System.Reflection.FieldInfo[0])
+                foreach (var field in AppResource("String")?.GetFields(global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Static) ?? new global::System.Reflection.FieldInfo[0])
                     if (field.FieldType == typeof(int) && byName.TryGetValue(field.Name, out string value))
                         ids[(int)field.GetValue(null)] = value;
                 return ids;
@@ -134,6 +133,14 @@ namespace lordaLix.Host
         {
             public override bool IsDeviceSecure => string.Equals(Environment.GetEnvironmentVariable("LORDALIX_PASSCODE"), "on", StringComparison.OrdinalIgnoreCase);
         }
+
+        /// <summary>A class of the app's Resource (Layout, Id, String, ...): the ids aapt gave its resources.</summary>
+        internal static Type AppResource(string kind)
+            => AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(a.GetName().Name + ".Resource+" + kind)).FirstOrDefault(t => t != null);
+
+        /// <summary>The name of a resource id in the app's Resource class of that kind.</summary>
+        internal static string AppResourceName(string kind, int id)
+            => AppResource(kind)?.GetFields().FirstOrDefault(f => f.FieldType == typeof(int) && (int)f.GetValue(null) == id)?.Name;
 
         public override Java.Lang.Object GetSystemService(string name)
         {
@@ -287,16 +294,12 @@ namespace lordaLix.Host
 
         public override Android.Views.View Inflate(int resource, Android.Views.ViewGroup root, bool attachToRoot)
         {
-            // The app's Resource.Layout class names the layout; its sibling Resource.Id gives the view ids.
-            var field = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
-                .SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException) { return new Type[0]; } })
-                .Where(t => t.Name == "Layout" && t.DeclaringType?.Name == "Resource")
-                .SelectMany(t => t.GetFields()).FirstOrDefault(f => f.IsLiteral && f.FieldType == typeof(int) && (int)f.GetRawConstantValue() == resource);
-            string path = Path.Combine(AppContext.BaseDirectory, "Resources", "layout", field?.Name + ".xml");
-            if (field == null || !File.Exists(path))
+            // The app's Resource.Layout class names the layout; Resource.Id gives the view ids.
+            string layout = DeviceContext.AppResourceName("Layout", resource);
+            string path = Path.Combine(AppContext.BaseDirectory, "Resources", "layout", layout + ".xml");
+            if (layout == null || !File.Exists(path))
                 throw new Android.Content.Res.Resources.NotFoundException("Resource ID #0x" + resource.ToString("x"));
-            Type ids = field.DeclaringType.DeclaringType.GetNestedType("Id");
-            Android.Views.View view = Build(XDocument.Load(path).Root, ids);
+            Android.Views.View view = Build(XDocument.Load(path).Root, DeviceContext.AppResource("Id"));
             if (root != null && attachToRoot)
             {
                 root.AddView(view);
@@ -317,7 +320,7 @@ namespace lordaLix.Host
             var view = (Android.Views.View)(withAttributes != null ? withAttributes.Invoke(new object[] { Context, null }) : Activator.CreateInstance(type, Context));
             string id = (string)element.Attribute(android + "id");
             if (id != null)
-                view.Id = (int)ids.GetField(id.Substring(id.IndexOf('/') + 1)).GetRawConstantValue();
+                view.Id = (int)ids.GetField(id.Substring(id.IndexOf('/') + 1)).GetValue(null);
             if (view is Android.Widget.TextView text && element.Attribute(android + "text") != null)
                 text.Text = (string)element.Attribute(android + "text");
             foreach (XElement child in element.Elements())

@@ -112,11 +112,7 @@ namespace lordaLix.Host
         }
 
         /// <summary>The name of a view id in the app's Resource.Id class.</summary>
-        static string IdName(int id)
-            => AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
-                .SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException) { return new Type[0]; } })
-                .Where(t => t.Name == "Id" && t.DeclaringType?.Name == "Resource")
-                .SelectMany(t => t.GetFields()).FirstOrDefault(f => f.IsLiteral && f.FieldType == typeof(int) && (int)f.GetRawConstantValue() == id)?.Name ?? ("id" + id);
+        static string IdName(int id) => DeviceContext.AppResourceName("Id", id) ?? ("id" + id);
 
         /// <summary>What a chooser offers (its target intent) and the file a share carries.</summary>
         static string Inner(Android.Content.Intent intent)

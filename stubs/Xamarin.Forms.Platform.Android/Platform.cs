@@ -125,8 +125,7 @@ namespace Xamarin.Forms.Platform.Android
                     return;
                 // A new main page is shown as a whole: each of its elements gets its renderer, and the page itself
                 // (also when another page of it is in front) shows the alerts and sheets raised on it.
-                foreach (Element d in new[] { application.MainPage }.Concat(application.MainPage.Descendants()))
-                    Enable(d);
+                EnableAll(application.MainPage);
                 application.MainPage.SendAppearing();
             };
             application.SendStart();
@@ -149,6 +148,11 @@ namespace Xamarin.Forms.Platform.Android
         static void Wire(Element root)
         {
             root.DescendantAdded += (s, e) => Enable(e.Element);
+            EnableAll(root);
+        }
+
+        static void EnableAll(Element root)
+        {
             Enable(root);
             foreach (Element d in root.Descendants())
                 Enable(d);
