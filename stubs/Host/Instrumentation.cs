@@ -16,6 +16,12 @@ namespace lordaLix.Host
     {
         readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
 
+        public MainLoop()
+        {
+            // The request count starts before the app's first request.
+            _ = HttpRequests.InFlight;
+        }
+
         /// <summary>Failures of posted work (as an unhandled exception on the UI thread); the host prints them.</summary>
         public event Action<Exception> Failed;
 
@@ -25,12 +31,19 @@ namespace lordaLix.Host
 
         public void Post(Action action) => queue.Add(action);
 
-        /// <summary>Runs posted work until nothing more arrives for quietMs (at most maxMs in all).</summary>
+        /// <summary>Runs posted work until nothing more arrives for quietMs while no HTTP request of the app is under way
+        /// (its answer would post more work), at most maxMs in all.</summary>
         public void Settle(int quietMs = 300, int maxMs = 20000)
         {
             var start = DateTime.UtcNow;
-            while ((DateTime.UtcNow - start).TotalMilliseconds < maxMs && queue.TryTake(out Action action, quietMs))
+            while ((DateTime.UtcNow - start).TotalMilliseconds < maxMs)
             {
+                if (!queue.TryTake(out Action action, quietMs))
+                {
+                    if (HttpRequests.InFlight > 0)
+                        continue;
+                    break;
+                }
                 try
                 {
                     action();
@@ -40,6 +53,38 @@ namespace lordaLix.Host
                     Failed?.Invoke(ex);
                 }
             }
+        }
+    }
+
+    /// <summary>Counts the HTTP requests of this process under way (HttpClient's diagnostic events).</summary>
+    static class HttpRequests
+    {
+        static int inFlight;
+
+        static HttpRequests()
+        {
+            System.Diagnostics.DiagnosticListener.AllListeners.Subscribe(new Observer<System.Diagnostics.DiagnosticListener>(listener =>
+            {
+                if (listener.Name == "HttpHandlerDiagnosticListener")
+                    listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
+                    {
+                        if (e.Key == "System.Net.Http.HttpRequestOut.Start")
+                            Interlocked.Increment(ref inFlight);
+                        else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
+                            Interlocked.Decrement(ref inFlight);
+                    }));
+            }));
+        }
+
+        public static int InFlight => Volatile.Read(ref inFlight);
+
+        sealed class Observer<T> : IObserver<T>
+        {
+            readonly Action<T> next;
+            public Observer(Action<T> next) => this.next = next;
+            public void OnNext(T value) => next(value);
+            public void OnCompleted() { }
+            public void OnError(Exception error) { }
         }
     }
 
