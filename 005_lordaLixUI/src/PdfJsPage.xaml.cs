@@ -25,6 +25,7 @@ namespace lordaLix.UI
             InitializeComponent();
 
             PdfJsWebView.Uri = url;
+            AppManager.filePath = url;
 
             // The header icons are labels, which have no click event, so taps are wired through
             // gesture recognizers that call the handlers with null event args.
@@ -62,7 +63,6 @@ namespace lordaLix.UI
         {
             try
             {
-                // AppManager.filePath is passed unchecked here, unlike in the share handler.
                 DependencyService.Get<IPrinterController>().PrintPDFFile(AppManager.filePath);
             }
             catch (Exception ex)

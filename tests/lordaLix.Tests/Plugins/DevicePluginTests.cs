@@ -154,6 +154,34 @@ namespace lordaLix.Tests.Plugins
         }
 
         [Fact]
+        public void FileDownloadAndShare_PdfViewerSharesAndPrintsTheDownloadedPdf()
+        {
+            string pdf = Path.Combine(AppContext.BaseDirectory, "plugin-report.pdf");
+            using (var file = File.Create(pdf))
+            using (var document = SkiaSharp.SKDocument.CreatePdf(file))
+            {
+                document.BeginPage(200, 200);
+                document.EndPage();
+                document.BeginPage(200, 200);
+                document.EndPage();
+            }
+            using (var inline = ReplacementServer.With((file, json) => { if (file == "discovery.json") json["viewdocsinline"] = true; }))
+            {
+                var phone = SignedIn(inline, out string data);
+                phone.Execute(Script("f1", "File", "UploadFile", "\"{\\\"relPath\\\":\\\"docs\\\"}\""));
+                string fileId = (string)JObject.Parse((string)Answer(phone.Execute("pickfile " + pdf), "f1")["Data"]["uploadResult"])["FileId"];
+
+                Assert.Contains("[PdfJsPage]", phone.Execute(Script("f2", "File", "DownloadAndShare", "\"{\\\"relPath\\\":\\\"docs\\\",\\\"fileId\\\":\\\"" + fileId + "\\\"}\"")));
+                string shared = phone.Execute("tap btnShare");
+                string printed = phone.Execute("tap btnPrint");
+
+                Assert.Matches("-> android.intent.action.SEND \\*/\\* stream content://[^/]+/root/\\S+/Norvano/" + Regex.Escape(fileId) + "\\)", shared);
+                Assert.Matches("\\(printed: /\\S+/Norvano/" + Regex.Escape(fileId) + ", 2 page\\(s\\), ", printed);
+                Assert.False(Directory.Exists(Path.Combine(data, "files", "error")), "a crash report was written");
+            }
+        }
+
+        [Fact]
         public void Nfc_TagReachesThePageWhileStarted_NotAfterStop()
         {
             var phone = SignedIn(server, out _);

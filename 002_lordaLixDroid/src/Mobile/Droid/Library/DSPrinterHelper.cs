@@ -263,6 +263,7 @@ namespace Mobile.Droid.Library
             PdfDocumentAdapter pdfDocumentAdapter;
             PrintAttributes.Builder printAttributes;
             AppManager.ReportFilePath = path;
+            AppManager.PrintResultTask = new TaskCompletionSource<bool>();
 
             PrintManager _printManagers = null;
             try
