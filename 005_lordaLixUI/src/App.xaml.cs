@@ -129,7 +129,7 @@ namespace lordaLix.UI
                 AppManager.IsOnlineLogin = true;
                 // The query string is built before any page load, because every URL below appends
                 // it.
-                SenchaQuery_Params = SenchaQuery_Params + "debug=" + lordaLix.RT.AppManager.GetAppManager().GetDebugOption().ToString();
+                SenchaQuery_Params = "?debug=" + lordaLix.RT.AppManager.GetAppManager().GetDebugOption().ToString();
                 if (!string.IsNullOrEmpty(AppManager.r_tid))
                 {
                     SenchaQuery_Params = SenchaQuery_Params + "&r_tid=" + AppManager.r_tid;
