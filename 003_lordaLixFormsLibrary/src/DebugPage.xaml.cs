@@ -73,12 +73,6 @@ namespace lordaLix.Forms.Library
                 // run from here.
                 uis.SelectedIndex = 0;
                 tasks.SelectedIndex = 0;
-
-                // If there are no UI rows, no task query is run.
-                if (objTDList.TDList != null && objTDList.TDList.Count > 0)
-                {
-                    await setTasks(objTDList.TDList[0].ui);
-                }
             }
         }
         /// <summary>

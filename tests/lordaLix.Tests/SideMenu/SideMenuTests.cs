@@ -76,7 +76,7 @@ namespace lordaLix.Tests.SideMenu
             string opened = phone.Execute("shortcut 1");
 
             Assert.Contains("(shortcut 1: Order Entry -> android.intent.action.VIEW content:////actions//ORDERS~ORDERENTRY~ORDERENTRY_UI~False)", listed);
-            Assert.Matches("\\[browser\\] web view \"" + Regex.Escape(server.BaseUrl) + "/sencha/index.html\\?[^\"#]*#page/ORDERS/ORDERENTRY/ORDERENTRY_UI\"", opened);
+            Assert.Contains("[browser] web view \"" + server.BaseUrl + "/sencha/index.html?debug=False&r_tid=T100#page/ORDERS/ORDERENTRY/ORDERENTRY_UI\"", opened);
         }
 
         [Fact]
@@ -106,7 +106,7 @@ namespace lordaLix.Tests.SideMenu
 
             if (debug)
             {
-                Assert.Contains("[tasks] picker \"visit_appinit\"", screen);
+                Assert.Contains("[tasks] picker \"visit_appinit\" of visit_appinit\n", screen);
                 Assert.Contains("\\\"role\\\": \\\"FIELDAGENT\\\"", screen);
                 Assert.Contains("[Response] editor \"{\"requestid\":", screen);
                 Assert.Contains("\"status\":\"service_success\"", screen);
