@@ -96,13 +96,17 @@ namespace lordaLix.RT
 
         /// <summary>
         /// Each call replaces the single shared instance held in Me and resets its whitelist to
-        /// allow about:blank only.
+        /// allow about:blank and the files under the app's storage only.
         /// </summary>
         private AppManager(Context UserContext)
         {
             ObjUserContext = UserContext;
             BaseWhitelist?.Clear();
             BaseWhitelist?.Add(new Uri("about:blank"));  // by default allow reports with blank pages
+            if (StorageHelper != null)
+            {
+                BaseWhitelist?.Add(new Uri("file://" + StorageHelper.InternalStorage + "/"));  // and the app's own offline apps, loaded offline and online
+            }
         }
 
 

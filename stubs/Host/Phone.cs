@@ -502,9 +502,7 @@ namespace lordaLix.Host
                 return "exec <service> <action> <callbackId> [<args>]";
             foreach (Item item in items)
             {
-                object renderer = item.Element is VisualElement ve ? XPlatform.GetRenderer(ve) : null;
-                var web = renderer?.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                    .Select(f => f.GetValue(renderer)).OfType<Android.Webkit.WebView>().FirstOrDefault();
+                var web = NativeWebView(item.Element);
                 foreach (Java.Lang.Object bridge in web?.JavascriptInterfaces.Values ?? Enumerable.Empty<Java.Lang.Object>())
                 {
                     MethodInfo exec = bridge.GetType().GetMethod("exec");
@@ -521,6 +519,14 @@ namespace lordaLix.Host
                 }
             }
             return "no web view with a bridge on the screen";
+        }
+
+        /// <summary>The native web view of a custom web view's renderer, or null.</summary>
+        static Android.Webkit.WebView NativeWebView(Element element)
+        {
+            object renderer = element is VisualElement ve ? XPlatform.GetRenderer(ve) : null;
+            return renderer?.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .Select(f => f.GetValue(renderer)).OfType<Android.Webkit.WebView>().FirstOrDefault();
         }
 
         /// <summary>The screen as text. With consume false only the view list is refreshed (nothing returned).</summary>
@@ -661,9 +667,11 @@ namespace lordaLix.Host
                     case Page:
                         break;
                     case View web when web.GetType().GetProperty("Source")?.PropertyType == typeof(string):
-                        // A custom web view (the app's own, with its renderer): the address it is asked to load.
+                        // A custom web view (the app's own, with its renderer): the address it is asked to load, and
+                        // whether its native view shows that page (a page the app's client refused is blank).
                         item.Text = (string)web.GetType().GetProperty("Source").GetValue(web);
-                        Add(sb, found, depth, item, label + "web view " + Q(item.Text));
+                        var native = NativeWebView(web);
+                        Add(sb, found, depth, item, label + "web view " + Q(item.Text) + (native?.Url != null && !native.Loaded ? " (not loaded)" : ""));
                         break;
                     default:
                         if (child is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() && !(child is Layout))

@@ -104,12 +104,29 @@ namespace lordaLix.Tests.SignIn
             var offline = SignInPhone.Start(data, out string screen, network: false);
             string menu = offline.Execute("menu");
 
-            Assert.Matches("\\[browser\\] web view \"file://.*/VISITS/index\\.html\\?\"", screen);
+            Assert.Matches("\\[browser\\] web view \"file://.*/VISITS/index\\.html\\?\"\n", screen);
             Assert.Contains("[lblDescription] label \"Field Agent\"", menu);
             Assert.Contains("[activityList] list, 1 rows", menu);
             Assert.Contains("1. label \"Visits Offline\"", menu);
             Assert.False(AppManager.IsOnlineLogin);
             Assert.Equal(requests, server.Requests.Count);
+        }
+
+        [Fact]
+        public void Online_PageOutsideTheWhitelist_IsRefusedAndNotLoaded()
+        {
+            using (var other = ReplacementServer.With((file, json) =>
+            {
+                if (file == "discovery.json")
+                    json["SenchaURL"] = "http://example.invalid/";
+            }))
+            {
+                var phone = SignInPhone.Start(SignInPhone.NewDataDir(), out _);
+
+                string screen = SignInPhone.AddServerAndTap(phone, other.BaseUrl);
+
+                Assert.Contains("[browser] web view \"http://example.invalid/?debug=False&r_tid=T100#page/VISITS/VISITPLAN/VISITPLAN_UI\" (not loaded)", screen);
+            }
         }
 
         [Fact]

@@ -5,9 +5,9 @@ namespace lordaLix.RT.Library.Utils
 {
     /// <summary>
     /// The allow-list of addresses the app may call or show, kept in AppManager's BaseWhitelist
-    /// (reset to about:blank whenever a new AppManager is made). An entry allows every address
-    /// with the same scheme, host and port whose path starts with the entry's path; "file:///"
-    /// allows local files.
+    /// (reset to about:blank and the app's storage folder whenever a new AppManager is made). An
+    /// entry allows every address with the same scheme, host and port whose path starts with the
+    /// entry's path; a file entry (file:///folder/) allows the local files under its folder.
     /// </summary>
     public static class WhitelistHelper
     {

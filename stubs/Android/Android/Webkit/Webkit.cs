@@ -50,22 +50,55 @@ namespace Android.Webkit
         /// <summary>Raised with each script the app runs in a page (the host shows them).</summary>
         public static event EventHandler<string> Evaluated;
 
-        /// <summary>Records the URL and reports the page start and finish to the client. An http(s) page that the client
-        /// does not intercept is requested from its server (with the app's cookies), as the browser would; there is no
-        /// engine to run what it returns. A javascript: URL is a script.</summary>
+        /// <summary>True while the page of the last load is shown: false when the client stopped its load (StopLoading
+        /// from OnPageStarted), answered its request with an empty response, or its file is missing (a blank page).</summary>
+        public bool Loaded { get; private set; }
+
+        /// <summary>Records the URL and reports the page start and finish to the client; an http(s) or file page's request
+        /// is first offered to the client (ShouldInterceptRequest), as Android does. An http(s) page that the client does
+        /// not intercept is requested from its server (with the app's cookies), as the browser would, and a file page is
+        /// read from its file; there is no engine to run what it returns. A javascript: URL is a script; a null URL is
+        /// ignored, as Android's web view does.</summary>
         public virtual void LoadUrl(string url)
         {
-            if (url != null && url.StartsWith("javascript:", StringComparison.OrdinalIgnoreCase))
+            if (url == null)
+                return;
+            if (url.StartsWith("javascript:", StringComparison.OrdinalIgnoreCase))
             {
                 EvaluateJavascript(url.Substring("javascript:".Length), null);
                 return;
             }
             Url = url;
             Data = null;
+            Loaded = false;
+            stopped = false;
             WebViewClient?.OnPageStarted(this, url, null);
-            if (url != null && url.StartsWith("http", StringComparison.OrdinalIgnoreCase) && WebViewClient?.ShouldInterceptRequest(this, url) == null)
-                System.Threading.Tasks.Task.Run(() => Request(url));
+            bool http = url.StartsWith("http", StringComparison.OrdinalIgnoreCase);
+            bool file = url.StartsWith("file:", StringComparison.OrdinalIgnoreCase);
+            WebResourceResponse response = !stopped && (http || file) ? WebViewClient?.ShouldInterceptRequest(this, new PageRequest(url)) : null;
+            if (response != null)
+                Loaded = response.Data != null;
+            else if (file)
+                Loaded = !stopped && Uri.TryCreate(url, UriKind.Absolute, out Uri page) && File.Exists(page.LocalPath);
+            else if (!stopped)
+            {
+                if (http)
+                    System.Threading.Tasks.Task.Run(() => Request(url));
+                Loaded = true;
+            }
             WebViewClient?.OnPageFinished(this, url);
+        }
+
+        bool stopped;
+
+        /// <summary>The request of a page the view loads (its main frame).</summary>
+        sealed class PageRequest : IWebResourceRequest
+        {
+            public PageRequest(string url) => Url = Android.Net.Uri.Parse(url);
+            public Android.Net.Uri Url { get; }
+            public string Method => "GET";
+            public bool IsForMainFrame => true;
+            public IDictionary<string, string> RequestHeaders { get; } = new Dictionary<string, string>();
         }
 
         static async System.Threading.Tasks.Task Request(string url)
@@ -93,7 +126,9 @@ namespace Android.Webkit
             BaseUrl = baseUrl;
             Data = data;
             Url = baseUrl ?? "about:blank";
+            stopped = false;
             WebViewClient?.OnPageStarted(this, Url, null);
+            Loaded = !stopped;
             WebViewClient?.OnPageFinished(this, Url);
         }
 
@@ -105,7 +140,8 @@ namespace Android.Webkit
             resultCallback?.OnReceiveValue(null);
         }
 
-        public virtual void StopLoading() { }
+        /// <summary>Stops the load under way (the client's refusal from OnPageStarted): its page is not shown.</summary>
+        public virtual void StopLoading() => stopped = true;
         public virtual void ClearCache(bool includeDiskFiles) { }
         public virtual void ClearHistory() { }
         public virtual void ClearView() { }
