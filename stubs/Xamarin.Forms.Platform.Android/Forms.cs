@@ -53,10 +53,13 @@ namespace Xamarin.Forms
 
 namespace Xamarin.Forms.Platform.Android
 {
-    /// <summary>The activity that hosts a Xamarin.Forms application.</summary>
+    /// <summary>The activity that hosts a Xamarin.Forms application. As on Android, the application starts (OnStart) with
+    /// the activity's first OnStart, and its main page appears once the activity has resumed and the page's renderers are
+    /// attached to the window (the first layout pass, posted after OnResume).</summary>
     public class FormsAppCompatActivity : AndroidX.AppCompat.App.AppCompatActivity
     {
         Xamarin.Forms.Application application;
+        bool started, shown;
 
         /// <summary>Raised when LoadApplication is called (the host shows the application's main page).</summary>
         public static event EventHandler<Xamarin.Forms.Application> ApplicationLoaded;
@@ -66,6 +69,27 @@ namespace Xamarin.Forms.Platform.Android
             this.application = application ?? throw new ArgumentNullException(nameof(application));
             Platform.Start(application);
             ApplicationLoaded?.Invoke(this, application);
+        }
+
+        protected override void OnStart()
+        {
+            base.OnStart();
+            if (application != null && !started)
+            {
+                started = true;
+                application.SendStart();
+            }
+        }
+
+        protected override void OnResume()
+        {
+            base.OnResume();
+            if (application != null && !shown)
+            {
+                shown = true;
+                var shownApplication = application;
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => Platform.Show(shownApplication));
+            }
         }
 
         /// <summary>The back key goes to the page in front first; unhandled, the activity handles it (finishes).</summary>

@@ -111,12 +111,15 @@ namespace Xamarin.Forms.Platform.Android
                 PendingDialogs.Add(dialog);
         }
 
-        /// <summary>Shows the application: wires it and its pages as the Android platform does, then starts it.</summary>
+        /// <summary>Loads the application: wires it and its pages (each element gets its renderer) as the Android platform
+        /// does; it starts with its activity's OnStart, and its main page appears once shown (Show).</summary>
         internal static void Start(Application application)
         {
             Application.Current = application;
+            shown = null;
             Wire(application);
-            application.ModalPushed += (s, e) => { Below(application, e.Modal)?.SendDisappearing(); e.Modal.SendAppearing(); };
+            // A pushed modal page appears once its renderers exist (attached to the window).
+            application.ModalPushed += (s, e) => { Below(application, e.Modal)?.SendDisappearing(); EnableAll(e.Modal); e.Modal.SendAppearing(); };
             application.ModalPopped += (s, e) => { e.Modal.SendDisappearing(); Top(application)?.SendAppearing(); };
             application.PropertyChanging += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) application.MainPage?.SendDisappearing(); };
             application.PropertyChanged += (s, e) =>
@@ -126,9 +129,17 @@ namespace Xamarin.Forms.Platform.Android
                 // A new main page is shown as a whole: each of its elements gets its renderer, and the page itself
                 // (also when another page of it is in front) shows the alerts and sheets raised on it.
                 EnableAll(application.MainPage);
-                application.MainPage.SendAppearing();
+                if (shown == application)
+                    application.MainPage.SendAppearing();
             };
-            application.SendStart();
+        }
+
+        static Application shown;
+
+        /// <summary>The activity's window shows the application's main page (its renderers attached): the page appears.</summary>
+        internal static void Show(Application application)
+        {
+            shown = application;
             application.MainPage?.SendAppearing();
         }
 

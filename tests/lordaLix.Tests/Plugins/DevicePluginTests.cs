@@ -183,7 +183,7 @@ namespace lordaLix.Tests.Plugins
         }
 
         [Fact]
-        public void Print_PrintedJobIsCompleted_DoneCancels()
+        public void Print_PrintedJobIsCompletedWithThePagesText_DoneCancels()
         {
             var phone = SignedIn(server, out _);
             string props = "{\\\\\\\"document_name\\\\\\\":\\\\\\\"visit-report\\\\\\\",\\\\\\\"color_mode\\\\\\\":\\\\\\\"color\\\\\\\",\\\\\\\"orientation\\\\\\\":\\\\\\\"portrait\\\\\\\",\\\\\\\"duplex_mode\\\\\\\":\\\\\\\"none\\\\\\\"}";
@@ -195,7 +195,9 @@ namespace lordaLix.Tests.Plugins
             phone.Execute(Script("p2", "Print", "Print", data));
             JObject cancelled = Answer(phone.Execute("tap btnDone"), "p2");
 
-            Assert.Contains("(printed: visit-report, 1 page(s), ", printed);
+            string pdf = Regex.Match(printed, @"\(printed: visit-report, 1 page\(s\), (.*\.pdf)\)").Groups[1].Value;
+            using (var document = UglyToad.PdfPig.PdfDocument.Open(pdf))
+                Assert.Equal("Visit", string.Concat(document.GetPages().Select(p => p.Text)));
             Assert.Equal("Completed", (string)Answer(printed, "p1")["Data"]["state"]);
             Assert.Equal("cancelled", (string)cancelled["Data"]["status"]);
         }

@@ -103,8 +103,10 @@ namespace lordaLix.Tests.SignIn
 
             var offline = SignInPhone.Start(data, out string screen, network: false);
             string menu = offline.Execute("menu");
+            string visits = offline.Execute("pick 1");
 
             Assert.Matches("\\[browser\\] web view \"file://.*/VISITS/index\\.html\\?\"\n", screen);
+            Assert.Matches("\\[browser\\] web view \"file://.*/VISITS/index\\.html\\?#page/VISITS/VISITOFFLINE/VISITOFFLINE_UI\"\n", visits);
             Assert.Contains("[lblDescription] label \"Field Agent\"", menu);
             Assert.Contains("[activityList] list, 1 rows", menu);
             Assert.Contains("1. label \"Visits Offline\"", menu);
