@@ -335,7 +335,9 @@ namespace lordaLix.Host
             Activity top = instrumentation.Top;
             if (top == null)
                 return "no activity is showing";
-            top.OnBackPressed();
+            // The back key, pressed and released: the window's views get it first, then the activity (OnBackPressed).
+            top.DispatchKeyEvent(new Android.Views.KeyEvent(Android.Views.KeyEventActions.Down, Android.Views.Keycode.Back));
+            top.DispatchKeyEvent(new Android.Views.KeyEvent(Android.Views.KeyEventActions.Up, Android.Views.Keycode.Back));
             return null;
         }
 

@@ -92,6 +92,10 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
+        /// <summary>The window's views get a key first: the open side menu's drawer takes the back key (Platform).</summary>
+        public override bool DispatchKeyEvent(global::Android.Views.KeyEvent e)
+            => (application != null && Platform.DrawerTakesKey(application, e)) || base.DispatchKeyEvent(e);
+
         /// <summary>The back key goes to the page in front first; unhandled, the activity handles it (finishes).</summary>
         public override void OnBackPressed()
         {

@@ -221,6 +221,24 @@ namespace Xamarin.Forms.Platform.Android
 
         public static IVisualElementRenderer CreateRendererWithContext(VisualElement element, AContext context) => GetRenderer(element);
 
+        /// <summary>On Android the master-detail page's renderer is a DrawerLayout in the window: while its drawer (the
+        /// flyout of the page in front) is open it takes the back key before the activity, and closes the drawer when the
+        /// key is released.</summary>
+        internal static bool DrawerTakesKey(Application application, global::Android.Views.KeyEvent e)
+        {
+            if (e.KeyCode != global::Android.Views.Keycode.Back)
+                return false;
+            bool up = e.Action == global::Android.Views.KeyEventActions.Up;
+            switch (Top(application))
+            {
+#pragma warning disable CS0618
+                case MasterDetailPage md when md.IsPresented: if (up) md.IsPresented = false; return true;
+#pragma warning restore CS0618
+                case FlyoutPage f when f.IsPresented: if (up) f.IsPresented = false; return true;
+            }
+            return false;
+        }
+
         internal static bool SendBackButtonPressed(Application application)
         {
             Page top = Top(application);

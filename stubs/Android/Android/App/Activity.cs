@@ -109,6 +109,15 @@ namespace Android.App
             Finish();
         }
 
+        /// <summary>A key event (the device's keys): the back key's release that no view in the window took is
+        /// OnBackPressed, as Activity.onKeyUp does.</summary>
+        public virtual bool DispatchKeyEvent(KeyEvent e)
+        {
+            if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Up)
+                OnBackPressed();
+            return e.KeyCode == Keycode.Back;
+        }
+
         public virtual void OnUserInteraction()
         {
         }
