@@ -361,23 +361,22 @@ namespace lordaLix.Host
         }
     }
 
-    /// <summary>Knows the one installed package (this app, from its manifest).</summary>
+    /// <summary>Knows the installed packages: this app (from its manifest) and the device's system web view (the WebView
+    /// provider the phone ships).</summary>
     sealed class DevicePackageManager : PackageManager
     {
-        readonly string packageName;
-        readonly string versionName;
+        readonly Dictionary<string, string> versionNames;
 
         public DevicePackageManager(string packageName, string versionName)
         {
-            this.packageName = packageName;
-            this.versionName = versionName;
+            versionNames = new Dictionary<string, string> { [packageName] = versionName, ["com.google.android.webview"] = "119.0.6045.193" };
         }
 
         public override PackageInfo GetPackageInfo(string name, PackageInfoFlags flags)
         {
-            if (name != packageName)
+            if (name == null || !versionNames.TryGetValue(name, out string versionName))
                 throw new NameNotFoundException(name);
-            return new PackageInfo { PackageName = packageName, VersionName = versionName, Signatures = new Signature[0] };
+            return new PackageInfo { PackageName = name, VersionName = versionName, Signatures = new Signature[0] };
         }
 
         public override ResolveInfo ResolveActivity(Intent intent, PackageInfoFlags flags) => null;

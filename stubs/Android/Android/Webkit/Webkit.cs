@@ -33,7 +33,21 @@ namespace Android.Webkit
         public IReadOnlyDictionary<string, Java.Lang.Object> JavascriptInterfaces => javascriptInterfaces;
         public IReadOnlyList<string> Scripts => scripts;
 
-        public static Android.Content.PM.PackageInfo CurrentWebViewPackage => null;
+        /// <summary>The package of the device's WebView provider (the system web view), or null when it has none.</summary>
+        public static Android.Content.PM.PackageInfo CurrentWebViewPackage
+        {
+            get
+            {
+                try
+                {
+                    return Android.App.Application.Context?.PackageManager?.GetPackageInfo("com.google.android.webview", 0);
+                }
+                catch (Android.Content.PM.PackageManager.NameNotFoundException)
+                {
+                    return null;
+                }
+            }
+        }
 
         public static bool WebContentsDebuggingEnabled { get; private set; }
 
