@@ -62,13 +62,13 @@ namespace lordaLix.Tests.SignIn
         [Fact]
         public void Restart_StoredTokenExpired_IsRefreshedWithTheSignInCookiesAndTheNewTokenIsAccepted()
         {
-            using (var server = ReplacementServer.With((file, json) => { }, "--token-lifetime", "2"))
+            using (var server = ReplacementServer.With((file, json) => { }, "--token-lifetime", "4"))
             {
                 string data = SignInPhone.NewDataDir();
                 var phone = SignInPhone.Start(data, out _);
                 SignInPhone.AddServerAndTap(phone, server.BaseUrl);
                 string oldToken = AppManager.KeyStoreManager.Get_AccountInfo("AccessToken");
-                Thread.Sleep(2500);
+                Thread.Sleep(4500);
                 Assert.True(AppManager.IsTokenExpired());
 
                 SignInPhone.Start(data, out string screen);
