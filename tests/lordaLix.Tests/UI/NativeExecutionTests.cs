@@ -14,6 +14,16 @@ namespace lordaLix.Tests.UI
     {
         private readonly List<string> answers = new List<string>();
 
+        /// <summary>
+        /// The plugins run inside the started app, whose Forms platform has registered the app's services: a service
+        /// looked up before that (e.g. after another test's headless platform) would stay missing in this process.
+        /// </summary>
+        static NativeExecutionTests()
+        {
+            SignIn.SignInPhone.Start(SignIn.SignInPhone.NewDataDir(), out _);
+            SignIn.SignInPhone.Reset();
+        }
+
         private NativeExecution Bridge()
         {
             return new NativeExecution((sender, result) => answers.Add(result));
