@@ -178,9 +178,9 @@ namespace lordaLix.Droid
         public async Task RefreshToken1()
         {
             OAuthAccount_VM OAuthAccount = AppManager.GetAppManager().OAuthAccount;
-            // The authorize URI here is relative, unlike the other methods that build it from the
-            // selected server.
-            OAuth = new VWOAuth2Authenticator(MainActivity.ScreenOrientations, "YOUR_CLIENT_ID", "rvw.impersonate", new Uri("connect/authorize"), new Uri("https://unify.example/mob"));
+            // The authorize URI is built from the selected server, as in the other methods.
+            string authUri = Path.Combine(AppManager.SelectedServer.security_url, "connect", "authorize");
+            OAuth = new VWOAuth2Authenticator(MainActivity.ScreenOrientations, "YOUR_CLIENT_ID", "rvw.impersonate", new Uri(authUri), new Uri("https://unify.example/mob"));
 
 
             OAuth.Completed += OAuth_Authentication;
@@ -394,9 +394,9 @@ namespace lordaLix.Droid
                     {
                         DependencyService.Get<IKeyStoreManager>().DeleteAccountStore();
                         await lordaLix.RT.Library.LocalDBHelper.ExecuteOnDBAsync(AppManager.LastLoginDetails, "DEL_ONLINE_BPC");
-                        // tcs may already hold a result here, and a second SetResult in the
-                        // refresh branch would throw.
-                        tcs?.SetResult(false);
+                        // tcs may already hold a result here, so only a pending refresh is
+                        // resolved.
+                        tcs?.TrySetResult(false);
                     }
 
                     try
@@ -440,7 +440,7 @@ namespace lordaLix.Droid
                     else
                     {
                         AppManager.Timber?.Log(LogSeverity.Info, "[DSActivityHelper] OAuth_authentication - Refresh Call");
-                        tcs?.SetResult(true);
+                        tcs?.TrySetResult(true);
                         // Cleared after completing tcs so the next completion is handled as a
                         // normal login.
                         Refresh = false;
@@ -454,7 +454,8 @@ namespace lordaLix.Droid
                     // Failed or cancelled sign-in clears the in-memory account and resolves a
                     // pending refresh with false.
                     if (tcs != null)
-                        tcs?.SetResult(false);
+                        tcs?.TrySetResult(false);
+                    Refresh = false;
                 }
 
             }
