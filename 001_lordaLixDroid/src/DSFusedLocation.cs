@@ -247,7 +247,8 @@ namespace lordaLix.Droid
             }
             catch (System.Exception e)
             {
-                throw e;
+                AppManager.Is_GeoTracker_running = false;
+                AppManager.Timber?.Log(LogSeverity.Trace, "[DSFusedLocation] RequestLocationUpdatesAsync failed: " + e.Message);
             }
         }
         public DateTime UnixTimeStampToDateTime(long unixTimeStamp)
