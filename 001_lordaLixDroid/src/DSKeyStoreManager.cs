@@ -77,7 +77,7 @@ namespace lordaLix.Droid
                     return AppManager.PrefManager.Get("CacheKey").ToString().ToCharArray();
                 }
                 SecureRandom sr = new SecureRandom();
-                KeyGenerator kg = KeyGenerator.GetInstance("AES", KeyStore.DefaultType);
+                KeyGenerator kg = KeyGenerator.GetInstance("AES");
                 kg.Init(256, sr);
                 var key = kg.GenerateKey();
                 passphrase = Convert.ToBase64String(key.GetEncoded());
