@@ -18,9 +18,8 @@ namespace lordaLix.Droid
     {
         private const string DEFAULT_TAG = "UnifyXamarin";
         /// <summary>
-        /// Shared per instance and filled then cleared within a single call. Concurrent calls, or a
-        /// call that throws before Clear, leave keys behind, and the next Add then throws and is
-        /// silently swallowed.
+        /// Kept per instance; the exception-logging methods each fill and clear their own local
+        /// dictionary of the same name for every call.
         /// </summary>
         Dictionary<string, string> dicto;
         public DSTimber()
@@ -61,6 +60,7 @@ namespace lordaLix.Droid
         /// </summary>
         public void Log(LogSeverity severity, string tag, Exception Ex)
         {
+            var dicto = new Dictionary<string, string>();
             try
             {
                 if (AppManager.GetAppManager() != null && AppManager.GetAppManager().GetUserContext() != null)
@@ -140,6 +140,7 @@ namespace lordaLix.Droid
         /// </summary>
         public void LogWithSnackBar(LogSeverity severity, string tag, Exception Ex)
         {
+            var dicto = new Dictionary<string, string>();
             try
             {
                 if (AppManager.GetAppManager() != null && AppManager.GetAppManager().GetUserContext() != null)

@@ -26,6 +26,18 @@ namespace lordaLix.Tests.Droid
             Assert.Contains("[WRN] stock sync failed", log);
         }
 
+        [Fact]
+        public void ExceptionLoggedAfterOneThatFailedIsStillWritten()
+        {
+            TestDeviceContext.Install();
+            var timber = new DSTimber();
+
+            timber.Log(LogSeverity.Warn, "Tests", (System.Exception)null);
+            timber.Log(LogSeverity.Warn, "Tests", new System.Exception("second failure"));
+
+            Assert.Contains("Message :: second failure", File.ReadAllText(LogFile));
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
