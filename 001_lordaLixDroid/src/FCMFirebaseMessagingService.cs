@@ -47,7 +47,7 @@ namespace lordaLix.Droid
 		#endregion
 		#region private Variables
 		public Dictionary<string, string> NotificationTarget = new Dictionary<string, string>();
-		FCMToken_VM Object_VM;
+		FCMToken_VM Object_VM = new FCMToken_VM();
 		private  const string PROJECT_ID = "your-firebase-project-id";
 		public static NotificationManager notificationManager;
 		// A background start can create the service before the app has chosen a server, so the
@@ -86,8 +86,7 @@ namespace lordaLix.Droid
 			}
 			catch (Exception ex)
 			{
-				AppManager.Timber.Log(LogSeverity.Error, "AlarmReceiver : Load_LastServer ", ex);
-				throw ex;
+				AppManager.Timber?.Log(LogSeverity.Error, "AlarmReceiver : Load_LastServer ", ex);
 			}
 		}
 
@@ -141,6 +140,7 @@ namespace lordaLix.Droid
 				Object_VM.Users = Object_VM.Users + AppManager.GetAppManager().GetUserContext().User + ",";
 				string query = "INS_FIRE_TOKEN";
 				Object_VM.ServerID = AppManager.SelectedServer?.id;
+				Object_VM.Token = AppManager.FireBaseToken;
 				await LocalDBHelper.ExecuteOnDBAsync(Object_VM, query, null);
 				AppManager.FireBaseToken = Object_VM.Token;
 			}
