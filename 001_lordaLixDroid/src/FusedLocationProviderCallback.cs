@@ -65,10 +65,11 @@ namespace lordaLix.Droid
                 {
                     // The batch goes into the shared AppManager list and is cleared after
                     // processing, so other readers only see it while this loop runs.
-                    AppManager.location_List = result.Locations;
+                    var batch = result.Locations;
+                    AppManager.location_List = batch;
                     AppManager.Timber.Log(LogSeverity.Trace, "[FusedLocationCallback] Locations ILIST Count : " + AppManager.location_List.Count);
 
-                    foreach (Android.Locations.Location location in AppManager.location_List)
+                    foreach (Android.Locations.Location location in batch)
                     {
                         AppManager.locationprocess = true;
 
@@ -91,7 +92,7 @@ namespace lordaLix.Droid
                                    "[FusedLocationCallback] Location Latitude : " + location.Latitude);
                         
                     }
-                    AppManager.location_List.Clear();
+                    batch.Clear();
                 }
             }
             catch (System.Exception e)
