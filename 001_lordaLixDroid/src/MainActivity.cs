@@ -411,9 +411,9 @@ namespace lordaLix.Droid
                 await DependencyService.Get<IAppUpdate>().AppUpdate();
 
             }
-            catch (Exception )
+            catch (Exception ex)
             {
-                
+                AppManager.Timber?.Log(LogSeverity.Error, "[MainActivity.OnCreate] Exception", ex);
             }
             finally
             {
@@ -751,10 +751,10 @@ namespace lordaLix.Droid
                     MoveTaskToBack(true);
 
                 }
-                else if ((((NavigationPage)Xamarin.Forms.Application.Current.MainPage).CurrentPage as RT.UI.UserControls.VWCustomProgressLoaderPage) is RT.UI.UserControls.VWCustomProgressLoaderPage)
+                else if ((Xamarin.Forms.Application.Current.MainPage as NavigationPage)?.CurrentPage is RT.UI.UserControls.VWCustomProgressLoaderPage)
                 {
                 }
-                else if (((NavigationPage)Xamarin.Forms.Application.Current.MainPage).CurrentPage is ServerListPage)
+                else if ((Xamarin.Forms.Application.Current.MainPage as NavigationPage)?.CurrentPage is ServerListPage)
                 {
                     MoveTaskToBack(true);
 
@@ -763,7 +763,6 @@ namespace lordaLix.Droid
             catch (Exception ex)
             {
                 AppManager.Timber.Log(LogSeverity.Error, "[MainActivity.OnBackPress] Exception ", ex);
-                throw ex;
             }
         }
 
@@ -1044,7 +1043,8 @@ namespace lordaLix.Droid
 
                         // While backgrounded, the logout is re-posted for the time left. Example:
                         // a 15-minute limit with 5 minutes elapsed gives 900000 − 300000 = 600000
-                        // ms. This posts without removing a pending copy of the same action.
+                        // ms. A pending copy of the same action is removed first.
+                        disconnectHandler.RemoveCallbacks(action);
                         disconnectHandler.PostDelayed(action, (AppManager.AUTOLOGOUT_IN_MINS * 60 * 1000) - totalMS);
                     }
                 }
@@ -1292,9 +1292,13 @@ namespace lordaLix.Droid
         {
             base.OnStop();
             AppManager.Timber.Log(LogSeverity.Info, " App is idle, User will logout ");
-            // Only the logout action is removed here. A posted warning (alertAction) stays queued
-            // on the handler.
-            this.stopDisconnectTimer();
+            // Unless the app went to the background with auto-logout on (OnPause re-posted the
+            // logout for the time left), the logout action is removed here. A posted warning
+            // (alertAction) stays queued on the handler.
+            if (!(AppManager.isappbackground && AppManager.AUTOLOGOUT_IN_MINS != 0))
+            {
+                this.stopDisconnectTimer();
+            }
             AppManager.Timber.Log(LogSeverity.Info, "[MainActivity.OnDestroy] ***** OnStop ");
         }
 
