@@ -27,14 +27,14 @@ namespace lordaLix.Droid
         protected override void OnPause()
         {
             base.OnPause();
-            // Assumes NFCdevice was assigned before the activity pauses; otherwise this throws.
-            this.NFCdevice.DisableForegroundDispatch(this);
+            // NFCdevice may not have been assigned before the activity pauses.
+            this.NFCdevice?.DisableForegroundDispatch(this);
         }
 
         protected override void OnDestroy()
         {
             base.OnDestroy();
-            this.NFCdevice.Dispose();
+            this.NFCdevice?.Dispose();
         }
 
         protected override void OnNewIntent(Intent intent)
@@ -42,7 +42,7 @@ namespace lordaLix.Droid
             base.OnNewIntent(intent);
             // Tag intents go to the shared NfcForms handler, which must be set before a tag
             // arrives.
-            forms.OnNewIntent(this, intent);
+            forms?.OnNewIntent(this, intent);
         }        
     }
 }
