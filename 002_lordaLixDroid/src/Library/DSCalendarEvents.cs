@@ -30,7 +30,7 @@ namespace lordaLix.Droid.Library
                 Android.Net.Uri calendars = CalendarContract.Calendars.ContentUri;
 
                 ContentValues cv = new ContentValues();
-                cv.Put("calendar_id", -1);
+                cv.Put("calendar_id", Calid);
                 cv.Put("title", "Test Event from M4A");
                 cv.Put("description", "This is an event created from Xamarin.Android");
                 cv.Put("dtstart", GetDateTimeMS(2016, 03, 25, 10, 00));
