@@ -24,6 +24,7 @@ namespace lordaLix.Droid.Library
     /// </summary>
     public class DSGeolocation : Java.Lang.Object, IGetLocation
     {
+        private static myLocationListener activeListener;
 
         public DSGeolocation()
         {
@@ -134,7 +135,8 @@ namespace lordaLix.Droid.Library
             LocationManager locationManager = (LocationManager)Android.App.Application.Context.GetSystemService(Context.LocationService);
             if (!string.IsNullOrEmpty(prov)) {
                 // remove previous subscription
-                locationManager.RemoveUpdates(listener);
+                locationManager.RemoveUpdates(activeListener ?? listener);
+                activeListener = listener;
                 Toast.MakeText(Xamarin.Essentials.Platform.CurrentActivity, "Getting Location Time. This Process May Take Time", ToastLength.Long).Show();
                 //getting current time from GPS        
                 if (prov.Equals(LocationManager.NetworkProvider, StringComparison.OrdinalIgnoreCase))
@@ -147,13 +149,12 @@ namespace lordaLix.Droid.Library
         }
 
         /// <summary>
-        /// Removes only a new listener instance; registrations made by GetGPSTime use other
-        /// instances.
+        /// Removes the listener last registered by GetGPSTime.
         /// </summary>
         public void RemoveLocationUpdates()
         {
             try {
-                myLocationListener listener = new myLocationListener(Xamarin.Essentials.Platform.CurrentActivity);
+                myLocationListener listener = activeListener ?? new myLocationListener(Xamarin.Essentials.Platform.CurrentActivity);
                 LocationManager locationManager = (LocationManager)Android.App.Application.Context.GetSystemService(Context.LocationService);
                 locationManager.RemoveUpdates(listener);
             }catch (Exception) {
@@ -189,13 +190,12 @@ namespace lordaLix.Droid.Library
                 
                 AppManager.Timber.Log(LogSeverity.TRACE, " [DSGeoLocation.OnLocationChanged]: UTC Time: " + strGPSTimeUTCallTogether);
                 AppManager.utcTime = strGPSTimeUTCallTogether;
-                // SetResult throws if the task has already completed, so a second fix moves to the
-                // catch block and its SetResult(false) throws as well.
-                AppManager.PrintUTCTask.SetResult(true);
+                // A task that has already completed keeps its first result.
+                AppManager.PrintUTCTask.TrySetResult(true);
                 locationManager.RemoveUpdates(this);
 
             }catch (Exception) {
-                AppManager.PrintUTCTask.SetResult(false);
+                AppManager.PrintUTCTask.TrySetResult(false);
             }
 
         }

@@ -246,6 +246,21 @@ namespace lordaLix.Tests.Plugins
         }
 
         [Fact]
+        public void GeoTime_TwoRequestsBeforeAFix_TheFixAnswersWithoutAnError()
+        {
+            var phone = SignedIn(server, out _);
+            phone.Execute("gps off");
+            phone.Execute(Script("g1", "Geo", "GetLocationTime"));
+            phone.Execute(Script("g2", "Geo", "GetLocationTime"));
+            phone.Execute("gps on");
+
+            string screen = phone.Execute("fix 12.9716,77.5946");
+
+            Assert.DoesNotContain("! ", screen);
+            Assert.Equal("OK", (string)Answer(screen, "g2")["StatusName"]);
+        }
+
+        [Fact]
         public void DeviceInfo_GetLocationAnswersTheDevicesAndroidId()
         {
             var phone = SignedIn(server, out string data);
