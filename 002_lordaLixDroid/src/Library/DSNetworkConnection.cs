@@ -79,10 +79,10 @@ namespace lordaLix.Droid.Library
                 Init();
                 // Minimum upload in Mbps per network type, e.g. 4G needs 0.48828125 Mbps, which is
                 // 500 Kbps divided by 1024; any other type yields 0 so the check always passes.
-                AppManager.UPS = (AppManager.NTSpeed.Equals("5G", StringComparison.OrdinalIgnoreCase)) ? 976.5625f : (AppManager.NTSpeed.Equals("4G", StringComparison.OrdinalIgnoreCase)) ? 0.48828125f : (AppManager.NTSpeed.Equals("3G", StringComparison.OrdinalIgnoreCase)) ? 0.078125f : (AppManager.NTSpeed.Equals("2G", StringComparison.OrdinalIgnoreCase)) ? 0.0390625f : 0f;
+                AppManager.UPS = (AppManager.NTSpeed.Equals("5G", StringComparison.OrdinalIgnoreCase)) ? 0.9765625f : (AppManager.NTSpeed.Equals("4G", StringComparison.OrdinalIgnoreCase)) ? 0.48828125f : (AppManager.NTSpeed.Equals("3G", StringComparison.OrdinalIgnoreCase)) ? 0.078125f : (AppManager.NTSpeed.Equals("2G", StringComparison.OrdinalIgnoreCase)) ? 0.0390625f : 0f;
                 // Minimum download in Mbps per network type, e.g. 4G needs 1 Mbps (1024 Kbps) and
                 // 3G needs 0.09765625 Mbps (100 Kbps).
-                AppManager.DNS = (AppManager.NTSpeed.Equals("5G", StringComparison.OrdinalIgnoreCase)) ? 1953.125f : (AppManager.NTSpeed.Equals("4G", StringComparison.OrdinalIgnoreCase)) ? 1f : (AppManager.NTSpeed.Equals("3G", StringComparison.OrdinalIgnoreCase)) ? 0.09765625f : (AppManager.NTSpeed.Equals("2G", StringComparison.OrdinalIgnoreCase)) ? 0.078125f : 0f;
+                AppManager.DNS = (AppManager.NTSpeed.Equals("5G", StringComparison.OrdinalIgnoreCase)) ? 1.953125f : (AppManager.NTSpeed.Equals("4G", StringComparison.OrdinalIgnoreCase)) ? 1f : (AppManager.NTSpeed.Equals("3G", StringComparison.OrdinalIgnoreCase)) ? 0.09765625f : (AppManager.NTSpeed.Equals("2G", StringComparison.OrdinalIgnoreCase)) ? 0.078125f : 0f;
                 if (DownloadSpeedMbps() >= AppManager.DNS && UploadSpeedMbps() >= AppManager.UPS)
                 {
                     return true;
@@ -142,7 +142,7 @@ namespace lordaLix.Droid.Library
 
         /// <summary>
         /// async void because it is invoked as a receiver callback; exceptions from the sync start
-        /// are rethrown and are not observed by any caller.
+        /// are logged since no caller could observe them.
         /// </summary>
         async private void OnConnectivityChanged()
         {
@@ -166,9 +166,9 @@ namespace lordaLix.Droid.Library
                             int Counter = AppDBConnectionFactory.GetConnectionIndex(AppManager.SelectedServer.component);
                             AutoSyncHelper.StartSyncThread(AppManager.SelectedServer.component, Counter);
                         }
-                        catch(Exception)
+                        catch(Exception ex)
                         {
-                            throw;
+                            AppManager.Timber?.Log(LogSeverity.Error, "[DSNetworkConnection.OnConnectivityChanged] StartSyncThread Exception:" + ex.Message);
                         }
                     }
                     // Upload Crash log File if Available
