@@ -20,12 +20,12 @@ namespace lordaLix.Droid.Library
             try
             {
                 var currentPage = Xamarin.Forms.Application.Current.MainPage;
-                // The side menu is closed first and the thread then sleeps one second so the
-                // capture does not include the menu; this blocks the calling thread.
-                if (currentPage is MasterDetailPage)
+                // When the side menu is open it is closed first and the method then waits one
+                // second so the capture does not include it; the wait does not block the calling thread.
+                if (currentPage is MasterDetailPage && ((MasterDetailPage)currentPage).IsPresented)
                 {
                     ((MasterDetailPage)currentPage).IsPresented = false;
-                    System.Threading.Thread.Sleep(1000);
+                    await Task.Delay(1000);
                 }
                 Android.Views.View v = Xamarin.Essentials.Platform.CurrentActivity.Window.DecorView;
                 v.DrawingCacheEnabled = true;
