@@ -108,7 +108,7 @@ namespace lordaLix.Droid.Library.DependencyServices
                 {
                     // Falls back to the general battery saver page when no activity handles the
                     // request action.
-                    Android.App.Application.Context.StartActivity(new Intent("android.settings.BATTERY_SAVER_SETTINGS"));
+                    Android.App.Application.Context.StartActivity(new Intent("android.settings.BATTERY_SAVER_SETTINGS").AddFlags(ActivityFlags.NewTask));
                 }
                 catch (Exception ex)
                 {
