@@ -49,12 +49,13 @@ namespace lordaLix.Droid.Library.Renderers
 
         public override bool DispatchKeyEvent(KeyEvent e)
         {
+            bool handled = base.DispatchKeyEvent(e);
             try
             {
-                // Back releases the camera and disposes this renderer before the key goes on to
-                // the base handler. _preview is used without a null check, and a resulting
+                // On key-up, Back releases the camera and disposes this renderer after the key has
+                // gone to the base handler. _preview is used without a null check, and a resulting
                 // exception is only logged.
-                if (e.KeyCode == Keycode.Back)
+                if (e.KeyCode == Keycode.Back && e.Action == KeyEventActions.Up)
                 {
                     if (_cameraSource != null)
                     {
@@ -68,7 +69,7 @@ namespace lordaLix.Droid.Library.Renderers
             {
                 AppManager.Timber.Log($"Camera Rendrar: OnBackPress {ex.Message} ");
             }
-            return base.DispatchKeyEvent(e);
+            return handled;
         }
         protected override void OnElementChanged(Xamarin.Forms.Platform.Android.ElementChangedEventArgs<VWCameraScanView> e)
         {
@@ -271,7 +272,7 @@ namespace lordaLix.Droid.Library.Renderers
                     // failed.
                     btnretry.Click += (object o, System.EventArgs e) =>
                     {
-                        if (!bmp.IsRecycled)
+                        if (bmp != null && !bmp.IsRecycled)
                         {
                             bmp.Recycle();
                         }
@@ -290,7 +291,7 @@ namespace lordaLix.Droid.Library.Renderers
                             {
                                 Barcodedata barcodedata = Detect(bmp);
                                 PreviewImage.SetImageBitmap(null);
-                                if (!bmp.IsRecycled)
+                                if (bmp != null && !bmp.IsRecycled)
                                 {
                                     bmp.Recycle();
                                 }
@@ -308,12 +309,11 @@ namespace lordaLix.Droid.Library.Renderers
                         }
                         catch (Exception ex)
                         {
-                            if (!bmp.IsRecycled)
+                            if (bmp != null && !bmp.IsRecycled)
                             {
                                 bmp.Recycle();
                             }
                             AppManager.Timber.Log(LogSeverity.Error, $"VWCameraSourcePreview.UsePhotoClick Exception :{ex.Message}");
-                            throw ex;
                         }
                     };
                 }
@@ -355,8 +355,9 @@ namespace lordaLix.Droid.Library.Renderers
             }
             else if (response == 2)
             {
-                // This assumes the camera is still running. OnPictureTaken has stopped it before
-                // the face check.
+                // OnPictureTaken has stopped the camera before the face check, so it is started
+                // again before the picture is requested.
+                StartCameraSource();
                 _cameraSource.TakePicture(null, this);
             }
             AppManager.Timber.Log(LogSeverity.Error, $" ManualFaceClient.DetectAndHandle : :{msg}");
