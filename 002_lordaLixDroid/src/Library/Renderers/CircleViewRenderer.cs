@@ -47,7 +47,7 @@ namespace lordaLix.Droid.Library.Renderers
             try
             {
                 base.OnSizeChanged(w, h, oldw, oldh);
-                if (w != oldw && h != oldh)
+                if (w != oldw || h != oldh)
                 {
                     _bounds = new RectF(0, 0, w, h);
                 }
