@@ -50,10 +50,10 @@ namespace lordaLix.Droid.Library.Renderers
         //called when face is found or updated
         public override void OnUpdate(Detector.Detections detections, Java.Lang.Object item)
         {
-            // An eye counts as open above 0.1 and as closed below 0.80, so a probability of 0.5
+            // An eye counts as open above 0.80 and as closed below 0.1, so no probability
             // satisfies both tests.
-            float EYEOPENTHRESHOLD = 0.1f;
-            float EYECLOSETHRESHOLD = 0.80f;
+            float EYEOPENTHRESHOLD = 0.80f;
+            float EYECLOSETHRESHOLD = 0.1f;
             Face face = item as Face;
 
             float leftEyeOpenProb = face.IsLeftEyeOpenProbability;
