@@ -15,7 +15,7 @@ namespace lordaLix.Droid.Library.Renderers
 {
     /// <summary>
     /// Renders a PrintWebView as a LinearLayout inflated from XamarinWebViewLayout, with an Android
-    /// WebView found inside it by id. Source and print requests arrive only as bindable property
+    /// WebView found inside it by id. Source and print requests arrive as bindable property
     /// changes on the element.
     /// </summary>
     public class PrintWebViewRenderer : Xamarin.Forms.Platform.Android.ViewRenderer<PrintWebView, LinearLayout>
@@ -45,7 +45,7 @@ namespace lordaLix.Droid.Library.Renderers
                         if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
                         {
                             // The guard means this call only runs on KitKat (API 19) and later.
-                            WebView.SetWebContentsDebuggingEnabled(true);
+                            WebView.SetWebContentsDebuggingEnabled(AppManager.GetAppManager().GetDebugOption());
                         }
                     }
                     // These settings are reapplied each time a new native layout is created,
@@ -79,6 +79,14 @@ namespace lordaLix.Droid.Library.Renderers
                     webView.Measure(100, 100);
                     webView.Settings.UseWideViewPort = true;
                     webView.Settings.LoadWithOverviewMode = true;
+                    if (!string.IsNullOrEmpty(element.SourceString))
+                    {
+                        Load(1);
+                    }
+                    else if (!string.IsNullOrEmpty(element.GetValue(PrintWebView.SourceUrlProperty)?.ToString()))
+                    {
+                        Load(0);
+                    }
                 }
             }
             catch (Exception ex)
@@ -186,7 +194,7 @@ namespace lordaLix.Droid.Library.Renderers
                 }
                 if (e.PropertyName == PrintWebView.SourceUrlProperty.PropertyName)
                 {
-                    // Load(0) does nothing, so a SourceUrl change loads no page.
+                    // Load(0) loads the page at SourceUrl.
                     Load(0);
                 }
                 else if (e.PropertyName == PrintWebView.SourceStringProperty.PropertyName)
@@ -232,6 +240,14 @@ namespace lordaLix.Droid.Library.Renderers
                     // The HTML string is loaded with an empty base URL and UTF-8 encoding, so
                     // relative links in it have nothing to resolve against.
                     webView.LoadDataWithBaseURL("", Element.SourceString, "text/html", "UTF-8", "");
+                }
+                else
+                {
+                    var url = Element.GetValue(PrintWebView.SourceUrlProperty)?.ToString();
+                    if (!string.IsNullOrEmpty(url))
+                    {
+                        webView.LoadUrl(url);
+                    }
                 }
             }
             catch (Exception ex)
