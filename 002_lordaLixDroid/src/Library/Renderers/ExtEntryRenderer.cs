@@ -16,6 +16,7 @@ namespace lordaLix.Droid.Library.Renderers
         {
             base.OnElementChanged(e);
             _view = (ExtEntry)Element;
+            if (_view == null) return;
 
             if (Control != null)
             {

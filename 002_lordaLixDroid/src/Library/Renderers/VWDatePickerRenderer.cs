@@ -51,6 +51,7 @@ namespace lordaLix.Droid.Library.Renderers
             nativeText.Click += nativeText_Click;
 
             VWDatePicker view = Element;
+            if (view == null) return;
             SetTextColor(view);
             SetIcon(view);
             SetBackground(view);
