@@ -39,8 +39,8 @@ namespace lordaLix.Droid.Library.Renderers
         //Invoked when a file download is invoked on a web view (from the VWWebKitViewRenderer if statement)
         public async void OnDownloadStart(string url, string userAgent, string contentDisposition, string mimetype, long contentLength)
         {
-            // This is an async void callback, so an exception rethrown below is not observed by
-            // any caller.
+            // This is an async void callback, so exceptions are logged below rather than passed
+            // to any caller.
             try
             {
                 AppManager.Timber.Log(LogSeverity.Info, "[WKWebViewRenderer] [VWDownloadListener] [OnDownloadStart] started ");
@@ -95,7 +95,7 @@ namespace lordaLix.Droid.Library.Renderers
                             // The web view's session cookie is replayed so the server serves the
                             // report to this client as it did to the page.
                             webClient.Headers.Add(HttpRequestHeader.Cookie, ReportExecutor.responseCookies["ASP.NET_SessionId"].ToString());
-                            webClient.Headers.Add("Accept-Encoding", "gzip,deflate");
+                            webClient.Headers.Add("Accept-Encoding", "identity");
                             webClient.Headers.Add("Accept", "application/pdf");
                             webClient.Headers.Add("KeepAlive", "true");
                             // Uses the web view's user agent so the server sees the same client as
@@ -140,7 +140,7 @@ namespace lordaLix.Droid.Library.Renderers
                     {
                         AppManager.Timber.Log(LogSeverity.Info, "[WKWebViewRenderer] [VWDownloadListener] Cookie ASP.NET_SessionId set");
                         webClient.Headers.Add(HttpRequestHeader.Cookie, ReportExecutor.responseCookies["ASP.NET_SessionId"].ToString());
-                        webClient.Headers.Add("Accept-Encoding", "gzip,deflate");
+                        webClient.Headers.Add("Accept-Encoding", "identity");
                         webClient.Headers.Add("Accept", "application/pdf");
                         webClient.Headers.Add("KeepAlive", "true");
                         webClient.Headers.Add("User-Agent", WKWebViewRenderer.userAgent);
@@ -164,7 +164,6 @@ namespace lordaLix.Droid.Library.Renderers
             catch (Exception ex)
             {
                 AppManager.Timber.Log(LogSeverity.Error, "[WKWebViewRenderer] [VWDownloadListener] Exception ", ex);
-                throw ex;
             }
         }
 
@@ -174,12 +173,15 @@ namespace lordaLix.Droid.Library.Renderers
             try
             {
                 AppManager.Timber.Log(LogSeverity.Info, "[WKWebViewRenderer] [VWDownloadListener] WebClient_DownloadFileCompleted Starts");
-                // Builds the path from pdf_FileName, so a download saved under the fallback name
-                // is looked up under a different path here.
-                var localFileURL = Path.Combine(libFolder_CF + "/" + pdf_FileName);
+                // Builds the path from pdf_FileName, or the fallback name when it is empty.
+                var localFileURL = Path.Combine(libFolder_CF + "/" + (string.IsNullOrEmpty(pdf_FileName) ? "DW_Report.pdf" : pdf_FileName));
 
-                // Printing runs off the UI thread; the completion fires even if the download
-                // failed or was cancelled, as e is not checked.
+                if (e.Error != null || e.Cancelled)
+                {
+                    AppManager.Timber.Log(LogSeverity.Error, "[VWDownloadListener.WebClient_DownloadFileCompleted] Download did not complete: " + (e.Error != null ? e.Error.Message : "Cancelled"));
+                    return;
+                }
+                // Printing runs off the UI thread.
                 await Task.Run(() =>
                 {
                     DependencyService.Get<IPrinterController>().PrintPDFFile(localFileURL);
@@ -190,7 +192,6 @@ namespace lordaLix.Droid.Library.Renderers
             catch (Exception ex)
             {
                 AppManager.Timber.Log(LogSeverity.Error, "[VWDownloadListener.WebClient_DownloadFileCompleted] Exception ", ex);
-                throw ex;
             }
         }
 
