@@ -34,6 +34,7 @@ namespace lordaLix.Droid.Library.Renderers
             base.OnElementChanged(e);
 
             lordaLix.Forms.Library.CustomControls.VWEntry view = (lordaLix.Forms.Library.CustomControls.VWEntry)Element;
+            if (view == null) return;
 
             SetFontSize(view);
             SetHorizontalTextAlignment(view);
@@ -258,15 +259,15 @@ namespace lordaLix.Droid.Library.Renderers
                 switch (view.HorizontalTextAlignment)
                 {
                     case Xamarin.Forms.TextAlignment.Center:
-                        // Setting Gravity replaces the whole value, so a later vertical alignment
-                        // call clears the horizontal one.
-                        Control.Gravity = GravityFlags.CenterHorizontal;
+                        // Only the horizontal bits of Gravity are replaced, so the vertical
+                        // alignment is kept.
+                        Control.Gravity = (Control.Gravity & GravityFlags.VerticalGravityMask) | GravityFlags.CenterHorizontal;
                         break;
                     case Xamarin.Forms.TextAlignment.End:
-                        Control.Gravity = GravityFlags.End;
+                        Control.Gravity = (Control.Gravity & GravityFlags.VerticalGravityMask) | GravityFlags.End;
                         break;
                     case Xamarin.Forms.TextAlignment.Start:
-                        Control.Gravity = GravityFlags.Start;
+                        Control.Gravity = (Control.Gravity & GravityFlags.VerticalGravityMask) | GravityFlags.Start;
                         break;
                 }
             }
@@ -283,13 +284,13 @@ namespace lordaLix.Droid.Library.Renderers
                 switch (view.VerticalTextAlignment)
                 {
                     case Xamarin.Forms.TextAlignment.Center:
-                        Control.Gravity = GravityFlags.CenterVertical;
+                        Control.Gravity = (Control.Gravity & GravityFlags.RelativeHorizontalGravityMask) | GravityFlags.CenterVertical;
                         break;
                     case Xamarin.Forms.TextAlignment.End:
-                        Control.Gravity = GravityFlags.Bottom;
+                        Control.Gravity = (Control.Gravity & GravityFlags.RelativeHorizontalGravityMask) | GravityFlags.Bottom;
                         break;
                     case Xamarin.Forms.TextAlignment.Start:
-                        Control.Gravity = GravityFlags.Top;
+                        Control.Gravity = (Control.Gravity & GravityFlags.RelativeHorizontalGravityMask) | GravityFlags.Top;
                         break;
                 }
             }

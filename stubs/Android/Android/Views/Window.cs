@@ -66,9 +66,11 @@ namespace Android.Views
         End = 8388613,
         Left = 3,
         NoGravity = 0,
+        RelativeHorizontalGravityMask = 8388615,
         Right = 5,
         Start = 8388611,
         Top = 48,
+        VerticalGravityMask = 112,
     }
 
     /// <summary>An activity's window: its flags, soft-input mode, status-bar colour and the decor view that holds its content.</summary>
