@@ -20,7 +20,10 @@ namespace lordaLix.Droid.Library.Renderers
 
             lordaLix.Forms.Library.CustomControls.VWLabel view = (lordaLix.Forms.Library.CustomControls.VWLabel)Element;
 
-            SetFontSize(view);
+            if (view != null && Control != null)
+            {
+                SetFontSize(view);
+            }
         }
 
         protected override void OnElementPropertyChanged(
