@@ -31,7 +31,7 @@ namespace lordaLix.Droid.Library.Renderers
                 var entry = (VWPicker)Element;
 
                 SetTextColor(entry);
-                SetBorderColor(entry);
+                SetBackground(entry);
                 SetPlaceholder(entry);
                 SetIcon(entry);
                 SetTextSize(entry);
@@ -145,10 +145,7 @@ namespace lordaLix.Droid.Library.Renderers
         //Method that sets the border color
         private void SetBorderColor(VWPicker view)
         {
-            Android.Graphics.Color borderColor = ColorExtensions.ToAndroid(view.BorderColor);
-            // SrcIn tints the existing background fully with the border color, keeping only its
-            // shape.
-            Control.Background.SetColorFilter(borderColor, PorterDuff.Mode.SrcIn);
+            SetBackground(view);
         }
         //Combines the background and border set methods to assign the VWPicker control the eventual colors
         private void SetBackground(VWPicker view)
