@@ -114,7 +114,10 @@ namespace lordaLix.Droid.Library.Renderers
                 }
                 if (e.OldElement != null)
                 {
-                    webView.RemoveJavascriptInterface(MSG_XAMARIN);
+                    if (e.NewElement == null)
+                    {
+                        webView.RemoveJavascriptInterface(MSG_XAMARIN);
+                    }
 
                     var view = e.OldElement;
                     view.ScriptRequested -= onScriptRequested;
