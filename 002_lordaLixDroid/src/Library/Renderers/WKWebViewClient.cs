@@ -89,7 +89,7 @@ namespace lordaLix.Droid.Library.Renderers
 
                 if (!bLaunchReportStack && !CurrentUrl.Equals(url, StringComparison.OrdinalIgnoreCase) && AppManager.IsViewDocsInline == false)
                 {
-                    AppManager.PrintResultTask.SetResult(false);
+                    AppManager.PrintResultTask?.TrySetResult(false);
                     AppManager.Timber.Log(LogSeverity.Info, "[" + nameof(WKWebViewClient) + "] Calling RMReportSetCompleted");
                 }
                 else
@@ -118,7 +118,7 @@ namespace lordaLix.Droid.Library.Renderers
         public override void OnReceivedHttpError(WebView view, IWebResourceRequest request, WebResourceResponse errorResponse)
         {
             base.OnReceivedHttpError(view, request, errorResponse);
-            AppManager.PrintResultTask?.SetResult(false);
+            AppManager.PrintResultTask?.TrySetResult(false);
         }
 
         public override void OnReceivedLoginRequest(WebView view, string realm, string account, string args)
@@ -180,7 +180,7 @@ namespace lordaLix.Droid.Library.Renderers
                         {
                             AppManager.Timber.Log(LogSeverity.Info, "[" + nameof(WKWebViewClient) + "." + nameof(ShouldInterceptRequest) + "] Cookie ASP.NET_SessionId found");
                             client.Headers.Add(HttpRequestHeader.Cookie, ReportExecutor.responseCookies["ASP.NET_SessionId"].ToString());
-                            client.Headers.Add("Accept-Encoding", "gzip,deflate");
+                            client.Headers.Add("Accept-Encoding", "identity");
                             client.Headers.Add("Accept", "application/pdf");
                             client.Headers.Add("KeepAlive", "true");
                             client.Headers.Add("User-Agent", WKWebViewRenderer.userAgent);
@@ -220,6 +220,12 @@ namespace lordaLix.Droid.Library.Renderers
             {
                 localFileURL = APathExt.Combine(libFolder_CF + "/Unify_Report.pdf");
 
+                if (e.Error != null || e.Cancelled)
+                {
+                    AppManager.Timber.Log(LogSeverity.Error, "[" + nameof(WKWebViewClient) + "." + nameof(WebClient_DownloadFileCompleted) + "] Download did not complete: " + (e.Error != null ? e.Error.Message : "Cancelled"));
+                    return;
+                }
+
                 AppManager.Timber.Log(LogSeverity.Info, "[" + nameof(WKWebViewClient) + "." + nameof(WebClient_DownloadFileCompleted) + "] Download Completed. Path:" + localFileURL);
                 AppManager.Timber.Log(LogSeverity.Info, "[" + nameof(WKWebViewClient) + "." + nameof(WebClient_DownloadFileCompleted) + "] Print Preview Starts");
                 await Task.Run(() =>
@@ -230,7 +236,11 @@ namespace lordaLix.Droid.Library.Renderers
             catch (Exception ex)
             {
                 AppManager.Timber.Log(LogSeverity.Critical, "[" + nameof(WKWebViewClient) + "." + nameof(WebClient_DownloadFileCompleted) + "] Exception ", ex);
-                throw ex;
+            }
+            finally
+            {
+                // PrintPDFFile has read the flag by now; later requests are not reports.
+                AppManager.IsSSRSReport = false;
             }
 
         }
