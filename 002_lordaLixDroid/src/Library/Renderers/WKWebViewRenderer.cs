@@ -173,7 +173,7 @@ namespace lordaLix.Droid.Library.Renderers
                         cookieName = cookies[col].Name;
 
                         cookieManager.SetCookie(cookieDomain, cookieName + "=" + cookieValue);
-                        collections.Add(cookieName, cookieManager.GetCookie(cookieDomain));
+                        collections[cookieName] = cookieManager.GetCookie(cookieDomain);
                     }
 
                     webView.LoadUrl(Element.Source);
