@@ -21,11 +21,14 @@ namespace lordaLix.Droid.Library
         GradientDrawable gd = new GradientDrawable();
         private CustomDateTimeFragment newFragment; 
         /// <summary>
-        /// OnElementChanged runs on every element change, including detach, and this body does not
-        /// check e.NewElement, so it always inflates a fresh layout and reads Element.
+        /// OnElementChanged runs on every element change, including detach, and this body returns
+        /// early when e.NewElement is null, so it only inflates a layout and reads Element for a new element.
         /// </summary>
         protected override void OnElementChanged(ElementChangedEventArgs<VWDateTimePicker> e) 
         { 
+            if (e.NewElement == null)
+                return;
+
             LayoutInflater inflater = LayoutInflater.From(Xamarin.Essentials.Platform.CurrentActivity); 
             LinearLayout parent = (LinearLayout)inflater.Inflate(Resource.Layout.DateLayout, null, false);             
              
