@@ -29,7 +29,7 @@ namespace lordaLix.Tests.SignIn
             // The network service registers its receiver once per process: here it was made for an earlier phone.
             if (!phone.Device.Receivers.Any(r => r.Filter.HasAction(Android.Net.ConnectivityManager.ConnectivityAction)))
                 lordaLix.Droid.Library.DSNetworkConnection.RegisterNetworkChanges();
-            // The app offers a store update on every start; the user postpones it.
+            // A store update offered at the start (the version differs from the last one used) is postponed.
             while (screen.Contains("answer: OK | LATER"))
                 screen = phone.Execute("answer LATER");
             return phone;

@@ -28,9 +28,8 @@ namespace lordaLix.Tests.Start
             Environment.SetEnvironmentVariable("LORDALIX_GPS_FIX", "12.97,77.59");
             var phone = new Phone();
             screen = phone.Start(data, typeof(lordaLix.Droid.SplashActivity).Assembly);
-            // The app offers a store update on every start; the user postpones it.
-            while (screen.Contains("answer: OK | LATER"))
-                screen = phone.Execute("answer LATER");
+            // No store update is offered for the version that was last used.
+            Assert.DoesNotContain("answer: OK | LATER", screen);
             return phone;
         }
 

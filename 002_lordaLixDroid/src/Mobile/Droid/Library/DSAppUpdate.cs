@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading.Tasks;
 using lordaLix.RT;
 using lordaLix.RT.Library;
@@ -10,7 +11,7 @@ namespace Mobile.Droid.Library
 {
     /// <summary>
     /// Offers a store update through an alert dialog on the current activity. The dialog is shown
-    /// whenever VersionTracking has any history.
+    /// when the latest version in the VersionTracking history differs from the current version.
     /// </summary>
     public class DSAppUpdate : IAppUpdate
     {
@@ -28,9 +29,8 @@ namespace Mobile.Droid.Library
                     var dialog = new Android.App.AlertDialog.Builder(CrossCurrentActivity.Current.Activity).Create();
                     dialog.SetTitle("Unify App Update");
                     string Curr_Version = VersionTracking.CurrentVersion;
-                    // This is the ToString of the history collection, not a single version string,
-                    // so the comparison in the OK handler usually finds a difference.
-                    string Latest_Version = VersionTracking.VersionHistory.ToString();
+                    // This is the last entry of the version history.
+                    string Latest_Version = VersionTracking.VersionHistory.LastOrDefault();
                     dialog.SetMessage("Unify New Update [ " + Latest_Version + " ] Available in Play Store. Do You Want to Update ?");
 
                     dialog.SetButton("OK", (c, ev) =>
@@ -46,7 +46,10 @@ namespace Mobile.Droid.Library
                     {
 
                     });
-                    dialog.Show();
+                    if (Latest_Version != Curr_Version)
+                    {
+                        dialog.Show();
+                    }
                 }
             }
             catch (System.Exception ex)
