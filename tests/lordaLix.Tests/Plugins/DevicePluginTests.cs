@@ -222,12 +222,16 @@ namespace lordaLix.Tests.Plugins
             string printed = phone.Execute("tap btnPrint");
             phone.Execute(Script("p2", "Print", "Print", data));
             JObject cancelled = Answer(phone.Execute("tap btnDone"), "p2");
+            string unset = "\"{\\\"print_props\\\":\\\"\\\",\\\"print_content\\\":\\\"" + content + "\\\"}\"";
+            phone.Execute(Script("p3", "Print", "Print", unset));
+            JObject unprinted = Answer(phone.Execute("tap btnPrint"), "p3");
 
             string pdf = Regex.Match(printed, @"\(printed: visit-report, 1 page\(s\), (.*\.pdf)\)").Groups[1].Value;
             using (var document = UglyToad.PdfPig.PdfDocument.Open(pdf))
                 Assert.Equal("Visit", string.Concat(document.GetPages().Select(p => p.Text)));
             Assert.Equal("Completed", (string)Answer(printed, "p1")["Data"]["state"]);
             Assert.Equal("cancelled", (string)cancelled["Data"]["status"]);
+            Assert.Equal("OK", (string)unprinted["StatusName"]);
         }
 
         [Fact]

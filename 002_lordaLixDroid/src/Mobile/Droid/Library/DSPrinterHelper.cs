@@ -55,7 +55,7 @@ namespace Mobile.Droid.Library
 
         /// <summary>
         /// Prints the given WebView using the properties passed to Initialize. If those properties
-        /// are empty, nothing prints and the completion source is left unset, but the state is
+        /// are empty, nothing prints and the completion source gets an empty result, and the state is
         /// still cleared.
         /// </summary>
         public static void PrintWebView(Android.Webkit.WebView printingView)
@@ -140,6 +140,10 @@ namespace Mobile.Droid.Library
                     res["job_id"] = printJob?.Info?.Id?.ToString();
                     res["printer_id"] = printJob?.Info?.PrinterId?.ToString();
                     res["state"] = printJob?.Info?.State.ToString();
+                    _tcs.TrySetResult(res);
+                }
+                else
+                {
                     _tcs.TrySetResult(res);
                 }
             }
@@ -371,7 +375,6 @@ namespace Mobile.Droid.Library
             catch (Exception ex)
             {
                 AppManager.Timber.Log(LogSeverity.Error, "[DSPrinterHelper.PrintPDFFile] Exception ", ex);
-                throw ex;
             }
             finally
             {
