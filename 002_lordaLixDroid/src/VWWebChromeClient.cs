@@ -111,6 +111,10 @@ namespace lordaLix.Droid
                 {
                     result.Confirm(ResultString);
                 }
+                else
+                {
+                    result.Cancel();
+                }
             }
             catch (Exception ex)
             {
