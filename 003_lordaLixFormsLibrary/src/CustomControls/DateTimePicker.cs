@@ -21,7 +21,7 @@ namespace lordaLix.Forms.Library.CustomControls
         /// Two-way by default, so edits made in the pickers flow back to the binding source.
         /// </summary>
         public static readonly BindableProperty NullableDateProperty =
-                BindableProperty.Create<DateTimePicker, DateTime?>(p => p.DateTimeValue, default(DateTime?), BindingMode.TwoWay);
+                BindableProperty.Create<DateTimePicker, DateTime?>(p => p.DateTimeValue, default(DateTime?), BindingMode.TwoWay, propertyChanged: (bindable, oldValue, newValue) => ((DateTimePicker)bindable).UpdateDate());
 
         private string _format;
         private string _timeformat;
@@ -220,8 +220,8 @@ namespace lordaLix.Forms.Library.CustomControls
         {
             base.OnBindingContextChanged();
 
-            // Values pushed by a binding go through SetValue without the DateTimeValue setter, so
-            // the pickers are refreshed here.
+            // The property-changed callback refreshes the pickers on each change; this shows a new
+            // context's value too.
             UpdateDate();
         }
     }
