@@ -55,16 +55,19 @@ namespace lordaLix.Forms.Library.CustomControls
 
         public RadialProgress()
         {
-            Label radialTracker = new Label { Text = "27", FontSize = 20, TextColor = Color.White, HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center, FontAttributes = FontAttributes.Bold };
+            Label radialTracker = new Label { FontSize = 20, TextColor = Color.White, HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center, FontAttributes = FontAttributes.Bold };
             // With AbsoluteLayoutFlags.All every bound is proportional. In a 200x200 layout this
             // label is 120 wide and 60 high, and its x is (200 - 120) * 0.52 = 41.6.
             AbsoluteLayout.SetLayoutBounds(radialTracker, new Rectangle(0.52, 0.2, .6, .3));
             AbsoluteLayout.SetLayoutFlags(radialTracker, AbsoluteLayoutFlags.All);
+            radialTracker.SetBinding(Label.TextProperty, new Binding(nameof(ProgressValue), source: this));
             Label minHealth = new Label { Text = "Min", BackgroundColor = Color.Transparent, VerticalTextAlignment = TextAlignment.End, FontSize = 12, TextColor = Color.White, HorizontalTextAlignment = TextAlignment.Center };
             // The same proportional rule applies here: 0.8 by 0.3 gives 160 by 60 in a 200x200
             // layout.
             AbsoluteLayout.SetLayoutBounds(minHealth, new Rectangle(0.52, 0.65, 0.8, 0.3));
             AbsoluteLayout.SetLayoutFlags(minHealth, AbsoluteLayoutFlags.All);
+            Children.Add(radialTracker);
+            Children.Add(minHealth);
         }
 
         /// <summary>
