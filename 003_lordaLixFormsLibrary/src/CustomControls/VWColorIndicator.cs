@@ -43,6 +43,8 @@ BindableProperty.Create("BorderColor", typeof(Color), typeof(VWColorIndicator), 
 
         public event EventHandler IndicatorTapped;
 
+        TapGestureRecognizer _tap;
+
         protected override void OnPropertyChanged(string propertyName = null)
         {
             base.OnPropertyChanged(propertyName);
@@ -59,11 +61,23 @@ BindableProperty.Create("BorderColor", typeof(Color), typeof(VWColorIndicator), 
             {
                 // One recognizer is attached to both frames, so a tap on the border or on the
                 // inner frame reaches the same handler.
-                var tap = new TapGestureRecognizer();
-                tap.Tapped += ColorIndicator_Tapped;
+                if (_tap != null)
+                {
+                    _tap.Tapped -= ColorIndicator_Tapped;
+                    this.GestureRecognizers.Remove(_tap);
+                    innerButton.GestureRecognizers.Remove(_tap);
+                    _tap = null;
+                }
 
-                this.GestureRecognizers.Add(tap);
-                innerButton.GestureRecognizers.Add(tap);
+                if (IsClickable)
+                {
+                    var tap = new TapGestureRecognizer();
+                    tap.Tapped += ColorIndicator_Tapped;
+
+                    this.GestureRecognizers.Add(tap);
+                    innerButton.GestureRecognizers.Add(tap);
+                    _tap = tap;
+                }
             }
         }
        
