@@ -13,7 +13,7 @@ namespace lordaLix.Forms.Library
         {
             try
             {
-                if (String.IsNullOrEmpty(PhoneNo))
+                if (!String.IsNullOrEmpty(PhoneNo))
                 { Device.OpenUri(new Uri("tel:" + PhoneNo)); }
                 else
                 {
