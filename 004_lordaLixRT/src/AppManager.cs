@@ -1010,7 +1010,7 @@ namespace lordaLix.RT
         }
 
         /// <summary>
-        /// Returns false when no manager exists or when any step throws, so a false result does not
+        /// Returns false when no manager exists and true when any step throws, so a false result does not
         /// prove the token is valid. ExpiryTime is compared against DateTime.Now.Ticks, so it must
         /// hold local-time ticks, not milliseconds or UTC ticks.
         /// </summary>
@@ -1039,7 +1039,7 @@ namespace lordaLix.RT
                         // When no account is loaded yet, the last sign-in is rebuilt from secure
                         // storage. If nothing is stored, LastLogin_Initization returns null and
                         // the next line throws; the catch then logs it and the method returns
-                        // false.
+                        // true.
                         Timber.Log(LogSeverity.DEBUG, "[AppManager.IsTokenExpired] AppManager.GetAppManager().OAuthAccount creation is INTIATED ");
                         AppManager.GetAppManager().OAuthAccount = LastLogin_Initization();
                         Timber.Log(LogSeverity.DEBUG, "[AppManager.IsTokenExpired] AppManager.GetAppManager().OAuthAccount access token loaded: " + AppManager.GetAppManager().OAuthAccount.Properties.ContainsKey(AppConstants.OAUTH_ACCESS_TOKEN_KEY));
@@ -1062,6 +1062,7 @@ namespace lordaLix.RT
             }
             catch (System.Exception ex)
             {
+                RESULT = true;
                 Timber.Log(LogSeverity.ERROR, "[AppManager.IsTokenExpired] Exception ", ex);
             }
             return RESULT;
