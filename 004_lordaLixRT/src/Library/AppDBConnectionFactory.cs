@@ -151,7 +151,7 @@ namespace lordaLix.RT.Library
                 AppManager.Timber.Log(LogSeverity.DEBUG, "AppDBConnectionFactory.GetConnection Exception " + ex.Message);
             }
 
-            return ConnectionIndex;
+            return -1;
         }
 
         /// <summary>
