@@ -92,6 +92,12 @@ namespace lordaLix.Tests.Visits
                 Assert.True(Visits.Until(phone, () => Visits.Count(db, "SELECT COUNT(*) FROM sync_status WHERE upl_ex LIKE 'Error While File Uploading On Sync%'") > 0));
                 Assert.Contains(refusing.Requests, r => r.StartsWith("POST /vwserviceapi/VISITS/visit_upload -> 200"));
                 Assert.Equal(0L, Visits.Count(db, "SELECT COUNT(*) FROM sync_status WHERE status = '3'"));
+                Assert.Equal(0L, Visits.Count(db, "SELECT COUNT(*) FROM sync_status WHERE status = '2'"));
+
+                int sent = refusing.Requests.Count(r => r.StartsWith("POST /vwserviceapi/VISITS/visit_upload"));
+                phone.Execute("network off");
+                phone.Execute("network on");
+                Assert.True(Visits.Until(phone, () => refusing.Requests.Count(r => r.StartsWith("POST /vwserviceapi/VISITS/visit_upload")) > sent));
             }
         }
 

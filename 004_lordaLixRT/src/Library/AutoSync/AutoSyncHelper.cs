@@ -256,7 +256,7 @@ namespace lordaLix.RT.Library.AutoSync
 
                                     try
                                     {
-                                        obj_AutoAttachment_VM = new AutoAttachment_VM ();
+                                        var obj_AutoAttachment_VM = new AutoAttachment_VM ();
 
                                         Dictionary<string, object> Additional_Inputs = new Dictionary<string, object>();
 
@@ -718,19 +718,21 @@ namespace lordaLix.RT.Library.AutoSync
                                 Status.UPL_EX = "Error While File Uploading On Sync:: "+ex.Message;
                                 Status.post_time = System.DateTime.Now.ToString();
                                 await LocalDBServiceExecutor.ExecuteOnDBAsync(Status, "UPD_FAILED_SYNC_STATUS", component, null);
+                                return;
                             }
                         }
 
-                        // This runs after the service call whether or not that call threw, so the
-                        // row is always marked 2 here and its posted_counts goes up once more.
+                        // This runs only after the service call succeeded, so the row is marked 2
+                        // here and its posted_counts goes up once more.
                         Status.posted_counts += 1;
                         Status.status = "2";
                         Status.post_time = DateTime.Now.ToString ();
                         await LocalDBServiceExecutor.ExecuteOnDBAsync (Status, "UPD_SYNC_STATUS", component, null);
                         AppManager.Timber.Log (LogSeverity.DEBUG, "[AutoSyncHelper.Sync] After AutoSync Updating Status as 2 for GUID " + Status.tdlld_guid+ " Waiting...");
                         // This recursion drains the queue one FET_TOP row per call. It stops when
-                        // FET_TOP returns no guid, when there is no connectivity, or when an image
-                        // upload or delete failed, because that row is left as it is.
+                        // FET_TOP returns no guid, when there is no connectivity, when the service
+                        // call failed, or when an image upload or delete failed, because that row is
+                        // left as it is.
                         await Sync (component);
                     }
                 }
