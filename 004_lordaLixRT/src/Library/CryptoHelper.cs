@@ -46,8 +46,8 @@ namespace lordaLix.RT.Library
                 throw ex;
             }
 
-            // Decrypted bytes are read as ASCII, so any byte above 127 comes back as '?'.
-            return Encoding.ASCII.GetString(bytes);
+            // Decrypted bytes are read as UTF-8, matching the encoding used for encryption.
+            return Encoding.UTF8.GetString(bytes);
         }
 
         public static string Sym_Encryption(string Data_ToEncrypt, byte[] key, byte[] iv)
@@ -58,9 +58,8 @@ namespace lordaLix.RT.Library
             {
                 if (key != null && iv != null)
                 {
-                    // Text is encoded as ASCII, so characters outside ASCII become '?' and do not
-                    // survive the round trip.
-                    var textBytes = Encoding.ASCII.GetBytes(Data_ToEncrypt);
+                    // Text is encoded as UTF-8, so characters outside ASCII survive the round trip.
+                    var textBytes = Encoding.UTF8.GetBytes(Data_ToEncrypt);
 
                     AesCryptoServiceProvider myAES = new AesCryptoServiceProvider();
                     myAES.BlockSize = 128;
