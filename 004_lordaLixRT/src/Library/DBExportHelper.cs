@@ -87,12 +87,12 @@ namespace lordaLix.RT.Library
         }
 
         /// <summary>
-        /// Quoting is triggered only by a comma; a value with quotes or line breaks but no comma is
+        /// Quoting is triggered by a comma, a double quote or a line break; other values are
         /// written unchanged.
         /// </summary>
         private static string EscapeCsvValue(string value)
         {
-            if (value.Contains(","))
+            if (value.Contains(",") || value.Contains("\"") || value.Contains("\n") || value.Contains("\r"))
             {
                 // Enclose value in double quotes, and escape existing quotes by doubling them
                 return $"\"{value.Replace("\"", "\"\"")}\"";
