@@ -217,6 +217,11 @@ namespace lordaLix.RT.Library
                                         mServerInformation.app_db_path = FqAppDbPath;
                                         AppManager.DBFilePath = FqAppDbPath;
                                     }
+                                    else
+                                    {
+                                        mServerInformation.app_db_path = appDbPath;
+                                        AppManager.DBFilePath = appDbPath;
+                                    }
                                     
                                     offlineInfo.appdb_path = mServerInformation.app_db_path;
                                     cnnIndex = AppDBConnectionFactory.CreateConnection(mServerInformation.app_db_path);
