@@ -426,8 +426,8 @@ namespace lordaLix.RT
 
                 // Outside a context switch, a cached online menu is reused instead of calling the
                 // server. A context switch always goes to the server so the menu matches the new
-                // role or OU. LastLoginDetails is dereferenced without a null check here.
-                if (!FrmSwtchCtxt && !String.IsNullOrEmpty(AppManager.LastLoginDetails.online_bpc))// is relogin 
+                // role or OU. A missing LastLoginDetails is treated as having no cached menu.
+                if (!FrmSwtchCtxt && !String.IsNullOrEmpty(AppManager.LastLoginDetails?.online_bpc))// is relogin 
                 {
                     AppManager.Timber.Log(LogSeverity.DEBUG, "[SecurityHelper.GetBPCDetails] DB call");
                     sResponse = AppManager.LastLoginDetails.online_bpc;
@@ -482,11 +482,13 @@ namespace lordaLix.RT
                         {
                             sService_Status = parsedChildObject.GetValue("Code", StringComparison.OrdinalIgnoreCase).ToString();
                         }
+                        else
+                        {
+                            sService_Status = String.Empty;
+                        }
 
-                        // sService_Status is static and only reassigned when the response has a
-                        // "code" key. A response without "code" is therefore checked against
-                        // whatever status the previous call left behind, from this method or from
-                        // GetBPCDetails_OL or LoadLastBPC.
+                        // sService_Status is static. A response without "code" clears it, so the
+                        // check below only reflects this response's status.
                         if (sService_Status.Equals("unknown_failure", StringComparison.OrdinalIgnoreCase))
                         {
                             throw new Exception(parsedChildObject.GetValue("message", StringComparison.OrdinalIgnoreCase).ToString());
@@ -720,6 +722,10 @@ namespace lordaLix.RT
                         if (parsedChildObject.GetValue("code", StringComparison.OrdinalIgnoreCase) != null)
                         {
                             sService_Status = parsedChildObject.GetValue("Code", StringComparison.OrdinalIgnoreCase).ToString();
+                        }
+                        else
+                        {
+                            sService_Status = String.Empty;
                         }
 
                         if (sService_Status.Equals("unknown_failure", StringComparison.OrdinalIgnoreCase))
@@ -1222,6 +1228,10 @@ namespace lordaLix.RT
                         if (parsedChildObject.GetValue("code", StringComparison.OrdinalIgnoreCase) != null)
                         {
                             sService_Status = parsedChildObject.GetValue("Code", StringComparison.OrdinalIgnoreCase).ToString();
+                        }
+                        else
+                        {
+                            sService_Status = String.Empty;
                         }
 
                         if (sService_Status.Equals("unknown_failure", StringComparison.OrdinalIgnoreCase))

@@ -60,6 +60,24 @@ namespace lordaLix.Tests.SignIn
         }
 
         [Fact]
+        public void Menu_RefusedThenAValidAnswerWithoutCode_ShowsItsMenu()
+        {
+            using (var refusing = ReplacementServer.With((file, json) => { if (file == "users.json") ((JObject)User(json, "asha")["userdef"])["oid"] = "9"; }))
+            {
+                var refused = SignInPhone.Start(SignInPhone.NewDataDir(), out _);
+                SignInPhone.AddServerAndTap(refused, refusing.BaseUrl);
+                Assert.Contains(refusing.Requests, r => r.Contains("/vwsecurityapi/me/menu"));
+            }
+            using (var server = new ReplacementServer())
+            {
+                var phone = SignInPhone.Start(SignInPhone.NewDataDir(), out _);
+                SignInPhone.AddServerAndTap(phone, server.BaseUrl);
+
+                Assert.DoesNotContain("[activityList] list, 0 rows", phone.Execute("menu"));
+            }
+        }
+
+        [Fact]
         public void Restart_StoredTokenExpired_IsRefreshedWithTheSignInCookiesAndTheNewTokenIsAccepted()
         {
             using (var server = ReplacementServer.With((file, json) => { }, "--token-lifetime", "4"))
