@@ -6,6 +6,7 @@ namespace lordaLix.RT
     /// Screen and report context sent with remote calls; the property names are fixed by the
     /// DataMember names.
     /// </summary>
+    [DataContract]
     public class UIContext
     {
         public UIContext()
