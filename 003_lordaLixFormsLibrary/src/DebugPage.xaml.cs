@@ -208,10 +208,10 @@ namespace lordaLix.Forms.Library
                 {
                     RequestId.Text = ObjTask.requestId;
                     // Times are stored as ticks. A stored value of 0 shows as "01/01/0001
-                    // 12:00:00.000".
-                    RequestTimeLabel.Text = "Request Time: " + new DateTime(ObjTask.requestTime).ToString("MM/dd/yyyy hh:mm:ss.fff");
+                    // 00:00:00.000".
+                    RequestTimeLabel.Text = "Request Time: " + new DateTime(ObjTask.requestTime).ToString("MM/dd/yyyy HH:mm:ss.fff");
                     RecentRequest.Text = ObjTask.request;
-                    ResponseTimeLabel.Text = "Response Time: " + new DateTime(ObjTask.responseTime).ToString("MM/dd/yyyy hh:mm:ss.fff");
+                    ResponseTimeLabel.Text = "Response Time: " + new DateTime(ObjTask.responseTime).ToString("MM/dd/yyyy HH:mm:ss.fff");
 
                     // A null or empty response shows "No Response".
                     if (!string.IsNullOrEmpty(ObjTask.response))

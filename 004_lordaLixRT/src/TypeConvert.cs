@@ -254,8 +254,7 @@ namespace lordaLix.RT
 
         /// <summary>
         /// Uses the user's date-time pattern; the fixed fallback applies only when that preference
-        /// is null. With the default preferences this gives "dd-MM-yyyy hh:mm:ss", a 12-hour clock
-        /// with no AM/PM marker.
+        /// is null. With the default preferences this gives "dd-MM-yyyy HH:mm:ss", a 24-hour clock.
         /// </summary>
         public static string ToDateTimeString(DateTime dt)
         {

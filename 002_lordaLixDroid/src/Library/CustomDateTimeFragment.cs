@@ -62,8 +62,8 @@ namespace lordaLix.Droid.Library
             int minutes = (int)timePicker.CurrentMinute;
             TimeSpan ts1 = new TimeSpan(hours, minutes, 00);
             selectedTime = selectedTime + ts1;
-            // "hh" is the 12-hour clock with no AM/PM marker, so 14:30 shows as 02:30:00.
-            selectedTimeLabel.Text = selectedTime.ToString("hh:mm:ss", ci);
+            // "HH" is the 24-hour clock, so 14:30 shows as 14:30:00.
+            selectedTimeLabel.Text = selectedTime.ToString("HH:mm:ss", ci);
             doneButton.Click += DateTimeSelected;
             clearButton.Click += ClearClicked;
 
@@ -115,7 +115,7 @@ namespace lordaLix.Droid.Library
             datePicker.Visibility = ViewStates.Visible;
             // Refreshes the time label from selectedTime, which the TimeChanged handler keeps
             // current.
-            selectedTimeLabel.Text = selectedTime.ToString("hh:mm:ss", ci);
+            selectedTimeLabel.Text = selectedTime.ToString("HH:mm:ss", ci);
         }
 
         public override Dialog OnCreateDialog(Bundle savedInstanceState)
