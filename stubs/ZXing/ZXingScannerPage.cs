@@ -1,5 +1,6 @@
 // Stand-in for ZXing.Net.Mobile.Forms: ZXingScannerPage. There is no camera here, so the page never scans by
-// itself; it raises OnScanResult only when a caller (the host or a test) hands it a result through Scanned.
+// itself; it raises OnScanResult only when a caller (the host or a test) hands it a result through Scanned, and only
+// while the page is analyzing.
 using Xamarin.Forms;
 
 namespace ZXing.Net.Mobile.Forms
@@ -10,10 +11,13 @@ namespace ZXing.Net.Mobile.Forms
 
         public event ScanResultDelegate OnScanResult;
 
+        public bool IsAnalyzing { get; set; } = true;
+
         /// <summary>Hands a scanned result to the page, which raises OnScanResult with it.</summary>
         public void Scanned(ZXing.Result result)
         {
-            OnScanResult?.Invoke(result);
+            if (IsAnalyzing)
+                OnScanResult?.Invoke(result);
         }
     }
 }

@@ -116,6 +116,15 @@ namespace lordaLix.UI.AnywherePlugins
         /// <param name="data">Data.</param>
         private void ZSP_OnScanResult1(ZXing.Result data)
         {
+            var scanner = ZSP;
+            if (scanner != null)
+                scanner.IsAnalyzing = false;
+            Device.BeginInvokeOnMainThread(() =>
+            {
+            if (scanner == null || !ReferenceEquals(ZSP, scanner))
+                return;
+            ZSP = null;
+            scanner.OnScanResult -= ZSP_OnScanResult1;
             BarcodeResultjson scanRes = null;
             try
             {
@@ -160,6 +169,7 @@ namespace lordaLix.UI.AnywherePlugins
                 AppManager.Timber.Log(LogSeverity.Info, $"[BarcodeScan.ZSP_OnScanResult1] in exception");
                 DispatchPluginResult(new PluginResult(plugin.hdr.CallbackId, PluginResult.Status.ERROR, ex));
             }
+            });
         }
     }
 }
