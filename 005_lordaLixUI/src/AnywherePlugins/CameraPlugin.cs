@@ -149,9 +149,11 @@ namespace lordaLix.UI.AnywherePlugins
             byte[] resizedImage = null;
             try
             {
-                // Always scales to exactly 1024 by 1024, so aspect ratio is not kept: a 4000 by
-                // 3000 photo is squashed to a square.
-                resizedImage = await ImageResizer.ResizeImage(imageData, 1024, 1024, imagequality);
+                // Scales to fit within 1024 by 1024, keeping the aspect ratio.
+                var bounds = new BitmapFactory.Options { InJustDecodeBounds = true };
+                BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length, bounds);
+                float scale = Math.Min(1024f / bounds.OutWidth, 1024f / bounds.OutHeight);
+                resizedImage = await ImageResizer.ResizeImage(imageData, Math.Max(1f, bounds.OutWidth * scale), Math.Max(1f, bounds.OutHeight * scale), imagequality);
             }
             catch (Exception ex)
             {

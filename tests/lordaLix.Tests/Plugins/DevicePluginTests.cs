@@ -108,7 +108,7 @@ namespace lordaLix.Tests.Plugins
             JObject picked = Answer(phone.Execute(Script("c2", "Camera", "PickPhoto")), "c2");
 
             Assert.Equal("NO_RESULT", (string)none["StatusName"]);
-            Assert.Equal((1024, 1024), Size(Convert.FromBase64String((string)taken["Data"]["data"])));
+            Assert.Equal((1024, 768), Size(Convert.FromBase64String((string)taken["Data"]["data"])));
             Assert.Equal(File.ReadAllBytes(photo), Convert.FromBase64String((string)picked["Data"]["data"]));
         }
 
