@@ -106,12 +106,10 @@ namespace lordaLix.UI.AnywherePlugins
 
                 AppManager.Timber.Log(LogSeverity.Info, "[ GeoPlugin ] Permission Starts");
 
-                // Permission is requested only when it is not granted and the platform says a
-                // rationale should be shown. Otherwise tracking goes ahead even without the
-                // permission.
+                // Permission is requested whenever it is not granted, and tracking does not start
+                // if it is refused.
                 var isPermissionGranted = await Permissions.CheckStatusAsync<Permissions.LocationAlways>();
-                if (isPermissionGranted != PermissionStatus.Granted
-                        && Permissions.ShouldShowRationale<Permissions.LocationAlways>())
+                if (isPermissionGranted != PermissionStatus.Granted)
                 {
                     var result = await Permissions.RequestAsync<Permissions.LocationAlways>();
                     if (result != PermissionStatus.Granted)
@@ -143,17 +141,16 @@ namespace lordaLix.UI.AnywherePlugins
 
         /// <summary>
         /// Reads the UTC time from the given provider, which defaults to "gps". Completion is
-        /// signalled by whoever resolves AppManager.PrintUTCTask. Empty request data gives no
-        /// callback at all.
+        /// signalled by whoever resolves AppManager.PrintUTCTask. Empty request data uses the
+        /// default provider.
         /// </summary>
         public async void GetLocationTime(PluginRequest requestData)
         {
             string _provider = "gps";
             try
             {
-                if (!string.IsNullOrEmpty(requestData.data))
                 {
-                    if (IsJson(requestData.data))
+                    if (!string.IsNullOrEmpty(requestData.data) && IsJson(requestData.data))
                     {
                         JObject requestDataObj = JObject.Parse(requestData.data);
                         if(requestDataObj.ContainsKey("prov"))

@@ -125,8 +125,10 @@ namespace lordaLix.Tests.Visits
             var phone = Visits.SignIn(server, out _);
 
             string answer = Visits.Page(phone, "Geo", "GetLocationTime", Track, "{\"prov\":\"gps\"}");
+            string byDefault = Visits.Page(phone, "Geo", "GetLocationTime", Track, "\"\"");
 
             Assert.Matches("\"StatusName\":\"OK\",\"Data\":\\{\"locutctime\":\"\\d{4}-\\d\\d-\\d\\dT\\d\\d:\\d\\d:\\d\\dZ\"\\}", answer);
+            Assert.Contains("\"StatusName\":\"OK\",\"Data\":{\"locutctime\":", byDefault);
         }
 
         [Fact]
