@@ -20,6 +20,7 @@ namespace lordaLix.UI.AnywherePlugins
 
         public async void Print(PluginRequest options)
         {
+            TaskCompletionSource<Dictionary<string, string>> mine = null;
             try
             {
                 if (options != null)
@@ -31,7 +32,7 @@ namespace lordaLix.UI.AnywherePlugins
                     // Only one print can run at a time; a concurrent request throws.
                     if (_tcs == null)
                     {
-                        _tcs = new TaskCompletionSource<Dictionary<string, string>>();
+                        _tcs = mine = new TaskCompletionSource<Dictionary<string, string>>();
 
                         DependencyService.Get<IPrinterController>().Initialize(_tcs, print_props);
 
@@ -70,9 +71,9 @@ namespace lordaLix.UI.AnywherePlugins
             }
             finally
             {
-                // Also clears the field when a concurrent request throws, which lets the next
-                // request start even though the first print is still running.
-                _tcs = null;
+                // Clears the field only when this request started the running print.
+                if (_tcs == mine)
+                    _tcs = null;
             }
         }
     }
