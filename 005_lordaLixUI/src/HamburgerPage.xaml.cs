@@ -817,10 +817,10 @@ namespace lordaLix.UI
                         // store the new context's activity list in the field.
                         this.ObjDetails = ObjDetails;
 
-                        // This call is not awaited, so the favourites and activity list may still
-                        // be loading when the page loads below. Passing false skips fetching roles
+                        // This call is awaited, so the favourites and activity list are loaded
+                        // before the page loads below. Passing false skips fetching roles
                         // and BPC again and keeps the ObjDetails assigned just above.
-                        GetBPC(false,true);
+                        await GetBPC(false,true);
 
                         // trdata still holds a notification target that could not be opened under
                         // the previous role; after the switch it is tried again before any default
@@ -1047,18 +1047,17 @@ namespace lordaLix.UI
                                         if (trdata != null && trdata.Count >= 0)
                                         {
                                             string param = string.Empty;
-                                            // This loop reads AppManager.FCM_Notify.data, which
-                                            // was cleared earlier in this method, not the copied
-                                            // trdata; whatever that cleared collection holds is
-                                            // what ends up in the query string.
-                                            foreach (string s in AppManager.FCM_Notify.data.Keys)
+                                            // This loop reads the copied trdata, because
+                                            // AppManager.FCM_Notify.data was cleared earlier in
+                                            // this method.
+                                            foreach (string s in trdata.Keys)
                                             {
                                                 if (!s.Equals("cmp", StringComparison.OrdinalIgnoreCase) &&
                                                     !s.Equals("act", StringComparison.OrdinalIgnoreCase) &&
                                                     !s.Equals("ui", StringComparison.OrdinalIgnoreCase))
                                                 {
                                                     // ReSharper disable once AssignNullToNotNullAttribute
-                                                    param = param + s + "=" + AppManager.FCM_Notify.data[s] + "&";
+                                                    param = param + s + "=" + trdata[s] + "&";
                                                 }
                                             }
                                             if (!string.IsNullOrEmpty(param))
