@@ -32,10 +32,13 @@ namespace lordaLix.UI
             {
                 base.OnBindingContextChanged();
 
-                // Only switches to the starred image; a non-favourite keeps whatever image the
-                // cell XAML sets, and a context that is not BPCDetails throws here.
+                // Shows the starred image for a favourite and the disabled star otherwise,
+                // and a context that is not BPCDetails throws here.
                 if (BindingContext != null && (BindingContext as BPCDetails).IsFav == true){
                     favImg.Source = "fav.png";
+                }
+                else {
+                    favImg.Source = "fav_disabled.png";
                 }
 	}
             catch (Exception ex)
