@@ -139,7 +139,7 @@ namespace lordaLix.UI
         protected override bool OnBackButtonPressed()
         {
             base.Navigation.PopModalAsync();
-            return base.OnBackButtonPressed();
+            return true;
 
         }
     }
