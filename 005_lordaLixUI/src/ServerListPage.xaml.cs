@@ -83,9 +83,9 @@ namespace lordaLix.UI
                     // the removed server.
                     await ServerList_Manager.FetServerList(Object_VM);
 
-                    // The preference key joins the Firebase token, app id and selected server id
-                    // with underscores, e.g. "tok_7_3" for app 7 and server 3.
-                    var serverKey = RT.AppManager.FireBaseToken + "_" + RT.AppManager.RNS_APP_ID + "_" + AppManager.SelectedServer?.id + "";
+                    // The preference key is the one FCMFirebaseMessagingService writes: Firebase token,
+                    // app id and deleted server id, each followed by "~", e.g. "tok~7~3~".
+                    var serverKey = RT.AppManager.FireBaseToken + "~" + RT.AppManager.RNS_APP_ID + "~" + selectedserver?.id + "~";
 
                     if (RT.AppManager.PrefManager.Get(serverKey) != null)
                         RT.AppManager.PrefManager.Remove(serverKey);
@@ -285,6 +285,7 @@ namespace lordaLix.UI
             }
             catch (Exception ex)
             {
+                HideBusy();
                 AppManager.Timber?.Log(LogSeverity.Error, "[ServerlistPage.Onappearing] Exception", ex);
             }
 
@@ -301,9 +302,13 @@ namespace lordaLix.UI
                 await LocalDBHelper.ExecuteOnDBAsync(RT.AppManager.SelectedServer, "FET_DEF_SERVER");
                 if (Object_VM.ServerList.Count() != 0 && RT.AppManager.SelectedServer.id != -1)
                 {
-                    // Takes the first list entry with the default id; no match there throws.
-                    objSI_VM = Object_VM.ServerList.Where(x => x.id == RT.AppManager.SelectedServer.id).ToList()[0];
-                    objSI_VM.selected = true;
+                    // Takes the first list entry with the default id; no match marks nothing.
+                    var match = Object_VM.ServerList.FirstOrDefault(x => x.id == RT.AppManager.SelectedServer.id);
+                    if (match != null)
+                    {
+                        objSI_VM = match;
+                        objSI_VM.selected = true;
+                    }
                 }
             }
             catch (Exception ex)
@@ -362,6 +367,7 @@ namespace lordaLix.UI
             }
             catch (Exception ex)
             {
+                HideBusy();
                 AppManager.Timber?.LogWithSnackBar(LogSeverity.Error, "[ServerlistPage.LstServerList_ItemSelected] Exception", ex);
                 return;
             }
