@@ -23,8 +23,8 @@ namespace lordaLix.UI
             try
             {
                 base.OnBindingContextChanged();
-                // Runs on every binding context change, and ContextActions is never cleared, so a
-                // recycled cell gains another Edit and Delete pair each time.
+                // Runs on every binding context change; ContextActions is cleared first so a
+                // recycled cell keeps a single Edit and Delete pair.
                 var edit = new MenuItem()
                 {
                     Text = "Edit"
@@ -42,6 +42,7 @@ namespace lordaLix.UI
                 delete.SetBinding(MenuItem.CommandParameterProperty, new Binding("."));
                 delete.Clicked += OnDelete;
 
+                this.ContextActions.Clear();
                 this.ContextActions.Add(edit);
                 this.ContextActions.Add(delete);
             }
