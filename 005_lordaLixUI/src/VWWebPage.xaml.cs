@@ -101,8 +101,8 @@ namespace lordaLix.UI
                 AppManager.Timber.Log(" [LoadSenchaPage ] 3");
 
                 AppManager.Timber.Log(" [LoadSenchaPage ] 4");
-                // An empty Source means nothing has loaded yet; a selected item is still sent as
-                // script here, although no page has loaded to receive it.
+                // An empty Source means nothing has loaded yet, so the address is loaded even when
+                // an item is selected.
                 if (!string.IsNullOrEmpty(browser.Source))
                 {
                     AppManager.Timber.Log(" [LoadSenchaPage ] 5");
@@ -128,7 +128,7 @@ namespace lordaLix.UI
                 else
                 {
                     AppManager.Timber.Log(" [LoadSenchaPage ] 8");
-                    if (SelectedValue != null)
+                    if (SelectedValue != null && !string.IsNullOrEmpty(browser.Source))
                     {
                         AppManager.Timber.Log(" [LoadSenchaPage ] 9");
                         AppManager.Timber.Log(" [LoadSenchaPage ] In IF ");
@@ -172,11 +172,9 @@ namespace lordaLix.UI
                             }
                             else
                             {
-                                // IndexOf returns -1 when there is no "#", and Substring then
-                                // throws ArgumentOutOfRangeException, which the catch logs and
-                                // rethrows. RootCmp is matched against lower-cased text, so it
-                                // must be lower case to match.
-                                if (browser.Source.Substring(0, browser.Source.IndexOf("#")).ToLower().Contains(RootCmp))
+                                // Only the part before any "#" is compared. RootCmp is matched
+                                // against lower-cased text, so it must be lower case to match.
+                                if (browser.Source.Split('#')[0].ToLower().Contains(RootCmp))
                                 {
                                     PluginResult _ret = new PluginResult("HAMITEMCLICK", PluginResult.Status.OK, SelectedValue.Typename);
                                     ExecuteScript(_ret.ToString());
@@ -207,9 +205,9 @@ namespace lordaLix.UI
                             }
                             else
                             {
-                                // This branch runs only when Source is null or empty, so IndexOf
-                                // or Substring throws here whenever RootCmp is non-empty.
-                                if (browser.Source.Substring(0, browser.Source.IndexOf("#")).ToLower().Contains(RootCmp))
+                                // This branch runs only when Source is null or empty, so nothing
+                                // has loaded and the address is loaded afresh.
+                                if (!string.IsNullOrEmpty(browser.Source) && browser.Source.Substring(0, browser.Source.IndexOf("#")).ToLower().Contains(RootCmp))
                                 {
                                     PluginResult _ret = new PluginResult("HAMITEMCLICK", PluginResult.Status.OK, SelectedValue.Typename);
                                     ExecuteScript(_ret.ToString());
@@ -328,23 +326,26 @@ namespace lordaLix.UI
 
         protected override bool OnBackButtonPressed()
         {
-            // Reading .Result blocks until the action sheet task completes, and that task finishes
-            // on the UI thread this method runs on.
+            // The action sheet is awaited on the UI thread without blocking it, and the press is
+            // consumed while the action sheet is shown.
             if (AppManager.GetAppManager().GetBackButtonConfig() == BackButtonConfig.LOGOUT_APPLICATION)
             {
                 try
                 {
-                    if (DisplayActionSheet("Do You Want To Logout", (string)null, (string)null, new string[2]
+                    Device.BeginInvokeOnMainThread(async () =>
+                    {
+                    if ("Yes".Equals(await DisplayActionSheet("Do You Want To Logout", (string)null, (string)null, new string[2]
                         {
                             "Yes",
                             "No"
-                        }).Result.Equals("Yes", StringComparison.OrdinalIgnoreCase))
+                        }), StringComparison.OrdinalIgnoreCase))
                     {
                         ShowBusy("");
                         App.LogoutAsync();
                         HideBusy();
                     }
-
+                    });
+                    return true;
                 }
                 catch (Exception ex)
                 {
@@ -355,7 +356,7 @@ namespace lordaLix.UI
             else
             {
                 // In any other back-button mode the press goes to the web page as a BACKPRESSED
-                // plugin result. The default back handling still runs after either branch.
+                // plugin result. The default back handling then runs.
                 PluginResult _ret = new PluginResult("BACKPRESSED", PluginResult.Status.OK);
                 ExecuteScript(_ret.ToString());
             }
