@@ -20,7 +20,7 @@ namespace lordaLix.UI.AnywherePlugins
         /// </summary>
         public PluginRequest plugin;
         Xamarin.Forms.INavigation BarcodeNavigation;
-        ZXingScannerPage ZSP;
+        ZXingScannerPage scannerPage;
 
         /// <summary>
         /// Barcode Result Processing for Video Scan
@@ -95,12 +95,12 @@ namespace lordaLix.UI.AnywherePlugins
                         // Unlike the "GV" branch there is no type check here, so a detail page
                         // that is not a VWWebPage makes the cast null and throws on Navigation.
                         Xamarin.Forms.Page page = (Application.Current.MainPage as MasterDetailPage).Detail;
-                        ZSP = new ZXingScannerPage();
-                        ZSP.OnScanResult += ZSP_OnScanResult1;
+                        scannerPage = new ZXingScannerPage();
+                        scannerPage.OnScanResult += ZSP_OnScanResult1;
                         // Set before the page is pushed; it is never reset in this class.
                         lordaLix.RT.AppManager.IsScannerEnabled = true;
                         BarcodeNavigation = (page as VWWebPage).Navigation;
-                        await BarcodeNavigation.PushModalAsync(ZSP);
+                        await BarcodeNavigation.PushModalAsync(scannerPage);
                     }
                 }
             }
@@ -116,14 +116,14 @@ namespace lordaLix.UI.AnywherePlugins
         /// <param name="data">Data.</param>
         private void ZSP_OnScanResult1(ZXing.Result data)
         {
-            var scanner = ZSP;
+            var scanner = scannerPage;
             if (scanner != null)
                 scanner.IsAnalyzing = false;
             Device.BeginInvokeOnMainThread(() =>
             {
-            if (scanner == null || !ReferenceEquals(ZSP, scanner))
+            if (scanner == null || !ReferenceEquals(scannerPage, scanner))
                 return;
-            ZSP = null;
+            scannerPage = null;
             scanner.OnScanResult -= ZSP_OnScanResult1;
             BarcodeResultjson scanRes = null;
             try
