@@ -96,7 +96,7 @@ namespace lordaLix.UI.AnywherePlugins
                         // that is not a VWWebPage makes the cast null and throws on Navigation.
                         Xamarin.Forms.Page page = (Application.Current.MainPage as MasterDetailPage).Detail;
                         scannerPage = new ZXingScannerPage();
-                        scannerPage.OnScanResult += ZSP_OnScanResult1;
+                        scannerPage.OnScanResult += ScannerPage_OnScanResult;
                         // Set before the page is pushed; it is never reset in this class.
                         lordaLix.RT.AppManager.IsScannerEnabled = true;
                         BarcodeNavigation = (page as VWWebPage).Navigation;
@@ -111,10 +111,10 @@ namespace lordaLix.UI.AnywherePlugins
         }
 
         /// <summary>
-        /// Zs the Scan Result
+        /// The scanner page's scan result
         /// </summary>
         /// <param name="data">Data.</param>
-        private void ZSP_OnScanResult1(ZXing.Result data)
+        private void ScannerPage_OnScanResult(ZXing.Result data)
         {
             var scanner = scannerPage;
             if (scanner != null)
@@ -124,7 +124,7 @@ namespace lordaLix.UI.AnywherePlugins
             if (scanner == null || !ReferenceEquals(scannerPage, scanner))
                 return;
             scannerPage = null;
-            scanner.OnScanResult -= ZSP_OnScanResult1;
+            scanner.OnScanResult -= ScannerPage_OnScanResult;
             BarcodeResultjson scanRes = null;
             try
             {
