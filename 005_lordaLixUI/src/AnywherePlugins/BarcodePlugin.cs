@@ -63,7 +63,7 @@ namespace lordaLix.UI.AnywherePlugins
         {
             try
             {
-                VWCameraScanView VWCamop = new VWCameraScanView();
+                VWCameraScanView cameraScanView = new VWCameraScanView();
                 // Stored before any page is pushed, so the result handlers always see this
                 // request's callback id.
                 plugin = requestData;
@@ -82,7 +82,7 @@ namespace lordaLix.UI.AnywherePlugins
                         // detail page gives no result.
                         if (page is VWWebPage)
                         {
-                            VWCamop.OnScanType1("Barcode");
+                            cameraScanView.OnScanType1("Barcode");
                             var barcodeScanner = new livecam();
                             barcodeScanner.ScanResult += Bac_OnScanResult;
                             BarcodeNavigation = (page as VWWebPage).Navigation;
