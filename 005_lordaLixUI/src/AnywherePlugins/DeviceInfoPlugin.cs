@@ -88,12 +88,12 @@ namespace lordaLix.UI.AnywherePlugins
 
                 if (!string.IsNullOrEmpty(options.data))
                 {
-                    JObject dataaaa = JObject.Parse(options.data);
+                    JObject joData = JObject.Parse(options.data);
                     // The lookup here is case-sensitive, while the read below ignores case, so a
                     // key like "GPSAccuracy" is skipped.
-                    if (dataaaa.GetValue("gpsaccuracy") != null)
+                    if (joData.GetValue("gpsaccuracy") != null)
                     {
-                        double.TryParse(dataaaa.GetValue("gpsaccuracy", StringComparison.OrdinalIgnoreCase).ToString().Trim(), out AppManager.gpsaccuracy);
+                        double.TryParse(joData.GetValue("gpsaccuracy", StringComparison.OrdinalIgnoreCase).ToString().Trim(), out AppManager.gpsaccuracy);
                         // A requested accuracy below 15 is raised to 15; e.g. 5 becomes 15, 40
                         // stays 40. A value that fails to parse leaves 0 and is also raised to 15.
                         if (AppManager.gpsaccuracy < 15)
@@ -101,14 +101,14 @@ namespace lordaLix.UI.AnywherePlugins
                             AppManager.gpsaccuracy = 15;
                         }
                     }
-                    JToken jtoken = dataaaa.GetValue("address");
+                    JToken jtoken = joData.GetValue("address");
                     if (jtoken != null)
                     {
                         // The cast throws for a non-boolean token such as "yes", which sends the
                         // whole request as an error.
                         adrs = (bool)jtoken;
                     }
-                    JToken jtokenLocation = dataaaa.GetValue("location");
+                    JToken jtokenLocation = joData.GetValue("location");
                     if (jtokenLocation != null)
                     {
                         int intLocation = -1;
