@@ -161,7 +161,7 @@ namespace lordaLix.UI.AnywherePlugins
                                         {
                                             await Task.Run(async () =>
                                             {
-                                                address = await DependencyService.Get<IGetLocation>().GetAddress(Convert.ToDouble(this.location.Latitude), Convert.ToDouble(this.location.Longitude));
+                                                address = await DependencyService.Get<IGetLocation>().GetAddress(this.location.Latitude, this.location.Longitude);
                                             });
                                         });
                                     }
