@@ -53,11 +53,11 @@ namespace lordaLix.UI.AnywherePlugins
                     // The folder is created and then emptied before each download, so only the
                     // latest downloaded file is kept there. If StorageHelper is null the path
                     // becomes just "/Norvano".
-                    string ns42Path = AppManager.StorageHelper?.GetAppFolder() + "/Norvano";
-                    AppManager.StorageHelper?.CreateFolder(ns42Path);
-                    AppManager.StorageHelper?.ClearFolder(ns42Path);
+                    string downloadFolder = AppManager.StorageHelper?.GetAppFolder() + "/Norvano";
+                    AppManager.StorageHelper?.CreateFolder(downloadFolder);
+                    AppManager.StorageHelper?.ClearFolder(downloadFolder);
 
-                    await FileService.FileToLocalDownloads(ns42Path, _relPath, _fileId);
+                    await FileService.FileToLocalDownloads(downloadFolder, _relPath, _fileId);
                     DispatchPluginResult(new PluginResult(options.hdr.CallbackId, PluginResult.Status.OK, "<" + _fileId + "> Downloaded Successfully!"));
                 }
                 else
@@ -86,11 +86,11 @@ namespace lordaLix.UI.AnywherePlugins
                     if (string.IsNullOrEmpty(_fileId))
                         throw new Exception("FileId Cannot Be Blank!");
 
-                    string ns42Path = AppManager.StorageHelper?.GetAppFolder() + "/Norvano";
-                    AppManager.StorageHelper?.CreateFolder(ns42Path);
-                    AppManager.StorageHelper?.ClearFolder(ns42Path);
+                    string downloadFolder = AppManager.StorageHelper?.GetAppFolder() + "/Norvano";
+                    AppManager.StorageHelper?.CreateFolder(downloadFolder);
+                    AppManager.StorageHelper?.ClearFolder(downloadFolder);
 
-                    string _fullPath = await FileService.FileToLocalDownloads(ns42Path, _relPath, _fileId);
+                    string _fullPath = await FileService.FileToLocalDownloads(downloadFolder, _relPath, _fileId);
 
                     // Inline viewing covers only png, jpg and jpeg (case-insensitive), loaded into
                     // the current detail page. This assumes the main page is a MasterDetailPage
@@ -160,11 +160,11 @@ namespace lordaLix.UI.AnywherePlugins
                     if (string.IsNullOrEmpty(_fileId))
                         throw new Exception("FileId Cannot Be Blank!");
 
-                    string ns42Path = AppManager.StorageHelper?.GetAppFolder() + "/Norvano";
-                    AppManager.StorageHelper?.CreateFolder(ns42Path);
-                    AppManager.StorageHelper?.ClearFolder(ns42Path);
+                    string downloadFolder = AppManager.StorageHelper?.GetAppFolder() + "/Norvano";
+                    AppManager.StorageHelper?.CreateFolder(downloadFolder);
+                    AppManager.StorageHelper?.ClearFolder(downloadFolder);
 
-                    string _fullPath = await FileService.ContentToLocalDownloads_External(ns42Path, _fileData, _fileId);
+                    string _fullPath = await FileService.ContentToLocalDownloads_External(downloadFolder, _fileData, _fileId);
 
                     var dicIntentDataOut = new Dictionary<string, string>();
                     dicIntentDataOut["IntentName"] = "PROMPT_FILE";
