@@ -126,19 +126,19 @@ namespace lordaLix.UI.AnywherePlugins
                     }
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
                 // Errors are sent back to the page only once a page was found; before that they
                 // are just logged.
                 if (pg != null)
                 {
-                    var response = new PluginResult("NFCRESULT", PluginResult.Status.EventError, ex1);
+                    var response = new PluginResult("NFCRESULT", PluginResult.Status.EventError, ex);
                     pg.ExecuteScript($"{response}");
-                    AppManager.Timber.Log(LogSeverity.Warn, $"[NFCPlugin.HandleNewTag] ", ex1);
+                    AppManager.Timber.Log(LogSeverity.Warn, $"[NFCPlugin.HandleNewTag] ", ex);
                 }
                 else
                 {
-                    AppManager.Timber.Log(LogSeverity.Error, $"[NFCPlugin.HandleNewTag] Exception ", ex1);
+                    AppManager.Timber.Log(LogSeverity.Error, $"[NFCPlugin.HandleNewTag] Exception ", ex);
                 }
             }
         }
