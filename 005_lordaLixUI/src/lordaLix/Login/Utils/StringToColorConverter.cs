@@ -25,11 +25,11 @@ namespace lordaLix.Login.Utils {
                         result = Color.Accent;
                         break;
                     default:
-                        string killingcolor = value.ToString();
+                        string colorValue = value.ToString();
                         // Any casing of "gray" is rewritten as "Gray" before conversion; other
                         // names pass through unchanged.
-                        if (killingcolor.ToLower().Equals("gray")) killingcolor = "Gray";
-                        result = converter.ConvertFrom(killingcolor.ToString());
+                        if (colorValue.ToLower().Equals("gray")) colorValue = "Gray";
+                        result = converter.ConvertFrom(colorValue.ToString());
                         break;
                 }
             }
