@@ -643,10 +643,10 @@ namespace lordaLix.UI
                 {
                     if (Application.Current.MainPage is MasterDetailPage)
                     {
-                        MasterDetailPage wr = Application.Current.MainPage as MasterDetailPage;
-                        if (wr.Detail is VWWebPage)
+                        MasterDetailPage masterDetailPage = Application.Current.MainPage as MasterDetailPage;
+                        if (masterDetailPage.Detail is VWWebPage)
                         {
-                            (wr.Detail as VWWebPage).Dispose();
+                            (masterDetailPage.Detail as VWWebPage).Dispose();
                         }
                     }
                 }
