@@ -878,14 +878,14 @@ namespace lordaLix.UI
                             {
                                 if ((JResponse.GetValue("Droid_RNS_AppID", StringComparison.OrdinalIgnoreCase)) != null)
                                 {
-                                    string rsn = ((JResponse.GetValue("Droid_RNS_AppID", StringComparison.OrdinalIgnoreCase)).ToString());
-                                    if (!string.IsNullOrEmpty(rsn))
+                                    string rnsAppId = ((JResponse.GetValue("Droid_RNS_AppID", StringComparison.OrdinalIgnoreCase)).ToString());
+                                    if (!string.IsNullOrEmpty(rnsAppId))
                                     {
                                         // The id is encoded as UTF-8 bytes, then Base64, then
                                         // URL-escaped. For example, "ab" becomes "YWI=", which
                                         // becomes "YWI%3D". A missing or empty value falls back to
                                         // the placeholder text.
-                                        AppManager.RNS_APP_ID = Uri.EscapeDataString(Convert.ToBase64String(Encoding.UTF8.GetBytes(rsn)));
+                                        AppManager.RNS_APP_ID = Uri.EscapeDataString(Convert.ToBase64String(Encoding.UTF8.GetBytes(rnsAppId)));
                                     }
                                     else
                                     {
