@@ -1045,16 +1045,16 @@ namespace lordaLix.UI
                                     for (int i = 0; i < jcmparr.Count; i++)
                                     {
                                         Offline_Info temp = new Offline_Info();
-                                        temp.ai_cmp = ((JToken)jcmparr[i]).ToString();
-                                        temp.ai_svc = ((JToken)jsvcarr[i]).ToString();
+                                        temp.ai_cmp = jcmparr[i].ToString();
+                                        temp.ai_svc = jsvcarr[i].ToString();
 
-                                        if(AppManager.SelectedServer.AI_List.ContainsKey(((JToken)jcmparr[i]).ToString().ToLower()))
+                                        if(AppManager.SelectedServer.AI_List.ContainsKey(jcmparr[i].ToString().ToLower()))
                                         {
-                                            AppManager.SelectedServer.AI_List[((JToken)jcmparr[i]).ToString().ToLower()] = temp;
+                                            AppManager.SelectedServer.AI_List[jcmparr[i].ToString().ToLower()] = temp;
                                         }
                                         else
                                         {
-                                            AppManager.SelectedServer?.AI_List.Add(((JToken)jcmparr[i]).ToString().ToLower(), temp);
+                                            AppManager.SelectedServer?.AI_List.Add(jcmparr[i].ToString().ToLower(), temp);
                                         }
                                     }
                                 }
