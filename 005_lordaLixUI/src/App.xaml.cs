@@ -110,7 +110,7 @@ namespace lordaLix.UI
         /// success text. The call is not awaited. LoginSuccessAsync catches all of its own
         /// exceptions.
         /// </summary>
-        private static void bac_FaceScanResult(EventArgs e, String data)
+        private static void LiveCameraPage_FaceScanResult(EventArgs e, String data)
         {
             status = data;
             LoginSuccessAsync();
@@ -1362,7 +1362,7 @@ namespace lordaLix.UI
                 VWCameraScanView ObjScan = new VWCameraScanView();
                 ObjScan.OnScanType1("Face");
                 livecam livecameraPage = new livecam();
-                livecameraPage.FaceScanResult += bac_FaceScanResult;
+                livecameraPage.FaceScanResult += LiveCameraPage_FaceScanResult;
                 try
                 {
                     Current.MainPage = livecameraPage;
