@@ -79,9 +79,7 @@ namespace lordaLix.Forms.Library.CustomControls
             StackLayout sl = new StackLayout() { Orientation = StackOrientation.Horizontal };
             sl.Children.Add(layLeg);
 
-            StackLayout slthermometer = sl;
-
-            stackLayout.Children.Add(slthermometer);
+            stackLayout.Children.Add(sl);
 
             Children.Add(stackLayout);
         }
