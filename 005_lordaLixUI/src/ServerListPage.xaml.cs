@@ -332,12 +332,8 @@ namespace lordaLix.UI
                     {
                         var selectedServer = (ServerInformation_VM)e.SelectedItem;
 
-                        string insertCMD = "UPD_DEF_SERVER";
-
-
-
                         // Saves the tapped server as the default before signing in.
-                        await LocalDBHelper.ExecuteOnDBAsync(selectedServer, insertCMD);
+                        await LocalDBHelper.ExecuteOnDBAsync(selectedServer, "UPD_DEF_SERVER");
 
                         if (selectedServer.is_debug == 0)
                         {
