@@ -57,8 +57,7 @@ namespace lordaLix.UI.AnywherePlugins
                         var json = await _tcs.Task;
                         _tcs = null;
 
-                        var data2 = JsonConvert.SerializeObject(json);
-                        DispatchPluginResult(new PluginResult(options.hdr.CallbackId, PluginResult.Status.Ok, data2));
+                        DispatchPluginResult(new PluginResult(options.hdr.CallbackId, PluginResult.Status.Ok, JsonConvert.SerializeObject(json)));
                     }
                     else
                         throw new Exception($"Print already in Progress!");
