@@ -54,10 +54,10 @@ namespace lordaLix.UI.AnywherePlugins
                         }
                         // Waits until the print page or the controller completes the task with its
                         // result dictionary.
-                        var json = await _tcs.Task;
+                        var printResult = await _tcs.Task;
                         _tcs = null;
 
-                        DispatchPluginResult(new PluginResult(options.hdr.CallbackId, PluginResult.Status.Ok, JsonConvert.SerializeObject(json)));
+                        DispatchPluginResult(new PluginResult(options.hdr.CallbackId, PluginResult.Status.Ok, JsonConvert.SerializeObject(printResult)));
                     }
                     else
                         throw new Exception($"Print already in Progress!");
