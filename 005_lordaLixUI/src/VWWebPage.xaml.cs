@@ -112,8 +112,8 @@ namespace lordaLix.UI
                         AppManager.Timber.Log(" [LoadSenchaPage ] 6");
                         AppManager.Timber.Log(" [LoadSenchaPage ] In IF ");
 
-                        PluginResult _ret1 = new PluginResult("HAMITEMCLICK", PluginResult.Status.OK, SelectedValue.Typename);
-                        ExecuteScript(_ret1.ToString());
+                        PluginResult _ret = new PluginResult("HAMITEMCLICK", PluginResult.Status.OK, SelectedValue.Typename);
+                        ExecuteScript(_ret.ToString());
                     }
                     else
                     {
