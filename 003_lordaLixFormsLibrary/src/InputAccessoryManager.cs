@@ -206,8 +206,7 @@ namespace lordaLix.Forms.Library
                 {
                     // The list is replaced on every focus, so it shows values saved up to the last
                     // unfocus.
-                    var cachesItems = CacheManager.GetCachedData(Page.PageUIContext.Activity, Page.PageUIContext.Ilbo, predictionCtrl.ControlName);
-                    predictionCtrl.PredictiveList = cachesItems;
+                    predictionCtrl.PredictiveList = CacheManager.GetCachedData(Page.PageUIContext.Activity, Page.PageUIContext.Ilbo, predictionCtrl.ControlName);
                 }
             }
             catch (Exception ex)
