@@ -335,8 +335,8 @@ namespace lordaLix.UI
                     var stack = (StackLayout)sender;
                     if (stack.Equals(MenuIconStk))
                     {
-                        FavouriteIcon.TextColor = Color.FromHex("#A0A4A7");
-                        MenuIcon.TextColor = Color.FromHex("#FFFFFF");
+                        FavouriteIcon.TextColor = DEFAULT_COLOR;
+                        MenuIcon.TextColor = ACTIVE_COLOR;
                         if (isMenuIconEnabled == false)
                         {
                             isMenuIconEnabled = true;
@@ -358,10 +358,10 @@ namespace lordaLix.UI
                     }
                     else if (stack.Equals(FavIconStk))
                     {
-                        FavouriteIcon.TextColor = Color.FromHex("#FFFFFF");
-                        MenuIcon.TextColor = Color.FromHex("#A0A4A7");
-                        FavSelection.TextColor = Color.FromHex("#FFFFFF");
-                        MenuSelection.TextColor = Color.FromHex("#A0A4A7");
+                        FavouriteIcon.TextColor = ACTIVE_COLOR;
+                        MenuIcon.TextColor = DEFAULT_COLOR;
+                        FavSelection.TextColor = ACTIVE_COLOR;
+                        MenuSelection.TextColor = DEFAULT_COLOR;
                         if (isFavIconEnabled == false)
                         {
                             isFavIconEnabled = true;
@@ -547,8 +547,8 @@ namespace lordaLix.UI
         {
             try
             {
-                FavSelection.TextColor = Color.FromHex("#A0A4A7");
-                MenuSelection.TextColor = Color.FromHex("#A0A4A7");
+                FavSelection.TextColor = DEFAULT_COLOR;
+                MenuSelection.TextColor = DEFAULT_COLOR;
                 await Navigation.PushModalAsync(new DebugPage());
 
             }
