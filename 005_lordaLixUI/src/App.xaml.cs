@@ -1360,7 +1360,7 @@ namespace lordaLix.UI
             if (status=="Start")
             {
                 VWCameraScanView ObjScan = new VWCameraScanView();
-                ObjScan.OnScanType1("Face");
+                ObjScan.SetScanType("Face");
                 livecam livecameraPage = new livecam();
                 livecameraPage.FaceScanResult += LiveCameraPage_FaceScanResult;
                 try

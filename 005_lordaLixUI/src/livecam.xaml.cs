@@ -22,7 +22,7 @@ namespace lordaLix.UI
         public livecam(string scantype)
         {
             InitializeComponent();
-            browser.OnScanType1(scantype);
+            browser.SetScanType(scantype);
             // Scan type is compared case-insensitively. A value that is neither "Barcode" nor
             // "Face" attaches no handler, so the page never reports results; a null scantype
             // throws here.

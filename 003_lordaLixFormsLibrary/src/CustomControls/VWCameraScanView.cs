@@ -7,7 +7,7 @@ namespace lordaLix.Forms.Library.CustomControls
 	public class VWCameraScanView : View
 	{
         /// <summary>
-        /// This is static, so every instance shares it, and the last OnScanType1 call sets it.
+        /// This is static, so every instance shares it, and the last SetScanType call sets it.
         /// </summary>
         public static string Typeofscan;
 
@@ -66,7 +66,7 @@ namespace lordaLix.Forms.Library.CustomControls
         /// <summary>
         /// Unlike OnScanType, this raises no event.
         /// </summary>
-        public virtual void OnScanType1(string data)
+        public virtual void SetScanType(string data)
         { 
             Typeofscan = data;
             this.dataType = data;

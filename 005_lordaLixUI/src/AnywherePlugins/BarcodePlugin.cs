@@ -82,7 +82,7 @@ namespace lordaLix.UI.AnywherePlugins
                         // detail page gives no result.
                         if (page is VWWebPage)
                         {
-                            cameraScanView.OnScanType1("Barcode");
+                            cameraScanView.SetScanType("Barcode");
                             var barcodeScanner = new livecam();
                             barcodeScanner.ScanResult += Bac_OnScanResult;
                             BarcodeNavigation = (page as VWWebPage).Navigation;
