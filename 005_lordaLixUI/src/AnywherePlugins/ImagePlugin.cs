@@ -268,12 +268,12 @@ namespace lordaLix.UI.AnywherePlugins
                     var fullPath = file.FullPath;
                     var fileName = System.IO.Path.GetFileName(file.FullPath);
                     var fileExt = System.IO.Path.GetExtension(file.FullPath);
-                    var options2 = new BitmapFactory.Options { InJustDecodeBounds = true };
+                    var bitmapOptions = new BitmapFactory.Options { InJustDecodeBounds = true };
 
-                    BitmapFactory.DecodeFile(fullPath, options2);
+                    BitmapFactory.DecodeFile(fullPath, bitmapOptions);
 
-                    var height = options2.OutHeight;
-                    var width = options2.OutWidth;
+                    var height = bitmapOptions.OutHeight;
+                    var width = bitmapOptions.OutWidth;
                     var inSampleSize = 1;
                     var reqHeight = 1024;
                     var reqWidth = 1024;
@@ -284,9 +284,9 @@ namespace lordaLix.UI.AnywherePlugins
                         else
                             inSampleSize = height / reqHeight;
                     }
-                    options2.InSampleSize = inSampleSize;
-                    options2.InJustDecodeBounds = false;
-                    var bitmap = BitmapFactory.DecodeFile(fullPath, options2);
+                    bitmapOptions.InSampleSize = inSampleSize;
+                    bitmapOptions.InJustDecodeBounds = false;
+                    var bitmap = BitmapFactory.DecodeFile(fullPath, bitmapOptions);
                     // Create a matrix for the manipulation
                     Matrix matrix = new Matrix();
 
@@ -412,12 +412,12 @@ namespace lordaLix.UI.AnywherePlugins
                     var inputStream = await file.OpenReadAsync();
                     byte[] imagebytes = readStream(inputStream);
                     AppManager.Timber.Log(LogSeverity.Warn, "[ImagePlugin][UploadAndGet] Original Bytes length = " + imagebytes.Length.ToString());
-                    var options2 = new BitmapFactory.Options { InJustDecodeBounds = true };
+                    var bitmapOptions = new BitmapFactory.Options { InJustDecodeBounds = true };
 
-                    BitmapFactory.DecodeFile(filePath, options2);
+                    BitmapFactory.DecodeFile(filePath, bitmapOptions);
 
-                    var height = options2.OutHeight;
-                    var width = options2.OutWidth;
+                    var height = bitmapOptions.OutHeight;
+                    var width = bitmapOptions.OutWidth;
                     var inSampleSize = 1;
                     var reqHeight = 1024;
                     var reqWidth = 1024;
@@ -428,9 +428,9 @@ namespace lordaLix.UI.AnywherePlugins
                         else
                             inSampleSize = height / reqHeight;
                     }
-                    options2.InSampleSize = inSampleSize;
-                    options2.InJustDecodeBounds = false;
-                    var bitmap = BitmapFactory.DecodeFile(filePath, options2);
+                    bitmapOptions.InSampleSize = inSampleSize;
+                    bitmapOptions.InJustDecodeBounds = false;
+                    var bitmap = BitmapFactory.DecodeFile(filePath, bitmapOptions);
                     // Create a matrix for the manipulation
                     Matrix matrix = new Matrix();
                     ExifInterface ei = new ExifInterface(filePath);
