@@ -750,9 +750,9 @@ namespace lordaLix.UI.AnywherePlugins
                             {
                                 matrix.PostRotate(90);
                                 originalImage = Bitmap.CreateBitmap(originalImage, 0, 0, originalImage.Width, originalImage.Height, matrix, true);
-                                MemoryStream rem = new MemoryStream();
-                                originalImage.Compress(Bitmap.CompressFormat.Jpeg, imagequality, rem);
-                                IBytes = rem.ToArray();
+                                MemoryStream rotatedStream = new MemoryStream();
+                                originalImage.Compress(Bitmap.CompressFormat.Jpeg, imagequality, rotatedStream);
+                                IBytes = rotatedStream.ToArray();
                             }
                             else
                             {
