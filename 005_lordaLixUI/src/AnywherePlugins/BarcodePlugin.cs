@@ -27,7 +27,7 @@ namespace lordaLix.UI.AnywherePlugins
         /// </summary>
         /// <param name="e">The event parameter.</param>
         /// <param name="data">Data.</param>
-        public virtual void Bac_OnScanResult(EventArgs e, string data)
+        public virtual void BarcodeScanner_ScanResult(EventArgs e, string data)
         {
             try
             {
@@ -84,7 +84,7 @@ namespace lordaLix.UI.AnywherePlugins
                         {
                             cameraScanView.SetScanType("Barcode");
                             var barcodeScanner = new livecam();
-                            barcodeScanner.ScanResult += Bac_OnScanResult;
+                            barcodeScanner.ScanResult += BarcodeScanner_ScanResult;
                             BarcodeNavigation = (page as VWWebPage).Navigation;
                             await BarcodeNavigation.PushModalAsync(barcodeScanner);
                         }
