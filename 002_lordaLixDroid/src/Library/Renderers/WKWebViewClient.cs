@@ -13,7 +13,6 @@ using System.Threading.Tasks;
 using SWebView = Xamarin.Forms.WebView;
 using WebView = Android.Webkit.WebView;
 using lordaLix.Forms.Library.CustomControls;
-using APathExt = System.IO.Path;
 using CancellationTokenSource = System.Threading.CancellationTokenSource;
 using FileMode = System.IO.FileMode;
 using Xamarin.Forms.Platform.Android;
@@ -26,7 +25,7 @@ namespace lordaLix.Droid.Library.Renderers
         private WebNavigationEvent _lastEvent;
         
         static string docFolder_CF = DependencyService.Get<IStoragePath>().InternalStorage;
-        private static string libFolder_CF = APathExt.Combine(docFolder_CF, "Doc", "Temp");
+        private static string libFolder_CF = System.IO.Path.Combine(docFolder_CF, "Doc", "Temp");
 
         VWWKWebview WebKitView
         {
@@ -218,7 +217,7 @@ namespace lordaLix.Droid.Library.Renderers
             string localFileURL = string.Empty;
             try
             {
-                localFileURL = APathExt.Combine(libFolder_CF + "/Unify_Report.pdf");
+                localFileURL = System.IO.Path.Combine(libFolder_CF + "/Unify_Report.pdf");
 
                 if (e.Error != null || e.Cancelled)
                 {
