@@ -15,7 +15,6 @@ using lordaLix.RT.Library.Models;
 using Android.Runtime;
 using System.Diagnostics;
 using static Xamarin.Essentials.Platform;
-using s = Xamarin.Essentials.Preferences;
 using lordaLix.Models;
 using lordaLix.RT;
 using Android.Content.Res;
