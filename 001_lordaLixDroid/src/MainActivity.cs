@@ -1158,13 +1158,13 @@ namespace lordaLix.Droid
                     }
                 }
 
-                else if (requestCode == 5 && resultCode == Result.Ok)
+                else if (requestCode == AppConstants.SYS_INTENT_PASCODE_REQ_CODE && resultCode == Result.Ok)
                 {
                     // Request code 5 completes the pending passcode task: true on Ok. On cancel
                     // the stored account is deleted first, then the task gets false.
                     UI.App._tcs_passcode.SetResult(true);
                 }
-                else if (requestCode == 5 && resultCode == Result.Canceled)
+                else if (requestCode == AppConstants.SYS_INTENT_PASCODE_REQ_CODE && resultCode == Result.Canceled)
                 {
                     DependencyService.Get<IKeyStoreManager>().DeleteAccountStore();
                     UI.App._tcs_passcode.SetResult(false);
