@@ -700,7 +700,7 @@ namespace lordaLix.Droid
                             // The flag is cleared before prompting, so a back press triggers only
                             // one biometric attempt.
                             AppManager.GetAppManager().IsBiometricsEnabled = false;
-                            bool isFaceIDSucceeded = (bool)await AppManager.FaceIDHelper.DoFaceID(Resource.String.label_unify_msg_authenticate_with_your_deviceid, Resource.String.label_unify_msg_deviceid_cancel);
+                            bool isFaceIDSucceeded = await AppManager.FaceIDHelper.DoFaceID(Resource.String.label_unify_msg_authenticate_with_your_deviceid, Resource.String.label_unify_msg_deviceid_cancel);
                             if (isFaceIDSucceeded)
                             {
                                 AppManager.Timber.Log(LogSeverity.Info, "[MainActivity.OnBackPress] FaceID Authentication Success ");
