@@ -50,7 +50,7 @@ namespace lordaLix.Droid
         public void LoadKeystore()
         {            
             char[] passphrase = GetSecureKey(Android.App.Application.Context);
-            KeyStore keyStore = (KeyStore) KeyStore.GetInstance(KeyStore.DefaultType);
+            KeyStore keyStore = KeyStore.GetInstance(KeyStore.DefaultType);
             KeyStore.PasswordProtection keyPassword = new KeyStore.PasswordProtection(passphrase);
             try
             {
