@@ -221,7 +221,7 @@ namespace lordaLix.Droid
                                 // without exposing the file path.
                                 intent.SetFlags(ActivityFlags.GrantReadUriPermission);
                                 var boundIntent = Intent.CreateChooser(intent, "Open File");
-                                (Platform.CurrentActivity as Activity).StartActivity(boundIntent);
+                                Platform.CurrentActivity.StartActivity(boundIntent);
                             }
                         }
                     }
@@ -252,7 +252,7 @@ namespace lordaLix.Droid
                                 string mimeType = GetMimeType(filePath);
                                 intent.SetDataAndType(URI, mimeType);
                                 intent.SetFlags(ActivityFlags.GrantReadUriPermission);
-                                (Platform.CurrentActivity as Activity).StartActivity(intent);
+                                Platform.CurrentActivity.StartActivity(intent);
                             }
                         }
                     }
