@@ -114,8 +114,8 @@ namespace lordaLix.Droid.Library
                 ActivityManager.MemoryInfo memInfo = new ActivityManager.MemoryInfo();
                 actManager.GetMemoryInfo(memInfo);
                 // Bytes divided by 1024 give kB, the same unit as the /proc/meminfo branch.
-                _TotalMemory = (Int64)memInfo.TotalMem / BYTES;
-                _AvailMemory = (Int64)memInfo.AvailMem / BYTES;
+                _TotalMemory = memInfo.TotalMem / BYTES;
+                _AvailMemory = memInfo.AvailMem / BYTES;
             } else {
                 try {
                     string memInfoFile = "/proc/meminfo";
