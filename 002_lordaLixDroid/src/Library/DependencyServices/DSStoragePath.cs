@@ -125,7 +125,7 @@ namespace lordaLix.Droid.Library.DependencyServices
         {   
             try
             {
-                DirectoryInfo directory = new DirectoryInfo((String)absoluteFolderPath);
+                DirectoryInfo directory = new DirectoryInfo(absoluteFolderPath);
                 
                 foreach (FileInfo file in directory.GetFiles())
                     try { file.Delete(); }
