@@ -47,7 +47,7 @@ namespace lordaLix.Droid.Library
 
             Button doneButton = (Button)view.FindViewById(Resource.Id.doneButton);
             Button clearButton = (Button)view.FindViewById(Resource.Id.clearButton);
-            timePicker = (TimePicker)view.FindViewById<TimePicker>(Resource.Id.timePicker);
+            timePicker = view.FindViewById<TimePicker>(Resource.Id.timePicker);
             datePicker = view.FindViewById<DatePicker>(Resource.Id.datePicker);
             selectedDateLabel = view.FindViewById<TextView>(Resource.Id.selectedDate);
             selectedTimeLabel = view.FindViewById<TextView>(Resource.Id.selectedTime);

@@ -36,7 +36,7 @@ namespace lordaLix.Droid.Library
 
             Button doneButton = (Button)view.FindViewById(Resource.Id.doneButton);
             Button clearButton = (Button)view.FindViewById(Resource.Id.clearButton);
-            timePicker = (TimePicker)view.FindViewById<TimePicker>(Resource.Id.timePicker);
+            timePicker = view.FindViewById<TimePicker>(Resource.Id.timePicker);
             // Anchored at midnight of the current local day, so adding the picker's hours and
             // minutes gives e.g. today 09:15:00.
             selectedTime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 00, 00, 00);
