@@ -47,7 +47,7 @@ namespace lordaLix.Droid.Library.Renderers
 
             // Styling reads nativeText, so it must be taken from the new layout before the Set
             // calls run.
-            nativeText = (EditText)linerlayout.FindViewById<EditText>(Resource.Id.editText);
+            nativeText = linerlayout.FindViewById<EditText>(Resource.Id.editText);
             nativeText.Click += nativeText_Click;
 
             VWDatePicker view = Element;
