@@ -1088,8 +1088,7 @@ namespace lordaLix.Droid
                         {
                             if (data != null && AppManager.FileBrowse_plugin != null)
                             {
-                                Android.Net.Uri dataPath = data.Data;
-                                uri = dataPath;
+                                uri = data.Data;
                                 // File name, extension and MIME type are stored on
                                 // fileSerciceHelper before the stream is handed out, so the
                                 // handler can read them.
