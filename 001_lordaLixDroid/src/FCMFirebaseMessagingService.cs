@@ -101,8 +101,7 @@ namespace lordaLix.Droid
 				var strNotificationDet = await ServiceExecutor.FetchServerDetails(strURL);
 				if (!string.IsNullOrEmpty(strNotificationDet))
 				{
-					var tmp = JObject.Parse(strNotificationDet).ToString();
-					AppManager.notifdetails = JsonConvert.DeserializeObject<NotificationDetails_VM>(tmp);
+					AppManager.notifdetails = JsonConvert.DeserializeObject<NotificationDetails_VM>(JObject.Parse(strNotificationDet).ToString());
 				}
 			}
 			catch (Exception ex)
