@@ -154,9 +154,7 @@ namespace lordaLix.Droid.Library.Renderers
             // The data is inserted without quoting, so it must already be a valid JavaScript
             // expression such as a JSON literal. For example, {"a":1} becomes
             // anywhere.callbackFromNative({"a":1});
-            var lordaLixScript = $"anywhere.callbackFromNative({data});";
-
-            return lordaLixScript;
+            return $"anywhere.callbackFromNative({data});";
         }
         private void SendJavascript(string javascript)
         {
