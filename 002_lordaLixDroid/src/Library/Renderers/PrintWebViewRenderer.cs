@@ -138,8 +138,7 @@ namespace lordaLix.Droid.Library.Renderers
             {
                 Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
-                    string result = prepareScript(scriptData);
-                    SendJavascript(result);
+                    SendJavascript(prepareScript(scriptData));
                 });
 
             }
