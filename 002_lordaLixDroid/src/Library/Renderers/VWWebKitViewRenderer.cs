@@ -177,8 +177,7 @@ namespace lordaLix.Droid.Library.Renderers
                 VWWebViewScriptMessageHandler.ResultTask?.TrySetResult(scriptData);
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    var script = prepareScript(scriptData);
-                    SendJavascript(script);
+                    SendJavascript(prepareScript(scriptData));
                 });
             }
             catch (Exception e)
