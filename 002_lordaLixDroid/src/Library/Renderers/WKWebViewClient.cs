@@ -289,8 +289,7 @@ namespace lordaLix.Droid.Library.Renderers
                 AppManager.Timber.Log(LogSeverity.Error, "[" + nameof(WKWebViewClient) + "." + nameof(GetFileFromLocal) + e1.Message);
                 return null;
             }
-            WebResourceResponse response = new WebResourceResponse(responseString, "UTF-8", file);
-            return response;
+            return new WebResourceResponse(responseString, "UTF-8", file);
         }
 
         private string GetCurrentUrl()
