@@ -60,8 +60,7 @@ namespace lordaLix.Droid.Library
             selectedTime = new DateTime();
             int hours = (int)timePicker.CurrentHour;
             int minutes = (int)timePicker.CurrentMinute;
-            TimeSpan ts1 = new TimeSpan(hours, minutes, 00);
-            selectedTime = selectedTime + ts1;
+            selectedTime = selectedTime + new TimeSpan(hours, minutes, 00);
             // "HH" is the 24-hour clock, so 14:30 shows as 14:30:00.
             selectedTimeLabel.Text = selectedTime.ToString("HH:mm:ss", ci);
             doneButton.Click += DateTimeSelected;
@@ -77,8 +76,7 @@ namespace lordaLix.Droid.Library
             selectedTime = new DateTime();
             int hours = e.HourOfDay;
             int minutes = e.Minute;
-            TimeSpan ts1 = new TimeSpan(hours, minutes, 00);
-            selectedTime = selectedTime + ts1;
+            selectedTime = selectedTime + new TimeSpan(hours, minutes, 00);
         }
 
         /// <summary>
@@ -91,8 +89,7 @@ namespace lordaLix.Droid.Library
             selectedTime = new DateTime();
             int hours = (int)timePicker.CurrentHour;
             int minutes = (int)timePicker.CurrentMinute;
-            TimeSpan ts1 = new TimeSpan(hours, minutes, 00);
-            selectedTime = selectedTime + ts1;
+            selectedTime = selectedTime + new TimeSpan(hours, minutes, 00);
         }
 
         private void selectedTime_Click(object sender, EventArgs e)

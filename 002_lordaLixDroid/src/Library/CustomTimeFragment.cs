@@ -42,8 +42,7 @@ namespace lordaLix.Droid.Library
             selectedTime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 00, 00, 00);
             int hours = (int)timePicker.CurrentHour;
             int minutes = (int)timePicker.CurrentMinute;
-            TimeSpan ts1 = new TimeSpan(hours, minutes, 00);
-            selectedTime = selectedTime + ts1;
+            selectedTime = selectedTime + new TimeSpan(hours, minutes, 00);
             timePicker.TimeChanged += timePicker_TimeChanged;
             doneButton.Click += DateSelected;
             clearButton.Click += ClearClicked;
@@ -58,8 +57,7 @@ namespace lordaLix.Droid.Library
             selectedTime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 00, 00, 00);
             int hours = e.HourOfDay;
             int minutes = e.Minute;
-            TimeSpan ts1 = new TimeSpan(hours, minutes, 00);
-            selectedTime = selectedTime + ts1;
+            selectedTime = selectedTime + new TimeSpan(hours, minutes, 00);
         }
 
         public override Dialog OnCreateDialog(Bundle savedInstanceState)
