@@ -79,7 +79,7 @@ namespace lordaLix.Droid
         /// page makes the cast chain fail. The rethrow keeps only the message, not the original
         /// stack trace.
         /// </summary>
-        System.Action action = new System.Action(async () =>
+        System.Action logoutAction = new System.Action(async () =>
         {
             try
             {
@@ -489,8 +489,8 @@ namespace lordaLix.Droid
                     // logout minutes, the delay is zero or negative and the warning posts at once.
                     disconnectHandler.PostDelayed(alertAction, (AppManager.AUTOLOGOUT_IN_MINS * 60 * 1000) - (AppManager.AlertBeforeAutoLogout * 60 * 1000));
 
-                    disconnectHandler.RemoveCallbacks(action);
-                    disconnectHandler.PostDelayed(action, AppManager.AUTOLOGOUT_IN_MINS * 60 * 1000);
+                    disconnectHandler.RemoveCallbacks(logoutAction);
+                    disconnectHandler.PostDelayed(logoutAction, AppManager.AUTOLOGOUT_IN_MINS * 60 * 1000);
 
                 }
             }
@@ -505,7 +505,7 @@ namespace lordaLix.Droid
         {
             try
             {
-                disconnectHandler.RemoveCallbacks(this.action);
+                disconnectHandler.RemoveCallbacks(this.logoutAction);
             }
             catch (Exception e)
             {
@@ -1044,8 +1044,8 @@ namespace lordaLix.Droid
                         // While backgrounded, the logout is re-posted for the time left. Example:
                         // a 15-minute limit with 5 minutes elapsed gives 900000 − 300000 = 600000
                         // ms. A pending copy of the same action is removed first.
-                        disconnectHandler.RemoveCallbacks(action);
-                        disconnectHandler.PostDelayed(action, (AppManager.AUTOLOGOUT_IN_MINS * 60 * 1000) - totalMS);
+                        disconnectHandler.RemoveCallbacks(logoutAction);
+                        disconnectHandler.PostDelayed(logoutAction, (AppManager.AUTOLOGOUT_IN_MINS * 60 * 1000) - totalMS);
                     }
                 }
 
