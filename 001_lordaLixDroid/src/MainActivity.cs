@@ -355,8 +355,8 @@ namespace lordaLix.Droid
 
                         // The mock-location refusal here runs only inside the last-session-crash
                         // branch. OnResume repeats the same check on every resume.
-                        bool isRestricted = await DependencyService.Get<ILocationPermission>().IsLocationPermissionGranted();
-                        if (isRestricted)
+                        bool isLocationPermissionGranted = await DependencyService.Get<ILocationPermission>().IsLocationPermissionGranted();
+                        if (isLocationPermissionGranted)
                         {
 
                             bool IsMock = await DependencyService.Get<IGeoTracker>().IsMock();
@@ -852,9 +852,9 @@ namespace lordaLix.Droid
             base.OnResume();
             try
             {
-                bool isRestricted = await DependencyService.Get<ILocationPermission>().IsLocationPermissionGranted();
+                bool isLocationPermissionGranted = await DependencyService.Get<ILocationPermission>().IsLocationPermissionGranted();
 
-                if (isRestricted)
+                if (isLocationPermissionGranted)
                 {
 
                     // A mock location provider kills the app once the user presses Ok. The check
