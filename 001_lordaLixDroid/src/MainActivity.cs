@@ -278,10 +278,10 @@ namespace lordaLix.Droid
                                 if (IsPackageInstalled("com.google.android.webview", Android.App.Application.Context))
                                 {
                                     AppManager.Timber.Log(LogSeverity.Info, "Android System Webview existing in device");
-                                    Android.Content.PM.PackageInfo Sys_WebviewVersionName = packageManager.GetPackageInfo("com.google.android.webview", 0);
-                                    if (Sys_WebviewVersionName != null)
+                                    Android.Content.PM.PackageInfo webviewPackageInfo = packageManager.GetPackageInfo("com.google.android.webview", 0);
+                                    if (webviewPackageInfo != null)
                                     {
-                                        Sys_WebviewVersion = Sys_WebviewVersionName.VersionName;
+                                        Sys_WebviewVersion = webviewPackageInfo.VersionName;
                                     }
                                 }
                                 else
