@@ -363,14 +363,14 @@ namespace lordaLix.Droid
                             if (IsMock)
                             {
                                 {
-                                    var alert1 = new Android.App.AlertDialog.Builder(this);
-                                    alert1.Create();
-                                    alert1.SetMessage("Cannot Modify Location , App will discard !!");
-                                    alert1.SetPositiveButton("Ok", delegate (object senderAlert, DialogClickEventArgs args)
+                                    var alert = new Android.App.AlertDialog.Builder(this);
+                                    alert.Create();
+                                    alert.SetMessage("Cannot Modify Location , App will discard !!");
+                                    alert.SetPositiveButton("Ok", delegate (object senderAlert, DialogClickEventArgs args)
                                     {
                                         Android.OS.Process.KillProcess(Android.OS.Process.MyPid());
                                     });
-                                    alert1.Show();
+                                    alert.Show();
                                 }
 
                             }
@@ -864,14 +864,14 @@ namespace lordaLix.Droid
                     {
 
                         {
-                            var alert1 = new Android.App.AlertDialog.Builder(this);
-                            alert1.Create();
-                            alert1.SetMessage("Cannot Modify Location , App will discard !!");
-                            alert1.SetPositiveButton("Ok", delegate (object senderAlert, DialogClickEventArgs args)
+                            var alert = new Android.App.AlertDialog.Builder(this);
+                            alert.Create();
+                            alert.SetMessage("Cannot Modify Location , App will discard !!");
+                            alert.SetPositiveButton("Ok", delegate (object senderAlert, DialogClickEventArgs args)
                             {
                                 Android.OS.Process.KillProcess(Android.OS.Process.MyPid());
                             });
-                            alert1.Show();
+                            alert.Show();
                         }
 
                     }
