@@ -1268,7 +1268,7 @@ namespace lordaLix.Droid
                 Permissions.ShouldShowRationale<Permissions.Camera>();
                 Permissions.ShouldShowRationale<Permissions.StorageRead>();
 
-                var readstatus = await Permissions.RequestAsync<Permissions.Camera>();
+                var cameraStatus = await Permissions.RequestAsync<Permissions.Camera>();
                 var writestatus = await Permissions.RequestAsync<Permissions.StorageRead>();
             }
 
