@@ -1269,7 +1269,7 @@ namespace lordaLix.Droid
                 Permissions.ShouldShowRationale<Permissions.StorageRead>();
 
                 var cameraStatus = await Permissions.RequestAsync<Permissions.Camera>();
-                var writestatus = await Permissions.RequestAsync<Permissions.StorageRead>();
+                var storageReadStatus = await Permissions.RequestAsync<Permissions.StorageRead>();
             }
 
             catch (Exception )
