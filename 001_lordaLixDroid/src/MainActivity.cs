@@ -1426,9 +1426,9 @@ namespace lordaLix.Droid
                 Console.WriteLine("[Unify MainActivity.check3] in check3");
                 process = Java.Lang.Runtime.GetRuntime().Exec(new String[] { "/system/xbin/which", "su" });
                 // if application can run command as su, this means su file exists
-                Java.IO.BufferedReader in1 = new Java.IO.BufferedReader(new Java.IO.InputStreamReader(process.InputStream));
+                Java.IO.BufferedReader reader = new Java.IO.BufferedReader(new Java.IO.InputStreamReader(process.InputStream));
                 // Any output line from which means an su binary is on the path.
-                if (in1.ReadLine() != null)
+                if (reader.ReadLine() != null)
                 {
                     return true; // su command can be run from application
                 }
