@@ -364,8 +364,8 @@ namespace lordaLix.Droid
                                         // in FCM_ACTION_SVC for MainActivity to run after sign-in.
                                         // With a different user, nothing is done.
                                         AppManager.FCM_ACTION_SVC = Objvm;
-                                        Intent sampleActivity = new Intent(Application.Context, typeof(MainActivity)).SetFlags(ActivityFlags.ReorderToFront);
-                                        StartActivity(sampleActivity);
+                                        Intent mainActivityIntent = new Intent(Application.Context, typeof(MainActivity)).SetFlags(ActivityFlags.ReorderToFront);
+                                        StartActivity(mainActivityIntent);
                                     }
                                 }
                                 else
@@ -373,8 +373,8 @@ namespace lordaLix.Droid
                                     // MainActivity is already running but the master page is not
                                     // loaded, so the action is deferred to it.
                                     AppManager.FCM_ACTION_SVC = Objvm;
-                                    Intent sampleActivity = new Intent(Application.Context, typeof(MainActivity)).SetFlags(ActivityFlags.ReorderToFront);
-                                    StartActivity(sampleActivity);
+                                    Intent mainActivityIntent = new Intent(Application.Context, typeof(MainActivity)).SetFlags(ActivityFlags.ReorderToFront);
+                                    StartActivity(mainActivityIntent);
                                 }
                             }
                             else
@@ -418,16 +418,16 @@ namespace lordaLix.Droid
                             }
                             else
                             {
-                                Intent sampleActivity = new Intent(Application.Context, typeof(MainActivity)).SetFlags(ActivityFlags.ReorderToFront);
-                                StartActivity(sampleActivity);
+                                Intent mainActivityIntent = new Intent(Application.Context, typeof(MainActivity)).SetFlags(ActivityFlags.ReorderToFront);
+                                StartActivity(mainActivityIntent);
                             }
                         }
                     }
                 }
                 else
                 {
-                    Intent sampleActivity = new Intent(Application.Context, typeof(MainActivity));
-                    StartActivity(sampleActivity);
+                    Intent mainActivityIntent = new Intent(Application.Context, typeof(MainActivity));
+                    StartActivity(mainActivityIntent);
                     AppManager.Timber?.Log(LogSeverity.Debug, "FCM keys : Does not have anykey");
                 }
             }
