@@ -401,8 +401,8 @@ namespace lordaLix.Droid
                                     if (AppManager.isappbackground)
                                     {
                                         Activity currentActivity = Xamarin.Essentials.Platform.CurrentActivity;
-                                        Intent sampleActivity1 = new Intent(Xamarin.Essentials.Platform.CurrentActivity, typeof(MainActivity)).SetFlags(ActivityFlags.ReorderToFront);
-                                        currentActivity.StartActivity(sampleActivity1);
+                                        Intent mainActivityIntent = new Intent(Xamarin.Essentials.Platform.CurrentActivity, typeof(MainActivity)).SetFlags(ActivityFlags.ReorderToFront);
+                                        currentActivity.StartActivity(mainActivityIntent);
                                     }
                                     else
                                     {
