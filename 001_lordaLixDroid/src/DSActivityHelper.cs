@@ -483,11 +483,11 @@ namespace lordaLix.Droid
         /// </summary>
         public double ConvertDateTimeToTicks(DateTime now, Dictionary<string, string> Properties)
         {
-            int expireInMilliseconds = 2000;
+            int expiresInSeconds = 2000;
             // Missing expiry key throws KeyNotFoundException; TryParse overwrites the 2000 default
             // even when it fails.
-            int.TryParse(Properties[AppConstants.OAUTH_EXPIRY_TIME_MS_KEY].ToString(), out expireInMilliseconds);
-            DateTime ExpiryTime = DateTime.Now.Add(new TimeSpan(0, 0, expireInMilliseconds));
+            int.TryParse(Properties[AppConstants.OAUTH_EXPIRY_TIME_MS_KEY].ToString(), out expiresInSeconds);
+            DateTime ExpiryTime = DateTime.Now.Add(new TimeSpan(0, 0, expiresInSeconds));
             return ExpiryTime.Ticks;
         }
 
