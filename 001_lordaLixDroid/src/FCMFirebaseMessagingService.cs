@@ -73,8 +73,8 @@ namespace lordaLix.Droid
 		{
 			try
 			{
-				DSSqliteConnection objSF = new DSSqliteConnection();
-				objSF.GetSystemConnection();
+				DSSqliteConnection sqliteConnection = new DSSqliteConnection();
+				sqliteConnection.GetSystemConnection();
 
 				AppManager.SetNetwork(new DSNetworkConnection());
 				AppManager.SetPrefManager(new DSPreferenceManager());
