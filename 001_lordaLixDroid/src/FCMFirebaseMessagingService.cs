@@ -364,7 +364,7 @@ namespace lordaLix.Droid
 			string str_Targetpage = string.Empty;
 			string str_Content = string.Empty;
 			string str_Version = string.Empty;
-			Random notifyNo = new Random();
+			Random random = new Random();
 
 			JToken data;
 			int notify_id = 0;
@@ -416,7 +416,7 @@ namespace lordaLix.Droid
 						// messages may share an id.
 						if(notify_id == 0)
 						{
-							notify_id = notifyNo.Next(1, 999);
+							notify_id = random.Next(1, 999);
 							str_msgNo = notify_id.ToString();
 						}
 						
