@@ -279,9 +279,9 @@ namespace lordaLix.Droid
 						// The comma-terminated list leaves a trailing empty entry, which never
 						// matches a user name.
 						string[] usersCheck = users.Split(','); 					
-						foreach (string Tmpuser in usersCheck)
+						foreach (string registeredUser in usersCheck)
 						{
-							if (Tmpuser.Equals(AppManager.GetAppManager().GetUserContext().User, StringComparison.OrdinalIgnoreCase))
+							if (registeredUser.Equals(AppManager.GetAppManager().GetUserContext().User, StringComparison.OrdinalIgnoreCase))
 							{
 								isUserAvilable = true;
 								break;
