@@ -495,8 +495,8 @@ namespace lordaLix.Droid
 									{
 										// An unknown category or missing details throws here; the
 										// catch still posts the notification without buttons.
-										var prop = AppManager.notifdetails.GetAcngrps(str_category);
-										foreach (var objCat in prop.acns)
+										var actionGroup = AppManager.notifdetails.GetAcngrps(str_category);
+										foreach (var objCat in actionGroup.acns)
 										{
 											NotificationCompat.Action action = null;
 											// The same intent object is changed on each pass, so
