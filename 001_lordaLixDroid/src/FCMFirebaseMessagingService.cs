@@ -47,7 +47,7 @@ namespace lordaLix.Droid
 		#endregion
 		#region private Variables
 		public Dictionary<string, string> NotificationTarget = new Dictionary<string, string>();
-		FCMToken_VM Object_VM = new FCMToken_VM();
+		FCMToken_VM fcmToken_VM = new FCMToken_VM();
 		private  const string PROJECT_ID = "your-firebase-project-id";
 		public static NotificationManager notificationManager;
 		// A background start can create the service before the app has chosen a server, so the
@@ -136,12 +136,12 @@ namespace lordaLix.Droid
 			{
 				// Users accumulates as a comma-terminated list, for example "alice," then
 				// "alice,bob,".
-				Object_VM.Users = Object_VM.Users + AppManager.GetAppManager().GetUserContext().User + ",";
+				fcmToken_VM.Users = fcmToken_VM.Users + AppManager.GetAppManager().GetUserContext().User + ",";
 				string query = "INS_FIRE_TOKEN";
-				Object_VM.ServerID = AppManager.SelectedServer?.id;
-				Object_VM.Token = AppManager.FireBaseToken;
-				await LocalDBHelper.ExecuteOnDBAsync(Object_VM, query, null);
-				AppManager.FireBaseToken = Object_VM.Token;
+				fcmToken_VM.ServerID = AppManager.SelectedServer?.id;
+				fcmToken_VM.Token = AppManager.FireBaseToken;
+				await LocalDBHelper.ExecuteOnDBAsync(fcmToken_VM, query, null);
+				AppManager.FireBaseToken = fcmToken_VM.Token;
 			}
 			catch (Exception ex)
 			{
