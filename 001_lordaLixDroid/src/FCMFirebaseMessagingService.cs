@@ -151,21 +151,21 @@ namespace lordaLix.Droid
 
 		//Send local Notification
 
-		public async void LocalNotification(string message,string exception,string msgno)
+		public async void LocalNotification(string actionLabel,string exception,string msgno)
 		{
 			try
 			{
 				string notiftext = "";
 
-				// Success or failure follows the shared Service_response flag, not the message or
+				// Success or failure follows the shared Service_response flag, not the actionLabel or
 				// exception arguments.
 				if (AppManager.Service_response == true)
 				{
-                    notiftext = message + " Success For MsgNo " + msgno;
+                    notiftext = actionLabel + " Success For MsgNo " + msgno;
                 }
 				else
 				{
-					notiftext = message + " Failed For MsgNo " + msgno;
+					notiftext = actionLabel + " Failed For MsgNo " + msgno;
                 }
                
 				string NotifMsg = exception;
