@@ -151,14 +151,14 @@ namespace lordaLix.Droid
 
 		//Send local Notification
 
-		public async void LocalNotification(string actionLabel,string exception,string msgno)
+		public async void LocalNotification(string actionLabel,string resultText,string msgno)
 		{
 			try
 			{
 				string notiftext = "";
 
 				// Success or failure follows the shared Service_response flag, not the actionLabel or
-				// exception arguments.
+				// resultText arguments.
 				if (AppManager.Service_response == true)
 				{
                     notiftext = actionLabel + " Success For MsgNo " + msgno;
@@ -168,7 +168,7 @@ namespace lordaLix.Droid
 					notiftext = actionLabel + " Failed For MsgNo " + msgno;
                 }
                
-				string NotifMsg = exception;
+				string NotifMsg = resultText;
 				string NotifText = notiftext;
 				NotificationCompat.Builder builder = null;
 				var activity = Xamarin.Essentials.Platform.CurrentActivity; // Get the current Activity
