@@ -42,9 +42,9 @@ namespace lordaLix.Droid.Library
         {
             try
             {
-                string path1 = FileAccessHelper.GetLocalFilePath("System", "db3");
+                string dbPath = FileAccessHelper.GetLocalFilePath("System", "db3");
 
-                File.Exists(path1);
+                File.Exists(dbPath);
 
                 // The flag, not the file check, decides whether the schema runs. It is cleared
                 // before creation, so a failed creation is not retried on the next call.
@@ -54,7 +54,7 @@ namespace lordaLix.Droid.Library
 
                     AppManager.Timber?.Log(LogSeverity.Info, "Creating database");
 
-                    localConnection = new SqliteConnection("Data Source=" + path1);
+                    localConnection = new SqliteConnection("Data Source=" + dbPath);
 
                     localConnection.Open();
 
@@ -69,7 +69,7 @@ namespace lordaLix.Droid.Library
                 {
                     AppManager.Timber?.Log(LogSeverity.Info, "Database already exists");
 
-                    localConnection = new SqliteConnection("Data Source=" + path1);
+                    localConnection = new SqliteConnection("Data Source=" + dbPath);
 
                     localConnection.Open();
                 }
