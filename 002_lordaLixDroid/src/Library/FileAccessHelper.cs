@@ -16,8 +16,8 @@ namespace lordaLix.Droid.Library
         {
             try
             {
-                DSStoragePath path = new DSStoragePath();
-                string folderPath = Path.Combine(path.InternalStorage, "Databases");
+                DSStoragePath storagePath = new DSStoragePath();
+                string folderPath = Path.Combine(storagePath.InternalStorage, "Databases");
                 var dbPath = Path.Combine(folderPath, filename + "." + ext);
 
                 if (!Directory.Exists(folderPath))
@@ -48,8 +48,8 @@ namespace lordaLix.Droid.Library
         {
             try
             {
-                DSStoragePath path = new DSStoragePath();
-                string folderPath = Path.Combine(path.InternalStorage, "Databases");
+                DSStoragePath storagePath = new DSStoragePath();
+                string folderPath = Path.Combine(storagePath.InternalStorage, "Databases");
 
                 if (!Directory.Exists(folderPath))
                 {
