@@ -19,7 +19,7 @@ namespace lordaLix.Droid.Library
         private Paint mBoxPaint;
         private static readonly float FACE_POSITION_RADIUS = 10.0f;
 
-        private volatile Barcode mbac;
+        private volatile Barcode mBarcode;
         private volatile Face mface;
         private string instructuon;
         #endregion
@@ -50,7 +50,7 @@ namespace lordaLix.Droid.Library
         //caller invokes this method to pass a barcode result
         public void UpdateBarc(Barcode bar)
         {
-            mbac = bar;
+            mBarcode = bar;
             PostInvalidate();
         }
 
@@ -64,7 +64,7 @@ namespace lordaLix.Droid.Library
         public override void Draw(Canvas canvas)
         {
 
-            var bc = mbac;
+            var bc = mBarcode;
 
             var fc = mface;
 
