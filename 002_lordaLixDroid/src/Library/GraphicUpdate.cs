@@ -54,10 +54,10 @@ namespace lordaLix.Droid.Library
             PostInvalidate();
         }
 
-        public void Updateface(Face bar, string inst)
+        public void Updateface(Face face, string inst)
         {
             instructuon = inst;
-            mface = bar;
+            mface = face;
             PostInvalidate();
         }
 
