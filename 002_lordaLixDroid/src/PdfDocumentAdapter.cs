@@ -45,10 +45,10 @@ public class PdfDocumentAdapter : PrintDocumentAdapter
         {
             // When no file name is set, a fixed placeholder title is used so the builder still
             // gets a name.
-            PrintDocumentInfo.Builder builder1 = new PrintDocumentInfo.Builder(" File Name ");
-            builder1.SetContentType(PrintContentType.Document).SetPageCount(-1).Build();
-            layoutResultCallback.OnLayoutFinished(builder1.Build(), !printAttributes1.Equals(printAttributes));
-            builder1.Dispose();
+            PrintDocumentInfo.Builder builder = new PrintDocumentInfo.Builder(" File Name ");
+            builder.SetContentType(PrintContentType.Document).SetPageCount(-1).Build();
+            layoutResultCallback.OnLayoutFinished(builder.Build(), !printAttributes1.Equals(printAttributes));
+            builder.Dispose();
         }
     }
 
