@@ -19,10 +19,10 @@ namespace lordaLix.Droid.Library
 				if (view.Text.Length == 0)
 					return;
 
-				string ch = view.Text;
+				string text = view.Text;
 
 				// Only a single character at or above 0xE600 switches to the icon font.
-				if (ch.Length > 1 || ch[0] < 0xe600)
+				if (text.Length > 1 || text[0] < 0xe600)
 					return;
 
 				view.Typeface = font;
