@@ -64,8 +64,8 @@ namespace Mobile.Droid.Library
                     if (ObjSms_VM.sms_to != null)
                     {
 
-                        SmsManager sms = SmsManager.Default;
-                        IList<string> messages = sms.DivideMessage(ObjSms_VM.msg);
+                        SmsManager smsManager = SmsManager.Default;
+                        IList<string> messages = smsManager.DivideMessage(ObjSms_VM.msg);
                         // The list holds one sent-intent for all the parts, so only the first part
                         // reports its send status through the "SMS_SENT" broadcast.
                         IList<PendingIntent> pendingIntents = new List<PendingIntent>();
@@ -76,7 +76,7 @@ namespace Mobile.Droid.Library
 
                         foreach (var item in _smsTo)
                         {
-                            sms.SendMultipartTextMessage(item, null, messages, pendingIntents, null);
+                            smsManager.SendMultipartTextMessage(item, null, messages, pendingIntents, null);
                         }
                         // This toast shows once the sends are handed to SmsManager, before any
                         // delivery result arrives.
