@@ -159,11 +159,11 @@ namespace lordaLix.Droid.Library
                 }
 
                 
-                var test = await Xamarin.Essentials.Geolocation.GetLocationAsync();
+                var currentLocation = await Xamarin.Essentials.Geolocation.GetLocationAsync();
 
                 
 
-                if (test.IsFromMockProvider)
+                if (currentLocation.IsFromMockProvider)
                     return true;
                 else
                     return false;
