@@ -152,8 +152,8 @@ namespace lordaLix.Droid.Library
 
                 // If permission is missing, this only asks the platform to enable location and
                 // then still tries to read a fix.
-                bool checkifLocationIsAllocated = await Xamarin.Forms.DependencyService.Get<ILocationPermission>().IsLocationPermissionGranted();
-                if (!checkifLocationIsAllocated)
+                bool isLocationPermissionGranted = await Xamarin.Forms.DependencyService.Get<ILocationPermission>().IsLocationPermissionGranted();
+                if (!isLocationPermissionGranted)
                 {
                     await Xamarin.Forms.DependencyService.Get<lordaLix.RT.Native.Utils.IGetLocation>().EnableLocation();
                 }
