@@ -28,13 +28,13 @@ namespace lordaLix.Droid.Library.Renderers
             if (e.OldElement == null)
             {
                 // Casts without checking, so this renderer only works for VWPicker elements.
-                var entry = (VWPicker)Element;
+                var picker = (VWPicker)Element;
 
-                SetTextColor(entry);
-                SetBackground(entry);
-                SetPlaceholder(entry);
-                SetIcon(entry);
-                SetTextSize(entry);
+                SetTextColor(picker);
+                SetBackground(picker);
+                SetPlaceholder(picker);
+                SetIcon(picker);
+                SetTextSize(picker);
 
                 // Keeps a long selected value on one line so the picker height does not change.
                 Control.SetSingleLine(true);
@@ -55,26 +55,26 @@ namespace lordaLix.Droid.Library.Renderers
                     return;
                 }
 
-                var entry = (VWPicker)Element;
+                var picker = (VWPicker)Element;
 
                 if (e.PropertyName == VWPicker.TextColorProperty.PropertyName)
                 {
-                    SetTextColor(entry);
+                    SetTextColor(picker);
                 }
 
                 if (e.PropertyName == VWPicker.IsBorderVisibleProperty.PropertyName)
                 {
-                    SetBorder(entry);
+                    SetBorder(picker);
                 }
 
                 if (e.PropertyName == VWPicker.BorderColorProperty.PropertyName)
                 {
-                    SetBorderColor(entry);
+                    SetBorderColor(picker);
                 }
 
                 if (e.PropertyName == VWPicker.PlaceholderProperty.PropertyName)
                 {
-                    SetPlaceholder(entry);
+                    SetPlaceholder(picker);
                 }
             }
             catch (System.Exception ex)
