@@ -49,9 +49,9 @@ namespace lordaLix.Droid.Library
                         // A connected power source takes precedence, and a plugged-in phone
                         // reports "Charging" even when the status is Full; the status switch
                         // applies only when unplugged.
-                        bool check = (usbCharge || acCharge || wireless);
+                        bool isPluggedIn = (usbCharge || acCharge || wireless);
                         string isCharging1 = "";
-                        if (check) {
+                        if (isPluggedIn) {
                             isCharging1 = "Charging";
                             if (usbCharge)
                                 isCharging1 = isCharging1 + ", USB-Charge";
