@@ -50,18 +50,18 @@ namespace lordaLix.Droid.Library
                         // reports "Charging" even when the status is Full; the status switch
                         // applies only when unplugged.
                         bool isPluggedIn = (usbCharge || acCharge || wireless);
-                        string isCharging1 = "";
+                        string chargingStatus = "";
                         if (isPluggedIn) {
-                            isCharging1 = "Charging";
+                            chargingStatus = "Charging";
                             if (usbCharge)
-                                isCharging1 = isCharging1 + ", USB-Charge";
+                                chargingStatus = chargingStatus + ", USB-Charge";
                             else if (acCharge)
-                                isCharging1 = isCharging1 + ", AC-Charge";
+                                chargingStatus = chargingStatus + ", AC-Charge";
                             else if (wireless)
-                                isCharging1 = isCharging1 + ", Wireless-Charge";
+                                chargingStatus = chargingStatus + ", Wireless-Charge";
                             else
-                                isCharging1 = isCharging1 + ", Other-Charge";
-                            return isCharging1;
+                                chargingStatus = chargingStatus + ", Other-Charge";
+                            return chargingStatus;
                         }
                         switch (status) {
                             case (int)BatteryStatus.Charging:
