@@ -163,8 +163,8 @@ namespace lordaLix.Droid.Library
                     {
                         try
                         {
-                            int Counter = AppDBConnectionFactory.GetConnectionIndex(AppManager.SelectedServer.component);
-                            AutoSyncHelper.StartSyncThread(AppManager.SelectedServer.component, Counter);
+                            int connectionIndex = AppDBConnectionFactory.GetConnectionIndex(AppManager.SelectedServer.component);
+                            AutoSyncHelper.StartSyncThread(AppManager.SelectedServer.component, connectionIndex);
                         }
                         catch(Exception ex)
                         {
