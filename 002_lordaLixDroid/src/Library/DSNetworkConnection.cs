@@ -172,13 +172,13 @@ namespace lordaLix.Droid.Library
                         }
                     }
                     // Upload Crash log File if Available
-                    var SAFPath = AppManager.StorageHelper?.InternalStorage;
-                    if (!string.IsNullOrEmpty(SAFPath))
+                    var internalStorage = AppManager.StorageHelper?.InternalStorage;
+                    if (!string.IsNullOrEmpty(internalStorage))
                     {
                         try
                         {
                             byte[] fileToSend = null;
-                            var LogFileFolder = Path.Combine(SAFPath, "Library");
+                            var LogFileFolder = Path.Combine(internalStorage, "Library");
                             var LogFilePath = Path.Combine(LogFileFolder, "CrashLog.txt");
                             var LogFilePath_BKP = Path.Combine(LogFileFolder, "CrashLog_BKP.txt");
                             if (File.Exists(LogFilePath))
