@@ -246,37 +246,37 @@ namespace lordaLix.Droid.Library.Renderers
 
         private WebResourceResponse GetFileFromLocal(string fileName)
         {
-            var responseString = "";
+            var mimeType = "";
             if (fileName.EndsWith(".js"))
             {
-                responseString = "text/javascript";
+                mimeType = "text/javascript";
             }
             else if (fileName.EndsWith(".woff"))
             {
-                responseString = "application/x-font-woff";
+                mimeType = "application/x-font-woff";
             }
             else if (fileName.EndsWith(".ttf"))
             {
-                responseString = "application/x-font-ttf";
+                mimeType = "application/x-font-ttf";
             }
             else if (fileName.EndsWith(".json"))
             {
-                responseString = "application/json";
+                mimeType = "application/json";
             }
             else if (fileName.EndsWith(".css"))
             {
-                responseString = "text/css";
+                mimeType = "text/css";
             }
             else if (fileName.EndsWith(".png") || fileName.EndsWith(".jpg") || fileName.EndsWith(".jpeg") || fileName.EndsWith(".gif"))
             {
                 var len = fileName.Length;
                 var result = fileName.LastIndexOf(".");
                 var pos = len - (len - result);
-                responseString = "image/" + fileName.Substring(pos + 1);
+                mimeType = "image/" + fileName.Substring(pos + 1);
             }
             else if (fileName.EndsWith(".htm") || fileName.EndsWith(".html"))
             {
-                responseString = "text/html";
+                mimeType = "text/html";
             }
 
             FileStream file = null;
@@ -289,7 +289,7 @@ namespace lordaLix.Droid.Library.Renderers
                 AppManager.Timber.Log(LogSeverity.Error, "[" + nameof(WKWebViewClient) + "." + nameof(GetFileFromLocal) + e1.Message);
                 return null;
             }
-            return new WebResourceResponse(responseString, "UTF-8", file);
+            return new WebResourceResponse(mimeType, "UTF-8", file);
         }
 
         private string GetCurrentUrl()
