@@ -211,7 +211,7 @@ namespace Mobile.Droid.Library
             PrintJob job = null;
             PdfDocumentAdapter pdfDocumentAdapter;
             PrintAttributes.Builder printAttributes;
-            PrintManager _printManagers = null;
+            PrintManager printManager = null;
             try
             {
 
@@ -219,15 +219,15 @@ namespace Mobile.Droid.Library
                 {
                     try
                     {
-                        _printManagers = (PrintManager)DependencyService.Get<IActivityHelper>().GetPrinterService();
-                        if (_printManagers != null)
+                        printManager = (PrintManager)DependencyService.Get<IActivityHelper>().GetPrinterService();
+                        if (printManager != null)
                         {
                             printAttributes = new PrintAttributes.Builder();
                             // No minimum margins are set, so the page is shown without extra
                             // padding.
                             printAttributes.SetMinMargins(PrintAttributes.Margins.NoMargins);
                             pdfDocumentAdapter = new PdfDocumentAdapter(Platform.CurrentActivity, path);
-                            await Task.Run(() => { job = _printManagers.Print(path, pdfDocumentAdapter, printAttributes.Build()); });
+                            await Task.Run(() => { job = printManager.Print(path, pdfDocumentAdapter, printAttributes.Build()); });
                         }
                         else
                         {
@@ -248,10 +248,10 @@ namespace Mobile.Droid.Library
             {
                 // The print manager from the activity helper is unregistered and disposed after
                 // each use. A new one is fetched on every call.
-                if (_printManagers != null)
+                if (printManager != null)
                 {
-                    _printManagers.UnregisterFromRuntime();
-                    _printManagers.Dispose();
+                    printManager.UnregisterFromRuntime();
+                    printManager.Dispose();
                 }
             }
         }
@@ -269,7 +269,7 @@ namespace Mobile.Droid.Library
             AppManager.ReportFilePath = path;
             AppManager.PrintResultTask = new TaskCompletionSource<bool>();
 
-            PrintManager _printManagers = null;
+            PrintManager printManager = null;
             try
             {
                 if (AppManager.IsSSRSReport == true)
@@ -278,14 +278,14 @@ namespace Mobile.Droid.Library
                     {
                         try
                         {
-                            _printManagers = (PrintManager)DependencyService.Get<IActivityHelper>().GetPrinterService();
-                            if (_printManagers != null)
+                            printManager = (PrintManager)DependencyService.Get<IActivityHelper>().GetPrinterService();
+                            if (printManager != null)
                             {
                                 printAttributes = new PrintAttributes.Builder();
                                 pdfDocumentAdapter = new PdfDocumentAdapter(Platform.CurrentActivity, path);
                                 // IsSuccessReport is static and is never reset here. After one
                                 // successful print, later calls also report OK.
-                                await Task.Run(() => { IsSuccessReport = true; job = _printManagers.Print(path, pdfDocumentAdapter, printAttributes.Build()); });
+                                await Task.Run(() => { IsSuccessReport = true; job = printManager.Print(path, pdfDocumentAdapter, printAttributes.Build()); });
                             }
                             else
                             {
@@ -338,14 +338,14 @@ namespace Mobile.Droid.Library
                         {
                             try
                             {
-                                _printManagers = (PrintManager)DependencyService.Get<IActivityHelper>().GetPrinterService();
-                                if (_printManagers != null)
+                                printManager = (PrintManager)DependencyService.Get<IActivityHelper>().GetPrinterService();
+                                if (printManager != null)
                                 {
                                     printAttributes = new PrintAttributes.Builder();
                                     pdfDocumentAdapter = new PdfDocumentAdapter(Platform.CurrentActivity, path);
                                     await Task.Run(() =>
                                     {
-                                        job = _printManagers.Print(path, pdfDocumentAdapter, printAttributes.Build());
+                                        job = printManager.Print(path, pdfDocumentAdapter, printAttributes.Build());
                                         // The result is set as soon as the job is queued, not when
                                         // printing finishes. SetResult throws if PrintResultTask
                                         // has already been completed.
@@ -378,10 +378,10 @@ namespace Mobile.Droid.Library
             }
             finally
             {
-                if (_printManagers != null)
+                if (printManager != null)
                 {
-                    _printManagers.UnregisterFromRuntime();
-                    _printManagers.Dispose();
+                    printManager.UnregisterFromRuntime();
+                    printManager.Dispose();
                 }
             }
         }
