@@ -73,15 +73,15 @@ namespace lordaLix.Droid.Library.Renderers
                     {
                         ThumbitView = PageLayout.FindViewById<ImageView>(Resource.Id.thumbitDrawView);
 
-                        var app = Xamarin.Forms.Application.Current.MainPage;
+                        var mainPage = Xamarin.Forms.Application.Current.MainPage;
 
-                        if (app != null)
+                        if (mainPage != null)
                         {
                             // Closes the side menu and blocks the UI thread for a second so the
                             // menu is no longer in the screenshot taken below.
-                            if (app is MasterDetailPage)
+                            if (mainPage is MasterDetailPage)
                             {
-                                MDP = (MasterDetailPage)app;
+                                MDP = (MasterDetailPage)mainPage;
                                 MDP.IsPresented = false;
                                 Thread.Sleep(1000);
                             }
