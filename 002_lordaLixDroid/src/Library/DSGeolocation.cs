@@ -81,7 +81,7 @@ namespace lordaLix.Droid.Library
 		public async Task<bool> EnableLocation()
 		{
 			try {
-                // Only starts the settings check; the result arrives later in TestComplete, so the
+                // Only starts the settings check; the result arrives later in LocationSettingsCompleteListener, so the
                 // returned true does not mean that location is on.
                 await Task.Run(() => {
                     LocationRequest request = LocationRequest.Create();
@@ -93,7 +93,7 @@ namespace lordaLix.Droid.Library
                         .AddLocationRequest(request);
                     
                     LocationServices.GetSettingsClient(Xamarin.Essentials.Platform.CurrentActivity).CheckLocationSettings(builder.Build())
-                        .AddOnCompleteListener(new TestComplete<Android.Gms.Location.ILocationListener>());
+                        .AddOnCompleteListener(new LocationSettingsCompleteListener<Android.Gms.Location.ILocationListener>());
                 });
             }
 			catch (Exception e) {
@@ -107,7 +107,7 @@ namespace lordaLix.Droid.Library
         /// When the settings check fails, shows the system dialog asking the user to enable
         /// location, using request code 3; errors from that step are ignored.
         /// </summary>
-        internal class TestComplete <ILocationListener> : Java.Lang.Object, Android.Gms.Tasks.IOnCompleteListener
+        internal class LocationSettingsCompleteListener <ILocationListener> : Java.Lang.Object, Android.Gms.Tasks.IOnCompleteListener
         {
             public void OnComplete(Android.Gms.Tasks.Task task)
             {
