@@ -70,18 +70,18 @@ namespace lordaLix.Droid
                     try
                     {
                         string query = intentUri.ToString().Split('?')[1];
-                        ServerInformation_VM obj = new ServerInformation_VM();
+                        ServerInformation_VM serverInfo = new ServerInformation_VM();
                         foreach (string str_param in query.Split('&'))
                         {
                             string[] paramArr = str_param.Split('=');
                             string param_name = paramArr[0];
                             string value = paramArr[1];
                             if (param_name.Equals("name", StringComparison.OrdinalIgnoreCase))
-                                obj.name = value;
+                                serverInfo.name = value;
                             else if (param_name.Equals("url", StringComparison.OrdinalIgnoreCase))
-                                obj.base_url = value;
+                                serverInfo.base_url = value;
                         }
-                        AppManager.ServerInfo_VM = obj;
+                        AppManager.ServerInfo_VM = serverInfo;
                     }
                     catch (Exception ex)
                     {
