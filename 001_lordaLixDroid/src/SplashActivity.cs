@@ -113,8 +113,8 @@ namespace lordaLix.Droid
                         if (p is MasterDetailPage)
                         {
                             MasterDetailPage mdPage = (MasterDetailPage)p;
-                            string[] temp = Intent?.Data?.LastPathSegment.Split('~');
-                            await ((HamburgerPage)mdPage.Master).LaunchFromApplink(temp[0], temp[1], temp[2], temp[3]);
+                            string[] shortcutParts = Intent?.Data?.LastPathSegment.Split('~');
+                            await ((HamburgerPage)mdPage.Master).LaunchFromApplink(shortcutParts[0], shortcutParts[1], shortcutParts[2], shortcutParts[3]);
                         }
                     }
                     
