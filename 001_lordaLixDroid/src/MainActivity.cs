@@ -932,11 +932,11 @@ namespace lordaLix.Droid
 
                         if (AppManager.FCM_Notify?.data?.Count > 0)
                         {
-                            var popuppage = Xamarin.Forms.Application.Current.MainPage;
-                            if (popuppage is MasterDetailPage)
+                            var mainPage = Xamarin.Forms.Application.Current.MainPage;
+                            if (mainPage is MasterDetailPage)
                             {
                                 ///to check internet and display activity item count from notification value///
-                                await (((popuppage as Xamarin.Forms.MasterDetailPage).Master) as HamburgerPage).CheckActivityIsOffline();
+                                await (((mainPage as Xamarin.Forms.MasterDetailPage).Master) as HamburgerPage).CheckActivityIsOffline();
                             }
                         }
                     }
