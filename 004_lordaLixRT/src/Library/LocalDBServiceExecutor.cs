@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using TimberFramework = lordaLix.RT;
 
 namespace lordaLix.RT.Library
 {
@@ -61,7 +60,7 @@ namespace lordaLix.RT.Library
             }
             catch (Exception e)
             {
-                AppManager.Timber.Log(TimberFramework.LogSeverity.ERROR, "[LDSE.ExecuteOnDBAsync(DBQJ)] Exception ", e);
+                AppManager.Timber.Log(LogSeverity.ERROR, "[LDSE.ExecuteOnDBAsync(DBQJ)] Exception ", e);
                 throw e;
             }
         }
@@ -78,7 +77,7 @@ namespace lordaLix.RT.Library
                 // handled.
                 if (Task == "UPD_FAILED_SYNC_STATUS")
                 {
-                    AppManager.Timber.Log(TimberFramework.LogSeverity.DEBUG, "[LDSE.ExecuteOnDBAsync(VM)] UPD_FAILED_SYNC_STATUS ");
+                    AppManager.Timber.Log(LogSeverity.DEBUG, "[LDSE.ExecuteOnDBAsync(VM)] UPD_FAILED_SYNC_STATUS ");
                 }
 
                 var Model = new Models.DBQueueModel(Object_VM, Task, Component, AdditionalInputs, true);
@@ -87,7 +86,7 @@ namespace lordaLix.RT.Library
             }
             catch (Exception e)
             {
-                AppManager.Timber.Log(TimberFramework.LogSeverity.ERROR, "[LDSE.ExecuteOnDBAsync(VM)] Exception ", e);
+                AppManager.Timber.Log(LogSeverity.ERROR, "[LDSE.ExecuteOnDBAsync(VM)] Exception ", e);
                 throw e;
             }
         }
@@ -119,7 +118,7 @@ namespace lordaLix.RT.Library
             }
             catch (Exception e)
             {
-                AppManager.Timber.Log(TimberFramework.LogSeverity.ERROR, "[LDSE.PrepareForTransaction] Exception ", e);
+                AppManager.Timber.Log(LogSeverity.ERROR, "[LDSE.PrepareForTransaction] Exception ", e);
             }
         }
 
@@ -160,7 +159,7 @@ namespace lordaLix.RT.Library
             }
             catch (Exception e)
             {
-                AppManager.Timber.Log(TimberFramework.LogSeverity.ERROR, "[LDSE.ExecuteOnDBAsync(DBQ)] Exception ", e);
+                AppManager.Timber.Log(LogSeverity.ERROR, "[LDSE.ExecuteOnDBAsync(DBQ)] Exception ", e);
                 // Without this call the caller's task would never complete when validation fails
                 // or a connection error occurs.
                 CurrentExecution.TaskFailed(e);
@@ -228,7 +227,7 @@ namespace lordaLix.RT.Library
                             // successfully.
                             if (QueryMetadata.Count == 0)
                             {
-                                AppManager.Timber.Log(TimberFramework.LogSeverity.INFO, $"[LDSE.GetQueryListAsync(DBQ)] Either Task/Query Not Available Or Check For Additional Space In TaskName For '{TaskName}'");
+                                AppManager.Timber.Log(LogSeverity.INFO, $"[LDSE.GetQueryListAsync(DBQ)] Either Task/Query Not Available Or Check For Additional Space In TaskName For '{TaskName}'");
                             }
 
                             // A null query_type makes the Equals call below throw, which rolls
@@ -272,11 +271,11 @@ namespace lordaLix.RT.Library
                 // ExecuteOnDBAsync, which turns it into TaskFailed.
                 if (e.Message.Equals("No Database found!", StringComparison.OrdinalIgnoreCase))
                 {
-                    AppManager.Timber.Log(TimberFramework.LogSeverity.ERROR, "[LDSE.GetQueryListAsync(DBQ)] Exception ", e);
+                    AppManager.Timber.Log(LogSeverity.ERROR, "[LDSE.GetQueryListAsync(DBQ)] Exception ", e);
                 }
                 else
                 {
-                    AppManager.Timber.Log(TimberFramework.LogSeverity.ERROR, "[LDSE.GetQueryListAsync(DBQ)] Exception ", e);
+                    AppManager.Timber.Log(LogSeverity.ERROR, "[LDSE.GetQueryListAsync(DBQ)] Exception ", e);
                 }
                 throw e;
             }
@@ -302,7 +301,7 @@ namespace lordaLix.RT.Library
                         // One transaction spans every query of the task. Any exception rolls back
                         // all of them, including writes done earlier in the loop.
                         SqliteTransaction CurrentTransaction = Connection.BeginTransaction();
-                        AppManager.Timber.Log(TimberFramework.LogSeverity.INFO, $"[LDSE.GetQueryListAsync(DBQJ)]New Transaction Started: {TaskMetadata.Task}");
+                        AppManager.Timber.Log(LogSeverity.INFO, $"[LDSE.GetQueryListAsync(DBQJ)]New Transaction Started: {TaskMetadata.Task}");
                         var sb = new System.Text.StringBuilder();
                         var QueryMetadata = new List<QueryMetadata>();
                         try
@@ -337,7 +336,7 @@ namespace lordaLix.RT.Library
                             StringWriter sw = new StringWriter(sb);
                             if (QueryMetadata.Count == 0)
                             {
-                                AppManager.Timber.Log(TimberFramework.LogSeverity.INFO, $"[LDSE.GetQueryListAsync(DBQJ)] Either Task/Query Not Available Or Check For Additional Space In TaskName  For '{TaskMetadata.Task}'");
+                                AppManager.Timber.Log(LogSeverity.INFO, $"[LDSE.GetQueryListAsync(DBQJ)] Either Task/Query Not Available Or Check For Additional Space In TaskName  For '{TaskMetadata.Task}'");
                             }
                             // This compares with the Equals method of Task_Type, so a null
                             // Task_Type throws here and rolls back the task.
@@ -482,9 +481,9 @@ namespace lordaLix.RT.Library
                             // The reply is handed over only after the commit, so a caller never
                             // receives data from a rolled-back transaction.
                             CurrentTransaction.Commit();
-                            AppManager.Timber.Log(TimberFramework.LogSeverity.DEBUG, $"[LDSE.GetQueryListAsync(DBQJ)] Request JSON = {sb.ToString()}");
-                            AppManager.Timber.Log(TimberFramework.LogSeverity.INFO, $"[LDSE.GetQueryListAsync(DBQJ)] Request JSON Length = {sb.Length.ToString()}");
-                            AppManager.Timber.Log(TimberFramework.LogSeverity.INFO, $"[LDSE.GetQueryListAsync(DBQJ)] Transaction Succesfully Committed: {TaskMetadata.Task}");
+                            AppManager.Timber.Log(LogSeverity.DEBUG, $"[LDSE.GetQueryListAsync(DBQJ)] Request JSON = {sb.ToString()}");
+                            AppManager.Timber.Log(LogSeverity.INFO, $"[LDSE.GetQueryListAsync(DBQJ)] Request JSON Length = {sb.Length.ToString()}");
+                            AppManager.Timber.Log(LogSeverity.INFO, $"[LDSE.GetQueryListAsync(DBQJ)] Transaction Succesfully Committed: {TaskMetadata.Task}");
                             CurrentExecution.TaskCompleted(sb.ToString());
                         }
                         catch (Models.ValidationException er)
@@ -492,13 +491,13 @@ namespace lordaLix.RT.Library
                             // A ValidationException is caught separately only for its log label.
                             // Both handlers roll back and fail the task in the same way.
                             CurrentTransaction.Rollback();
-                            AppManager.Timber.Log(TimberFramework.LogSeverity.ERROR, "[LDSE.GetQueryListAsync(DBQJ)] ValidationException ", er);
+                            AppManager.Timber.Log(LogSeverity.ERROR, "[LDSE.GetQueryListAsync(DBQJ)] ValidationException ", er);
                             CurrentExecution.TaskFailed(er);
                         }
                         catch (Exception ex)
                         {
                             CurrentTransaction.Rollback();
-                            AppManager.Timber.Log(TimberFramework.LogSeverity.ERROR, "[LDSE.GetQueryListAsync(DBQJ)] Exception ", ex);
+                            AppManager.Timber.Log(LogSeverity.ERROR, "[LDSE.GetQueryListAsync(DBQJ)] Exception ", ex);
                             CurrentExecution.TaskFailed(ex);
                         }
                     }
@@ -514,11 +513,11 @@ namespace lordaLix.RT.Library
                 // branches rethrow.
                 if (e.Message.Contains("No Database found!"))
                 {
-                    AppManager.Timber.Log(TimberFramework.LogSeverity.ERROR, "[LDSE.GetQueryListAsync(DBQ)] Exception ", e);
+                    AppManager.Timber.Log(LogSeverity.ERROR, "[LDSE.GetQueryListAsync(DBQ)] Exception ", e);
                 }
                 else
                 {
-                    AppManager.Timber.Log(TimberFramework.LogSeverity.ERROR, "[LDSE.GetQueryListAsync(DBQJ)] Exception ", e);
+                    AppManager.Timber.Log(LogSeverity.ERROR, "[LDSE.GetQueryListAsync(DBQJ)] Exception ", e);
                 }
                 throw e;
             }
@@ -576,17 +575,17 @@ namespace lordaLix.RT.Library
                                 while (SVCHelper.RequestArrayHasNext())
                                 {
                                     AddPropertiesAsParams(SVCHelper, command, InBTMap);
-                                    AppManager.Timber.Log(TimberFramework.LogSeverity.INFO, "[LDSE.UpdateRequestToDb] Multi_Ins ExecutingQuery=" + ExecutingQuery);
+                                    AppManager.Timber.Log(LogSeverity.INFO, "[LDSE.UpdateRequestToDb] Multi_Ins ExecutingQuery=" + ExecutingQuery);
                                     RowCount = await command.ExecuteNonQueryAsync();
-                                    AppManager.Timber.Log(TimberFramework.LogSeverity.INFO, "[LDSE.UpdateRequestToDb] Resulting RowCount: " + RowCount.ToString());
+                                    AppManager.Timber.Log(LogSeverity.INFO, "[LDSE.UpdateRequestToDb] Resulting RowCount: " + RowCount.ToString());
                                 }
                             }
                         }
                         else if (currentQuery.Instance.Equals("single", StringComparison.OrdinalIgnoreCase))
                         {
-                            AppManager.Timber.Log(TimberFramework.LogSeverity.INFO, "[LDSE.UpdateRequestToDb] Single_Ins ExecutingQuery=" + ExecutingQuery);
+                            AppManager.Timber.Log(LogSeverity.INFO, "[LDSE.UpdateRequestToDb] Single_Ins ExecutingQuery=" + ExecutingQuery);
                             RowCount = await command.ExecuteNonQueryAsync();
-                            AppManager.Timber.Log(TimberFramework.LogSeverity.INFO, "[LDSE.UpdateRequestToDb] Resulting RowCount: " + RowCount.ToString());
+                            AppManager.Timber.Log(LogSeverity.INFO, "[LDSE.UpdateRequestToDb] Resulting RowCount: " + RowCount.ToString());
                         }
                     }
                 }
@@ -615,7 +614,7 @@ namespace lordaLix.RT.Library
             {
                 // The original exception is re-wrapped as a plain Exception carrying only its
                 // message, so its type and stack do not reach the caller.
-                AppManager.Timber.Log(TimberFramework.LogSeverity.ERROR, "[LDSE.UpdateRequestToDb] Exception " + e.Message);
+                AppManager.Timber.Log(LogSeverity.ERROR, "[LDSE.UpdateRequestToDb] Exception " + e.Message);
                 throw new Exception(e.Message.ToString());
             }
         }
@@ -749,7 +748,7 @@ namespace lordaLix.RT.Library
             }
             catch (Exception e)
             {
-                AppManager.Timber.Log(TimberFramework.LogSeverity.ERROR, "[LDSE.FetchResponseFromDb] Exception " + e.Message);
+                AppManager.Timber.Log(LogSeverity.ERROR, "[LDSE.FetchResponseFromDb] Exception " + e.Message);
                 throw e;
             }
         }
@@ -782,7 +781,7 @@ namespace lordaLix.RT.Library
                         {
                             AddDictionaryAsParams(AdditionalInputs, command, InBTMap);
                         }
-                        AppManager.Timber.Log(TimberFramework.LogSeverity.INFO, "[LDSE.FetchVMResponseFromDb]ExecutingQuery=" + ExecutingQuery);
+                        AppManager.Timber.Log(LogSeverity.INFO, "[LDSE.FetchVMResponseFromDb]ExecutingQuery=" + ExecutingQuery);
 
                         // Once this is set, it stops both the row loop and, for "multi", the loop
                         // over array elements, so only the first error is kept.
@@ -872,7 +871,7 @@ namespace lordaLix.RT.Library
             }
             catch (Exception e)
             {
-                AppManager.Timber.Log(TimberFramework.LogSeverity.ERROR, "[LDSE.FetchVMResponseFromDb]Exception " + e.Message);
+                AppManager.Timber.Log(LogSeverity.ERROR, "[LDSE.FetchVMResponseFromDb]Exception " + e.Message);
                 throw e;
             }
         }
@@ -918,15 +917,15 @@ namespace lordaLix.RT.Library
                         }
                         catch (Exception ex)
                         {
-                            AppManager.Timber.Log(TimberFramework.LogSeverity.WARN, "[LDSE.AddPropertiesAsParams] : " + ex.Message);
+                            AppManager.Timber.Log(LogSeverity.WARN, "[LDSE.AddPropertiesAsParams] : " + ex.Message);
                         }
                     }
                 }
-                AppManager.Timber.Log(TimberFramework.LogSeverity.INFO, "[LDSE.AddPropertiesAsParams]ExecutingQuery=" + ExecutingQuery);
+                AppManager.Timber.Log(LogSeverity.INFO, "[LDSE.AddPropertiesAsParams]ExecutingQuery=" + ExecutingQuery);
             }
             catch (Exception e)
             {
-                AppManager.Timber.Log(TimberFramework.LogSeverity.ERROR, "[LDSE.AddPropertiesAsParams]Exception " + e.Message);
+                AppManager.Timber.Log(LogSeverity.ERROR, "[LDSE.AddPropertiesAsParams]Exception " + e.Message);
                 throw e;
             }
         }
@@ -967,13 +966,13 @@ namespace lordaLix.RT.Library
                     }
                     catch (Exception ex)
                     {
-                        AppManager.Timber.Log(TimberFramework.LogSeverity.ERROR, "[LDSE.AddDictionaryAsParams] Exception ", ex);
+                        AppManager.Timber.Log(LogSeverity.ERROR, "[LDSE.AddDictionaryAsParams] Exception ", ex);
                     }
                 }
             }
             catch (Exception e)
             {
-                AppManager.Timber.Log(TimberFramework.LogSeverity.ERROR, "[LDSE.AddDictionaryAsParams] Exception ", e);
+                AppManager.Timber.Log(LogSeverity.ERROR, "[LDSE.AddDictionaryAsParams] Exception ", e);
                 throw e;
             }
         }
@@ -1030,7 +1029,7 @@ namespace lordaLix.RT.Library
             }
             catch (Exception ex)
             {
-                AppManager.Timber.Log(TimberFramework.LogSeverity.ERROR, "[LDSE.GetControlBTMaps] Exception ", ex);
+                AppManager.Timber.Log(LogSeverity.ERROR, "[LDSE.GetControlBTMaps] Exception ", ex);
                 throw ex;
             }
         }
@@ -1084,7 +1083,7 @@ namespace lordaLix.RT.Library
             }
             catch (Exception e)
             {
-                AppManager.Timber.Log(TimberFramework.LogSeverity.ERROR, "[LDSE.BindContext] Exception ", e);
+                AppManager.Timber.Log(LogSeverity.ERROR, "[LDSE.BindContext] Exception ", e);
                 throw e;
             }
         }
@@ -1117,7 +1116,7 @@ namespace lordaLix.RT.Library
             }
             catch (Exception e)
             {
-                AppManager.Timber.Log(TimberFramework.LogSeverity.ERROR, "[LocalDBServiceExecutor.CustomReplace] Exception=", e);
+                AppManager.Timber.Log(LogSeverity.ERROR, "[LocalDBServiceExecutor.CustomReplace] Exception=", e);
             }
             return srcText;
         }
@@ -1172,7 +1171,7 @@ namespace lordaLix.RT.Library
             }
             catch (Exception e)
             {
-                AppManager.Timber.Log(TimberFramework.LogSeverity.ERROR, "[LocalDBServiceExecutor.GetQueryMetaData] Exception=", e);
+                AppManager.Timber.Log(LogSeverity.ERROR, "[LocalDBServiceExecutor.GetQueryMetaData] Exception=", e);
                 throw e;
             }
             // The list returned is the same instance that was passed in.
