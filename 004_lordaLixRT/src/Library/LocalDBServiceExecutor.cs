@@ -1090,10 +1090,10 @@ namespace lordaLix.RT.Library
 
         /// <summary>
         /// Replaces every occurrence of toFind in srcText, case-insensitively unless matchCase is
-        /// set, or only the first occurrence when replace0nce is set. It is used only to build the
+        /// set, or only the first occurrence when replaceOnce is set. It is used only to build the
         /// logging copy of a query.
         /// </summary>
-        private static string CustomReplace(string srcText, string toFind, string toReplace, bool matchCase, bool replace0nce)
+        private static string CustomReplace(string srcText, string toFind, string toReplace, bool matchCase, bool replaceOnce)
         {
             try
             {
@@ -1110,7 +1110,7 @@ namespace lordaLix.RT.Library
                     {
                         srcText = srcText.Remove(pos, toFind.Length);
                         srcText = srcText.Insert(pos, toReplace);
-                        if (replace0nce) break;
+                        if (replaceOnce) break;
                     }
                 });
             }

@@ -190,12 +190,12 @@ namespace lordaLix.RT.Library
                                     if (Value != null)
                                     {
                                         if (Value.GetType() == typeof(string))
-                                            ExecutingQuery = CustomReplace(ExecutingQuery, paramName, "'" + Value?.ToString() + "'", matchCase: false, replace0nce: false);
+                                            ExecutingQuery = CustomReplace(ExecutingQuery, paramName, "'" + Value?.ToString() + "'", matchCase: false, replaceOnce: false);
                                         else
-                                            ExecutingQuery = CustomReplace(ExecutingQuery, paramName, "'" + Value?.ToString() + "'", matchCase: false, replace0nce: false);
+                                            ExecutingQuery = CustomReplace(ExecutingQuery, paramName, "'" + Value?.ToString() + "'", matchCase: false, replaceOnce: false);
                                     }
                                     else
-                                        ExecutingQuery = CustomReplace(ExecutingQuery, paramName, "'NULL'", matchCase: false, replace0nce: false);
+                                        ExecutingQuery = CustomReplace(ExecutingQuery, paramName, "'NULL'", matchCase: false, replaceOnce: false);
                                 }
                                 catch (Exception ex) { AppManager.Timber.Log(LogSeverity.WARN, "[SyncHelper][AddPropertiesAsParams] : " + ex.Message); }
 
@@ -563,12 +563,12 @@ namespace lordaLix.RT.Library
                         if (Value != null)
                         {
                             if (Value.GetType() == typeof(string))
-                                ExecutingQuery = CustomReplace(ExecutingQuery, paramName, "'" + Value?.ToString() + "'", matchCase: false, replace0nce: false);
+                                ExecutingQuery = CustomReplace(ExecutingQuery, paramName, "'" + Value?.ToString() + "'", matchCase: false, replaceOnce: false);
                             else
-                                ExecutingQuery = CustomReplace(ExecutingQuery, paramName, "'" + Value?.ToString() + "'", matchCase: false, replace0nce: false);
+                                ExecutingQuery = CustomReplace(ExecutingQuery, paramName, "'" + Value?.ToString() + "'", matchCase: false, replaceOnce: false);
                         }
                         else
-                            ExecutingQuery = CustomReplace(ExecutingQuery, paramName, "'NULL'", matchCase: false, replace0nce: false);
+                            ExecutingQuery = CustomReplace(ExecutingQuery, paramName, "'NULL'", matchCase: false, replaceOnce: false);
                     }
                     catch (Exception ex) { AppManager.Timber.Log(LogSeverity.ERROR, "[LocalDBHelper][AddPropertiesAsParams] : " + ex.Message); }
                 }
@@ -584,7 +584,7 @@ namespace lordaLix.RT.Library
         /// Replaces each occurrence of toFind in srcText. The match ignores case unless matchCase
         /// is true.
         /// </summary>
-        private static string CustomReplace(string srcText, string toFind, string toReplace, bool matchCase, bool replace0nce)
+        private static string CustomReplace(string srcText, string toFind, string toReplace, bool matchCase, bool replaceOnce)
         {
             try
             {
@@ -606,7 +606,7 @@ namespace lordaLix.RT.Library
                         // For example, "a=@p or b=@P" with "@p" replaced by "'7'" gives "a='7' or
                         // b='7'".
                         startIndex = pos + toReplace.Length;
-                        if (replace0nce)
+                        if (replaceOnce)
                             break;
                     }
                     else
