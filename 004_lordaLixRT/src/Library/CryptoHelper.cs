@@ -15,7 +15,7 @@ namespace lordaLix.RT.Library
         /// Input is Base64 text. The key must be 32 bytes and the IV 16 bytes to fit the sizes set
         /// below.
         /// </summary>
-        public static string Sym_Decryption(string Data_ToEncrypt, byte[] key, byte[] iv)
+        public static string Sym_Decryption(string Data_ToDecrypt, byte[] key, byte[] iv)
         {
             byte[] bytes = null;
 
@@ -23,7 +23,7 @@ namespace lordaLix.RT.Library
             {
                 if (key != null && iv != null)
                 {
-                    var textBytes = Convert.FromBase64String(Data_ToEncrypt);
+                    var textBytes = Convert.FromBase64String(Data_ToDecrypt);
 
                     AesCryptoServiceProvider myAES = new AesCryptoServiceProvider();
                     myAES.BlockSize = 128;
