@@ -30,7 +30,7 @@ namespace lordaLix.RT
         }
 
         //for simple collection (just have id)
-        public virtual VMBase CreateInstance(string name1, int id)
+        public virtual VMBase CreateInstance(string name, int id)
         {
             return null;
         }
