@@ -230,10 +230,10 @@ namespace lordaLix.RT
                             String min = String.Empty;
                             String sec = String.Empty;
 
-                            // p1 tracks whether all five date parts are present and p2 whether all
+                            // hasDateParts tracks whether all five date parts are present and p2 whether all
                             // five time parts are. Any missing part leaves the matching preference
                             // untouched rather than partly built.
-                            bool p1 = true;
+                            bool hasDateParts = true;
                             bool p2 = true;
 
                             JObject UserPrefArray = (JObject)parsedChildObject.GetValue("userpref", StringComparison.OrdinalIgnoreCase);
@@ -245,7 +245,7 @@ namespace lordaLix.RT
                             }
                             else
                             {
-                                p1 = false;
+                                hasDateParts = false;
                             }
 
                             if (UserPrefArray.GetValue("DateSeptr", StringComparison.OrdinalIgnoreCase) != null &&
@@ -255,7 +255,7 @@ namespace lordaLix.RT
                             }
                             else
                             {
-                                p1 = false;
+                                hasDateParts = false;
                             }
 
                             if (UserPrefArray.GetValue("DayStyle", StringComparison.OrdinalIgnoreCase) != null &&
@@ -265,7 +265,7 @@ namespace lordaLix.RT
                             }
                             else
                             {
-                                p1 = false;
+                                hasDateParts = false;
                             }
 
                             if (UserPrefArray.GetValue("MonthStyle", StringComparison.OrdinalIgnoreCase) != null &&
@@ -275,7 +275,7 @@ namespace lordaLix.RT
                             }
                             else
                             {
-                                p1 = false;
+                                hasDateParts = false;
                             }
 
                             if (UserPrefArray.GetValue("YearStyle", StringComparison.OrdinalIgnoreCase) != null &&
@@ -285,7 +285,7 @@ namespace lordaLix.RT
                             }
                             else
                             {
-                                p1 = false;
+                                hasDateParts = false;
                             }
 
                             if (UserPrefArray.GetValue("TimeFmt", StringComparison.OrdinalIgnoreCase) != null &&
@@ -338,7 +338,7 @@ namespace lordaLix.RT
                                 p2 = false;
                             }
                             // Processing of Date
-                            if (p1)
+                            if (hasDateParts)
                             {
                                 // The order of the replacements matters because each later step
                                 // also rewrites letters put in by an earlier one. Example: DateFmt
@@ -369,7 +369,7 @@ namespace lordaLix.RT
                                 AppManager.GetAppManager().GetUserPreferences().Pref_Time = tm;
                             }
                             // Processing of Date & Time
-                            if (p1 & p2)
+                            if (hasDateParts & p2)
                             {
                                 AppManager.GetAppManager().GetUserPreferences().Pref_DateTime = dt + " " + tm;
                             }
@@ -1041,7 +1041,7 @@ namespace lordaLix.RT
                             String min = String.Empty;
                             String sec = String.Empty;
 
-                            bool p1 = true;
+                            bool hasDateParts = true;
                             bool p2 = true;
 
                             JObject UserPrefArray = (JObject)parsedChildObject.GetValue("userpref", StringComparison.OrdinalIgnoreCase);
@@ -1053,7 +1053,7 @@ namespace lordaLix.RT
                             }
                             else
                             {
-                                p1 = false;
+                                hasDateParts = false;
                             }
 
                             if (UserPrefArray.GetValue("DateSeptr", StringComparison.OrdinalIgnoreCase) != null &&
@@ -1063,7 +1063,7 @@ namespace lordaLix.RT
                             }
                             else
                             {
-                                p1 = false;
+                                hasDateParts = false;
                             }
 
                             if (UserPrefArray.GetValue("DayStyle", StringComparison.OrdinalIgnoreCase) != null &&
@@ -1073,7 +1073,7 @@ namespace lordaLix.RT
                             }
                             else
                             {
-                                p1 = false;
+                                hasDateParts = false;
                             }
 
                             if (UserPrefArray.GetValue("MonthStyle", StringComparison.OrdinalIgnoreCase) != null &&
@@ -1083,7 +1083,7 @@ namespace lordaLix.RT
                             }
                             else
                             {
-                                p1 = false;
+                                hasDateParts = false;
                             }
 
                             if (UserPrefArray.GetValue("YearStyle", StringComparison.OrdinalIgnoreCase) != null &&
@@ -1093,7 +1093,7 @@ namespace lordaLix.RT
                             }
                             else
                             {
-                                p1 = false;
+                                hasDateParts = false;
                             }
 
                             if (UserPrefArray.GetValue("TimeFmt", StringComparison.OrdinalIgnoreCase) != null &&
@@ -1146,7 +1146,7 @@ namespace lordaLix.RT
                                 p2 = false;
                             }
                             // Processing of Date
-                            if (p1)
+                            if (hasDateParts)
                             {
                                 dt = dt.Replace("/", dt_sep.Trim());
                                 dt = dt.Replace("d", dt_day.Trim());
@@ -1164,7 +1164,7 @@ namespace lordaLix.RT
                                 AppManager.GetAppManager().GetUserPreferences().Pref_Time = tm;
                             }
                             // Processing of Date & Time
-                            if (p1 & p2)
+                            if (hasDateParts & p2)
                             {
                                 AppManager.GetAppManager().GetUserPreferences().Pref_DateTime = dt + " " + tm;
                             }
