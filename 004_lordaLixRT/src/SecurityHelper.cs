@@ -230,11 +230,11 @@ namespace lordaLix.RT
                             String min = String.Empty;
                             String sec = String.Empty;
 
-                            // hasDateParts tracks whether all five date parts are present and p2 whether all
+                            // hasDateParts tracks whether all five date parts are present and hasTimeParts whether all
                             // five time parts are. Any missing part leaves the matching preference
                             // untouched rather than partly built.
                             bool hasDateParts = true;
-                            bool p2 = true;
+                            bool hasTimeParts = true;
 
                             JObject UserPrefArray = (JObject)parsedChildObject.GetValue("userpref", StringComparison.OrdinalIgnoreCase);
 
@@ -295,7 +295,7 @@ namespace lordaLix.RT
                             }
                             else
                             {
-                                p2 = false;
+                                hasTimeParts = false;
                             }
 
                             if (UserPrefArray.GetValue("TimeSeptr", StringComparison.OrdinalIgnoreCase) != null &&
@@ -305,7 +305,7 @@ namespace lordaLix.RT
                             }
                             else
                             {
-                                p2 = false;
+                                hasTimeParts = false;
                             }
 
                             if (UserPrefArray.GetValue("HourStyle", StringComparison.OrdinalIgnoreCase) != null &&
@@ -315,7 +315,7 @@ namespace lordaLix.RT
                             }
                             else
                             {
-                                p2 = false;
+                                hasTimeParts = false;
                             }
 
                             if (UserPrefArray.GetValue("MinuteStyle", StringComparison.OrdinalIgnoreCase) != null &&
@@ -325,7 +325,7 @@ namespace lordaLix.RT
                             }
                             else
                             {
-                                p2 = false;
+                                hasTimeParts = false;
                             }
 
                             if (UserPrefArray.GetValue("SecondStyle", StringComparison.OrdinalIgnoreCase) != null &&
@@ -335,7 +335,7 @@ namespace lordaLix.RT
                             }
                             else
                             {
-                                p2 = false;
+                                hasTimeParts = false;
                             }
                             // Processing of Date
                             if (hasDateParts)
@@ -357,9 +357,9 @@ namespace lordaLix.RT
                             }
 
                             // Processing of Time
-                            if (p2)
+                            if (hasTimeParts)
                             {
-                                // TimeFmt is read only to decide p2. Its value is overwritten here
+                                // TimeFmt is read only to decide hasTimeParts. Its value is overwritten here
                                 // and the time pattern is built purely from the styles and
                                 // separator. Example: HourStyle "HH", TimeSeptr ":", MinuteStyle
                                 // "mm", SecondStyle "ss" gives "HH:mm:ss". The same separator is
@@ -369,7 +369,7 @@ namespace lordaLix.RT
                                 AppManager.GetAppManager().GetUserPreferences().Pref_Time = tm;
                             }
                             // Processing of Date & Time
-                            if (hasDateParts & p2)
+                            if (hasDateParts & hasTimeParts)
                             {
                                 AppManager.GetAppManager().GetUserPreferences().Pref_DateTime = dt + " " + tm;
                             }
@@ -1042,7 +1042,7 @@ namespace lordaLix.RT
                             String sec = String.Empty;
 
                             bool hasDateParts = true;
-                            bool p2 = true;
+                            bool hasTimeParts = true;
 
                             JObject UserPrefArray = (JObject)parsedChildObject.GetValue("userpref", StringComparison.OrdinalIgnoreCase);
 
@@ -1103,7 +1103,7 @@ namespace lordaLix.RT
                             }
                             else
                             {
-                                p2 = false;
+                                hasTimeParts = false;
                             }
 
                             if (UserPrefArray.GetValue("TimeSeptr", StringComparison.OrdinalIgnoreCase) != null &&
@@ -1113,7 +1113,7 @@ namespace lordaLix.RT
                             }
                             else
                             {
-                                p2 = false;
+                                hasTimeParts = false;
                             }
 
                             if (UserPrefArray.GetValue("HourStyle", StringComparison.OrdinalIgnoreCase) != null &&
@@ -1123,7 +1123,7 @@ namespace lordaLix.RT
                             }
                             else
                             {
-                                p2 = false;
+                                hasTimeParts = false;
                             }
 
                             if (UserPrefArray.GetValue("MinuteStyle", StringComparison.OrdinalIgnoreCase) != null &&
@@ -1133,7 +1133,7 @@ namespace lordaLix.RT
                             }
                             else
                             {
-                                p2 = false;
+                                hasTimeParts = false;
                             }
 
                             if (UserPrefArray.GetValue("SecondStyle", StringComparison.OrdinalIgnoreCase) != null &&
@@ -1143,7 +1143,7 @@ namespace lordaLix.RT
                             }
                             else
                             {
-                                p2 = false;
+                                hasTimeParts = false;
                             }
                             // Processing of Date
                             if (hasDateParts)
@@ -1157,14 +1157,14 @@ namespace lordaLix.RT
                             }
 
                             // Processing of Time
-                            if (p2)
+                            if (hasTimeParts)
                             {
                                 tm = hr.Trim() + tm_sep.Trim() + min.Trim() + tm_sep.Trim() + sec.Trim();
 
                                 AppManager.GetAppManager().GetUserPreferences().Pref_Time = tm;
                             }
                             // Processing of Date & Time
-                            if (hasDateParts & p2)
+                            if (hasDateParts & hasTimeParts)
                             {
                                 AppManager.GetAppManager().GetUserPreferences().Pref_DateTime = dt + " " + tm;
                             }
