@@ -236,102 +236,102 @@ namespace lordaLix.RT
                             bool hasDateParts = true;
                             bool hasTimeParts = true;
 
-                            JObject UserPrefArray = (JObject)parsedChildObject.GetValue("userpref", StringComparison.OrdinalIgnoreCase);
+                            JObject UserPref = (JObject)parsedChildObject.GetValue("userpref", StringComparison.OrdinalIgnoreCase);
 
-                            if (UserPrefArray.GetValue("DateFmt", StringComparison.OrdinalIgnoreCase) != null &&
-                                !string.IsNullOrEmpty(UserPrefArray.GetValue("DateFmt", StringComparison.OrdinalIgnoreCase).ToString()))
+                            if (UserPref.GetValue("DateFmt", StringComparison.OrdinalIgnoreCase) != null &&
+                                !string.IsNullOrEmpty(UserPref.GetValue("DateFmt", StringComparison.OrdinalIgnoreCase).ToString()))
                             {
-                                dt = UserPrefArray.GetValue("DateFmt", StringComparison.OrdinalIgnoreCase).ToString();
+                                dt = UserPref.GetValue("DateFmt", StringComparison.OrdinalIgnoreCase).ToString();
                             }
                             else
                             {
                                 hasDateParts = false;
                             }
 
-                            if (UserPrefArray.GetValue("DateSeptr", StringComparison.OrdinalIgnoreCase) != null &&
-                                !string.IsNullOrEmpty(UserPrefArray.GetValue("DateSeptr", StringComparison.OrdinalIgnoreCase).ToString()))
+                            if (UserPref.GetValue("DateSeptr", StringComparison.OrdinalIgnoreCase) != null &&
+                                !string.IsNullOrEmpty(UserPref.GetValue("DateSeptr", StringComparison.OrdinalIgnoreCase).ToString()))
                             {
-                                dt_sep = UserPrefArray.GetValue("DateSeptr", StringComparison.OrdinalIgnoreCase).ToString();
+                                dt_sep = UserPref.GetValue("DateSeptr", StringComparison.OrdinalIgnoreCase).ToString();
                             }
                             else
                             {
                                 hasDateParts = false;
                             }
 
-                            if (UserPrefArray.GetValue("DayStyle", StringComparison.OrdinalIgnoreCase) != null &&
-                                !string.IsNullOrEmpty(UserPrefArray.GetValue("DayStyle", StringComparison.OrdinalIgnoreCase).ToString()))
+                            if (UserPref.GetValue("DayStyle", StringComparison.OrdinalIgnoreCase) != null &&
+                                !string.IsNullOrEmpty(UserPref.GetValue("DayStyle", StringComparison.OrdinalIgnoreCase).ToString()))
                             {
-                                dt_day = UserPrefArray.GetValue("DayStyle", StringComparison.OrdinalIgnoreCase).ToString();
+                                dt_day = UserPref.GetValue("DayStyle", StringComparison.OrdinalIgnoreCase).ToString();
                             }
                             else
                             {
                                 hasDateParts = false;
                             }
 
-                            if (UserPrefArray.GetValue("MonthStyle", StringComparison.OrdinalIgnoreCase) != null &&
-                                !string.IsNullOrEmpty(UserPrefArray.GetValue("MonthStyle", StringComparison.OrdinalIgnoreCase).ToString()))
+                            if (UserPref.GetValue("MonthStyle", StringComparison.OrdinalIgnoreCase) != null &&
+                                !string.IsNullOrEmpty(UserPref.GetValue("MonthStyle", StringComparison.OrdinalIgnoreCase).ToString()))
                             {
-                                dt_month = UserPrefArray.GetValue("MonthStyle", StringComparison.OrdinalIgnoreCase).ToString();
+                                dt_month = UserPref.GetValue("MonthStyle", StringComparison.OrdinalIgnoreCase).ToString();
                             }
                             else
                             {
                                 hasDateParts = false;
                             }
 
-                            if (UserPrefArray.GetValue("YearStyle", StringComparison.OrdinalIgnoreCase) != null &&
-                                !string.IsNullOrEmpty(UserPrefArray.GetValue("YearStyle", StringComparison.OrdinalIgnoreCase).ToString()))
+                            if (UserPref.GetValue("YearStyle", StringComparison.OrdinalIgnoreCase) != null &&
+                                !string.IsNullOrEmpty(UserPref.GetValue("YearStyle", StringComparison.OrdinalIgnoreCase).ToString()))
                             {
-                                dt_year = UserPrefArray.GetValue("YearStyle", StringComparison.OrdinalIgnoreCase).ToString();
+                                dt_year = UserPref.GetValue("YearStyle", StringComparison.OrdinalIgnoreCase).ToString();
                             }
                             else
                             {
                                 hasDateParts = false;
                             }
 
-                            if (UserPrefArray.GetValue("TimeFmt", StringComparison.OrdinalIgnoreCase) != null &&
-                                !string.IsNullOrEmpty(UserPrefArray.GetValue("TimeFmt", StringComparison.OrdinalIgnoreCase).ToString()))
+                            if (UserPref.GetValue("TimeFmt", StringComparison.OrdinalIgnoreCase) != null &&
+                                !string.IsNullOrEmpty(UserPref.GetValue("TimeFmt", StringComparison.OrdinalIgnoreCase).ToString()))
                             {
-                                tm = UserPrefArray.GetValue("TimeFmt", StringComparison.OrdinalIgnoreCase).ToString();
+                                tm = UserPref.GetValue("TimeFmt", StringComparison.OrdinalIgnoreCase).ToString();
                             }
                             else
                             {
                                 hasTimeParts = false;
                             }
 
-                            if (UserPrefArray.GetValue("TimeSeptr", StringComparison.OrdinalIgnoreCase) != null &&
-                                !string.IsNullOrEmpty(UserPrefArray.GetValue("TimeSeptr", StringComparison.OrdinalIgnoreCase).ToString()))
+                            if (UserPref.GetValue("TimeSeptr", StringComparison.OrdinalIgnoreCase) != null &&
+                                !string.IsNullOrEmpty(UserPref.GetValue("TimeSeptr", StringComparison.OrdinalIgnoreCase).ToString()))
                             {
-                                tm_sep = UserPrefArray.GetValue("TimeSeptr", StringComparison.OrdinalIgnoreCase).ToString();
+                                tm_sep = UserPref.GetValue("TimeSeptr", StringComparison.OrdinalIgnoreCase).ToString();
                             }
                             else
                             {
                                 hasTimeParts = false;
                             }
 
-                            if (UserPrefArray.GetValue("HourStyle", StringComparison.OrdinalIgnoreCase) != null &&
-                                !string.IsNullOrEmpty(UserPrefArray.GetValue("HourStyle", StringComparison.OrdinalIgnoreCase).ToString()))
+                            if (UserPref.GetValue("HourStyle", StringComparison.OrdinalIgnoreCase) != null &&
+                                !string.IsNullOrEmpty(UserPref.GetValue("HourStyle", StringComparison.OrdinalIgnoreCase).ToString()))
                             {
-                                hr = UserPrefArray.GetValue("HourStyle", StringComparison.OrdinalIgnoreCase).ToString();
+                                hr = UserPref.GetValue("HourStyle", StringComparison.OrdinalIgnoreCase).ToString();
                             }
                             else
                             {
                                 hasTimeParts = false;
                             }
 
-                            if (UserPrefArray.GetValue("MinuteStyle", StringComparison.OrdinalIgnoreCase) != null &&
-                                !string.IsNullOrEmpty(UserPrefArray.GetValue("MinuteStyle", StringComparison.OrdinalIgnoreCase).ToString()))
+                            if (UserPref.GetValue("MinuteStyle", StringComparison.OrdinalIgnoreCase) != null &&
+                                !string.IsNullOrEmpty(UserPref.GetValue("MinuteStyle", StringComparison.OrdinalIgnoreCase).ToString()))
                             {
-                                min = UserPrefArray.GetValue("MinuteStyle", StringComparison.OrdinalIgnoreCase).ToString();
+                                min = UserPref.GetValue("MinuteStyle", StringComparison.OrdinalIgnoreCase).ToString();
                             }
                             else
                             {
                                 hasTimeParts = false;
                             }
 
-                            if (UserPrefArray.GetValue("SecondStyle", StringComparison.OrdinalIgnoreCase) != null &&
-                                !string.IsNullOrEmpty(UserPrefArray.GetValue("SecondStyle", StringComparison.OrdinalIgnoreCase).ToString()))
+                            if (UserPref.GetValue("SecondStyle", StringComparison.OrdinalIgnoreCase) != null &&
+                                !string.IsNullOrEmpty(UserPref.GetValue("SecondStyle", StringComparison.OrdinalIgnoreCase).ToString()))
                             {
-                                sec = UserPrefArray.GetValue("SecondStyle", StringComparison.OrdinalIgnoreCase).ToString();
+                                sec = UserPref.GetValue("SecondStyle", StringComparison.OrdinalIgnoreCase).ToString();
                             }
                             else
                             {
@@ -1044,102 +1044,102 @@ namespace lordaLix.RT
                             bool hasDateParts = true;
                             bool hasTimeParts = true;
 
-                            JObject UserPrefArray = (JObject)parsedChildObject.GetValue("userpref", StringComparison.OrdinalIgnoreCase);
+                            JObject UserPref = (JObject)parsedChildObject.GetValue("userpref", StringComparison.OrdinalIgnoreCase);
 
-                            if (UserPrefArray.GetValue("DateFmt", StringComparison.OrdinalIgnoreCase) != null &&
-                                !string.IsNullOrEmpty(UserPrefArray.GetValue("DateFmt", StringComparison.OrdinalIgnoreCase).ToString()))
+                            if (UserPref.GetValue("DateFmt", StringComparison.OrdinalIgnoreCase) != null &&
+                                !string.IsNullOrEmpty(UserPref.GetValue("DateFmt", StringComparison.OrdinalIgnoreCase).ToString()))
                             {
-                                dt = UserPrefArray.GetValue("DateFmt", StringComparison.OrdinalIgnoreCase).ToString();
+                                dt = UserPref.GetValue("DateFmt", StringComparison.OrdinalIgnoreCase).ToString();
                             }
                             else
                             {
                                 hasDateParts = false;
                             }
 
-                            if (UserPrefArray.GetValue("DateSeptr", StringComparison.OrdinalIgnoreCase) != null &&
-                                !string.IsNullOrEmpty(UserPrefArray.GetValue("DateSeptr", StringComparison.OrdinalIgnoreCase).ToString()))
+                            if (UserPref.GetValue("DateSeptr", StringComparison.OrdinalIgnoreCase) != null &&
+                                !string.IsNullOrEmpty(UserPref.GetValue("DateSeptr", StringComparison.OrdinalIgnoreCase).ToString()))
                             {
-                                dt_sep = UserPrefArray.GetValue("DateSeptr", StringComparison.OrdinalIgnoreCase).ToString();
+                                dt_sep = UserPref.GetValue("DateSeptr", StringComparison.OrdinalIgnoreCase).ToString();
                             }
                             else
                             {
                                 hasDateParts = false;
                             }
 
-                            if (UserPrefArray.GetValue("DayStyle", StringComparison.OrdinalIgnoreCase) != null &&
-                                !string.IsNullOrEmpty(UserPrefArray.GetValue("DayStyle", StringComparison.OrdinalIgnoreCase).ToString()))
+                            if (UserPref.GetValue("DayStyle", StringComparison.OrdinalIgnoreCase) != null &&
+                                !string.IsNullOrEmpty(UserPref.GetValue("DayStyle", StringComparison.OrdinalIgnoreCase).ToString()))
                             {
-                                dt_day = UserPrefArray.GetValue("DayStyle", StringComparison.OrdinalIgnoreCase).ToString();
+                                dt_day = UserPref.GetValue("DayStyle", StringComparison.OrdinalIgnoreCase).ToString();
                             }
                             else
                             {
                                 hasDateParts = false;
                             }
 
-                            if (UserPrefArray.GetValue("MonthStyle", StringComparison.OrdinalIgnoreCase) != null &&
-                                !string.IsNullOrEmpty(UserPrefArray.GetValue("MonthStyle", StringComparison.OrdinalIgnoreCase).ToString()))
+                            if (UserPref.GetValue("MonthStyle", StringComparison.OrdinalIgnoreCase) != null &&
+                                !string.IsNullOrEmpty(UserPref.GetValue("MonthStyle", StringComparison.OrdinalIgnoreCase).ToString()))
                             {
-                                dt_month = UserPrefArray.GetValue("MonthStyle", StringComparison.OrdinalIgnoreCase).ToString();
+                                dt_month = UserPref.GetValue("MonthStyle", StringComparison.OrdinalIgnoreCase).ToString();
                             }
                             else
                             {
                                 hasDateParts = false;
                             }
 
-                            if (UserPrefArray.GetValue("YearStyle", StringComparison.OrdinalIgnoreCase) != null &&
-                                !string.IsNullOrEmpty(UserPrefArray.GetValue("YearStyle", StringComparison.OrdinalIgnoreCase).ToString()))
+                            if (UserPref.GetValue("YearStyle", StringComparison.OrdinalIgnoreCase) != null &&
+                                !string.IsNullOrEmpty(UserPref.GetValue("YearStyle", StringComparison.OrdinalIgnoreCase).ToString()))
                             {
-                                dt_year = UserPrefArray.GetValue("YearStyle", StringComparison.OrdinalIgnoreCase).ToString();
+                                dt_year = UserPref.GetValue("YearStyle", StringComparison.OrdinalIgnoreCase).ToString();
                             }
                             else
                             {
                                 hasDateParts = false;
                             }
 
-                            if (UserPrefArray.GetValue("TimeFmt", StringComparison.OrdinalIgnoreCase) != null &&
-                                !string.IsNullOrEmpty(UserPrefArray.GetValue("TimeFmt", StringComparison.OrdinalIgnoreCase).ToString()))
+                            if (UserPref.GetValue("TimeFmt", StringComparison.OrdinalIgnoreCase) != null &&
+                                !string.IsNullOrEmpty(UserPref.GetValue("TimeFmt", StringComparison.OrdinalIgnoreCase).ToString()))
                             {
-                                tm = UserPrefArray.GetValue("TimeFmt", StringComparison.OrdinalIgnoreCase).ToString();
+                                tm = UserPref.GetValue("TimeFmt", StringComparison.OrdinalIgnoreCase).ToString();
                             }
                             else
                             {
                                 hasTimeParts = false;
                             }
 
-                            if (UserPrefArray.GetValue("TimeSeptr", StringComparison.OrdinalIgnoreCase) != null &&
-                                !string.IsNullOrEmpty(UserPrefArray.GetValue("TimeSeptr", StringComparison.OrdinalIgnoreCase).ToString()))
+                            if (UserPref.GetValue("TimeSeptr", StringComparison.OrdinalIgnoreCase) != null &&
+                                !string.IsNullOrEmpty(UserPref.GetValue("TimeSeptr", StringComparison.OrdinalIgnoreCase).ToString()))
                             {
-                                tm_sep = UserPrefArray.GetValue("TimeSeptr", StringComparison.OrdinalIgnoreCase).ToString();
+                                tm_sep = UserPref.GetValue("TimeSeptr", StringComparison.OrdinalIgnoreCase).ToString();
                             }
                             else
                             {
                                 hasTimeParts = false;
                             }
 
-                            if (UserPrefArray.GetValue("HourStyle", StringComparison.OrdinalIgnoreCase) != null &&
-                                !string.IsNullOrEmpty(UserPrefArray.GetValue("HourStyle", StringComparison.OrdinalIgnoreCase).ToString()))
+                            if (UserPref.GetValue("HourStyle", StringComparison.OrdinalIgnoreCase) != null &&
+                                !string.IsNullOrEmpty(UserPref.GetValue("HourStyle", StringComparison.OrdinalIgnoreCase).ToString()))
                             {
-                                hr = UserPrefArray.GetValue("HourStyle", StringComparison.OrdinalIgnoreCase).ToString();
+                                hr = UserPref.GetValue("HourStyle", StringComparison.OrdinalIgnoreCase).ToString();
                             }
                             else
                             {
                                 hasTimeParts = false;
                             }
 
-                            if (UserPrefArray.GetValue("MinuteStyle", StringComparison.OrdinalIgnoreCase) != null &&
-                                !string.IsNullOrEmpty(UserPrefArray.GetValue("MinuteStyle", StringComparison.OrdinalIgnoreCase).ToString()))
+                            if (UserPref.GetValue("MinuteStyle", StringComparison.OrdinalIgnoreCase) != null &&
+                                !string.IsNullOrEmpty(UserPref.GetValue("MinuteStyle", StringComparison.OrdinalIgnoreCase).ToString()))
                             {
-                                min = UserPrefArray.GetValue("MinuteStyle", StringComparison.OrdinalIgnoreCase).ToString();
+                                min = UserPref.GetValue("MinuteStyle", StringComparison.OrdinalIgnoreCase).ToString();
                             }
                             else
                             {
                                 hasTimeParts = false;
                             }
 
-                            if (UserPrefArray.GetValue("SecondStyle", StringComparison.OrdinalIgnoreCase) != null &&
-                                !string.IsNullOrEmpty(UserPrefArray.GetValue("SecondStyle", StringComparison.OrdinalIgnoreCase).ToString()))
+                            if (UserPref.GetValue("SecondStyle", StringComparison.OrdinalIgnoreCase) != null &&
+                                !string.IsNullOrEmpty(UserPref.GetValue("SecondStyle", StringComparison.OrdinalIgnoreCase).ToString()))
                             {
-                                sec = UserPrefArray.GetValue("SecondStyle", StringComparison.OrdinalIgnoreCase).ToString();
+                                sec = UserPref.GetValue("SecondStyle", StringComparison.OrdinalIgnoreCase).ToString();
                             }
                             else
                             {
