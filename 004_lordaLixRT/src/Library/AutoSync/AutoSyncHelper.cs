@@ -159,14 +159,14 @@ namespace lordaLix.RT.Library.AutoSync
                                 if (!string.IsNullOrEmpty (TerminalActions [TaskName].geolocationtask))
                                 {
                                     System.Collections.Generic.Dictionary<string, object> Additional_Inputs = new System.Collections.Generic.Dictionary<string, object>();
-                                    Metadata tmpmeta1 = new Metadata ();
+                                    Metadata geoMeta = new Metadata ();
 
-                                    tmpmeta1.Component = TaskMetadata.Component;
-                                    tmpmeta1.Activity = TaskMetadata.Activity;
-                                    tmpmeta1.Ilbo = TaskMetadata.Ilbo;
-                                    tmpmeta1.Task = TerminalActions [TaskName].geolocationtask;
-                                    tmpmeta1.Service = TaskMetadata.Service;
-                                    tmpmeta1.Task_Type = TaskMetadata.Task_Type;
+                                    geoMeta.Component = TaskMetadata.Component;
+                                    geoMeta.Activity = TaskMetadata.Activity;
+                                    geoMeta.Ilbo = TaskMetadata.Ilbo;
+                                    geoMeta.Task = TerminalActions [TaskName].geolocationtask;
+                                    geoMeta.Service = TaskMetadata.Service;
+                                    geoMeta.Task_Type = TaskMetadata.Task_Type;
 
                                     try
                                     {
@@ -180,7 +180,7 @@ namespace lordaLix.RT.Library.AutoSync
                                         Additional_Inputs["trigger_task"] = TaskName;
 
                                         AppManager.Timber?.Log (LogSeverity.DEBUG, "[AutoSyncHelper]TrySync-geolocation Task RequestJson = " + RequestJson);
-                                        await LocalDBServiceExecutor.ExecuteOnDBAsync (RequestJson, tmpmeta1, Additional_Inputs, true);
+                                        await LocalDBServiceExecutor.ExecuteOnDBAsync (RequestJson, geoMeta, Additional_Inputs, true);
                                     }
                                     catch (Exception ex)
                                     {
@@ -671,12 +671,12 @@ namespace lordaLix.RT.Library.AutoSync
                     {
                         /*Image Updation Standard Request Service updation to SyncStatus Table FET_TOP*/
                         if (isImgRequestJson) {
-                            Metadata tmpmeta1 = new Metadata();
+                            Metadata uploadMeta = new Metadata();
                         
-                            tmpmeta1.Service = Status.service;
-                            tmpmeta1.Task = TerminalActions[Status.terminal_action].uploadtaskref;
-                            tmpmeta1.Task_Type = AppConstants.STANDARD_TASK;
-                            tmpmeta1.Component = Status.component;
+                            uploadMeta.Service = Status.service;
+                            uploadMeta.Task = TerminalActions[Status.terminal_action].uploadtaskref;
+                            uploadMeta.Task_Type = AppConstants.STANDARD_TASK;
+                            uploadMeta.Component = Status.component;
 
                             var AdditionalInputs = new System.Collections.Generic.Dictionary<string, object>();
                             AdditionalInputs.Add("autosync_guid", Status.tdlld_guid);
@@ -684,7 +684,7 @@ namespace lordaLix.RT.Library.AutoSync
                             // The upload request is rebuilt from the database after the images are
                             // handled, so it carries the file_ref_id values that attachment_upd
                             // wrote for each uploaded image.
-                            Status.request_json = await LocalDBServiceExecutor.ExecuteOnDBAsync("{}", tmpmeta1, AdditionalInputs, true);
+                            Status.request_json = await LocalDBServiceExecutor.ExecuteOnDBAsync("{}", uploadMeta, AdditionalInputs, true);
                             AppManager.Timber.Log (LogSeverity.DEBUG, "[AutoSyncHelper.Sync] UPD_SYNC_STATUS is updated via Img Attachment " + Status.request_json);
 
                             JObject objJson = JObject.Parse(Status.request_json);
