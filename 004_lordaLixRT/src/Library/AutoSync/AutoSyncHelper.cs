@@ -245,14 +245,14 @@ namespace lordaLix.RT.Library.AutoSync
                                 /*Image Attachment/Delete */
                                 if (!string.IsNullOrEmpty (TerminalActions [TaskName].attachment_ref))
                                 {
-                                    Metadata tmpmeta = new Metadata ();
+                                    Metadata attachmentMeta = new Metadata ();
 
-                                    tmpmeta.Component = TaskMetadata.Component;
-                                    tmpmeta.Activity = TaskMetadata.Activity;
-                                    tmpmeta.Ilbo = TaskMetadata.Ilbo;
-                                    tmpmeta.Task = TerminalActions [TaskName].attachment_ref;
-                                    tmpmeta.Service = AppConstants.SYNC_DEP_ATT;
-                                    tmpmeta.Task_Type = TaskMetadata.Task_Type;
+                                    attachmentMeta.Component = TaskMetadata.Component;
+                                    attachmentMeta.Activity = TaskMetadata.Activity;
+                                    attachmentMeta.Ilbo = TaskMetadata.Ilbo;
+                                    attachmentMeta.Task = TerminalActions [TaskName].attachment_ref;
+                                    attachmentMeta.Service = AppConstants.SYNC_DEP_ATT;
+                                    attachmentMeta.Task_Type = TaskMetadata.Task_Type;
 
                                     try
                                     {
@@ -263,7 +263,7 @@ namespace lordaLix.RT.Library.AutoSync
                                         Additional_Inputs ["autosync_guid"] = obj_AutoSyncConfirm_VM.autosync_guid;
                                         Additional_Inputs ["trigger_task"] = TaskName;
 
-                                        await LocalDBServiceExecutor.ExecuteOnDBAsync (obj_AutoAttachment_VM, tmpmeta.Task, tmpmeta.Component, Additional_Inputs);                                       
+                                        await LocalDBServiceExecutor.ExecuteOnDBAsync (obj_AutoAttachment_VM, attachmentMeta.Task, attachmentMeta.Component, Additional_Inputs);                                       
 
                                         foreach (AttachmentData attachment in obj_AutoAttachment_VM.ObserveColl_AutoAttachment_VM)
                                         {
@@ -290,7 +290,7 @@ namespace lordaLix.RT.Library.AutoSync
                                                 // attachment_ref and matches them by file_id.
                                                 attachment.b64data = string.Empty;
 
-                                                await LocalDBServiceExecutor.ExecuteOnDBAsync(status, "INS_SYNC_STATUS", tmpmeta.Component, null);
+                                                await LocalDBServiceExecutor.ExecuteOnDBAsync(status, "INS_SYNC_STATUS", attachmentMeta.Component, null);
                                                 //UPDATE
                                                 status.status = "1";
                                                 status.request_json= Newtonsoft.Json.JsonConvert.SerializeObject(attachment);
@@ -472,15 +472,15 @@ namespace lordaLix.RT.Library.AutoSync
 
                             if (fet_top.Sync_Status.Count > 0)
                             {
-                                Metadata tmpmeta = new Metadata ();
+                                Metadata attachmentMeta = new Metadata ();
 
-                                tmpmeta.Component = Status.component;
+                                attachmentMeta.Component = Status.component;
                                 // TerminalActions must already be loaded, and the row's
                                 // terminal_action must be a key. Otherwise the indexer throws and
                                 // the catch below logs it.
-                                tmpmeta.Task = TerminalActions [Status.terminal_action].attachment_ref;
-                                tmpmeta.Service = AppConstants.SYNC_DEP_ATT;
-                                tmpmeta.Task_Type = AppConstants.STANDARD_TASK;
+                                attachmentMeta.Task = TerminalActions [Status.terminal_action].attachment_ref;
+                                attachmentMeta.Service = AppConstants.SYNC_DEP_ATT;
+                                attachmentMeta.Task_Type = AppConstants.STANDARD_TASK;
 
                                 try
                                 {
@@ -491,7 +491,7 @@ namespace lordaLix.RT.Library.AutoSync
                                     Additional_Inputs ["autosync_guid"] = Status.tdlld_guid;
                                     Additional_Inputs ["trigger_task"] = Status.terminal_action;
 
-                                    await LocalDBServiceExecutor.ExecuteOnDBAsync (obj_AutoAttachment_VM, tmpmeta.Task, tmpmeta.Component, Additional_Inputs);
+                                    await LocalDBServiceExecutor.ExecuteOnDBAsync (obj_AutoAttachment_VM, attachmentMeta.Task, attachmentMeta.Component, Additional_Inputs);
                                     AppManager.Timber.Log (LogSeverity.DEBUG, "[AutoSyncHelper.Sync] Extracting Images from the Attachment Table");
                                 }
                                 catch (Exception ex)
