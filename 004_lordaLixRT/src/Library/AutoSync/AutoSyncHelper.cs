@@ -462,11 +462,11 @@ namespace lordaLix.RT.Library.AutoSync
                     {
                         if (!string.IsNullOrEmpty (Status.tdlld_guid))
                         {
-                            var PT1 = new Dictionary<string, object>();
-                            PT1.Add("tdlld_guid", Status.tdlld_guid);
-                            PT1.Add("trigger_task", Status.terminal_action);
+                            var DepImgInputs = new Dictionary<string, object>();
+                            DepImgInputs.Add("tdlld_guid", Status.tdlld_guid);
+                            DepImgInputs.Add("trigger_task", Status.terminal_action);
 
-                            await LocalDBServiceExecutor.ExecuteOnDBAsync (fet_top, "FET_DEP_IMG_REQ", component, PT1);
+                            await LocalDBServiceExecutor.ExecuteOnDBAsync (fet_top, "FET_DEP_IMG_REQ", component, DepImgInputs);
                             AppManager.Timber.Log (LogSeverity.DEBUG, "[AutoSyncHelper.Sync] Upload FET_DEP_IMG_REQ Count: " + fet_top.Sync_Status.Count);
 
 
