@@ -904,13 +904,13 @@ namespace lordaLix.RT.Library.AutoSync
                                     status.query_string = null;
                                     status.request_json = null;
 
-                                    System.Collections.Generic.Dictionary<string, object> PT = new System.Collections.Generic.Dictionary<string, object>();
-                                    PT.Add ("autosync_guid", status.tdlld_guid);
+                                    System.Collections.Generic.Dictionary<string, object> PurgeInputs = new System.Collections.Generic.Dictionary<string, object>();
+                                    PurgeInputs.Add ("autosync_guid", status.tdlld_guid);
 
                                     AppManager.Timber.Log (LogSeverity.DEBUG, "[AutoSyncHelper.ConfirmSync] Purge Task " + TerminalActions [SyncConfirm.GUID_out_list [iIndexStatus].terminal_action].purgetaskref + " For GUID " + status.tdlld_guid);
                                     // Purging runs before the status update, so a row is marked 3
                                     // only after its purge task has run for that guid.
-                                    await LocalDBServiceExecutor.ExecuteOnDBAsync (status, TerminalActions [SyncConfirm.GUID_out_list [iIndexStatus].terminal_action].purgetaskref, component, PT);
+                                    await LocalDBServiceExecutor.ExecuteOnDBAsync (status, TerminalActions [SyncConfirm.GUID_out_list [iIndexStatus].terminal_action].purgetaskref, component, PurgeInputs);
                                     await LocalDBServiceExecutor.ExecuteOnDBAsync (status, "UPD_SYNC_STATUS", component, null);
                                     AppManager.Timber.Log (LogSeverity.DEBUG, "[AutoSyncHelper.ConfirmSync] AutoSync Request Status Updated as 3 For GUID " + status.tdlld_guid);
                                 }
