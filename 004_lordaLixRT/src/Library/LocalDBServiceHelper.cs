@@ -108,8 +108,7 @@ namespace lordaLix.RT.Library
             try
             {
 
-                var Segment = SegmentEnumerator.Current;
-                return Segment.Key;
+                return SegmentEnumerator.Current.Key;
 
 
             }
