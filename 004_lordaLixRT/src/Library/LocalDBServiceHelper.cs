@@ -185,8 +185,7 @@ namespace lordaLix.RT.Library
             {
                 if (RequestObject.GetValue(Token, StringComparison.OrdinalIgnoreCase) is JArray)
                 {
-                    var Temp = (JArray)RequestObject.GetValue(Token, StringComparison.OrdinalIgnoreCase);
-                    Count = Temp.Count;
+                    Count = ((JArray)RequestObject.GetValue(Token, StringComparison.OrdinalIgnoreCase)).Count;
                 }
                 return Count;
             }
