@@ -416,8 +416,7 @@ namespace lordaLix.RT.Library
                             string URL = AppManager.SelectedServer.service_url + "/notificationservice/appid/" + AppManager.RNS_APP_ID + "/notifications/Device/messageNos";
                             AppManager.Timber.Log(LogSeverity.DEBUG, "[RNSHelper.Notify_Acknowledge] base64_FCMToken url = " + URL);
 
-                            var postData = Request;
-                            var data = Encoding.UTF8.GetBytes(postData);
+                            var data = Encoding.UTF8.GetBytes(Request);
                             AppManager.Timber?.Log(LogSeverity.DEBUG, "[ServiceExecutor.Execute] Request Payload = " + Request);
 
                             HttpWebRequest request = WebRequest.Create(new Uri(URL)) as HttpWebRequest;
