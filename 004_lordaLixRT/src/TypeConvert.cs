@@ -23,9 +23,7 @@ namespace lordaLix.RT
             if (string.IsNullOrEmpty(stringValue))
                 return null;
 
-            var dataBytes = Convert.FromBase64String(stringValue);
-
-            return dataBytes;
+            return Convert.FromBase64String(stringValue);
         }
 
         /// <summary>
