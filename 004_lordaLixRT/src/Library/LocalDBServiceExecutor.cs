@@ -566,8 +566,7 @@ namespace lordaLix.RT.Library
                         // executes nothing and raises no error.
                         if (currentQuery.Instance.Equals("multi", StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(currentQuery.Control))
                         {
-                            string ControlArray = currentQuery.Control;
-                            if (SVCHelper.SetTokenPointer(ControlArray, true))
+                            if (SVCHelper.SetTokenPointer(currentQuery.Control, true))
                             {
                                 // Each element's values are added before executing, so every row
                                 // runs with that element's fields. An empty array runs the query
