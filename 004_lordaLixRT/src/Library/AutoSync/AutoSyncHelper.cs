@@ -552,9 +552,7 @@ namespace lordaLix.RT.Library.AutoSync
                                                             // as one object.
                                                             UploadResponse = UploadResponse.Trim(new char[] { '[', ']' });
                                                             AppManager.Timber.Log (LogSeverity.DEBUG, "[AutoSyncHelper.Sync] Upload Response: " + UploadResponse);
-                                                            var y = JObject.Parse (UploadResponse).ToString ();
-
-                                                            var response = JsonConvert.DeserializeObject<Dictionary<string, string>>(y);
+                                                            var response = JsonConvert.DeserializeObject<Dictionary<string, string>>(JObject.Parse (UploadResponse).ToString ());
                                                             // The server file id replaces the local file name,
                                                             // so the later attachment_upd task stores the server
                                                             // reference.
