@@ -414,8 +414,7 @@ namespace lordaLix.RT.Library.AutoSync
                 req.meta.Activity = string.Empty;
                 req.meta.Ilbo = string.Empty;
                 req.meta.Service = string.Empty;
-                string ServiceName = "AUTO_SYNC";
-                await SyncHelper.FetchStandardMeta(req, ServiceName);
+                await SyncHelper.FetchStandardMeta(req, "AUTO_SYNC");
                 AppManager.Timber.Log(LogSeverity.DEBUG, "[AutoSyncHelper.DownloadAction] Ends.");
             }
             catch(Exception ex)
