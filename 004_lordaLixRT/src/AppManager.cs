@@ -513,8 +513,7 @@ namespace lordaLix.RT
         {
             try
             {
-                Message ObjMsg = new Message(sMessageCode, MsgDesc, bsErrorSource, MsgCorrectiveAction, MsgSeverity);
-                ObjMsgList.Add(ObjMsg);
+                ObjMsgList.Add(new Message(sMessageCode, MsgDesc, bsErrorSource, MsgCorrectiveAction, MsgSeverity));
             }
             catch (Exception e)
             {
