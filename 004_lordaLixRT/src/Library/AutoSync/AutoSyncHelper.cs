@@ -810,9 +810,7 @@ namespace lordaLix.RT.Library.AutoSync
 
                 AutoSyncConfirm_VM objRes = new AutoSyncConfirm_VM();
 
-                var tmpJson = JObject.Parse (RESJSON);
-
-                JObject oISSyncdata = (JObject)tmpJson.GetValue("_hseg");
+                JObject oISSyncdata = (JObject)JObject.Parse (RESJSON).GetValue("_hseg");
 
 
                 var chage_AutoSync_guid = oISSyncdata.GetValue("autosync_guid");
