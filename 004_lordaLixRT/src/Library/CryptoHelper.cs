@@ -34,9 +34,9 @@ namespace lordaLix.RT.Library
                     myAES.Padding = PaddingMode.PKCS7;
                     myAES.Mode = CipherMode.CBC;
 
-                    ICryptoTransform FromEncryptor = myAES.CreateDecryptor(myAES.Key, myAES.IV);
-                    bytes = FromEncryptor.TransformFinalBlock(textBytes, 0, textBytes.Length);
-                    FromEncryptor.Dispose();
+                    ICryptoTransform Decryptor = myAES.CreateDecryptor(myAES.Key, myAES.IV);
+                    bytes = Decryptor.TransformFinalBlock(textBytes, 0, textBytes.Length);
+                    Decryptor.Dispose();
                 }
             }
             catch (Exception ex)
