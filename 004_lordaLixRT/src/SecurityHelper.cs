@@ -735,14 +735,14 @@ namespace lordaLix.RT
 
                         if (parsedChildObject.GetValue("bpcresponse", StringComparison.OrdinalIgnoreCase) != null)
                         {
-                            JObject OnlineBPCResponse = (JObject)parsedChildObject.GetValue("bpcresponse", StringComparison.OrdinalIgnoreCase);
+                            JObject OfflineBPCResponse = (JObject)parsedChildObject.GetValue("bpcresponse", StringComparison.OrdinalIgnoreCase);
                             
-                            if (OnlineBPCResponse != null)
+                            if (OfflineBPCResponse != null)
                             {
-                                if (OnlineBPCResponse.GetValue("bpc", StringComparison.OrdinalIgnoreCase) != null &&
-                                    OnlineBPCResponse.GetValue("bpc", StringComparison.OrdinalIgnoreCase) is JArray)
+                                if (OfflineBPCResponse.GetValue("bpc", StringComparison.OrdinalIgnoreCase) != null &&
+                                    OfflineBPCResponse.GetValue("bpc", StringComparison.OrdinalIgnoreCase) is JArray)
                                 {
-                                    JArray BPCArrays = (JArray)OnlineBPCResponse.GetValue("bpc", StringComparison.OrdinalIgnoreCase);
+                                    JArray BPCArrays = (JArray)OfflineBPCResponse.GetValue("bpc", StringComparison.OrdinalIgnoreCase);
 
                                     if (BPCArrays != null)
                                     {
@@ -1241,14 +1241,14 @@ namespace lordaLix.RT
 
                         if (parsedChildObject.GetValue("bpcresponse", StringComparison.OrdinalIgnoreCase) != null)
                         {
-                            JObject OnlineBPCResponse = (JObject)parsedChildObject.GetValue("bpcresponse", StringComparison.OrdinalIgnoreCase);
+                            JObject OfflineBPCResponse = (JObject)parsedChildObject.GetValue("bpcresponse", StringComparison.OrdinalIgnoreCase);
 
-                            if (OnlineBPCResponse != null)
+                            if (OfflineBPCResponse != null)
                             {
-                                if (OnlineBPCResponse.GetValue("bpc", StringComparison.OrdinalIgnoreCase) != null &&
-                                    OnlineBPCResponse.GetValue("bpc", StringComparison.OrdinalIgnoreCase) is JArray)
+                                if (OfflineBPCResponse.GetValue("bpc", StringComparison.OrdinalIgnoreCase) != null &&
+                                    OfflineBPCResponse.GetValue("bpc", StringComparison.OrdinalIgnoreCase) is JArray)
                                 {
-                                    JArray BPCArrays = (JArray)OnlineBPCResponse.GetValue("bpc", StringComparison.OrdinalIgnoreCase);
+                                    JArray BPCArrays = (JArray)OfflineBPCResponse.GetValue("bpc", StringComparison.OrdinalIgnoreCase);
 
                                     if (BPCArrays != null)
                                     {
