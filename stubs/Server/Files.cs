@@ -1,5 +1,5 @@
 // The replacement of the app's back end (a stand-in): the file service that RT's FileService calls
-// (004_lordaLixRT/src/Library/FileService.cs):
+// (lordaLix.RT/src/Library/FileService.cs):
 //   POST   /fileservice/files?relPath=..&fileName=..&extension=..  body: the bytes → {"FileId","Name"}
 //   GET    /fileservice/files?relPath=..&fileId=..                 → the bytes
 //   DELETE /fileservice/files?relPath=..&fileId=..                 → {"FileId"}

@@ -56,7 +56,7 @@ namespace lordaLix.Tests.SystemDb
         /// </summary>
         private static string DecryptedAsset()
         {
-            string source = File.ReadAllText(Path.Combine(RepoRoot(), "002_lordaLixDroid", "src", "Library", "DSSqliteConnection.cs"));
+            string source = File.ReadAllText(Path.Combine(RepoRoot(), "lordaLix.Droid", "src", "Library", "DSSqliteConnection.cs"));
             Match call = Regex.Match(source, "Sym_Decryption\\(sr\\.ReadToEnd\\(\\), StringToByteArray\\(\"([0-9A-Fa-f]*)\"\\), StringToByteArray\\(\"([0-9A-Fa-f]*)\"\\)\\)");
             Assert.True(call.Success, "DSSqliteConnection no longer decrypts System.txt with two hex literals");
             return CryptoHelper.Sym_Decryption(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "System.txt")),
@@ -74,7 +74,7 @@ namespace lordaLix.Tests.SystemDb
             {
                 for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
                 {
-                    if (Directory.Exists(Path.Combine(dir.FullName, "002_lordaLixDroid")))
+                    if (Directory.Exists(Path.Combine(dir.FullName, "lordaLix.Droid")))
                     {
                         return dir.FullName;
                     }
@@ -100,7 +100,7 @@ namespace lordaLix.Tests.SystemDb
         [Fact]
         public void Asset_decrypts_to_the_readable_source_beside_it()
         {
-            string sql = File.ReadAllText(Path.Combine(RepoRoot(), "001_lordaLixDroid", "Assets", "System.sql"));
+            string sql = File.ReadAllText(Path.Combine(RepoRoot(), "lordaLix.Droid", "Assets", "System.sql"));
             Assert.Equal(sql, DecryptedAsset());
         }
 
