@@ -12,7 +12,7 @@ using Xunit;
 namespace lordaLix.Tests.Notifications
 {
     /// <summary>
-    /// The background jobs of issue 14 (push messages, resource strings, alarms, crash logs, device passcode) and the
+    /// The app's background jobs (push messages, resource strings, alarms, crash logs, device passcode) and the
     /// notification service's badge and plugin actions, each from the program's start through the host's Phone against
     /// a replacement server of its own (the server keeps what the app marks read or deletes).
     /// </summary>
