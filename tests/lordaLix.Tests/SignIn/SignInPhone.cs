@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using lordaLix.Host;
 
 namespace lordaLix.Tests.SignIn
@@ -26,6 +27,9 @@ namespace lordaLix.Tests.SignIn
             lordaLix.RT.Library.AppDBConnectionFactory.RemoveAllConnections();
             var phone = new Phone();
             screen = phone.Start(data, typeof(lordaLix.Droid.SplashActivity).Assembly);
+            // Nor the user context that the favourites' view models read once per process: it is this start's.
+            foreach (var type in new[] { typeof(lordaLix.Forms.Library.Fav_Act_VM), typeof(lordaLix.Forms.Library.Fav_Act_Details) })
+                type.GetField("context", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, lordaLix.RT.AppManager.GetAppManager().GetUserContext());
             // The network service registers its receiver once per process: here it was made for an earlier phone.
             if (!phone.Device.Receivers.Any(r => r.Filter.HasAction(Android.Net.ConnectivityManager.ConnectivityAction)))
                 lordaLix.Droid.Library.DSNetworkConnection.RegisterNetworkChanges();
