@@ -140,12 +140,8 @@ namespace Mobile.Droid.Library
                     res["job_id"] = printJob?.Info?.Id?.ToString();
                     res["printer_id"] = printJob?.Info?.PrinterId?.ToString();
                     res["state"] = printJob?.Info?.State.ToString();
-                    _tcs.TrySetResult(res);
                 }
-                else
-                {
-                    _tcs.TrySetResult(res);
-                }
+                _tcs.TrySetResult(res);
             }
             catch (Exception e)
             {
