@@ -419,7 +419,7 @@ namespace lordaLix.Droid
             {
                 // This runs on every exit from the try, including the rooted-device return and
                 // swallowed exceptions. A server handed in by a deep link is therefore always
-                // saved.
+                // offered to the user.
                 if (AppManager.ServerInfo_VM != null)
                 {
                     // A pending "open" shortcut is cleared, so the deep-linked server list is
@@ -437,8 +437,8 @@ namespace lordaLix.Droid
         }
 
         /// <summary>
-        /// Saves the deep-linked server as the default and opens the server list. ServerInfo_VM
-        /// must be set before this is called.
+        /// Once the user confirms it, saves the deep-linked server as the default and opens the
+        /// server list. ServerInfo_VM must be set before this is called.
         /// </summary>
         public async Task DeepLinkPermission()
         {
@@ -447,6 +447,13 @@ namespace lordaLix.Droid
                 //Handle Deeplink. 
 
                 AppManager.Timber.Log(LogSeverity.Info, "[MainActivity][DeepLinkPermission]", "DeepLinkPermission Starts");
+                // The link comes from outside the app, so the user confirms the server before it
+                // becomes the default; a refused link is dropped.
+                if (!await (App.Current as App).MainPage.DisplayAlert("Add Server", "Add the server " + AppManager.ServerInfo_VM.name + " (" + AppManager.ServerInfo_VM.base_url + ") and sign in to it?", "Yes", "No"))
+                {
+                    AppManager.ServerInfo_VM = null;
+                    return;
+                }
                 // Forcing is_default to 1 makes the deep-linked server the default on insert.
                 AppManager.ServerInfo_VM.is_default = 1;
                 AppManager.Timber.Log(LogSeverity.Info, "[MainActivity][DeepLinkPermission]", "ServerInfo_VM.name: " + AppManager.ServerInfo_VM.name + "ServerInfo_VM.url: " + AppManager.ServerInfo_VM.base_url + " ServerInfo_VM.is_default:  " + AppManager.ServerInfo_VM.is_default);

@@ -183,7 +183,8 @@ namespace lordaLix.Host
                     case "nfc": error = Nfc(rest); break;
                     case "draw": error = Draw(rest); break;
                     case "shortcut": error = Shortcut(rest); break;
-                    default: error = "unknown command: " + verb + " (tap, type, pick, toggle, answer, back, script, exec, menu, network, gps, fix, push, alarms, wait, swipe, crash, passcode, scan, pickfile, nfc, draw, shortcut, screen, quit)"; break;
+                    case "link": error = Link(rest); break;
+                    default: error = "unknown command: " + verb + " (tap, type, pick, toggle, answer, back, script, exec, menu, network, gps, fix, push, alarms, wait, swipe, crash, passcode, scan, pickfile, nfc, draw, shortcut, link, screen, quit)"; break;
                 }
             }
             catch (Exception ex)
@@ -374,6 +375,21 @@ namespace lordaLix.Host
             if (!int.TryParse(rest, out int n) || n < 1 || n > shortcuts.Count)
                 return "no shortcut " + rest + " (" + shortcuts.Count + " published)";
             var intent = new Intent(shortcuts[n - 1].Intent);
+            intent.AddFlags(ActivityFlags.NewTask);
+            Device.StartActivity(intent);
+            return null;
+        }
+
+        /// <summary>A link opened in the device's browser: Android starts the activity whose browsable VIEW filter takes the
+        /// link's scheme, with the link, in a new task.</summary>
+        string Link(string uri)
+        {
+            string scheme = uri.Split(':')[0];
+            Type target = app.GetTypes().FirstOrDefault(t => t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(Intent.ActionView)
+                && (f.Categories?.Contains(Intent.CategoryBrowsable) ?? false) && f.DataScheme == scheme));
+            if (target == null)
+                return "no activity opens " + scheme + " links";
+            var intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(uri), Device, target);
             intent.AddFlags(ActivityFlags.NewTask);
             Device.StartActivity(intent);
             return null;

@@ -79,6 +79,21 @@ namespace lordaLix.Tests.SignIn
         }
 
         [Fact]
+        public void DeepLink_AddsItsServerOnlyWhenTheUserConfirms()
+        {
+            var phone = SignInPhone.Start(SignInPhone.NewDataDir(), out _);
+
+            string asked = phone.Execute("link android-app://com.norvano.droid.unify/open?name=Work&url=" + server.BaseUrl);
+            string refused = phone.Execute("answer No");
+            phone.Execute("link android-app://com.norvano.droid.unify/open?name=Work&url=" + server.BaseUrl);
+            string added = phone.Execute("answer Yes");
+
+            Assert.Contains("<alert> \"Add Server\" \"Add the server Work (" + server.BaseUrl + ") and sign in to it?\"", asked);
+            Assert.Contains("[lstServerList] list, 0 rows", refused);
+            Assert.Contains("[browser] web view \"" + server.BaseUrl + "/sencha/index.html?debug=False&r_tid=T100#page/VISITS/VISITPLAN/VISITPLAN_UI\"", added);
+        }
+
+        [Fact]
         public void Restart_StoredSignInValid_SignsInAgainWithoutTheSignInService()
         {
             string data = SignInPhone.NewDataDir();
@@ -141,5 +156,6 @@ namespace lordaLix.Tests.SignIn
             Assert.Contains("<alert> \"Warning!!!\" \"No Login History Exists! Please Login Online.\"", screen);
             Assert.Contains("[ServerListPage]", screen);
         }
+
     }
 }
