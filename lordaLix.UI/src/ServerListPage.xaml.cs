@@ -355,6 +355,11 @@ namespace lordaLix.UI
                 {
                     if (lstServerList.SelectedItem == null)
                         return;
+                    // The tapped server becomes the default, and is read back with its offline
+                    // apps, as SelectDefaultServer does.
+                    await LocalDBHelper.ExecuteOnDBAsync((ServerInformation_VM)e.SelectedItem, "UPD_DEF_SERVER");
+                    RT.AppManager.SelectedServer = new ServerInformation_VM();
+                    await LocalDBHelper.ExecuteOnDBAsync(RT.AppManager.SelectedServer, "FET_DEF_SERVER");
                     RT.AppManager.SelectedServer.MovetoAIList();
                     await ((App)Application.Current).LaunchOAuthActivity(RT.AppManager.SelectedServer);
                 }

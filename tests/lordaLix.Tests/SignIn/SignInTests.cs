@@ -157,5 +157,24 @@ namespace lordaLix.Tests.SignIn
             Assert.Contains("[ServerListPage]", screen);
         }
 
+        [Fact]
+        public void Offline_TapAnotherServer_SignsInToTheTappedOne()
+        {
+            var phone = SignInPhone.Start(SignInPhone.NewDataDir(), out _);
+            SignInPhone.AddServerAndTap(phone, server.BaseUrl);
+            phone.Execute("menu");
+            phone.Execute("tap Logout");
+            phone.Execute("answer Yes");
+            phone.Execute("back");
+            phone.Execute("tap btnNew");
+            phone.Execute("type txtName Other");
+            phone.Execute("type txtUrl " + server.BaseUrl + "/other");
+            phone.Execute("tap btnSave");
+            phone.Execute("network off");
+
+            string screen = phone.Execute("pick 2");
+
+            Assert.Contains("<alert> \"Warning!!!\" \"No Login History Exists! Please Login Online.\"", screen);
+        }
     }
 }
