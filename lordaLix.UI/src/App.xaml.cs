@@ -1063,7 +1063,7 @@ namespace lordaLix.UI
                                     Offline_Info temp = new Offline_Info();
                                     temp.ai_cmp = (JResponse.GetValue("InitComponent", StringComparison.OrdinalIgnoreCase)).ToString();
                                     temp.ai_svc = (JResponse.GetValue("InitService", StringComparison.OrdinalIgnoreCase)).ToString();
-                                    AppManager.SelectedServer?.AI_List.Add((JResponse.GetValue("InitComponent", StringComparison.OrdinalIgnoreCase)).ToString().ToLower(), temp);
+                                    AppManager.SelectedServer.AI_List[(JResponse.GetValue("InitComponent", StringComparison.OrdinalIgnoreCase)).ToString().ToLower()] = temp;
                                 }
                             }                                                    
                             else

@@ -79,6 +79,28 @@ namespace lordaLix.Tests.SignIn
         }
 
         [Fact]
+        public void Online_ServerNotUsableWithOneInitComponent_TappedAgainGivesTheSameMessage()
+        {
+            using (var other = ReplacementServer.With((file, json) =>
+            {
+                if (file == "discovery.json")
+                {
+                    json["Whitelist"] = new Newtonsoft.Json.Linq.JArray("https://sso.elsewhere.example");
+                    json["InitComponent"] = "VISITS";
+                    json["InitService"] = "visit_appinit";
+                }
+            }))
+            {
+                var phone = SignInPhone.Start(SignInPhone.NewDataDir(), out _);
+                SignInPhone.AddServerAndTap(phone, other.BaseUrl);
+
+                string again = phone.Execute("pick 1");
+
+                Assert.Contains("(snackbar: URL loading failed. Not Whitelisted", again);
+            }
+        }
+
+        [Fact]
         public void DeepLink_AddsItsServerOnlyWhenTheUserConfirms()
         {
             var phone = SignInPhone.Start(SignInPhone.NewDataDir(), out _);
