@@ -255,7 +255,7 @@ namespace lordaLix.UI
                                 }
                                 else
                                 {
-                                    DetailPage.LoadOfflineSenchaPage(AppManager.SelectedServer.AI_List[AppManager.Default_BpcDetails.Component].sencha_url + SenchaQuery_Params + "#page/" + AppManager.Default_BpcDetails.Component + "/" + AppManager.Default_BpcDetails.ActivityCode + "/" + AppManager.Default_BpcDetails.Ilbo);
+                                    DetailPage.LoadOfflineSenchaPage(AppManager.SelectedServer.AI_List[shortcutarr[0].ToLower()].sencha_url + SenchaQuery_Params + "#page/" + shortcutarr[0] + "/" + shortcutarr[1] + "/" + shortcutarr[2]);
                                 }
                             }
 
@@ -263,7 +263,7 @@ namespace lordaLix.UI
                             {
                                 if (AppManager.Default_BpcDetails.IsOffline)
                                 {
-                                    DetailPage.LoadOfflineSenchaPage(AppManager.SelectedServer.AI_List[AppManager.Default_BpcDetails.Component].sencha_url + SenchaQuery_Params + "#page/" + AppManager.Default_BpcDetails.Component + "/" + AppManager.Default_BpcDetails.ActivityCode + "/" + AppManager.Default_BpcDetails.Ilbo);
+                                    DetailPage.LoadOfflineSenchaPage(AppManager.SelectedServer.AI_List[AppManager.Default_BpcDetails.Component.ToLower()].sencha_url + SenchaQuery_Params + "#page/" + AppManager.Default_BpcDetails.Component + "/" + AppManager.Default_BpcDetails.ActivityCode + "/" + AppManager.Default_BpcDetails.Ilbo);
                                 }
                                 else
                                     DetailPage.LoadSenchaPage(AppManager.SelectedServer.sencha_url + SenchaQuery_Params + "#page/" + AppManager.Default_BpcDetails.Component + "/" + AppManager.Default_BpcDetails.ActivityCode + "/" + AppManager.Default_BpcDetails.Ilbo);

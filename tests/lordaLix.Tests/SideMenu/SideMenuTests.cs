@@ -80,6 +80,17 @@ namespace lordaLix.Tests.SideMenu
         }
 
         [Fact]
+        public void Shortcut_OfAnOfflineFavourite_OpensItsOfflinePage()
+        {
+            var phone = SignInAndOpenMenu(SignInPhone.NewDataDir(), server.BaseUrl, false);
+            phone.Execute("tap 4:favImg");
+
+            string opened = phone.Execute("shortcut 1");
+
+            Assert.Matches("\\[browser\\] web view \"file://.*/VISITS/index\\.html\\?debug=False&r_tid=T100#page/VISITS/VISITOFFLINE/VISITOFFLINE_UI\"\n", opened);
+        }
+
+        [Fact]
         public void Shortcut_KeptByTheLauncher_StartsTheAppAndOpensItsPageAtTheSignIn()
         {
             string data = SignInPhone.NewDataDir();

@@ -101,6 +101,24 @@ namespace lordaLix.Tests.SignIn
         }
 
         [Fact]
+        public void Online_DefaultActivityIsOffline_OpensItFromTheDownloadedOfflineApp()
+        {
+            using (var other = ReplacementServer.With((file, json) =>
+            {
+                if (file == "menus.json")
+                    foreach (var activity in json.SelectTokens("menus[?(@.role == 'FIELDAGENT')].component[*].activity[*]"))
+                        activity["isdefault"] = (string)activity["actid"] == "VISITOFFLINE";
+            }))
+            {
+                var phone = SignInPhone.Start(SignInPhone.NewDataDir(), out _);
+
+                string screen = SignInPhone.AddServerAndTap(phone, other.BaseUrl);
+
+                Assert.Matches("\\[browser\\] web view \"file://.*/VISITS/index\\.html\\?debug=False&r_tid=T100#page/VISITS/VISITOFFLINE/VISITOFFLINE_UI\"\n", screen);
+            }
+        }
+
+        [Fact]
         public void DeepLink_AddsItsServerOnlyWhenTheUserConfirms()
         {
             var phone = SignInPhone.Start(SignInPhone.NewDataDir(), out _);
