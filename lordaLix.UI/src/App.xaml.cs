@@ -346,7 +346,7 @@ namespace lordaLix.UI
                                             AppManager.Timber.Log(LogSeverity.Info, "[App.LoginSuccessAsync] GeoInfo_SysTask Login starts");
                                             if (await DependencyService.Get<IGeoTracker>().IsMock())
                                             {
-                                                await Current.MainPage.DisplayAlert("ALERT", "Location Spoofed Detected, Unify Will Discard !!", "OK");
+                                                await Device.InvokeOnMainThreadAsync(() => Current.MainPage.DisplayAlert("ALERT", "Location Spoofed Detected, Unify Will Discard !!", "OK"));
                                                 Android.OS.Process.KillProcess(Android.OS.Process.MyPid());
                                             }
                                             await AutoSyncHelper.GeoInfo_SysTask(AppConstants.SYS_TASK_LOGIN, TaskMetadata.Component);
