@@ -154,10 +154,9 @@ namespace lordaLix.UI.AnywherePlugins
                                 {
                                     try
                                     {
-                                        // The lookup is queued and not awaited, so address is
-                                        // usually still empty when added below and the page gets
-                                        // "" for it.
-                                        Device.BeginInvokeOnMainThread(async () =>
+                                        // The lookup is awaited, so the address found is the one
+                                        // added below.
+                                        await Device.InvokeOnMainThreadAsync(async () =>
                                         {
                                             await Task.Run(async () =>
                                             {
