@@ -108,7 +108,8 @@ namespace lordaLix.Droid
 
                 if (!string.IsNullOrEmpty(filePath))
                 {
-                    Android.Net.Uri uri = Android.Net.Uri.Parse("file://" + filePath);
+                    // A file Uri may not leave the app (Android 7+); the file provider grants it.
+                    Android.Net.Uri uri = AndroidX.Core.Content.FileProvider.GetUriForFile(Android.App.Application.Context, "com.norvano.droid.unify.fileprovider", new Java.IO.File(filePath));
                     intent.SetAction(Intent.ActionView);
                     intent.SetAction(Intent.ActionSend);
                     intent.SetType(type);

@@ -181,7 +181,8 @@ namespace Mobile.Droid.Library
         {
             try
             {
-                Android.Net.Uri uri = Android.Net.Uri.Parse("file://" + filePath);
+                // A file Uri may not leave the app (Android 7+); the file provider grants it.
+                Android.Net.Uri uri = AndroidX.Core.Content.FileProvider.GetUriForFile(Android.App.Application.Context, "com.norvano.droid.unify.fileprovider", new Java.IO.File(filePath));
                 Intent share = new Intent();
                 share.SetAction(Intent.ActionSend);
                 share.SetDataAndType(uri, "application/pdf");
