@@ -106,10 +106,9 @@ namespace lordaLix.Droid
                                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Permissions", "1. For continous / background Location Updates, Please select 'Allow all the time' option in Unify app permission settings \n 2. Go To Battery Option & Select No Restrictions To Make Geo Features Work Properly!!", "OK");
                                 AppManager.Timber?.Log(LogSeverity.Trace, "[DSFusedLocation] OpenSettingsUI");
                                 DependencyService.Get<ILocationPermission>().OpenSettingsUI(1000);
-                                // The flag is set once the prompt is shown, whatever the user
-                                // answers, so StartLocationUpdates goes ahead even if "Allow all
-                                // the time" is refused.
-                                AppManager.IsLocationAlways = true;
+                                // The flag follows the permission held now; a grant answered
+                                // later sets it in MainActivity.OnRequestPermissionsResult.
+                                AppManager.IsLocationAlways = await DependencyService.Get<ILocationPermission>().IsLocationAlwaysPermissionGranted();
                             });
                         });
 
@@ -134,7 +133,7 @@ namespace lordaLix.Droid
                             await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Permissions", "1. For continous / background Location Updates, Please select 'Allow all the time' option in Unify app permission settings \n 2. Go To Battery Option & Select No Restrictions To Make Geo Features Work Properly!!", "OK");
                             AppManager.Timber?.Log(LogSeverity.Trace, "[DSFusedLocation] OpenSettingsUI");
                             DependencyService.Get<ILocationPermission>().OpenSettingsUI(1000);
-                            AppManager.IsLocationAlways = true;
+                            AppManager.IsLocationAlways = await DependencyService.Get<ILocationPermission>().IsLocationAlwaysPermissionGranted();
                         });
                     });
                 }
