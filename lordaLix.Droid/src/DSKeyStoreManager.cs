@@ -70,9 +70,9 @@ namespace lordaLix.Droid
             string passphrase = string.Empty;            
             try
             {                
-                // Returns early only when the stored value is empty; if Get returns null, ToString
-                // throws and the method returns an empty passphrase.
-                if (string.IsNullOrEmpty(AppManager.PrefManager.Get("CacheKey").ToString()))
+                // Returns the stored key once one is kept; if Get returns null, ToString throws and
+                // the method returns an empty passphrase.
+                if (!string.IsNullOrEmpty(AppManager.PrefManager.Get("CacheKey").ToString()))
                 {
                     return AppManager.PrefManager.Get("CacheKey").ToString().ToCharArray();
                 }
@@ -81,9 +81,8 @@ namespace lordaLix.Droid
                 kg.Init(256, sr);
                 var key = kg.GenerateKey();
                 passphrase = Convert.ToBase64String(key.GetEncoded());
-                // Only a "TRUE" marker is saved, not the generated key, so a new passphrase is
-                // created on each call.
-                AppManager.PrefManager.AddOrUpdate("CacheKey", "TRUE");
+                // The generated key is kept, so later calls return the same passphrase.
+                AppManager.PrefManager.AddOrUpdate("CacheKey", passphrase);
             }
             catch (Exception e)
             {
@@ -104,7 +103,7 @@ namespace lordaLix.Droid
                 {
                     store.Delete(myAccount, context.ApplicationInfo.Name);
                 }
-                // The marker is removed even if no account was found, so the next load goes
+                // The kept key is removed even if no account was found, so the next load goes
                 // through key generation again.
                 AppManager.PrefManager.Remove("CacheKey");
             }
