@@ -17,6 +17,7 @@ namespace lordaLix.Droid
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            forms = Xamarin.Forms.DependencyService.Get<lordaLix.Forms.Library.Utils.INfcForms>() as lordaLix.Droid.Library.Utils.NfcForms;
         }
 
         protected override void OnResume()
@@ -40,8 +41,7 @@ namespace lordaLix.Droid
         protected override void OnNewIntent(Intent intent)
         {
             base.OnNewIntent(intent);
-            // Tag intents go to the shared NfcForms handler, which must be set before a tag
-            // arrives.
+            // Tag intents go to the shared NfcForms handler, set in OnCreate.
             forms?.OnNewIntent(this, intent);
         }        
     }
