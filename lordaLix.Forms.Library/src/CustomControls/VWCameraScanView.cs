@@ -16,9 +16,8 @@ namespace lordaLix.Forms.Library.CustomControls
 
         public string data
         {
-            // Read only after a value has been set, because the default is null and ToString is
-            // called on it.
-            get { return this.GetValue(Scandata).ToString(); }
+            // Null until a scan has stored a value.
+            get { return this.GetValue(Scandata)?.ToString(); }
             set { SetValue(Scandata, value); }
         }
 
@@ -27,7 +26,7 @@ namespace lordaLix.Forms.Library.CustomControls
 
         public string dataType
         {
-            get { return this.GetValue(ScandataType).ToString(); }
+            get { return this.GetValue(ScandataType)?.ToString(); }
             set { SetValue(ScandataType, value); }
         }
 
