@@ -200,21 +200,25 @@ namespace lordaLix.Tests.SignIn
         [Fact]
         public void Offline_TapAnotherServer_SignsInToTheTappedOne()
         {
-            var phone = SignInPhone.Start(SignInPhone.NewDataDir(), out _);
-            SignInPhone.AddServerAndTap(phone, server.BaseUrl);
-            phone.Execute("menu");
-            phone.Execute("tap Logout");
-            phone.Execute("answer Yes");
-            phone.Execute("back");
-            phone.Execute("tap btnNew");
-            phone.Execute("type txtName Other");
-            phone.Execute("type txtUrl " + server.BaseUrl + "/other");
-            phone.Execute("tap btnSave");
-            phone.Execute("network off");
+            // A server of its own: the logout signs the user out there.
+            using (var own = new ReplacementServer())
+            {
+                var phone = SignInPhone.Start(SignInPhone.NewDataDir(), out _);
+                SignInPhone.AddServerAndTap(phone, own.BaseUrl);
+                phone.Execute("menu");
+                phone.Execute("tap Logout");
+                phone.Execute("answer Yes");
+                phone.Execute("back");
+                phone.Execute("tap btnNew");
+                phone.Execute("type txtName Other");
+                phone.Execute("type txtUrl " + own.BaseUrl + "/other");
+                phone.Execute("tap btnSave");
+                phone.Execute("network off");
 
-            string screen = phone.Execute("pick 2");
+                string screen = phone.Execute("pick 2");
 
-            Assert.Contains("<alert> \"Warning!!!\" \"No Login History Exists! Please Login Online.\"", screen);
+                Assert.Contains("<alert> \"Warning!!!\" \"No Login History Exists! Please Login Online.\"", screen);
+            }
         }
     }
 }
